@@ -1,0 +1,221 @@
+using Evrivik.RCTM.GeneratedEnums;
+using System.Collections.Generic;
+
+namespace Evrivik.RCTM.AI.Peeps
+{
+    /// <summary>
+    /// Answers questions about what the actor can see from its current block.
+    /// </summary>
+    public class Awareness : System.IDisposable
+    {
+        private Actor actor;
+
+        public Awareness(Actor owner)
+        {
+            actor = owner;
+        }
+
+        public WorldBlock GetCurrentBlock()
+        {
+            World world = ParkManager.currentParkManager.GetWorld();
+            return world.GetBlockAtPosition(actor.ActorPosition);
+        }
+
+        /// <summary>
+        /// Picks uniformly among open entities in sight; returns null when none match.
+        /// </summary>
+        public ParkEntity GetEntityForCardTypes(CardTypeEnum[] types)
+        {
+            List<ParkEntity> entities = GetEntitiesForTypes(ref types);
+            if (entities.Count > 0)
+            {
+                int index = RandomNumberGenerator.Instance.Range(0, entities.Count);
+                return entities[index];
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Uses the entity's own entrance if it has one. Otherwise it takes the path-finding block
+        /// closest to the entity's grid tile, or null if there are none. Squared distances keep the
+        /// same order without a square root.
+        /// </summary>
+        public WorldBlock GetEntranceOrNearestNodeToEntity(ParkEntity entity)
+        {
+            World world = ParkManager.currentParkManager.GetWorld();
+            if (entity.GetEntrance() != null)
+            {
+                return entity.GetEntrance();
+            }
+            WorldBlock result = null;
+            int num = int.MaxValue;
+            foreach (WorldBlock node in world.GetPathFindingBlocksAsList())
+            {
+                int sqrDistance = node.GetSqrDistance(world[entity.PositionInGrid.x, entity.PositionInGrid.y]);
+                if (sqrDistance < num)
+                {
+                    result = node;
+                    num = sqrDistance;
+                }
+            }
+            return result;
+        }
+
+        public List<ParkEntity> GetEntitiesForTypes(ref CardTypeEnum[] types)
+        {
+            WorldBlock currentBlock = GetCurrentBlock();
+            List<ParkEntity> list = new List<ParkEntity>();
+            for (int i = 0; i < types.Length; i++)
+            {
+                CardTypeEnum cardTypeEnum = types[i];
+                // Props and stations are never candidates. Under Utilities only bathrooms count,
+                // and only open entities are kept.
+                if (cardTypeEnum != CardTypeEnum.Prop && cardTypeEnum != CardTypeEnum.Station)
+                {
+                    List<ParkEntity> listEntitiesInSightByType;
+                    // On a missing key TryGetValue leaves the list null, which the next check
+                    // skips.
+                    currentBlock.entitiesInSightByType.TryGetValue(cardTypeEnum, out listEntitiesInSightByType);
+                    if (listEntitiesInSightByType != null && listEntitiesInSightByType.Count > 0)
+                    {
+                        for (int j = 0; j < listEntitiesInSightByType.Count; j++)
+                        {
+                            if (listEntitiesInSightByType[j].IsOpen)
+                            {
+                                // A type listed twice in types adds its entities twice.
+                                if (cardTypeEnum != CardTypeEnum.Utilities || (listEntitiesInSightByType[j].parkEntityData as BathroomData) != null)
+                                {
+                                    list.Add(listEntitiesInSightByType[j]);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Fills up to the choice-list size. Each slot takes the highest Level not yet chosen, with
+        /// ties broken at random. Example: levels 3, 3, 1 with size 2 give both level-3 entities in
+        /// random order. An empty list gives an empty array.
+        /// </summary>
+        public ParkEntity[] GetBestLevelEntities(List<ParkEntity> list)
+        {
+            ParkEntity[] array = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), list.Count)];
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = null;
+            }
+            for (int j = 0; j < array.Length; j++)
+            {
+                int num = int.MinValue;
+                List<ParkEntity> list2 = new List<ParkEntity>();
+                for (int k = 0; k < list.Count; k++)
+                {
+                    if (System.Array.Find(array, (ParkEntity entity) => entity == list[k]) == null)
+                    {
+                        if (list[k].Level > num)
+                        {
+                            list2.Clear();
+                            list2.Add(list[k]);
+                            num = list[k].Level;
+                        }
+                        else if (list[k].Level == num)
+                        {
+                            list2.Add(list[k]);
+                        }
+                    }
+                }
+                array[j] = list2[RandomNumberGenerator.Instance.Range(0, list2.Count)];
+            }
+            return array;
+        }
+
+        public ParkEntity[] GetIntensityCompatibleEntities(List<ParkEntity> list)
+        {
+            PeepCategory.RidePreference ridePreference = actor.Profile.peepCategory.ridePreference;
+            List<ParkEntity> list2 = new List<ParkEntity>();
+            for (int i = 0; i < list.Count; i++)
+            {
+                int num = 0;
+                // && binds tighter than ||, so coasters qualify without the ride intensity call.
+                // Rides count only when that call returns true.
+                if ((list[i].parkEntityData as RideData) != null && ((RideData)list[i].parkEntityData).Intensity(list[i].Level, out num) || list[i].parkEntityData as BaseCoasterData != null)
+                {
+                    if (list[i].parkEntityData as BaseCoasterData != null)
+                    {
+                        num = ((BaseCoasterData)list[i].parkEntityData).Intensity;
+                    }
+                    if (SimulationParameters.IsPreferredIntensity(num, ridePreference))
+                    {
+                        list2.Add(list[i]);
+                    }
+                }
+            }
+            // Slots are drawn with replacement, so an entity can repeat. No match returns null,
+            // not an empty array.
+            if (list2.Count > 0)
+            {
+                ParkEntity[] array = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), list2.Count)];
+                for (int j = 0; j < array.Length; j++)
+                {
+                    array[j] = list2[RandomNumberGenerator.Instance.Range(0, list2.Count)];
+                }
+                return array;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Picks by highest price difference, with ties random. Entities without a CollectableBrick
+        /// skip the already-chosen check and join every round's candidates until a priced entity
+        /// clears them.
+        /// </summary>
+        public ParkEntity[] GetBestPriceEntities(List<ParkEntity> list)
+        {
+            ParkEntity[] array = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), list.Count)];
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = null;
+            }
+            for (int j = 0; j < array.Length; j++)
+            {
+                float num = float.MinValue;
+                List<ParkEntity> list2 = new List<ParkEntity>();
+                for (int k = 0; k < list.Count; k++)
+                {
+                    CollectableBrick brick = list[k].construction.GetBrick<CollectableBrick>();
+                    if (brick != null)
+                    {
+                        float priceDifference = brick.GetPriceDifference();
+                        if (System.Array.Find(array, (ParkEntity entity) => entity == list[k]) == null)
+                        {
+                            if (priceDifference > num)
+                            {
+                                list2.Clear();
+                                list2.Add(list[k]);
+                                num = priceDifference;
+                            }
+                            else if (priceDifference == num)
+                            {
+                                list2.Add(list[k]);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        list2.Add(list[k]);
+                    }
+                }
+                array[j] = list2[RandomNumberGenerator.Instance.Range(0, list2.Count)];
+            }
+            return array;
+        }
+
+        public void Dispose()
+        {
+            actor = null;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Evrivik.RCTM.GeneratedEnums
+{
+	public enum CategoryEnum
+	{
+		None,
+		Attraction,
+		Decoration,
+		Customisation
+	}
+}

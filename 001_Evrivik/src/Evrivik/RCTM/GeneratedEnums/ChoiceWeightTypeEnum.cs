@@ -1,0 +1,11 @@
+namespace Evrivik.RCTM.GeneratedEnums
+{
+	public enum ChoiceWeightTypeEnum
+	{
+		None,
+		Ipref,
+		PriceRatio,
+		Level,
+		Recent
+	}
+}

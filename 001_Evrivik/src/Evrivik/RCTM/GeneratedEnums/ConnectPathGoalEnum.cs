@@ -1,0 +1,9 @@
+namespace Evrivik.RCTM.GeneratedEnums
+{
+	public enum ConnectPathGoalEnum
+	{
+		None,
+		Specific,
+		Any
+	}
+}

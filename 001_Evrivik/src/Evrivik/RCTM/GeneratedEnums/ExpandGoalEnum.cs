@@ -1,0 +1,9 @@
+namespace Evrivik.RCTM.GeneratedEnums
+{
+	public enum ExpandGoalEnum
+	{
+		None,
+		Specific,
+		Any
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+using Dreamteck.Splines;
+using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.Saves;
+using UnityEngine;
+
+[Serializable]
+public class ListOfSplinePoints
+{
+    /// <summary>
+    /// Wrapped in a class so the array can be serialized as a field.
+    /// </summary>
+    public SplinePoint[] splinePointsList;
+}
