@@ -2,13 +2,11 @@ using System.Collections;
 using UnityEngine;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
-using Evrivik.RCTM.PncSim;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.UI.GameMessage;
 using UnityEngine.UI;
 
 public class AchievementButtonHud : MonoBehaviour, IEventObserver {
@@ -91,7 +89,7 @@ public class AchievementButtonHud : MonoBehaviour, IEventObserver {
         ClosePopup();
 
         EventSystem.Dispatch<UIEvent>(UIEvent.MainHUDUIButtonPressed, null);
-        ViewManager.Instance.AddView(ViewDefinition.Achievement, null);
+        ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.AchievementsView, null);
     }
 
     #endregion

@@ -12,7 +12,6 @@ using Evrivik.RCTM.L10N;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.ICO;
 
 /// <summary>
 /// One achievement list entry. It keeps two display sets, trophy and medal, each indexed by
@@ -271,7 +270,7 @@ public class AchievementInfoData : MonoBehaviour
                 // follows. Tier 1 uses the open-pack event instead.
                 if (tierNumber > 1)
                 {
-                    cardPack.OpenPack(silent: false);
+                    cardPack.OpenPack(openPackMission: true);
 
                     // obtain card and bring it to maxlevel. Run upgrade card ceremony
                     if (card != null)
@@ -306,7 +305,7 @@ public class AchievementInfoData : MonoBehaviour
         // refresh player level silently
         if (pl != null)
         {
-            pl.Refresh(silent: true);
+            pl.Refresh(shouldLerp: false);
         }
 
         // Track Trophy Claim Tutorial

@@ -67,7 +67,7 @@ public class AddFriendCodeDialogView : BaseView
 
 		// This assumes a SocialView is active underneath the dialog, and gives it focus so its
 		// back-button handler registers again.
-		SocialView socialView = ViewManager.Instance.GetActiveView<SocialView>(SocialView.ViewId);
+		SocialView socialView = ViewManager.Instance.GetActiveView<SocialView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.SocialView);
 		socialView.ViewGainedFocus();
 	}
 
@@ -80,7 +80,7 @@ public class AddFriendCodeDialogView : BaseView
 		// handled once. Tapping again before a reply arrives registers the handlers a second time.
 		RegisterFriendCodeSystemListeners();
 
-		ViewManager.Instance.AddView(NetworkMessageDialog.ViewId);
+		ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.NetworkMessageDialog);
 
 		FriendCodeSystem.ExecuteAddFriendRequestCloudScript(PlayfabIDTools.GetCleanPlayfabID(inputText.text));
 	}
@@ -108,7 +108,7 @@ public class AddFriendCodeDialogView : BaseView
 
 		UnregisterFriendCodeSystemListeners();
 
-		ViewManager.Instance.RemoveView(NetworkMessageDialog.ViewId);
+		ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.NetworkMessageDialog);
 	}
 
 	public void OnFriendCodeFailCallback(FriendCodeErrors friendCodeErrorEvent)
@@ -130,7 +130,7 @@ public class AddFriendCodeDialogView : BaseView
 
 		UnregisterFriendCodeSystemListeners();
 
-		ViewManager.Instance.RemoveView(NetworkMessageDialog.ViewId);
+		ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.NetworkMessageDialog);
 	}
 
 	private void RegisterFriendCodeSystemListeners()

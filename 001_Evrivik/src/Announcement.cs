@@ -195,7 +195,7 @@ public class Announcement : MonoBehaviour
 
     public void UI_Generic_Close_AnnouncementView_Function_Button()
     {
-        ViewManager.Instance.UpdateView(ViewDescriptorConstants.ANNOUNCEMENT_VIEW, AnnouncementView.ViewCommand.CloseView);
+        ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ANNOUNCEMENT_VIEW, AnnouncementView.ViewCommand.CloseView);
     }
 
     public void UI_GoTo_Shop(string shopId)
@@ -208,7 +208,7 @@ public class Announcement : MonoBehaviour
             shopPack = this.progresstionShopPack;
         }
 
-        ViewManager.Instance.UpdateView(ViewDescriptorConstants.ANNOUNCEMENT_VIEW, AnnouncementView.ViewCommand.GoToShop);
+        ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ANNOUNCEMENT_VIEW, AnnouncementView.ViewCommand.GoToShop);
         Shop.Instance.OpenShopUi(Evrivik.RCTM.GeneratedEnums.ShopCategoryEnum.Bundle, shopPack);
     }
 

@@ -1,5 +1,4 @@
 using Copper.Module.ViewManagerSystem;
-using CoasterBuilder.ScriptableObjects;
 using Copper.Utils;
 using System;
 using System.Collections;
@@ -20,7 +19,6 @@ using UnityEngine;
 using PlayFab.ClientModels;
 using Evrivik.RCTM.ScenarioSystem;
 using Evrivik.RCTM.Scenario;
-using Evrivik.RCTM.ADS;
 using Evrivik.RCTM.AI;
 
 public class AnnouncementManager : IEventObserver
@@ -182,7 +180,7 @@ public class AnnouncementManager : IEventObserver
 				return false;
 			}
             
-			ViewManager.Instance.AddView(ViewID.AnnouncementView, a);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.AnnouncementView, a);
 			return true;
         }
 		return false;
@@ -229,14 +227,14 @@ public class AnnouncementManager : IEventObserver
 					SocialGiftView.SocialGiftUpdateViewData giftData = new SocialGiftView.SocialGiftUpdateViewData();
 					giftData.command = SocialGiftView.SocialGiftUpdateViewCommand.InitializeSocialGiftView;
 					giftData.data = itemsInInventory;
-					ViewManager.Instance.AddView(ViewID.SocialGiftView, giftData);
+					ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SocialGiftView, giftData);
 					break;
 				}
 			}
 		}
 		
 		// When the gift view is open, the popup chain is not started here.
-		if (!ViewManager.Instance.IsActiveView(ViewID.SocialGiftView)) 
+		if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SocialGiftView)) 
 		{
 			DisplayNextPopup();
 		}
@@ -274,7 +272,7 @@ public class AnnouncementManager : IEventObserver
 
 		if (SocialPlatformsManager.Instance.ShouldShowTitleNews())
         {
-			ViewManager.Instance.AddView(ViewID.TitleNewsPopupView, SocialPlatformsManager.Instance.TitleNews);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.TitleNewsPopupView, SocialPlatformsManager.Instance.TitleNews);
 		}
 		else if (DeltaDNAHelper.ShouldShowEngagement)
         {
@@ -286,13 +284,13 @@ public class AnnouncementManager : IEventObserver
 			crashRecoveryConfig.titleId = ParkEditCrashTitle;
 			crashRecoveryConfig.messageId = ParkEditCrashMessage;
 			crashRecoveryConfig.OnOkPressedAction = null;
-			ViewManager.Instance.AddView(ViewID.ChristyMessagePopupView, crashRecoveryConfig);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ChristyMessagePopupView, crashRecoveryConfig);
 			// Cleared after showing so the crash notice appears once.
 			Account.Instance.IsParkStateParkEditorMode = false;
 		}
 		else if (LeaderboardsManager.Instance.ShouldShowNewRankPopup())
 		{
-			ViewManager.Instance.AddView(ViewID.NewRankPopupView, LeaderboardsManager.Instance.NewRankData);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.NewRankPopupView, LeaderboardsManager.Instance.NewRankData);
 		}
 		else if (!ReadyToShowAnnouncement())
         {
@@ -303,11 +301,11 @@ public class AnnouncementManager : IEventObserver
 		// popup is closed so they appear after the popup chosen above.
 		if (Account.Instance.ShouldGiftPlayerForSimulationChange)
         {
-            while (ViewManager.Instance.IsActiveView(ViewID.AnnouncementView) ||
-			       ViewManager.Instance.IsActiveView(ViewID.CardRewardView) ||
-		           ViewManager.Instance.IsActiveView(ViewID.ChristyMessagePopupView) ||
-		           ViewManager.Instance.IsActiveView(ViewID.NewRankPopupView) ||
-		           ViewManager.Instance.IsActiveView(ViewID.TitleNewsPopupView))
+            while (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.AnnouncementView) ||
+			       ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CardRewardView) ||
+		           ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ChristyMessagePopupView) ||
+		           ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.NewRankPopupView) ||
+		           ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.TitleNewsPopupView))
             {
                 yield return null;
             }
@@ -321,15 +319,15 @@ public class AnnouncementManager : IEventObserver
 				rewardHeartAmount = SimChangeGiftHeartAmount,
 				rewardPackAmount = SimChangeGiftPackAmount
             };
-            ViewManager.Instance.AddView(ViewID.ChristyMessagePopupView, config);
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ChristyMessagePopupView, config);
         }
         else if ((Account.Instance.ScenarioCardsToGive != null && Account.Instance.ScenarioCardsToGive.Count > 0) || ScenarioManager.Instance.ShouldGiveRewardSkin())
 		{
-			while (ViewManager.Instance.IsActiveView(ViewID.AnnouncementView) ||
-				   ViewManager.Instance.IsActiveView(ViewID.CardRewardView) ||
-				   ViewManager.Instance.IsActiveView(ViewID.ChristyMessagePopupView) ||
-				   ViewManager.Instance.IsActiveView(ViewID.NewRankPopupView) ||
-				   ViewManager.Instance.IsActiveView(ViewID.TitleNewsPopupView))
+			while (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.AnnouncementView) ||
+				   ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CardRewardView) ||
+				   ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ChristyMessagePopupView) ||
+				   ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.NewRankPopupView) ||
+				   ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.TitleNewsPopupView))
 			{
 				yield return null;
 			}
@@ -342,7 +340,7 @@ public class AnnouncementManager : IEventObserver
 				showReward = true,
 				rewardSkinAmount = Account.Instance.ScenarioCardsToGive.Count
 			};
-			ViewManager.Instance.AddView(ViewID.ChristyMessagePopupView, skinCardsConfig);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ChristyMessagePopupView, skinCardsConfig);
 		}
 	}
 
@@ -359,13 +357,13 @@ public class AnnouncementManager : IEventObserver
 	private IEnumerator GiveSimulationChangeGiftCoroutine()
 	{
 		var vManager = ViewManager.Instance;
-		vManager.AddView(ViewID.BigCard);
+		vManager.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.BigCard);
 		
 		var soundManager = SoundManager.Instance;
 		soundManager.PlaySoundFX(soundManager.SoundBank.ClaimReward);
 		int initialHearts = Wallet.Instance.HeartCurrency;
 		Wallet.Instance.AddHeartCurrency(SimChangeGiftHeartAmount);
-		var hud = ViewManager.Instance.GetActiveView<MainHUDView>(ViewID.ParkHUDView);
+		var hud = ViewManager.Instance.GetActiveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkHUDView);
 		CelebrationManager.celebrationFXManager.PlayHeartsVFX(CameraUtils.ScreenCenter, hud.GetHeartHUDPos(), hud);
 		// Gives the hearts effect time to play before the pack ceremony starts.
 		yield return new WaitForSeconds(2f);
@@ -373,7 +371,7 @@ public class AnnouncementManager : IEventObserver
 		CardPack pack = CardPack.GetCardPackOfPackId(SimChangeGiftPackId);
 		CardPack sampleCardPack = new CardPack();
 		sampleCardPack.Generate(pack);
-		sampleCardPack.OpenPack();
+		sampleCardPack.OpenPack(true);
 		CardInventory.Instance.StartOpenPackCeremony(sampleCardPack);
 		MainHUDView.triggerOpenPackCeremonyLock = true;
 
@@ -387,7 +385,7 @@ public class AnnouncementManager : IEventObserver
 		MainHUDView.triggerOpenPackCeremonyLock = false;
 		MainHUDView.ceremonyLock = false;
 
-		vManager.RemoveView(ViewID.BigCard);
+		vManager.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.BigCard);
 	}
 	
 	/// <summary>
@@ -596,7 +594,7 @@ public class AnnouncementManager : IEventObserver
 					DateTime seasonPopupExpiratedDate = seasonPopupDate.Value.AddDays(SeasonPopupRecurrence);
 					if (!TimeManager.Instance.IsDateTimeInTheFuture(seasonPopupExpiratedDate))
 					{
-						PlayerPrefsX.SetDate(SeasonPopupDateKey, currentTime);
+						PlayerPrefsX.SetDate(SeasonPopupDateKey, currentTime.Value);
 						PlayerPrefsX.SetString(SeasonPopupStringKey, SeasonalManager.Instance.SeasonEnum.ToString());
 						return true;
 					}

@@ -25,11 +25,11 @@ public class AnnouncementView : BaseView
 
 	public override void TransitionIn(ViewTransitionComplete onInComplete)
 	{
-		ViewManager.Instance.UpdateView(MainHUDView.ViewId, MainHUDView.UpdateViewCommand.ChangeToFullView);
+		ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToFullView);
 
 		base.TransitionIn(onInComplete);
 
-		ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.ViewId).ViewLostFocus();
+		ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView).ViewLostFocus();
 	}
 
 	public override void TransitionOut(ViewTransitionComplete onOutComplete)

@@ -7,7 +7,6 @@ using Copper.Utils;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Debugging;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.Models.MiniGames;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Utils;
 using UnityEngine.UI;

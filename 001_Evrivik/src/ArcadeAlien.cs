@@ -161,7 +161,7 @@ public class ArcadeAlien : MonoBehaviour
         // Cleared first so FixedUpdate stops moving it and it cannot be pooled by the edge check
         // during the death animation.
         isAlive = false;
-        ViewManager.Instance.UpdateView(ArcadeViewEvents.ScoreModified, scoreValue);
+        ViewManager.Instance.UpdateView(MiniGamesManager.Instance.CurrentMiniGameScoreIdentifier, scoreValue);
         alienCollider.enabled = false;
         alienImage.gameObject.SetActive(false);
         explosion.SetActive(true);

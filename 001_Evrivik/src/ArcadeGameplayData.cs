@@ -3,8 +3,7 @@ using System;
 /// <summary>
 /// Arcade AI tuning: score for each card rarity, plus building and star weights.
 /// </summary>
-[Serializable]
-public class ArcadeAIData
+public partial class ArcadeAIData
 {
 	public int commonScore;
 	public int rareScore;
@@ -19,10 +18,8 @@ public class ArcadeAIData
 /// <summary>
 /// Arcade round settings.
 /// </summary>
-[Serializable]
-public class ArcadeGameplayData
+public partial class ArcadeGameplayData
 {
-	public int timeAllowed;
 	public float stunTime;
 	public float recoverTime;
 	public float shotCooldown;
@@ -37,10 +34,8 @@ public class ArcadeGameplayData
 /// <summary>
 /// Difficulty settings for one score bracket.
 /// </summary>
-[Serializable]
-public class ArcadeScoreData
+public partial class ArcadeScoreData
 {
-	public int bracket;
 	public float aiMovementSpeed;
 	public float waveTimerMin;
 	public float waveTimerMax;

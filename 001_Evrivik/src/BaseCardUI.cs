@@ -1,26 +1,15 @@
 using System;
 
-using CarbonCore.Utils.Unity.Runtime;
 
 using DG.Tweening;
-using DG.Tweening.Core.Enums;
 
-using Evrivik.RCTM.Data.Coaster;
-using Evrivik.RCTM.Data.Park;
-using Evrivik.RCTM.Data.Singletons;
-using Evrivik.RCTM.Data.WaterPark;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.EditorTool;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.GameSystem.Factories;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.IAP;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.GameSystem.WaterPark;
-using Evrivik.RCTM.Database.CardData;
-using Evrivik.RCTM.GameSystem.Park;
 
 using UnityEngine;
 using UnityEngine.Events;
@@ -686,9 +675,9 @@ public class BaseCardUI : CardUI
 	public Sprite GetCardBack(CardRarityEnum rarity)
 	{
 		// Rarity values map to table slots by subtracting one, so the first rarity after zero uses
-		// slot 0; Error is pinned to slot 4, the light blue back. A rarity whose value is 0 would
-		// give index -1 and throw, and a value above 5 runs past the five-entry tables.
-		int index = rarity == CardRarityEnum.Error ? 4 : (int)rarity - 1;
+		// slot 0; None is pinned to slot 4, the light blue back.
+		// A value above 5 runs past the five-entry tables.
+		int index = rarity == CardRarityEnum.None ? 4 : (int)rarity - 1;
 
 		// Scenario is checked before water park, so if both modes report true the scenario back
 		// wins. All three tables must keep the same order and length, because one index serves
@@ -1125,7 +1114,7 @@ public class BaseCardUI : CardUI
 					var amount = ownedCard.amount;
 					if (cardAmountValue != null)
 					{
-						amount = cardAmountValue.Value;
+						amount = (int)cardAmountValue.Value;
 					}
 
 					if (amount >= ownedCard.entityData.GetMaxStored())

@@ -1,15 +1,10 @@
-using PathologicalGames;
 using UnityEngine;
-using Evrivik.RCTM.Editor.RideEditor;
 using System;
-using Evrivik.RCTM.Commons;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.ShopGeneration;
-using Evrivik.RCTM.Resource;
 using Evrivik.RCTM.ParkEditor;
 
 public class BasicBrick : Brick
@@ -151,7 +146,7 @@ public class BasicBrick : Brick
     public void StartRedCoasterTrackHighlightAnimation()
     {
         // Only coaster entities get the red track highlight; others return without change.
-        if (!entity.parkEntityData.IsParkEntityCoaster())
+        if (!ParkEntityIdentityHelper.IsParkEntityCoaster(entity.parkEntityData))
             return;
 
         entity.ParkEntityComponentInstance.StartRedCoasterTrackHighlightAnimation();

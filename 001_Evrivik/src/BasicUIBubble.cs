@@ -1,7 +1,4 @@
-using Copper.Debugging;
-using Copper.Localization;
 using Copper.Module.ViewManagerSystem;
-using Evrivik.RCTM.Analytics;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Sound;
 using UnityEngine;
@@ -35,7 +32,7 @@ public class BasicUIBubble : MonoBehaviour
 
             // Deselects only in a park outside a tutorial sequence, while the in-game view is
             // active.
-            if (!SystemManager.IsInParkHub() && !TutorialManager.Instance.IsInSequence && ViewManager.Instance.IsActiveView(ViewName.Level.InGame))
+            if (!SystemManager.IsInParkHub() && !TutorialManager.Instance.IsInSequence && ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.InGame))
             {
                 ParkManager.currentParkManager.UnselectCurrentParkEntity();
             }

@@ -1,5 +1,3 @@
-using Evrivik.RCTM.Commons;
-using PathologicalGames;
 
 public class BathroomBrick : Brick
 {

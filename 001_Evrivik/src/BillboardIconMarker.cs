@@ -6,7 +6,6 @@ using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.RewardsSystem;
 using Evrivik.RCTM.Sound;
 using UnityEngine;
 using UnityEngine.UI;
@@ -95,7 +94,7 @@ public class BillboardIconMarker : LandmarkIconMarker
     // OnFixUpdate kan ikke bruke her fordi den må kjøre med Unity.Time og ikke TimeManager.Time.
     private void Update()
     {
-        if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.Play)
+        if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.RegularMode)
         {
             return;
         }
@@ -207,13 +206,13 @@ public class BillboardIconMarker : LandmarkIconMarker
         if (RewardVideosManager.Instance.CanPlayVideos())
         {
             // Blocks the screen and frees memory before the ad loads.
-            ViewManager.Instance.AddView((System.IComparable)ScreenBlockerView.ViewIndex, null);
+            ViewManager.Instance.AddView((System.IComparable)Evrivik.RCTM.GeneratedEnums.ViewEnum.ScreenBlockerView, null);
             MemoryCleaner.CleanMemory();
             RewardVideosManager.Instance.ShowBillboardVideo();
         }
         else
         {
-            ViewManager.Instance.AddView((System.IComparable) PopupMessageView.ViewIndex,
+            ViewManager.Instance.AddView((System.IComparable) Evrivik.RCTM.GeneratedEnums.ViewEnum.PopupMessageView,
                 Localization.Instance.GetLocalizedString(NoVideoAd));
             AnalyticsWrapper.SendEvent(
                 AnalyticsConstants.NoVideoAdAvailableEventName,

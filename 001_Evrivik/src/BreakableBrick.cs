@@ -1,13 +1,9 @@
 using Evrivik.RCTM;
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Editor.RideEditor;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Resource;
 using Evrivik.RCTM.Sound;
 using System.Collections.Generic;
-using Evrivik.RCTM.CharteredProfits;
-using Evrivik.RCTM.Commons;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.ParkEditor;

@@ -225,7 +225,7 @@ public class BuildMenuCardUI : MainCardUI
 		// Nothing further is routed.
 		if (ClickCallback != null)
 		{
-			if (CanBuild(playEffects: false, playSounds: false))
+			if (CanBuild(false))
 			{
 				SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.ButtonClick, 1f);
 				ClickCallback(entity);
@@ -248,7 +248,7 @@ public class BuildMenuCardUI : MainCardUI
 			// low, then not owned (shop), then incomplete collection (shop), then open.
 			if (blueprintCoasterData.levelUnlock > Account.Instance.PlayerLevel && !blueprintCoasterData.IsCardOwned())
 			{
-				ShowErrorMessage(card__build__error__card_locked, Error: true);
+				ShowErrorMessage(card__build__error__card_locked, true);
 			}
 			else if (blueprintCoasterData.BaseSet.GetLevel() < levelToUnlock)
 			{
@@ -277,7 +277,7 @@ public class BuildMenuCardUI : MainCardUI
 				OpenBlueprintBigCard(allowBuildCoasterPart);
 			}
 		}
-		else if (CanBuild(playEffects: false, playSounds: false))
+		else if (CanBuild(false))
 		{
 			// Greyed-out cards in landmark modes explain why they are not eligible instead of
 			// opening details. The message is added only if no message view is already open.

@@ -1,3 +1,4 @@
+using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.GeneratedEnums;

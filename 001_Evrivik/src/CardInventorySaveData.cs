@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Evrivik.RCTM.Cardulum;
-using Evrivik.RCTM.Cardulum.ScriptableObject;
-using Evrivik.RCTM.Creation.ScriptableObject;
 using Evrivik.RCTM.DataManager;
 using UnityEngine;
 

@@ -11,21 +11,17 @@ using DG.Tweening;
 
 using Evrivik.RCTM;
 using Evrivik.RCTM.Cardulum;
-using Evrivik.RCTM.Controllers;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Memory;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
 
-using Proyecto26;
 
 
-using TMPro;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -174,7 +170,7 @@ public class CardOpening : MonoBehaviour {
         }
         // Remembers whether the park event view was active, so the mission bubble closed here can
         // be reopened after the ceremony.
-        if (ViewManager.Instance.IsActiveView((int)GeneratedViewManagerViewIdentifiers.ParkEventView)) {
+        if (ViewManager.Instance.IsActiveView((int)ViewEnum.ParkEventView)) {
             reopenMissionBubbleWhenNoTuto = true;
         } else {
             reopenMissionBubbleWhenNoTuto = false;
@@ -1362,7 +1358,7 @@ public class CardOpening : MonoBehaviour {
 
         MemoryCleaner.CleanMemory();
         ParkManager.currentPark.GoToPark();
-        ViewManager.Instance.UpdateView((int)GeneratedViewManagerViewIdentifiers.ParkEntitySelectionView, ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
+        ViewManager.Instance.UpdateView((int)ViewEnum.ParkEntitySelectionView, ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
 
         // Dequeues only when the head of the queue is this pack.
         if (MainHUDView.triggerOpenPackCeremony.Count > 0) {
@@ -1399,7 +1395,7 @@ public class CardOpening : MonoBehaviour {
             }
             // The trophy claim follow-up runs only for the achievement pack opened while the
             // trophy view is active.
-            if (ViewManager.Instance.IsActiveView((int)GeneratedViewManagerViewIdentifiers.TrophyView) && pack.identificationName == PackAchievementTrophyName) {
+            if (ViewManager.Instance.IsActiveView((int)ViewEnum.TrophyView) && pack.identificationName == PackAchievementTrophyName) {
                 EventSystem.Dispatch<TutorialEvent>(TutorialEvent.Tutorial, ClaimTrophy);
                 TutorialView.CheckOnEnoughTicket();
             }

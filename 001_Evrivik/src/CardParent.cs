@@ -1,8 +1,6 @@
 using UnityEngine;
 using Evrivik.RCTM.Cardulum;
 using UnityEngine.UI;
-using I2.Loc;
-using Evrivik.RCTM.VFX;
 
 /// <summary>
 /// Holds references to the parts of the animated card reveal, assigned in the inspector.

@@ -9,9 +9,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.MemoryManagement;
-using Evrivik.RCTM.Environment;
-using Evrivik.RCTM.Serialization.SSO;
-using Evrivik.RCTM.Serialization.SSO.DTO;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
@@ -136,7 +133,7 @@ public class CardTrade : MonoBehaviour
         // Play Sound
         WaitForSeconds waitForSecondsInstance = new WaitForSeconds(0.02f);
 
-        SoundManager.Instance.StopLoopingSoundFX();
+        SoundManager.Instance.StopLoopingSoundFX(null);
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PackOpening);
         Animator cameraAnimator = Camera.main.GetComponent<Animator>();
         cameraAnimator.Rebind();
@@ -301,7 +298,7 @@ public class CardTrade : MonoBehaviour
 
         // The cast truncates toward zero.
         int roundedStartAmountValue = (int)startAmountValue;
-        cardUI.RefreshCardAmount(roundedStartAmountValue, playNewCardAnimation: false);
+        cardUI.RefreshCardAmount(roundedStartAmountValue, playTick: false);
 
         this.DisableAllFX();
 
@@ -401,7 +398,7 @@ public class CardTrade : MonoBehaviour
             timeElapsed += Time.deltaTime;
 
             float cardAmountvalue = Mathf.Lerp(startAmountValue, endAmountValue, timeElapsed / totalTime);
-            cardUI.RefreshCardAmount(cardAmountvalue, playNewCardAnimation: true);
+            cardUI.RefreshCardAmount(cardAmountvalue, playTick: true);
 
             yield return null;
         }
@@ -517,7 +514,7 @@ public class CardTrade : MonoBehaviour
 
         EventSystem.Dispatch<UIEvent>(UIEvent.OpenTradingFairPackEnded);
 
-        ViewManager.Instance.UpdateView(ViewName.ParkEntitySelectionView, ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
+        ViewManager.Instance.UpdateView(ViewEnum.ParkEntitySelectionView, ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
 
         // Clears the locks that keep another ceremony from starting. Any path that ends the
         // ceremony without UI_Close leaves both locks set.

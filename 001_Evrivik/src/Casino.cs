@@ -514,7 +514,7 @@ public class Casino
             //If wheel has refreshed, update label
             if (dayEndsInTime.Value < now.Value.ToLocalTime())
             {
-                ViewManager.Instance.UpdateView(ViewHash.MainHUDView, true);
+                ViewManager.Instance.UpdateView(ViewEnum.MainHUDView, true);
             }
         
             return wheelRefreshIn;
@@ -589,7 +589,7 @@ public class Casino
 
     public void StartTicketCeremony(Vector3 position, ulong lastHardCurrency, ulong newHardCurrency)
     {
-        var mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewHash.MainHUDView);
+        var mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
         if (mainHUDView != null)
         {
             var elementPosition = position;
@@ -601,7 +601,7 @@ public class Casino
 
     public void StartCoinCeremony(Vector3 position, ulong lastSoftCurrency, ulong newSoftCurrency)
     {
-        var mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewHash.MainHUDView);
+        var mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
         if (mainHUDView != null)
         {
             var elementPosition = position;
@@ -613,7 +613,7 @@ public class Casino
 
     public void StartHeartCeremony(Vector3 position, int lastHeartCurrency, int newHeartCurrency)
     {
-        var mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewHash.MainHUDView);
+        var mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
         if (mainHUDView != null)
         {
             var elementPosition = position;

@@ -1,16 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using Evrivik.RCTM.Extensions;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.LSO;
-using Evrivik.RCTM.LevelUp;
 using Evrivik.RCTM.Achievements;
-using Evrivik.RCTM.Tutorial;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Copper.Module.ViewManagerSystem;
@@ -57,7 +53,7 @@ public class CasinoIconMarker : LandmarkIconMarker
 	{
 		// Markers stay frozen while visiting a friend's park or while the park is not in the
 		// Opened state.
-		if(SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.Opened)
+		if(SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.RegularMode)
 		{
 			return;
 		}
@@ -182,7 +178,7 @@ public class CasinoIconMarker : LandmarkIconMarker
 		EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed);
 		EventSystem.Dispatch(GameStateEvent.CasinoLandmarkState);
 
-		ViewManager.Instance.AddView(ViewManifest.CasinoView.ToID(),null);
+		ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CasinoView,null);
 	}
 
 	/// <summary>

@@ -14,7 +14,6 @@ using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
-using Copper.DebugSystem;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
@@ -111,16 +110,16 @@ public class CasinoView : BaseView, IEventObserver
 
         ViewManager viewManager = ViewManager.Instance;
 
-        IStayAliveView stayAliveMainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(GameViews.MainHUDView);
+        MainHUDView stayAliveMainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
         stayAliveMainHUD.ViewLostFocus();
 
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen);
 
-        viewManager.UpdateView(GameViews.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+        viewManager.UpdateView(ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
         PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 
-        viewManager.RemoveView(GameViews.TransitionView);
+        viewManager.RemoveView(ViewEnum.TransitionView);
 
         EventSystem.Dispatch(GameStateEvent.CleanUIGameState);
         MemoryCleaner.CleanMemory();
@@ -147,9 +146,9 @@ public class CasinoView : BaseView, IEventObserver
 
         ViewManager viewManager = ViewManager.Instance;
 
-        viewManager.AddView(GameViews.MissionView);
-        viewManager.AddView(GameViews.TransitionView);
-        viewManager.AddView(GameViews.TutorialDialogView);
+        viewManager.AddView(ViewEnum.MissionView);
+        viewManager.AddView(ViewEnum.TransitionView);
+        viewManager.AddView(ViewEnum.TutorialDialogView);
 
         // Killing the looping arrow tween fires its OnKill, which resets the arrow rotation.
         foreach (Tween tween in tweens)
@@ -260,7 +259,7 @@ public class CasinoView : BaseView, IEventObserver
                     dialog.acceptButtonString = localization.GetLocalizedString(generic__ok);
                     dialog.acceptButtonCallback = CompleteWheelCallback;
                     dialog.closeButtonEnabled = false;
-                    ViewManager.Instance.AddView(GameViews.GameDialogView, dialog);
+                    ViewManager.Instance.AddView(ViewEnum.GameDialogView, dialog);
 
                     fireworksCanvas.SetActive(true);
                     CelebrationManager.celebrationFXManager.PlayFireworks();
@@ -289,7 +288,7 @@ public class CasinoView : BaseView, IEventObserver
     public void UI_CloseCasinoView()
     {
         ViewManager viewManager = ViewManager.Instance;
-        viewManager.RemoveView(GameViews.CasinoView);
+        viewManager.RemoveView(ViewEnum.CasinoView);
     }
 
     public void UI_SpinWheel()
@@ -334,7 +333,7 @@ public class CasinoView : BaseView, IEventObserver
         GameDialog dialog = new GameDialog(Localization.Instance.GetLocalizedString(view__casino_landmark__popup__body));
         dialog.title = Localization.Instance.GetLocalizedString(view__casino_landmark__popup__title);
         dialog.alignement = TextAnchor.MiddleLeft;
-        ViewManager.Instance.AddView(GameViews.GameDialogView, dialog);
+        ViewManager.Instance.AddView(ViewEnum.GameDialogView, dialog);
     }
 
     private void InitializeCasino()
@@ -585,7 +584,7 @@ public class CasinoView : BaseView, IEventObserver
     {
         ParkEntityInfoView.ParkEntityDataInitializeInfo data = new ParkEntityInfoView.ParkEntityDataInitializeInfo
             { cardData = cardData };
-        ViewManager.Instance.AddView(GameViews.BigCardView, data);
+        ViewManager.Instance.AddView(ViewEnum.BigCardView, data);
     }
 
     private void OpenShopDialog(ShopPack shopPack)
@@ -611,7 +610,7 @@ public class CasinoView : BaseView, IEventObserver
             }
         }
 
-        ViewManager.Instance.AddView(GameViews.ConfirmShopButtonCasinoDialogView, dialog);
+        ViewManager.Instance.AddView(ViewEnum.ConfirmShopButtonCasinoDialogView, dialog);
     }
 
     private void CloseShopDialog(object data)

@@ -4,7 +4,6 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Logging;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Views;
 using UnityEngine;
@@ -77,7 +76,7 @@ public class CategoryButton : MonoBehaviour
     }
 
     [SerializeField]
-    private AccessoriesListView _buildingListView;
+    private ParkEntitySelectionView _buildingListView;
     
     /// <summary>
     /// Reads the start positions from the scene layout. filterParent must be assigned or this
@@ -128,7 +127,7 @@ public class CategoryButton : MonoBehaviour
         {
             SetName(Localization.Instance.GetLocalizedString(shopCategory.displayName));
         }
-        else if (achievementCategory != AchievementFilterEnum.INVALID)
+        else if (achievementCategory != AchievementFilterEnum.None)
         {
             SetName(EnumToStringConverter.GetStringForAchievementFilter(achievementCategory));
         }
@@ -246,24 +245,24 @@ public class CategoryButton : MonoBehaviour
             // In a scenario an empty build tab shows a notice instead of opening an empty list.
             if (SystemManager.IsPlayingScenario() && isEmpty)
             {
-                ViewManager.Instance.RemoveView(ViewIDs.FUNCTIONAL, null);
-                ViewManager.Instance.AddView(ViewIDs.FUNCTIONAL, Localization.Instance.GetLocalizedString(view__scenario__build_menu__no_cards));
+                ViewManager.Instance.RemoveView(ViewEnum.FUNCTIONAL, null);
+                ViewManager.Instance.AddView(ViewEnum.FUNCTIONAL, Localization.Instance.GetLocalizedString(view__scenario__build_menu__no_cards));
             }
             else
             {
                 // The most specific field that is set is sent: a filter first, then a subcategory,
                 // then the whole category. INVALID marks a level that is not set.
-                if (buildMenuCategory.subCategory == BuildMenuSubCategory.INVALID && buildMenuCategory.filter == BuildMenuFilterEnum.INVALID)
+                if (buildMenuCategory.subCategory == SubCategoryEnum.None && buildMenuCategory.filter == FilterEnum.None)
                 {
-                    ViewManager.Instance.UpdateView(ViewIDs.BUILD_MENU, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetCategory, buildMenuCategory.category, isEmpty});
+                    ViewManager.Instance.UpdateView(ViewEnum.BUILD_MENU, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetCategory, buildMenuCategory.category, isEmpty});
                 }
-                else if (buildMenuCategory.filter == BuildMenuFilterEnum.INVALID)
+                else if (buildMenuCategory.filter == FilterEnum.None)
                 {
-                    ViewManager.Instance.UpdateView(ViewIDs.BUILD_MENU, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetSubCategory, buildMenuCategory.subCategory, isEmpty});
+                    ViewManager.Instance.UpdateView(ViewEnum.BUILD_MENU, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetSubCategory, buildMenuCategory.subCategory, isEmpty});
                 }
                 else
                 {
-                    ViewManager.Instance.UpdateView(ViewIDs.BUILD_MENU, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, buildMenuCategory.filter, isEmpty});
+                    ViewManager.Instance.UpdateView(ViewEnum.BUILD_MENU, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, buildMenuCategory.filter, isEmpty});
                 }
             }
         }
@@ -271,7 +270,7 @@ public class CategoryButton : MonoBehaviour
         {
             shopView.Filter(shopCategory.shopCategory, false);
         }
-        else if (achievementsView != null && achievementCategory != AchievementFilterEnum.INVALID)
+        else if (achievementsView != null && achievementCategory != AchievementFilterEnum.None)
         {
             achievementsView.OnFilterSelected(achievementCategory);
         }
@@ -282,8 +281,8 @@ public class CategoryButton : MonoBehaviour
             {
                 // Any functional view already open is removed first, so only one notice is on
                 // screen.
-                ViewManager.Instance.RemoveView(ViewIDs.FUNCTIONAL, null);
-                ViewManager.Instance.AddView(ViewIDs.FUNCTIONAL, Localization.Instance.GetLocalizedString(view__seasonal_event__no_season));
+                ViewManager.Instance.RemoveView(ViewEnum.FUNCTIONAL, null);
+                ViewManager.Instance.AddView(ViewEnum.FUNCTIONAL, Localization.Instance.GetLocalizedString(view__seasonal_event__no_season));
             }
             else
             {
@@ -292,7 +291,7 @@ public class CategoryButton : MonoBehaviour
                     type = MissionView.MissionViewCommand.Initialize,
                     selectedTab = panelIndex
                 };
-                ViewManager.Instance.UpdateView(ViewIDs.MISSION, data);
+                ViewManager.Instance.UpdateView(ViewEnum.MISSION, data);
             }
         }
     }

@@ -285,7 +285,7 @@ public class CelebrationFXManager : MonoBehaviour
         // After that, other ceremonies may start even though the particles are still running.
         if (null != achievementMedalVFX && achievementMedalVFX.isPlaying && achievementMedalVFX.time <= missionVFXMainDurationSeconds) {
             return true;
-        } else if (MainHUDView.ceremonyLock && !ViewManager.Instance.IsActiveView(ViewID.COMPLETED_SHOP_ITEM_DIALOG_VIEW_4)) {
+        } else if (MainHUDView.ceremonyLock && !ViewManager.Instance.IsActiveView(ViewEnum.COMPLETED_SHOP_ITEM_DIALOG_VIEW_4)) {
             return true;
         }
         return false;
@@ -628,7 +628,7 @@ public class CelebrationFXManager : MonoBehaviour
     public void PlayMiniGamesRewardVFX(CurrencyTypeEnum currencyType, Vector3 fxOriginPos, Transform parent)
     {
         // The HUD view is fetched here, so callers need only the origin and the parent.
-        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MAIN_HUD_VIEW_10);
+        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MAIN_HUD_VIEW_10);
         // Only Coin and Ticket are handled. Any other currency type plays nothing, and
         // OnRewardVFXDone is never dispatched.
         switch (currencyType) {

@@ -6,7 +6,6 @@ using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Handler;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
@@ -513,7 +512,7 @@ public class ChallengeManager
 
             RefreshUI();
 
-            if (ViewManager.Instance.IsActiveView(ViewType.CoasterBuilding))
+            if (ViewManager.Instance.IsActiveView(ViewEnum.CoasterBuilding))
             {
                 CoasterBuildingView coasterBuildingView = CoasterBuildingView.coasterBuildingView;
                 if (coasterBuildingView != null)
@@ -523,7 +522,7 @@ public class ChallengeManager
                     {
                         if (currentChallenge.coasterType == CoasterTypeEnum.None || coasterBrick.baseCoasterData.GetCoasterType() == currentChallenge.coasterType)
                         {
-                            EventSystem.Dispatch(Evrivik.RCTM.Events.TutorialEvent.Tutorial, null, "EditCoasterChallenge");
+                            EventSystem.Dispatch(TutorialEvent.Tutorial, null, "EditCoasterChallenge");
                         }
                     }
                 }
@@ -574,7 +573,7 @@ public class ChallengeManager
                 SaveChallenge();
                 RefreshUI();
 
-                if (ViewManager.Instance.IsActiveView(ViewType.CoasterBuilding))
+                if (ViewManager.Instance.IsActiveView(ViewEnum.CoasterBuilding))
                 {
                     CoasterBuildingView coasterBuildingView = CoasterBuildingView.coasterBuildingView;
                     if (coasterBuildingView != null)
@@ -586,7 +585,7 @@ public class ChallengeManager
                             // the challenge type.
                             if (currentChallenge.coasterType == CoasterTypeEnum.None || coasterBrick.baseCoasterData.GetCoasterType() == currentChallenge.coasterType)
                             {
-                                EventSystem.Dispatch(Evrivik.RCTM.Events.TutorialEvent.Tutorial, null, "TestCoasterChallenge");
+                                EventSystem.Dispatch(TutorialEvent.Tutorial, null, "TestCoasterChallenge");
                             }
                         }
                     }
@@ -1686,7 +1685,7 @@ public class ChallengeManager
 
             yield return null;
 
-            MissionBubble.OpenMissionViewBubble(MissionType.WEEKLY_CHALLENGE);
+            MissionBubble.OpenMissionViewBubble(1); // the challenge tab of the mission view
 
             yield return waitForSeconds;
         }
@@ -1797,7 +1796,7 @@ public class ChallengeManager
         viewCommandObject.position = 0;
         viewCommandObject.currency = CurrencyTypeEnum.None;
         viewCommandObject.isMainHudFXParent = isMainHudFXParent;
-        ViewManager.Instance.UpdateView(ViewType.TopHud, viewCommandObject);
+        ViewManager.Instance.UpdateView(ViewEnum.TopHud, viewCommandObject);
     }
 
     private void StartCoinCeremony(ulong lastSoftCurrency, ulong newSoftCurrency, bool isMainHudFXParent)
@@ -1809,7 +1808,7 @@ public class ChallengeManager
         viewCommandObject.previousCurrency = lastSoftCurrency;
         viewCommandObject.currentCurrency = newSoftCurrency;
         viewCommandObject.isMainHudFXParent = isMainHudFXParent;
-        ViewManager.Instance.UpdateView(ViewType.TopHud, viewCommandObject);
+        ViewManager.Instance.UpdateView(ViewEnum.TopHud, viewCommandObject);
     }
 
     private void StartTicketCeremony(ulong lastHardCurrency, ulong newHardCurrency, bool isMainHudFXParent)
@@ -1821,7 +1820,7 @@ public class ChallengeManager
         viewCommandObject.previousCurrency = lastHardCurrency;
         viewCommandObject.currentCurrency = newHardCurrency;
         viewCommandObject.isMainHudFXParent = isMainHudFXParent;
-        ViewManager.Instance.UpdateView(ViewType.TopHud, viewCommandObject);
+        ViewManager.Instance.UpdateView(ViewEnum.TopHud, viewCommandObject);
     }
 
     /// <summary>

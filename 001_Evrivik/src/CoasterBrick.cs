@@ -2,16 +2,13 @@ using Copper.Utils;
 using DG.Tweening;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.Game;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Mission;
-using Evrivik.RCTM.Simulation;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static Evrivik.RCTM.Simulation.Train;
+using static Train;
 
 /// <summary>
 /// Coaster ride logic. Layout stats come from the last completed track, and card bonuses come from
@@ -286,7 +283,7 @@ public class CoasterBrick : Brick
         var wait = new WaitForSeconds(duration / nbOfTrains);
         for (int i = 0; i < nbOfTrains; i++)
         {
-            trainObjects[i].SetPaused(false);
+            trainObjects[i].SetPaused(false, false);
             yield return wait;
         }
         // Clearing the handle at the end marks that no release is pending, so later stop calls

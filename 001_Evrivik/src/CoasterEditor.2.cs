@@ -7,14 +7,12 @@ using Dreamteck.Splines;
 using Evrivik.RCTM.Debugging;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
-using DynamicOcclusion;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Views;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
-using CarbonCore.CorePlugin.Plugins.Data;
 using Debug = UnityEngine.Debug;
 
 /// <summary>
@@ -165,9 +163,9 @@ public partial class CoasterEditor : IEventObserver, IDisposable
         worldObject.SetPropsVisibility(true);
         ParkManager.currentPark.PeepSpawner.PeepsActivate(true);
         var vm = ViewManager.Instance;
-        vm.AddView((int)GuiId.OSV_MainNavBar, null);
-        vm.AddView((int)GuiId.OSV_SecNavBar_Coaster, null);
-        vm.AddView((int)GuiId.CoasterThemeSelection, null);
+        vm.AddView((int)ViewEnum.OSV_MainNavBar, null);
+        vm.AddView((int)ViewEnum.OSV_SecNavBar_Coaster, null);
+        vm.AddView((int)ViewEnum.CoasterThemeSelection, null);
         coasterUnderConstruction.gameObject.transform.SetParent(ParkEntitiesParent.transform);
         EventSystem.Dispatch(ParkEditorEvent.BuildingCoasterEnded);
         EventSystem.Dispatch(GameStateEvent.QuitCoasterBuildingState);
@@ -284,7 +282,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
                 ToggleTrackMeshes();
                 break;
             case CoasterBuildingEvent.DeleteTrack:
-                CoasterTrackManipulator.DeleteCoasterTracks(coasterUnderConstruction,true);
+                CoasterTrackManipulator.DeleteCoasterTracks(coasterUnderConstruction,true, null, default);
                 // The tracks are rebuilt over the following frames after the deletion.
                 CoroutineRunner.RunCoroutine(RecreateTracksInCoasterEditorCoroutine());
                 break;
@@ -640,8 +638,8 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 
     protected void OnTapHandler(Vector2 tapPosition)
     {
-        // Taps are ignored unless a normal super node is being edited.
-        if (nodeEditionType != NodeEditionType.NormalSuperNode)
+        // Taps are ignored while a node position, height or angle is being edited.
+        if (nodeEditionType != NodeEditionType.None)
         {
             return;
         }

@@ -1,17 +1,9 @@
 using Copper.Module.ViewManagerSystem;
 using DG.Tweening;
 using Dreamteck.Splines;
-using Evrivik.RCTM.DataStore;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.GameStates.LevelStates;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Merchandises.Model;
-using Evrivik.RCTM.Services;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.SpecialtyPieces;
-using Evrivik.RCTM.SpecialtyPieces.Model;
-using Evrivik.RCTM.Tutorial;
-using Evrivik.RCTM.UIWidgets;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
 using System;
@@ -86,7 +78,7 @@ public partial class CoasterEditor :
                 ReturnCameraToGamePosition();
                 StopSuperNodeHighlighting();
                 controlSuperNode = null;
-                ViewManager.Instance.RemoveView(ViewIdManager.COASTER_NODE_WIDGET_VIEW_ID);
+                ViewManager.Instance.RemoveView(ViewEnum.COASTER_NODE_WIDGET_VIEW_ID);
                 UnityEngine.Object.Destroy(widgets);
                 widgets = null;
 
@@ -166,7 +158,7 @@ public partial class CoasterEditor :
                 manipulationType = CoasterEditorUndoAction.CoasterManipulations.OpeningTrack,
                 nodeIndex = points.Length - 1,
                 points = points,
-                numberOfNodes = coasterNodes.Count
+                numberOfNodes = this.coasterNodes.Count
             };
 
             UndoManager.AddUndoActionToHistory(action);
@@ -181,7 +173,7 @@ public partial class CoasterEditor :
                 vector = points[points.Length - 1].position,
                 nodeIndex = points.Length - 1,
                 points = points,
-                numberOfNodes = coasterNodes.Count
+                numberOfNodes = this.coasterNodes.Count
             };
 
             UndoManager.AddUndoActionToHistory(action);
@@ -493,7 +485,7 @@ public partial class CoasterEditor :
                             else if (IsTheLastNode(controlSuperNode.MainNodeIndex))
                                 CoasterBuildingView.UpdateViewLastNodeSelected(influenceType, curSplineComp.isClosed);
                             else
-                                CoasterBuildingView.UpdateViewNodeSelected(influenceType);
+                                CoasterBuildingView.UpdateViewNodeSelected(influenceType, true);
                             this.lastNode = controlSuperNode.mainNode.GetComponent<Node>();
                         }
 
@@ -540,7 +532,7 @@ public partial class CoasterEditor :
                         else if (IsTheLastNode(controlSuperNode.MainNodeIndex))
                             CoasterBuildingView.UpdateViewLastNodeSelected(influenceType, curSplineComp.isClosed);
                         else
-                            CoasterBuildingView.UpdateViewNodeSelected(influenceType);
+                            CoasterBuildingView.UpdateViewNodeSelected(influenceType, true);
                         this.lastNode = controlSuperNode.mainNode.GetComponent<Node>();
                         // The new end was a hidden vertebra; it is shown and recoloured as a
                         // normal node, and the array copy is recoloured too so SetPoints keeps it.
@@ -607,7 +599,7 @@ public partial class CoasterEditor :
                 else if (IsTheLastNode(controlSuperNode.MainNodeIndex))
                     CoasterBuildingView.UpdateViewLastNodeSelected(influenceType, curSplineComp.isClosed);
                 else
-                    CoasterBuildingView.UpdateViewNodeSelected(influenceType);
+                    CoasterBuildingView.UpdateViewNodeSelected(influenceType, true);
             }
         }
 
@@ -805,7 +797,7 @@ public partial class CoasterEditor :
     {
         if (widgets != null)
         {
-            ViewManager.Instance.RemoveView(ViewIdManager.COASTER_NODE_WIDGET_VIEW_ID);
+            ViewManager.Instance.RemoveView(ViewEnum.COASTER_NODE_WIDGET_VIEW_ID);
             UnityEngine.Object.Destroy(widgets);
             widgets = null;
             CoasterBuildingView.OpenSuggestedActionText();

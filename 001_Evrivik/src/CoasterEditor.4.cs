@@ -43,7 +43,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 						Point index = CoasterGridIndices(controlSuperNode.mainNode.transform.position);
 						commandStruct.value1 = index.x;
 						commandStruct.value2 = index.y;
-						ViewManager.Instance.UpdateView(ViewID.COASTER_BUILDING_VIEW, commandStruct);
+						ViewManager.Instance.UpdateView(ViewEnum.COASTER_BUILDING_VIEW, commandStruct);
 					}
 					else if (specialtyPieceUnderEdition != null)
 					{
@@ -56,7 +56,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 						Point index = CoasterGridIndices(specialtyPieceUnderEdition.Selector.transform.position);
 						commandStruct.value1 = index.x;
 						commandStruct.value2 = index.y;
-						ViewManager.Instance.UpdateView(ViewID.COASTER_BUILDING_VIEW, commandStruct);
+						ViewManager.Instance.UpdateView(ViewEnum.COASTER_BUILDING_VIEW, commandStruct);
 
 					}
 				}
@@ -71,7 +71,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 						CoasterBuildingView.CoasterBuildingViewCommandStruct commandStruct = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
 						commandStruct.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.SHOW_ANGLE_INFO;
 						commandStruct.value1 = Mathf.RoundToInt(controlSuperNode.mainNode.GetComponent<Node>().TwistAngle);
-						ViewManager.Instance.UpdateView(ViewID.COASTER_BUILDING_VIEW, commandStruct);
+						ViewManager.Instance.UpdateView(ViewEnum.COASTER_BUILDING_VIEW, commandStruct);
 						// *********** Undo feature "Saving action >>> before banking the node"
 						CoasterEditorUndoAction action = new CoasterEditorUndoAction { manipulationType = CoasterEditorUndoAction.CoasterManipulations.Banking, nodeIndex = controlSuperNode.MainNodeIndex, points = curSplineComp.GetPoints(), numberOfNodes = coasterNodes.Count };
 						UndoManager.AddUndoActionToHistory(action);
@@ -81,7 +81,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 						CoasterBuildingView.CoasterBuildingViewCommandStruct commandStruct = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
 						commandStruct.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.SHOW_ANGLE_INFO;
 						commandStruct.value1 = currentRotationDegrees;
-						ViewManager.Instance.UpdateView(ViewID.COASTER_BUILDING_VIEW, commandStruct);
+						ViewManager.Instance.UpdateView(ViewEnum.COASTER_BUILDING_VIEW, commandStruct);
 						// *********** Undo feature "Saving action >>> before rotating the specialt piece"
 						CoasterEditorUndoAction action = new CoasterEditorUndoAction { manipulationType = CoasterEditorUndoAction.CoasterManipulations.RotatingSpecial, nodeIndex = specialtyPieceUnderEdition.StartIndex, points = curSplineComp.GetPoints(), numberOfNodes = coasterNodes.Count };
 						UndoManager.AddUndoActionToHistory(action);
@@ -95,7 +95,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 						CoasterBuildingView.CoasterBuildingViewCommandStruct commandStruct = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
 						commandStruct.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.SHOW_HEIGHT_INFO;
 						commandStruct.value1 = Mathf.RoundToInt(controlSuperNode.mainNode.transform.position.y);
-						ViewManager.Instance.UpdateView(ViewID.COASTER_BUILDING_VIEW, commandStruct);
+						ViewManager.Instance.UpdateView(ViewEnum.COASTER_BUILDING_VIEW, commandStruct);
 						// *********** Undo feature "Saving action >>> before elevating the node"
 						CoasterEditorUndoAction action = new CoasterEditorUndoAction { manipulationType = CoasterEditorUndoAction.CoasterManipulations.Elevation, nodeIndex = controlSuperNode.MainNodeIndex, points = curSplineComp.GetPoints(), numberOfNodes = coasterNodes.Count };
 						UndoManager.AddUndoActionToHistory(action);
@@ -105,7 +105,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 						CoasterBuildingView.CoasterBuildingViewCommandStruct commandStruct = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
 						commandStruct.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.SHOW_HEIGHT_INFO;
 						commandStruct.value1 = Mathf.RoundToInt(specialtyPieceUnderEdition.Selector.transform.position.y);
-						ViewManager.Instance.UpdateView(ViewID.COASTER_BUILDING_VIEW, commandStruct);
+						ViewManager.Instance.UpdateView(ViewEnum.COASTER_BUILDING_VIEW, commandStruct);
 						// *********** Undo feature "Saving action >>> before elevating the special piece"
 						CoasterEditorUndoAction action = new CoasterEditorUndoAction { manipulationType = CoasterEditorUndoAction.CoasterManipulations.MovingSpecial, nodeIndex = specialtyPieceUnderEdition.StartIndex, specialtyPiece = specialtyPieceUnderEdition, vector = specialtyPieceUnderEdition.Selector.transform.position, points = curSplineComp.GetPoints(), numberOfNodes = coasterNodes.Count };
 						UndoManager.AddUndoActionToHistory(action);
@@ -184,7 +184,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 
 						if (controlSuperNode.mainNode.GetConnection() != null)
 						{
-							controlSuperNode.UpdatePostsPosition(currentCoasterType, this.curSplineComp);
+							controlSuperNode.UpdatePostsPosition(currentCoasterType, this.curSplineComp, -Vector3.one);
 						}
 
 						// The extruder repeat count follows the track length at one repeat per 5
@@ -218,16 +218,16 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 						{
 							controlSuperNode.UpdatePostsHeight(currentCoasterType);
 						}
-						parkCamera.SetCameraPositionToNodeHeight(controlSuperNode.mainNode.gameObject);
+						parkCamera.SetCameraPositionToNodeHeight(controlSuperNode.mainNode.gameObject, null);
 						this.extruder.repeat = (int) (this.curSplineComp.CalculateLength() / 5f);
 
-						if (ViewManager.Instance.IsActiveView(ViewID.COASTER_BUILDING_VIEW))
+						if (ViewManager.Instance.IsActiveView(ViewEnum.COASTER_BUILDING_VIEW))
 						{
 							CoasterBuildingView.CoasterBuildingViewCommandStruct commandStruct = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
 							commandStruct.maxReached = message;
 							commandStruct.value1 = Mathf.RoundToInt(Mathf.RoundToInt(realHeight));
 							commandStruct.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.UPDATE_INFO;
-							ViewManager.Instance.UpdateView(ViewID.COASTER_BUILDING_VIEW, commandStruct);
+							ViewManager.Instance.UpdateView(ViewEnum.COASTER_BUILDING_VIEW, commandStruct);
 						}
 
 					}
@@ -257,19 +257,19 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 					}
 
 					int message = BankTrack(diff);
-					if (ViewManager.Instance.IsActiveView(ViewID.COASTER_BUILDING_VIEW))
+					if (ViewManager.Instance.IsActiveView(ViewEnum.COASTER_BUILDING_VIEW))
 					{
 						CoasterBuildingView.CoasterBuildingViewCommandStruct commandStruct = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
 						commandStruct.maxReached = message;
 						commandStruct.value1 = Mathf.RoundToInt(controlSuperNode.mainNode.GetComponent<Node>().TwistAngle);
 						commandStruct.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.UPDATE_INFO;
-						ViewManager.Instance.UpdateView(ViewID.COASTER_BUILDING_VIEW, commandStruct);
+						ViewManager.Instance.UpdateView(ViewEnum.COASTER_BUILDING_VIEW, commandStruct);
 					}
 
 					controlSuperNode.UpdatePostsType(currentCoasterType);
-					if (message != 0 && !ViewManager.Instance.IsActiveView(ViewID.MESSAGE_PANEL_VIEW))
+					if (message != 0 && !ViewManager.Instance.IsActiveView(ViewEnum.MESSAGE_PANEL_VIEW))
 					{
-						ViewManager.Instance.AddView(ViewID.MESSAGE_PANEL_VIEW, Localization.Instance.GetLocalizedString("coaster_edtior_view__max_angle_reached"));
+						ViewManager.Instance.AddView(ViewEnum.MESSAGE_PANEL_VIEW, Localization.Instance.GetLocalizedString("coaster_edtior_view__max_angle_reached"));
 					}
 
 				}
@@ -314,7 +314,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 				// last one.
 				if (controlSuperNode.MainNodeIndex < coasterNodes.Count - 1)
 				{
-					controlSuperNode.AddNodesFromLayout(this, maxBankingAngle, OnNodeAdded, MaxDistanceBetweenNodesToAdd);
+					controlSuperNode.AddNodesFromLayout(this, maxBankingAngle, OnNodeAdded, MaxDistanceBetweenNodesToAdd, false, false);
 				}
 				ReCenterCameraPositionToNodeEditionMode(controlSuperNode.mainNode.gameObject);
 				EventSystem.Dispatch(TutorialEvent.Tutorial, "ChangeNodePosition", 1);
@@ -323,7 +323,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 			case NodeEditionType.NodeHeight:
 				if (controlSuperNode.MainNodeIndex < coasterNodes.Count - 1)
 				{
-					controlSuperNode.AddNodesFromLayout(this, maxBankingAngle, OnNodeAdded, MaxDistanceBetweenNodesToAdd);
+					controlSuperNode.AddNodesFromLayout(this, maxBankingAngle, OnNodeAdded, MaxDistanceBetweenNodesToAdd, false, true);
 				}
 				parkCamera.SetCameraPositionToNodeHeight(controlSuperNode.mainNode.gameObject, ActivateNodeWidget);
 				EventSystem.Dispatch(TutorialEvent.Tutorial, "ChangeNodeHeight", 1);
@@ -361,7 +361,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 						CoasterEditorUndoAction action = new CoasterEditorUndoAction { manipulationType = CoasterEditorUndoAction.CoasterManipulations.ClosingTrack, points = tempPoints, nodeIndex = tempPoints.Length - 1, vector = controlSuperNode.mainNode.transform.position, numberOfNodes = coasterNodes.Count };
 						UndoManager.AddUndoActionToHistory(action);
 						
-                        CloseTrack();
+                        CloseTrack(true);
                         UnselectNode();
                         parkCamera.ApplyCameraTargetPosition(coasterNodes[0].gameObject);
                         ReturnCameraToGamePosition();
@@ -375,7 +375,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 		nodeMovementsPlane = null;
 		nodeEditionType = NodeEditionType.None;
 		// Editing state is always reset on release, even when no mode was active.
-		NodeSelectionContext nodeContext = controlSuperNode == null ? NodeSelectionContext.None : GetNodeSelectionContext(coasterNodes.Count, controlSuperNode.MainNodeIndex);
+		NodeSelectionContext nodeContext = controlSuperNode == null ? NodeSelectionContext.noNode : GetNodeSelectionContext(coasterNodes.Count, controlSuperNode.MainNodeIndex);
 		EnableNodeRemoving(nodeContext, GetRemoveContext(coasterNodes.Count));
 		RepositionSpine();
 

@@ -112,9 +112,9 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 		CoasterNodeEditorView.CoasterNodeEditorData viewData = new CoasterNodeEditorView.CoasterNodeEditorData();
 		viewData.updateType = CoasterNodeEditorView.CoasterNodeEditorUpdateType.AttachNodeWidgets;
 		viewData.widgets = widgets;
-		if (!ViewManager.Instance.IsActiveView(VIEW_ID.CoasterNodeEditorView))
+		if (!ViewManager.Instance.IsActiveView(ViewEnum.CoasterNodeEditorView))
 		{
-			ViewManager.Instance.AddView(VIEW_ID.CoasterNodeEditorView, viewData);
+			ViewManager.Instance.AddView(ViewEnum.CoasterNodeEditorView, viewData);
 		}
 	}
 
@@ -137,9 +137,9 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 		CoasterNodeEditorView.CoasterNodeEditorData viewData = new CoasterNodeEditorView.CoasterNodeEditorData();
 		viewData.updateType = CoasterNodeEditorView.CoasterNodeEditorUpdateType.AttachNodeWidgets;
 		viewData.widgets = widgets;
-		if (!ViewManager.Instance.IsActiveView(VIEW_ID.CoasterNodeEditorView))
+		if (!ViewManager.Instance.IsActiveView(ViewEnum.CoasterNodeEditorView))
 		{
-			ViewManager.Instance.AddView(VIEW_ID.CoasterNodeEditorView, viewData);
+			ViewManager.Instance.AddView(ViewEnum.CoasterNodeEditorView, viewData);
 		}
 
 		if (!IsTheFirstNode(superNode.MainNodeIndex) && !IsTheLastNode(superNode.MainNodeIndex))
@@ -160,7 +160,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 			DebugTools.LogError("Trying to place supports for inexistant coaster entity.  Please investigate.");
 			yield break ;
 		}
-		if(supportManager.CoasterType == CoasterTypeEnum.Invalid)
+		if(supportManager.CoasterType == CoasterTypeEnum.None)
         {
 			DebugTools.LogError("Trying to place supports for coaster entity with invalid coaster type.  Please investigate.");
 			yield break;
@@ -215,8 +215,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 			// nothing is added. undoNextAction marks the extra action so that undo pops both.
 			if (!AddNodeAtEndOfInsert(registerAction))
 			{
-				CoasterBuildingView.ErrorTransition((string)Evrivik.RCTM.Views.CoasterNodeWidgets.ErrorMessage.OutOfBound, 
-					Localization.Instance.GetLocalizedString(OutOfBoundMessage));
+				ViewManager.Instance.AddView(ViewEnum.MessageView, Localization.Instance.GetLocalizedString(OutOfBoundMessage));
 				
 				return;
 			}
@@ -543,7 +542,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 			ReturnCameraToGamePosition();
 			StopSuperNodeHighlighting();
 
-			ViewManager.Instance.RemoveView(VIEW_ID.CoasterNodeEditorView);
+			ViewManager.Instance.RemoveView(ViewEnum.CoasterNodeEditorView);
 
 			GameObject.Destroy(widgets);
 			widgets = null;
@@ -731,7 +730,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 			if (lastAction.manipulationType == CoasterEditorUndoAction.CoasterManipulations.OpeningTrack)
 				CloseTrack(true);
 
-			NodeSelectionContext nContext = controlSuperNode == null ? NodeSelectionContext.Normal : GetNodeSelectionContext(coasterNodes.Count, controlSuperNode.MainNodeIndex);
+			NodeSelectionContext nContext = controlSuperNode == null ? NodeSelectionContext.noNode : GetNodeSelectionContext(coasterNodes.Count, controlSuperNode.MainNodeIndex);
 
 			EnableNodeRemoving(nContext, GetRemoveContext(coasterNodes.Count));
 

@@ -4,23 +4,11 @@ using Dreamteck.Splines;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Database;
-using CarbonCore.Utils.Unity.Runtime.Generics;
-using CarbonCore.Utils.Unity.Serialization.Generic;
 using System.Collections.Generic;
 using Copper.Module.ViewManagerSystem;
-using CarbonCore.Utils.Unity.Runtime.Singleton;
 using Evrivik.RCTM.Views;
-using CarbonCore.Utils.IoC;
-using Copper.TerrainBrand;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Serialization;
-using Copper.ResearchTree.Effects;
-using Carbon.MessagingSystem;
 using Evrivik.RCTM.Sound;
-using CarbonCore.Utils.Diagnostics.Logging;
-using DalraNo.Experiments;
-using CarbonCore.Utils.Compat.Contracts;
-using CarbonCore.Utils.Exceptions;
 
 public partial class CoasterEditor : IEventObserver, IDisposable
 {
@@ -150,7 +138,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 
             StopSuperNodeHighlighting();
             controlSuperNode = null;
-            ViewManager.Instance.RemoveView(ViewNameEnum.CoasterEditorChangeNodes);
+            ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CoasterEditorChangeNodes);
             UnityEngine.Object.Destroy(widgets);
             widgets = null;
 
@@ -542,7 +530,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
                 {
                     Vector3 diff = ScreenToMovementPlane(curDragPos) - ScreenToMovementPlane(prevDragPos);
 
-                    if (specialtyPieceUnderEdition.Move(diff, curSplineComp, supportsManager, specialPieceContainer, this, OnNodeAdded, controlNodes, maxBankingAngle))
+                    if (specialtyPieceUnderEdition.Move(diff, curSplineComp, supportsManager, specialPieceContainer, this, OnNodeAdded, controlNodes, maxBankingAngle, true))
                     {
                         //half of the movement because summary movement is moving double with this speed
                         parkCamera.MoveCameraHalfSpeed(diff);
@@ -578,7 +566,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
                     extruder.repeat = (int)(curSplineComp.CalculateLength(0, 1, 1) / 5f);
 
 
-                    if (ViewManager.Instance.IsActiveView(ViewNameEnum.coasterBuildingView))
+                    if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.coasterBuildingView))
                     {
 
                         var buildingViewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
@@ -586,7 +574,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
                         buildingViewCommand.value1 = Mathf.RoundToInt(
                             Mathf.RoundToInt(specialtyPieceUnderEdition.Selector.transform.position.y));
                         buildingViewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.UPDATE_INFO;
-                        ViewManager.Instance.UpdateView(ViewNameEnum.coasterBuildingView, buildingViewCommand);
+                        ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.coasterBuildingView, buildingViewCommand);
                     }
 
                     if (maxReached == 1)
@@ -607,7 +595,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
                 CoasterBuildingView.CoasterBuildingViewCommandStruct builderViewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
                 builderViewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.SHOW_ANGLE_INFO;
                 builderViewCommand.value1 = currentRotationDegrees;
-                ViewManager.Instance.UpdateView(ViewNameEnum.coasterBuildingView, builderViewCommand);
+                ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.coasterBuildingView, builderViewCommand);
 
                 break;
             default:
@@ -704,7 +692,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
         specialtyPieceUnderEdition.Selector.GetComponent<FlashingAnimation>().StopHighlightAnimation();
         controlSuperNode = null;
 
-        ViewManager.Instance.RemoveView(ViewNameEnum.CoasterEditorChangeNodes);
+        ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CoasterEditorChangeNodes);
 
         UnityEngine.Object.Destroy(widgets);
         widgets = null;
@@ -753,7 +741,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 
         float resultBasedOnertia;
         return specialtyPieceUnderEdition.ChangeHeight(value, heightUnderMax, heightAboveMax, curSplineComp, supportsManager, specialPieceContainer, this, 
-            OnNodeAdded, controlNodes, maxBankingAngle, currentCoasterType, out resultBasedOnertia);
+            OnNodeAdded, controlNodes, maxBankingAngle, currentCoasterType, out resultBasedOnertia, true);
     }
 
     private void ChangeSpecialInsertRotation(int degreesRotation)
@@ -773,48 +761,48 @@ public partial class CoasterEditor : IEventObserver, IDisposable
     {
         var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
         viewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.UPDATE_COASTER_LENGTH_INFO;
-        ViewManager.Instance.UpdateView(ViewNameEnum.coasterBuildingView, viewCommand);
+        ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.coasterBuildingView, viewCommand);
     }
 
     private void ShowMaxHeightWarningMessage()
     {
         // A warning is only shown when no message view is already open, so repeated drags do not
         // stack messages.
-        if (!ViewManager.Instance.IsActiveView(ViewNameEnum.MessageView))
+        if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView))
         {
-            ViewManager.Instance.AddView(ViewNameEnum.MessageView, Localization.Instance.GetLocalizedString("coaster_editor_view__max_height_reached"));
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView, Localization.Instance.GetLocalizedString("coaster_editor_view__max_height_reached"));
         }
     }
 
     public static void ShowMaxLengthWarningMessage()
     {
-        if (!ViewManager.Instance.IsActiveView(ViewNameEnum.MessageView))
+        if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView))
         {
-            ViewManager.Instance.AddView(ViewNameEnum.MessageView, Localization.Instance.GetLocalizedString("coaster_editor_view__max_length_reached"));
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView, Localization.Instance.GetLocalizedString("coaster_editor_view__max_length_reached"));
         }
     }
 
     public static void ShowCoasterEditorMaxLengthWarningMessage()
     {
-        if (!ViewManager.Instance.IsActiveView(ViewNameEnum.MessageView))
+        if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView))
         {
-            ViewManager.Instance.AddView(ViewNameEnum.MessageView, Localization.Instance.GetLocalizedString("view__coaster_builder__error__hard_cap"));
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView, Localization.Instance.GetLocalizedString("view__coaster_builder__error__hard_cap"));
         }
     }
 
     private void ShowMinHeightWarningMessage()
     {
-        if (!ViewManager.Instance.IsActiveView(ViewNameEnum.MessageView))
+        if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView))
         {
-            ViewManager.Instance.AddView(ViewNameEnum.MessageView, Localization.Instance.GetLocalizedString("coaster_editor_view__min_height_reached"));
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView, Localization.Instance.GetLocalizedString("coaster_editor_view__min_height_reached"));
         }
     }
 
     private void ShowTrackTooSharpAngleWarningMessage()
     {
-        if (!ViewManager.Instance.IsActiveView(ViewNameEnum.MessageView))
+        if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView))
         {
-            ViewManager.Instance.AddView(ViewNameEnum.MessageView, Localization.Instance.GetLocalizedString("coaster_editor_view__steep_angle"));
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MessageView, Localization.Instance.GetLocalizedString("coaster_editor_view__steep_angle"));
         }
     }
 

@@ -17,11 +17,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Data;
 using Evrivik.RCTM.Views;
 
-using CarbonUnity.Utils;
-using Evrivik_RCTM_Views;
-using CarbonCore.Utils;
-using Funly.SkyStudio;
-using TMPro;
 
 public partial class CoasterEditor : IEventObserver, IDisposable
 {
@@ -416,7 +411,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
         viewData.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.INITIALIZE;
         viewData.parkEntity = coasterUnderConstruction;
 
-        ViewManager.Instance.UpdateView(EventIdsEditor.UI_EDITOR_COASTER_BUILDING_CONTROLLER, viewData);
+        ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_EDITOR_COASTER_BUILDING_CONTROLLER, viewData);
 
         // Waits one frame so the view can finish initializing before the removal buttons are set.
         yield return null;

@@ -1,11 +1,8 @@
 using Copper.Module;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
-using CoasterRenderer.Properties;
 using Dreamteck.Splines;
-using DreamteckExt;
 using Evrivik.RCTM.Achievements;
-using Evrivik.RCTM.Analytics;
 using Evrivik.RCTM.Debugging;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
@@ -382,7 +379,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
         EventSystem.Dispatch(TutorialEvent.Tutorial, "EditCoaster");
       }
 
-      ViewManager.Instance.RemoveView(CameraView.LOCK_CAMERA_POINTERS);
+      ViewManager.Instance.RemoveView(ViewEnum.LOCK_CAMERA_POINTERS);
 
       TrackMeshCombiner[] tracksInChildren = coasterUnderConstruction.visualComponentsParent.GetComponentsInChildren<TrackMeshCombiner>();
       if (tracksInChildren != null)
@@ -406,7 +403,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
     }
     catch
     {
-      ViewManager.Instance.RemoveView(CameraView.LOCK_CAMERA_POINTERS);
+      ViewManager.Instance.RemoveView(ViewEnum.LOCK_CAMERA_POINTERS);
 
       GameDialog gameDialog = new GameDialog(Localization.Instance.GetLocalizedString(CoasterEditor.CorruptedTrackMessage));
       gameDialog.title = Localization.Instance.GetLocalizedString(CoasterEditor.CorruptedTrackTitle);

@@ -1,5 +1,4 @@
 using Evrivik.RCTM;
-using Evrivik.RCTM.Particle;
 using UnityEngine;
 using Dreamteck.Splines;
 

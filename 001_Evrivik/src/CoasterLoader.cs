@@ -243,7 +243,7 @@ public static class CoasterLoader
                     var coasterRotation = param.coasterEntity.GetRotation();
 
                     if (savedRotation != coasterRotation
-                        || (param.loadingType == CoasterLoadingType.loadingFromBox && savedRotation != ParkConstants.RotationAngleMultiplier.Zero))
+                        || (param.loadingType == CoasterLoadingType.loadingFromBox && savedRotation != ParkConstants.RotationAngleMultiplier.Rotated_0))
                     {
                         // Each rotation step is a quarter turn. For example, a saved rotation of 3
                         // on a coaster now at 1 gives 2 steps, so the track turns -180 degrees
@@ -454,7 +454,7 @@ public static class CoasterLoader
                 param.coasterBrick.AddCoasterTrain(t);
                 // Each train is paused as soon as it is spawned. The pause state requested by the
                 // caller is applied afterwards in DelayTrainLoading.
-                t.SetPaused(true);
+                t.SetPaused(true, false);
             }
 
             return obj;
@@ -644,7 +644,7 @@ public static class CoasterLoader
         }
 
         // The loading view is removed for every load type, including simplified loads.
-        ViewManager.Instance.RemoveView(ViewIDs.CoasterTrackLoad, null, false);
+        ViewManager.Instance.RemoveView(ViewEnum.CoasterTrackLoad, null, false);
     }
 
 

@@ -29,12 +29,12 @@ public class CoasterSupportsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The type can be set only once: any call after it leaves Unknown is ignored. Only wooden
+    /// The type can be set only once: any call after it leaves None is ignored. Only wooden
     /// coasters load a builder.
     /// </summary>
     public void SetCoasterType(CoasterTypeEnum type)
     {
-        if (this.coasterType != CoasterTypeEnum.Unknown)
+        if (this.coasterType != CoasterTypeEnum.None)
         {
             // it was already defined!
             return;
@@ -82,7 +82,7 @@ public class CoasterSupportsManager : MonoBehaviour
 
         ///some components are being added after the support manager is define.
         ///Workaround to not define it when the transition edit mode is happening
-        if (this.coasterType == CoasterTypeEnum.Unknown)
+        if (this.coasterType == CoasterTypeEnum.None)
         {
             //this is here because we add the trackpoints before we define the type of coaster
             return null;

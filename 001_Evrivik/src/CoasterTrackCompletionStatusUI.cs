@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.TimeSystem;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.L10N;
 

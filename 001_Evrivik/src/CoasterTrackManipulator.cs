@@ -32,7 +32,7 @@ public static class CoasterTrackManipulator
         }
 
         // Add a visual block
-        ViewManager.Instance.AddView(ViewIds.BrickPlacementProcess);
+        ViewManager.Instance.AddView(ViewEnum.BrickPlacementProcess);
         // Yields one frame so the blocking view is shown before the heavy support work starts.
         yield return null;
 
@@ -75,7 +75,7 @@ public static class CoasterTrackManipulator
         UnityEngine.Object.Destroy(manager.gameObject);
 
         // The construction is over
-        ViewManager.Instance.RemoveView(ViewIds.BrickPlacementProcess);
+        ViewManager.Instance.RemoveView(ViewEnum.BrickPlacementProcess);
     }
 
     static private void DeleteSupportsVisuals(ParkEntity coasterEntity)
@@ -105,7 +105,7 @@ public static class CoasterTrackManipulator
         data.Load(false);
         yield return null;
 
-        CoasterLoader.CreateTrackFromSavedParkEntityData(entity, data, editor: editor, reloadingTrackOnTheFly: reloadingTrackOnTheFly);
+        CoasterLoader.CreateTrackFromSavedParkEntityData(entity, data, loadingFromBox: false, editor: editor, reloadingTrackOnTheFly: reloadingTrackOnTheFly);
     }
 
     public static void ReplaceCoasterTrackWithCustomBlueprint(ParkEntity entity, BlueprintCoasterData bpData, CoasterEditor editor)
@@ -175,6 +175,6 @@ public static class CoasterTrackManipulator
 
     private static void CreateTrackCallback(BlueprintParameters param)
     {
-        CoasterLoader.CreateTrackFromSavedParkEntityData(param.coaster, param.data, editor: param.editor, reloadingTrackOnTheFly: param.reloadingTrackOnTheFly, sendRotateStationCommand: false);
+        CoasterLoader.CreateTrackFromSavedParkEntityData(param.coaster, param.data, loadingFromBox: false, editor: param.editor, reloadingTrackOnTheFly: param.reloadingTrackOnTheFly);
     }
 }

@@ -1,6 +1,5 @@
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.DeLorean;
-using Evrivik.RCTM.Card;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
@@ -506,7 +505,7 @@ public class CollectableBrick : Brick
         {
             if (entity.gameObject != null && entity.gameObject.transform != null)
             {
-                UIFeedbackView.AddCoinsCollectedUIElement(entity.gameObject.transform.position, (ulong)amount);
+                UIFeedbackView.AddCoinsCollectedUIElement(entity.gameObject.transform.position, (ulong)amount, true);
             }
 
             if (isFameCurrency)

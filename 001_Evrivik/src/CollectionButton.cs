@@ -93,21 +93,21 @@ public class CollectionButton : MonoBehaviour
     {
         ViewManager viewManager = ViewManager.Instance;
 
-        if (viewManager.IsActiveView(ParkEntitySelectionView.VIEW_ID))
+        if (viewManager.IsActiveView(ViewEnum.ParkEntitySelectionView))
         {
-            viewManager.UpdateView(ParkEntitySelectionView.VIEW_ID, 
+            viewManager.UpdateView(ViewEnum.ParkEntitySelectionView, 
                 new object[]
             {
                 ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList,
                 true /* resetScroll: bool */
             });
         }
-        if (viewManager.IsActiveView(CardSelectionView.VIEW_ID))
+        if (viewManager.IsActiveView(ViewEnum.CardSelectionView))
         {
-            viewManager.UpdateView(CardSelectionView.VIEW_ID,
+            viewManager.UpdateView(ViewEnum.CardSelectionView,
                     new object[]
                 {
-                    CardSelectionView.SelectionViewUpdateType.RefreshSelectionList,
+                    ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList,
                     true /* resetScroll: bool */
                 });
         }

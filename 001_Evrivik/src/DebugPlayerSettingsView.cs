@@ -1,15 +1,10 @@
 using Copper.Module.ViewManagerSystem;
-using Evrivik.Logger;
 using Evrivik.RCTM.Data;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Social;
 using UnityEngine;
 using UnityEngine.UI;
-using Evrivik.RCTM.Enums;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.Seasons;
-using Evrivik.RCTM.Server;
-using Evrivik.RCTM.Tools.Debug;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
 
@@ -127,7 +122,7 @@ public class DebugPlayerSettingsView : BaseView
 	/// </summary>
 	public void UI_ExitButton()
 	{
-		ViewManager.Instance.RemoveView(DEBUG_PLAYER_SETTINGS_VIEW_ID);
+		ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.DebugPlayerSettingsView);
 	}
 
 	public void UI_ConsoleLogButton()

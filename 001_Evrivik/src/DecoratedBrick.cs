@@ -1,4 +1,3 @@
-using Evrivik.RCTM.Card;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using System;

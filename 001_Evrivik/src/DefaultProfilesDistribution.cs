@@ -1,4 +1,3 @@
-using JM.LunaKit.Utils;
 using Evrivik.RCTM.Data;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Social;

@@ -107,7 +107,7 @@ public static class DeltaDNAHelper
 	public static void ShowEngagementDialog()
 	{
 		// Callers should check ShouldShowEngagement first, otherwise a null dialog is passed.
-		ViewManager.Instance.AddView(ViewDescriptorConstants.GENERIC_DIALOG_VIEW, dialog);
+		ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.GENERIC_DIALOG_VIEW, dialog);
 	}
 
 	private static void OnEngagementPopupDismissed(object data)

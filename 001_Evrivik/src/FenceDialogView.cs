@@ -1,17 +1,13 @@
 using UnityEngine;
 using Copper.Module.ViewManagerSystem;
 using UnityEngine.UI;
-using Copper.Module.AnalyticsSystem.Util;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.GeneratedEnums;
 using System.Collections;
 using Evrivik.RCTM.Sound;
 
 using Copper.Utils;
-using Evrivik.RCTM.Architecture.SceneEntities;
 
-using Evrivik.RCTM.Landmarks;
-using Evrivik.RCTM.Analytics;
 using Evrivik.RCTM.Views;
 using Evrivik.RCTM.Achievements;
 
@@ -39,9 +35,9 @@ public class FenceDialogView : BaseView
 		SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen, 1f);
 		// Takes focus from the terraform tool view so it stops handling input while this dialog
 		// covers it.
-		if (ViewManager.Instance.IsActiveView((int)ViewManager.EViewId.TerraformToolSelectionView))
+		if (ViewManager.Instance.IsActiveView((int)ViewEnum.TerraformToolSelectionView))
 		{
-			terraformView = ViewManager.Instance.GetActiveView<TerraformToolSelectionView>((int)(ViewManager.EViewId.TerraformToolSelectionView));
+			terraformView = ViewManager.Instance.GetActiveView<TerraformToolSelectionView>((int)(ViewEnum.TerraformToolSelectionView));
 			if (terraformView != null)
 				terraformView.ViewLostFocus();
 		}
@@ -110,7 +106,7 @@ public class FenceDialogView : BaseView
 	/// </summary>
 	public void UI_ClosePopup()
 	{
-		ViewManager.Instance.RemoveView((int)ViewManager.EViewId.FenceDialogView, null, false);
+		ViewManager.Instance.RemoveView((int)ViewEnum.FenceDialogView, null, false);
 	}
 
 	/// <summary>
@@ -120,7 +116,7 @@ public class FenceDialogView : BaseView
 	{
 		// Assumes the terraform tool view is still active; its cancel is done before the build
 		// menu or shop is opened.
-		ViewManager.Instance.GetActiveView<TerraformToolSelectionView>((int)ViewManager.EViewId.TerraformToolSelectionView).UI_CancelButton();
+		ViewManager.Instance.GetActiveView<TerraformToolSelectionView>((int)ViewEnum.TerraformToolSelectionView).UI_CancelButton();
 
 		CategoryEnum category = CategoryEnum.None;
 		SubCategoryEnum subCategory = SubCategoryEnum.None;
@@ -174,7 +170,7 @@ public class FenceDialogView : BaseView
 	/// </summary>
 	public void UI_BuyMoreCards()
 	{
-		ViewManager.Instance.GetActiveView<TerraformToolSelectionView>((int)ViewManager.EViewId.TerraformToolSelectionView).UI_CancelButton();
+		ViewManager.Instance.GetActiveView<TerraformToolSelectionView>((int)ViewEnum.TerraformToolSelectionView).UI_CancelButton();
 		// Statue fences are unlocked through trophy achievements, so they go to the achievement
 		// view, not to a card pack.
 		if (fenceId == FilterEnum.Statue)
@@ -206,7 +202,7 @@ public class FenceDialogView : BaseView
 		yield return null;
 
 		// open the decoration menu
-		MainHUDView view = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewManager.EViewId.MainHUDView);
+		MainHUDView view = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUDView);
 		// If the HUD view is absent, the build menu is not opened, and the tab change below only
 		// happens when the selection view is already active.
 		if (view != null)
@@ -217,15 +213,15 @@ public class FenceDialogView : BaseView
 		yield return null;
 
 		// change the tab
-		if (ViewManager.Instance.IsActiveView((int)ViewManager.EViewId.ParkEntitySelectionView))
+		if (ViewManager.Instance.IsActiveView((int)ViewEnum.ParkEntitySelectionView))
 		{
 			// Category is set first, then subcategory, then filter, with each update depending on
 			// the one before.
-			ViewManager.Instance.UpdateView((int)ViewManager.EViewId.ParkEntitySelectionView,
+			ViewManager.Instance.UpdateView((int)ViewEnum.ParkEntitySelectionView,
 				new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetCategory, category, false });
-			ViewManager.Instance.UpdateView((int)ViewManager.EViewId.ParkEntitySelectionView,
+			ViewManager.Instance.UpdateView((int)ViewEnum.ParkEntitySelectionView,
 				new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetSubCategory, subCategory, false });
-			ViewManager.Instance.UpdateView((int)ViewManager.EViewId.ParkEntitySelectionView,
+			ViewManager.Instance.UpdateView((int)ViewEnum.ParkEntitySelectionView,
 				new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, fenceId, false });
 		}
 	}

@@ -156,7 +156,7 @@ public class FenceMenu : MonoBehaviour
                 TerraformFenceButton eachFence = theFences[i];
                 if (eachFence.gameObject.activeSelf && !eachFence.IsFenceLocked())
                 {
-                    if ((eachFence.filter != FenceFilterEnum.NONE || eachFence.seasonal != FenceSeasonalEnum.NONE))
+                    if ((eachFence.filter != Evrivik.RCTM.GeneratedEnums.FilterEnum.None || eachFence.seasonal != Evrivik.RCTM.GeneratedEnums.FilterEnum.None))
                     {
                         if (!Evrivik.RCTM.Player.Account.Instance.IsFenceUnlocked(eachFence.FenceButtonID))
                         {
@@ -182,7 +182,7 @@ public class FenceMenu : MonoBehaviour
                     GameDialog gameDialog = new GameDialog(localization.GetLocalizedString("menu__terraform__new_fence_popup_message"));
                     gameDialog.title = localization.GetLocalizedString("menu__terraform__new_fence_popup_title");
                     gameDialog.acceptButtonString = localization.GetLocalizedString("generic__ok");
-                    ViewManager.Instance.AddView((int)ViewList.Gateway.CommonDialog, gameDialog);
+                    ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.CommonDialog, gameDialog);
                 }
             }
         }
@@ -219,7 +219,7 @@ public class FenceMenu : MonoBehaviour
                     {
                         AnalyticsWrapper.SendEvent(AnalyticsConstants.FenceAddedEventName, new System.Collections.Generic.Dictionary<string, object>()
                         {
-                            { "fenceType", ((eachFence.filter == FenceFilterEnum.NONE) ? (int)eachFence.seasonal : (int)eachFence.filter) },
+                            { "fenceType", ((eachFence.filter == Evrivik.RCTM.GeneratedEnums.FilterEnum.None) ? (int)eachFence.seasonal : (int)eachFence.filter) },
                             { "fenceUnlockPlayerLevel", Account.Instance.PlayerLevel }
                         });
                     }

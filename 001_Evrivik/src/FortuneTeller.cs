@@ -242,9 +242,9 @@ public class FortuneTeller : MonoBehaviour, IEventObserver
 
         evenCardsCount++;
 
-        if (ViewManager.Instance.IsActiveView((int)ViewManager.Samples.LionMiniGames))
+        if (ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.LionMiniGames))
         {
-            ViewManager.Instance.UpdateView((int)ViewManager.Samples.LionMiniGames, gameplayData.scoreIncrement);
+            ViewManager.Instance.UpdateView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.LionMiniGames, gameplayData.scoreIncrement);
         }
 
         // artIndexes holds one entry per pair, so equality means every pair on this board is

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Copper.RectExtensions;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using UnityEngine.UI;
@@ -50,7 +49,7 @@ public class GameDialogView : BaseView
 	public GameDialogView()
 		: base()
 	{
-		viewId = (int)ViewManager.EViewId.GameDialogView;
+		viewId = (int)Evrivik.RCTM.GeneratedEnums.ViewEnum.GameDialogView;
 	}
 
 	public override void UpdateView(object data)
@@ -290,7 +289,7 @@ public class GameDialogView : BaseView
 		base.OnBackButtonPressedAction();
 
 		// specific handling for the BYPASS_LAW_TEXT_VIEW
-		if (this.viewId == (int)ViewManager.EViewId.BypassLawDialogView)
+		if (this.viewId == (int)Evrivik.RCTM.GeneratedEnums.ViewEnum.BypassLawDialogView)
 		{
 			if (this.gameDialog.closeButtonEnabled == true)
 				CloseDialog();

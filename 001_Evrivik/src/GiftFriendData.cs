@@ -138,7 +138,7 @@ public class GiftFriendData : MonoBehaviour
 
 
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.ClaimReward, 1.0f);
-        var mainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.ViewKey);
+        var mainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
         if(mainHUD)
         {
             // Unity's overloaded != reports a destroyed card as null, which guards against a card
@@ -167,7 +167,7 @@ public class GiftFriendData : MonoBehaviour
 
         var soundMng = SoundManager.Instance;
         soundMng.PlaySoundFX(soundMng.SoundBank.ClaimReward, 1.0f);
-        var hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.ViewKey);
+        var hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
 
         if(hud)
         {
@@ -192,7 +192,7 @@ public class GiftFriendData : MonoBehaviour
         }
 
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.ClaimReward, 1.0f);
-        var mainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.ViewKey);
+        var mainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
 
         // XP only plays the effect. No HUD value is animated here.
         if(mainHUD && this != null)
@@ -210,7 +210,7 @@ public class GiftFriendData : MonoBehaviour
         }
 
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.ClaimReward, 1.0f);
-        var mainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.ViewKey);
+        var mainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
 
         if(mainHUD)
         {
@@ -233,7 +233,7 @@ public class GiftFriendData : MonoBehaviour
         }
 
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.ClaimReward, 1.0f);
-        var mainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.ViewKey);
+        var mainHUD = ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
 
         if(mainHUD)
         {

@@ -1,7 +1,6 @@
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using DG.Tweening;
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.L10N;
@@ -244,7 +243,7 @@ public class Hammer : MonoBehaviour, IEventObserver
             int scoreData = gameplayData.scoreZone[zoneIdx];
             score += scoreData;
 
-            ViewManager.Instance.UpdateView(NotificationClientEvent.HammerMiniGameUpdateScore, scoreData);
+            ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.HammerMiniGameUpdateScore, scoreData);
 
             // Zones beyond the painted gauge segments keep the title's previous colour.
             if (zoneIdx < gaugeLeft.Length)

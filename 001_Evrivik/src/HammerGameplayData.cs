@@ -3,8 +3,7 @@ using System;
 /// <summary>
 /// Hammer game settings. The zone and scoreZone arrays are read side by side.
 /// </summary>
-[Serializable]
-public class HammerGameplayData
+public partial class HammerGameplayData
 {
     public int timeAllowed;
     public string[] loc;

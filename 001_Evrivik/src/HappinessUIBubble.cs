@@ -5,7 +5,6 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Views.Elements;
 using Evrivik.RCTM.Views;
 
 /// <summary>
@@ -41,7 +40,7 @@ public class HappinessUIBubble : BasicUIBubble
 
     public void Awake()
     {
-        m_mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)eViewID.MAIN_HUD);
+        m_mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MAIN_HUD);
         UpdateValues();
     }
 
@@ -60,7 +59,7 @@ public class HappinessUIBubble : BasicUIBubble
         var l10N = Localization.Instance;
         int index;
 
-        var fun = m_mainHUDView.GetPreviousPeepFun();
+        float fun = m_mainHUDView.GetPreviousPeepFun();
         // The label takes the floored raw value, for example 73.8 shown as 73 percent, while the
         // slider gets the unscaled value divided by 100, here 0.738.
         int funINT = Mathf.FloorToInt(fun);
@@ -79,7 +78,7 @@ public class HappinessUIBubble : BasicUIBubble
             lastFun = fun;
         }
 
-        var hygiene = m_mainHUDView.GetPreviousPeepHygiene();
+        float hygiene = m_mainHUDView.GetPreviousPeepHygiene();
         int hygieneINT = Mathf.FloorToInt(hygiene);
         hygiene = hygiene / 100f;
         if (hygiene != lastHygiene)
@@ -94,7 +93,7 @@ public class HappinessUIBubble : BasicUIBubble
             lastHygiene = hygiene;
         }
 
-        var food = m_mainHUDView.GetPreviousPeepFood();
+        float food = m_mainHUDView.GetPreviousPeepFood();
         int foodINT = Mathf.FloorToInt(food);
         food = food / 100f;
         if (food != lastSatiety)

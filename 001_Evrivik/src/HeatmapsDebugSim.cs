@@ -1,6 +1,5 @@
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Data;
-using Evrivik.RCTM.Debug;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Copper.Module;
+using ViewManagerSystem = Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.AI;
 using Evrivik.RCTM.Analytic;
@@ -204,7 +204,7 @@ public class HeatmapsView : BaseView, IEventObserver {
 		areTogglesInitialized = false;
 		QualitySettings.Instance.BeginExperiment(QualitySettings.HEATMAP_EXPERIMENT);
         loadingOverlay.SetActive(false);
-        ViewManagerSystem.ViewManager.Instance.RemoveView(ViewID.MainPark, null, false);
+        ViewManagerSystem.ViewManager.Instance.RemoveView(ViewEnum.MainPark, null, false);
 		EventSystem.Register(this, eventsToListen);
 		SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen);
         // Disable shadows
@@ -501,7 +501,7 @@ public class HeatmapsView : BaseView, IEventObserver {
 			for (int i=0, len=categoryButtons.Length; i < len; i++){
 				string categoryName = categoryButtons[i].buildMenuCategory.filterString;
 				categoryButtons[i].isEmpty = false;
-				categoryButtons[i].Refresh(categoryName == currentCategoryFilter.ToString(), forceRefresh: false);
+				categoryButtons[i].Refresh(categoryName == currentCategoryFilter.ToString(), isEmpty: false);
 			}
 		}
 		if (totalAmountLabelText != null) {
@@ -552,7 +552,7 @@ public class HeatmapsView : BaseView, IEventObserver {
 				}
 				filterName = button.buildMenuCategory.filterString;
 				button.isEmpty = false;
-				button.Refresh(filterName == currentCategoryFilter.ToString(), forceRefresh: false);
+				button.Refresh(filterName == currentCategoryFilter.ToString(), isEmpty: false);
 				yield return waitForSeconds;
 			}
 		}
@@ -584,10 +584,10 @@ public class HeatmapsView : BaseView, IEventObserver {
     }
     public void UI_CloseButton()
 	{
-		ViewManagerSystem.ViewManager.Instance.RemoveView(ViewID.HeatmapsView, null, false);
+		ViewManagerSystem.ViewManager.Instance.RemoveView(ViewEnum.HeatmapsView, null, false);
 		EventSystem.Dispatch(GameStateEvent.NormalGameState);
         // MainPark was removed in TransitionIn and is restored here.
-        ViewManagerSystem.ViewManager.Instance.AddView(ViewID.MainPark);
+        ViewManagerSystem.ViewManager.Instance.AddView(ViewEnum.MainPark);
     }
 
 	private void DrawGradientBar()

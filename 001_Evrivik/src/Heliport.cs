@@ -128,7 +128,7 @@ public class Heliport : IEventObserver
 
             var dialog = new GameDialog(localization.GetLocalizedString(LOCALIZATION_VIEW_HELICOPTER_LANDMARK__CARD_TO_GOLD))
             {
-                viewId = (int) ModalViewsEnum.HeliportLandmark__CardToGold,
+                viewId = (int) ViewEnum.HeliportLandmark__CardToGold,
                 title = localization.GetLocalizedString(LOCALIZATION_VIEW_HELICOPTER_LANDMARK__CARD_TO_GOLD__TITLE),
                 acceptButtonString = localization.GetLocalizedString(LOCALIZATION_GENERIC__OK),
                 acceptButtonCallback = ConfirmSendHelicopter,
@@ -142,7 +142,7 @@ public class Heliport : IEventObserver
             
             dialog.acceptButtonCallbackData = data;
 
-            ViewManager.Instance.AddView((int) ModalViewsEnum.HeliportLandmark__CardToGold, dialog);
+            ViewManager.Instance.AddView((int) ViewEnum.HeliportLandmark__CardToGold, dialog);
 
             // False here means "not sent yet", not "failed"; the send happens later in
             // ConfirmSendHelicopter if the player accepts.
@@ -174,7 +174,7 @@ public class Heliport : IEventObserver
             if (Wallet.Instance.ConsumeHeartCurrency(sendData.heartCost))
             {
                 DoSendHelicopter(sendData.cardData, sendData.heartCost);
-                ViewManager.Instance.RemoveView((int) ModalViewsEnum.HeliportLandmark__CardToGold);
+                ViewManager.Instance.RemoveView((int) ViewEnum.HeliportLandmark__CardToGold);
             }
         }
     }
@@ -315,9 +315,9 @@ public class Heliport : IEventObserver
         }
         
         currentState = state;
-        if (ViewManager.Instance.IsActiveView((int) ModalViewsEnum.HeliportLandmark))
+        if (ViewManager.Instance.IsActiveView((int) ViewEnum.HeliportLandmark))
         {
-            ViewManager.Instance.UpdateView((int) ModalViewsEnum.HeliportLandmark, currentState);
+            ViewManager.Instance.UpdateView((int) ViewEnum.HeliportLandmark, currentState);
         }
 
         EventSystem.Dispatch(LandmarksEvents.OnHeliportStateChanged);

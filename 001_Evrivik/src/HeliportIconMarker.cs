@@ -2,16 +2,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections;
-using Evrivik.RCTM.Extensions;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.LSO;
-using Evrivik.RCTM.LevelUp;
 using Evrivik.RCTM.Achievements;
-using Evrivik.RCTM.Tutorial;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Copper.Module.ViewManagerSystem;
@@ -80,7 +76,7 @@ public class HeliportIconMarker : LandmarkIconMarker
 
     private void Update()
 	{
-		if(SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.Opened)
+		if(SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.RegularMode)
 		{
 			return;
 		}
@@ -270,7 +266,7 @@ public class HeliportIconMarker : LandmarkIconMarker
 
 		EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed);
 		EventSystem.Dispatch(GameStateEvent.HeliportLandmarkState);
-		ViewManager.Instance.AddView(ViewManifest.HelicopterView.ToID(),null);
+		ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.HelicopterView,null);
 	}
 
 	private void SetMarker(HeliportMarker marker)

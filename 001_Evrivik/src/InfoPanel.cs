@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using Copper.Module.ViewManagerSystem;
 
-using Evrivik.RCTM.Conductor;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
 using Evrivik.RCTM.Events;
@@ -170,11 +169,11 @@ public abstract class InfoPanel : MonoBehaviour
         };
         // The colour view gets the entity as it opens, and only then are the HUD, score and info
         // views removed.
-        viewManager.AddView(ViewTypes.ColorSelectionHUDView, colorSelectionViewCommandObject);
+        viewManager.AddView(ViewEnum.ColorSelectionHUDView, colorSelectionViewCommandObject);
 
-        viewManager.RemoveView(ViewTypes.ScoreView);
-        viewManager.RemoveView(ViewTypes.ParkEntityInfoView);
-        viewManager.RemoveView(ViewTypes.MainHUDView);
+        viewManager.RemoveView(ViewEnum.ScoreView);
+        viewManager.RemoveView(ViewEnum.ParkEntityInfoView);
+        viewManager.RemoveView(ViewEnum.MainHUDView);
     }
 
     public virtual void MiniGameButtonPressed()
@@ -190,7 +189,7 @@ public abstract class InfoPanel : MonoBehaviour
 
     public virtual void UI_UpgradeButtonPressed()
     {
-        ParkEntityInfoView.ParkEntityDataInitializeInfo upgradeConversationInitializeInfo = new global::Evrivik.RCTM.Views.ParkEntityInfoView.ParkEntityDataInitializeInfo
+        ParkEntityInfoView.ParkEntityDataInitializeInfo upgradeConversationInitializeInfo = new ParkEntityInfoView.ParkEntityDataInitializeInfo
         {
             cardData = currentParkEntity.parkEntityData,
             allowBuildCoasterPart = false,
@@ -199,16 +198,16 @@ public abstract class InfoPanel : MonoBehaviour
         };
 
         ViewManager viewManager = ViewManager.Instance;
-        viewManager.AddView(ViewTypes.UpgradeConversationView, upgradeConversationInitializeInfo);
+        viewManager.AddView(ViewEnum.UpgradeConversationView, upgradeConversationInitializeInfo);
 
         EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed, null);
         // A false payload is sent with the build button event.
         EventSystem.Dispatch(UIEvent.BuildButtonPressed, false);
 
-        viewManager.UpdateView(ViewTypes.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
-        viewManager.RemoveView(ViewTypes.ScoreView);
-        viewManager.RemoveView(ViewTypes.ParkEntityInfoView);
-        viewManager.RemoveView(ViewTypes.ColorSelectionHUDView);
+        viewManager.UpdateView(ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+        viewManager.RemoveView(ViewEnum.ScoreView);
+        viewManager.RemoveView(ViewEnum.ParkEntityInfoView);
+        viewManager.RemoveView(ViewEnum.ColorSelectionHUDView);
     }
 
     public virtual void UI_InfoButtonPressed()

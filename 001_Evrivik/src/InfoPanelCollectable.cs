@@ -1,30 +1,15 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.DataObjects.RidesCustomizationSystem;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.DataObjects.ColorCustomizationSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.Localization;
-using Evrivik.RCTM.DataObjects.LocomotionSystem;
-using Evrivik.RCTM.DataObjects.ScriptingSystem;
-using Evrivik.RCTM.Scripting;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.AI;
-using Evrivik.RCTM.DataObjects.SceneryCustomizationSystem;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Scenario;
-using Evrivik.RCTM.DataObjects.SceneryPropsSystem;
-using Evrivik.RCTM.DataObjects.BuildingParameterSystem;
-using Evrivik.RCTM.DataObjects.ProductionStatsTypeSystem;
-using Evrivik.RCTM.DataObjects.WaterParkSystem;
-using Evrivik.RCTM.Sealife;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Tooltip;
-using Evrivik.RCTM.Discounts;
 
 /// <summary>
 /// Base for info panels whose entity holds a price and stored cash. Edits go to temporaryPrice and

@@ -2,31 +2,16 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.DataObjects.RidesCustomizationSystem;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.DataObjects.ColorCustomizationSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.Localization;
-using Evrivik.RCTM.DataObjects.LocomotionSystem;
-using Evrivik.RCTM.DataObjects.ScriptingSystem;
-using Evrivik.RCTM.Scripting;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.AI;
-using Evrivik.RCTM.DataObjects.SceneryCustomizationSystem;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Scenario;
-using Evrivik.RCTM.DataObjects.SceneryPropsSystem;
-using Evrivik.RCTM.DataObjects.BuildingParameterSystem;
-using Evrivik.RCTM.DataObjects.ProductionStatsTypeSystem;
-using Evrivik.RCTM.DataObjects.WaterParkSystem;
-using Evrivik.RCTM.Sealife;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Tooltip;
-using Evrivik.RCTM.Discounts;
 
 /// <summary>
 /// Info panel for rides and shops. Price and cash come from the entity's CollectableBrick.
@@ -282,8 +267,8 @@ public class InfoPanelCollectableEntities : InfoPanelCollectable {
     }
 
     public void UI_CoasterCustomizeButton () {
-        ViewManager.Instance.AddView((int) ViewName.RideCustomization, currentParkEntity);
-        ViewManager.Instance.RemoveView((int) ViewName.RightPanel, null, false);
+        ViewManager.Instance.AddView((int) ViewEnum.RideCustomization, currentParkEntity);
+        ViewManager.Instance.RemoveView((int) ViewEnum.RightPanel, null, false);
     }
 
     protected override string GetPriceQualityText () {

@@ -7,20 +7,12 @@ using Evrivik.RCTM.AI;
 using Evrivik.RCTM.Sound;
 using Copper.Utils;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.Localization;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.PeopleCustomization;
-using Evrivik.RCTM.DataObjects.StorageProductTypeSystem;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.DataObjects.AnalyticsSystem;
-using Evrivik.RCTM.Analytics;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Tooltip;
-using Evrivik.RCTM.Horde;
-using Evrivik.RCTM.Discounts;
 
 /// <summary>
 /// Info panel for the park entrance. It uses the ParkEntrance price and cash, and it hides the
@@ -167,16 +159,16 @@ public class InfoPanelParkEntrance : InfoPanelCollectable, IEventObserver {
         // Below the unlock level, the show does not start. The error message is added only if it
         // is not already showing.
         if (Account.Instance.PlayerLevel < MarketingCampaignsManager.Instance.GetLevelToUnlockHeartCurrency) {
-            if (!viewManagerSystem.IsActiveView((int) ViewName.FireworkMessage)) {
-                viewManagerSystem.AddView((int) ViewName.FireworkMessage, Localization.Instance.GetLocalizedString(view__firework_landmark__error));
+            if (!viewManagerSystem.IsActiveView((int) ViewEnum.FireworkMessage)) {
+                viewManagerSystem.AddView((int) ViewEnum.FireworkMessage, Localization.Instance.GetLocalizedString(view__firework_landmark__error));
             }
             
             return;
         }
 
-        viewManagerSystem.RemoveView((int) ViewName.RightPanel, null, false);
+        viewManagerSystem.RemoveView((int) ViewEnum.RightPanel, null, false);
 
-        viewManagerSystem.AddView((int) ViewName.FireworkShow, null);
+        viewManagerSystem.AddView((int) ViewEnum.FireworkShow, null);
     }
 
     protected override void UpdateAdditionalValues () {

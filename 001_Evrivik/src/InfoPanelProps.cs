@@ -1,7 +1,5 @@
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
-using Evrivik.RCTM.CacheLoadUnload;
-using Evrivik.RCTM.Controllers;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
@@ -144,7 +142,7 @@ public class InfoPanelProps : InfoPanel
         //add warning popup - if you are playing in a platform in which facebook is not available (like the editor), show no popup
         if (Application.platform == RuntimePlatform.WindowsEditor)
         {
-            ViewManager.Instance.AddView(ViewIdentifiers.InfoPhotoBooth);
+            ViewManager.Instance.AddView(ViewEnum.ScreenshotHUDView);
         }
         else if (!SocialPlatformsManager.Instance.IsFacebookConnected() && SystemManager.IsPlayingMainPark())
         {
@@ -154,18 +152,18 @@ public class InfoPanelProps : InfoPanel
             // Accepting closes the dialog before opening the social view.
             dialogInfo.acceptButtonCallback = GoToSocialView;
 
-            ViewManager.Instance.AddView(ViewIdentifiers.Info, dialogInfo);
+            ViewManager.Instance.AddView(ViewEnum.GameDialog, dialogInfo);
         }
         else
         {
-            ViewManager.Instance.AddView(ViewIdentifiers.InfoPhotoBooth);
+            ViewManager.Instance.AddView(ViewEnum.ScreenshotHUDView);
         }
     }
 
     private void GoToSocialView(System.Object data)
     {
-        ViewManager.Instance.RemoveView(ViewIdentifiers.Info);
-        ViewManager.Instance.AddView(ViewIdentifiers.Social);
+        ViewManager.Instance.RemoveView(ViewEnum.GameDialog);
+        ViewManager.Instance.AddView(ViewEnum.SocialView);
     }
 
     private void SetMessageToShow(string message)
@@ -218,7 +216,7 @@ public class InfoPanelProps : InfoPanel
         {
             pathOn.SetActive(true);
             pathOff.SetActive(false);
-            currentParkEntity.AddPropUnderPath(world);
+            currentParkEntity.AddPropUnderPath(world, true);
         }
         else
         {

@@ -5,7 +5,6 @@ using System.Text;
 using Copper.Utils;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
-using Evrivik.RCTM.Purchase;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.UI;

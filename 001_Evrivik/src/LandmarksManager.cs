@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Copper.Message;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
-using CarbonCore.Utils;
 using DG.Tweening;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Events;
@@ -19,7 +17,6 @@ using Evrivik.RCTM.Views;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Debugging;
-using CarbonCore.PauseManagerSystem;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Achievements;
@@ -320,7 +317,7 @@ public class LandmarksManager
     {
         if (!isSaveLoaded)
         {
-            SystemManager.Instance.CloseGame(L10N.Localization.Instance.GetLocalizedString(error_save_before_load), Landmarks_SaveLandmarks);
+            SystemManager.Instance.CloseGame(Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString(error_save_before_load), Landmarks_SaveLandmarks);
             return;
         }
         // Any number of calls within one frame produce a single write on the next frame.
@@ -408,7 +405,7 @@ public class LandmarksManager
     void OnBillboardVideoCompleted()
     {
         StartBillboardCooldown();
-        ViewManager.Instance.RemoveView((int)ViewList.PauseHud);
+        ViewManager.Instance.RemoveView((int)ViewEnum.PauseHud);
 
         if (ticketBillboardData != null)
         {
@@ -425,7 +422,7 @@ public class LandmarksManager
 
     public void StartTicketCeremony(ulong lastHardCurrency, ulong newHardCurrency) {
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.ClaimReward);
-            MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewList.MainHUD);
+            MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUD);
             if (mainHUDView) {
                 LandmarkIconMarker landmarkbillboardMarker = LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Billboard);
                 // Without a billboard marker the effect starts from the zero vector.
@@ -461,11 +458,11 @@ public class LandmarksManager
                 QualitySettings.Instance.ForcePostProcessingOff(Evrivik.RCTM.Utils.CameraUtils.MainCamera);
 
                 var viewManager = ViewManager.Instance;
-                viewManager.UpdateView((int)ViewList.MainHUD, MainHUDView.UpdateViewCommand.ChangeToEmptyView);
-                viewManager.RemoveView((int)ViewList.EditModeHUD);
-                viewManager.RemoveView((int)ViewList.StandardConstructionHUD);
-                viewManager.RemoveView((int)ViewList.StickersHUD);
-                viewManager.RemoveView((int)ViewList.ParkEditorHUD);
+                viewManager.UpdateView((int)ViewEnum.MainHUD, MainHUDView.UpdateViewCommand.ChangeToEmptyView);
+                viewManager.RemoveView((int)ViewEnum.EditModeHUD);
+                viewManager.RemoveView((int)ViewEnum.StandardConstructionHUD);
+                viewManager.RemoveView((int)ViewEnum.StickersHUD);
+                viewManager.RemoveView((int)ViewEnum.ParkEditorHUD);
 
                 // Cleared again in ShowHudButtons.
                 EditModeHUDView.planeAnimation = true;
@@ -485,16 +482,16 @@ public class LandmarksManager
         QualitySettings.Instance.EnablePostProcessing(Evrivik.RCTM.Utils.CameraUtils.MainCamera);
 
         ViewManager viewManager = ViewManager.Instance;
-        viewManager.AddView((int)ViewList.EditModeHUD);
-        viewManager.AddView((int)ViewList.StandardConstructionHUD);
-        viewManager.AddView((int)ViewList.StickersHUD);
+        viewManager.AddView((int)ViewEnum.EditModeHUD);
+        viewManager.AddView((int)ViewEnum.StandardConstructionHUD);
+        viewManager.AddView((int)ViewEnum.StickersHUD);
 
         EventSystem.Dispatch(GameStateEvent.NormalGameState);
         EditModeHUDView.planeAnimation = false;
 
         if (mainHUDView == null)
         {
-            mainHUDView = viewManager.GetStayAliveView<MainHUDView>((int)ViewList.MainHUD);
+            mainHUDView = viewManager.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUD);
         }
         if (mainHUDView != null)
         {
@@ -572,7 +569,7 @@ public class LandmarksManager
         foreach (ParkEntity entity in allCollectableEntities)
         {
             CollectableBrick brick = entity.construction.GetBrick<CollectableBrick>();
-            if (brick != null && brick.IsFilledToCollect())
+            if (brick != null && brick.IsFilledToCollect() != CollectableBrick.CollectStatus.NotCollectable)
             {
                 numOfFilledBuildings++;
             }
@@ -597,7 +594,7 @@ public class LandmarksManager
     void OnFireworksShowVideoCompleted()
     {
         // The pause view is removed before the cooldown starts and the hearts are granted.
-        ViewManager.Instance.RemoveView((int)ViewList.PauseHud);
+        ViewManager.Instance.RemoveView((int)ViewEnum.PauseHud);
         StartFireworksShowCooldown();
 
         if (fireworksShowData != null)
@@ -635,7 +632,7 @@ public class LandmarksManager
         yield return null;
 
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.HeartCollect);
-        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewList.MainHUD);
+        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUD);
         if (mainHUDView)
         {
             CelebrationManager.celebrationFXManager.PlayHeartsVFX(Evrivik.RCTM.Utils.CameraUtils.ScreenCenter, mainHUDView.GetHeartHUDPos(), mainHUDView);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Evrivik.RCTM.DataManager;
-using Evrivik.RCTM.Rules.Attraction;
 using UnityEngine;
 
 public class LandmarksSaveData : SaveData<LandmarksManager, LandmarksSaveData>

@@ -1,7 +1,6 @@
 using System;
 using Dreamteck.Splines;
 using Evrivik.RCTM.DataManager;
-using Evrivik.RCTM.Saves;
 using UnityEngine;
 
 [Serializable]

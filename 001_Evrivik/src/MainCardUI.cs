@@ -2,16 +2,13 @@ using Copper.Utils;
 using Copper.Module.ViewManagerSystem;
 using DG.Tweening;
 using Evrivik.RCTM;
-using Evrivik.RCTM.Library;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.GameMechanics.ParkLife;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Managers;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
 using System;
@@ -174,7 +171,7 @@ public class MainCardUI : BaseCardUI
 
         // Cards shown by the mall or the pack opening may have a pending animation flag at
         // mallCardIndex. The flag is cleared here, so the animation plays only once per flag.
-        if (reopenMallOnClose || ViewManager.Instance.IsActiveView(ViewID.PackOpenView))
+        if (reopenMallOnClose || ViewManager.Instance.IsActiveView(ViewEnum.PackOpenView))
         {
             Mall mall = LandmarksManager.Instance.Mall;
             if (mall.animCards != null && mall.animCards.Length > mallCardIndex && mall.animCards[mallCardIndex])
@@ -303,7 +300,7 @@ public class MainCardUI : BaseCardUI
             }
         }
 
-        if (ViewManager.Instance.IsActiveView(ViewID.LandmarkPopup2ndDir))
+        if (ViewManager.Instance.IsActiveView(ViewEnum.LandmarkPopup2ndDir))
         {
             if (findTheCard.enabled)
             {
@@ -313,7 +310,7 @@ public class MainCardUI : BaseCardUI
 
         // In the mall or pack-opening context a findable card is shown at full color. Clearing the
         // materials removes any desaturation applied above.
-        if (reopenMallOnClose || ViewManager.Instance.IsActiveView(ViewID.PackOpenView))
+        if (reopenMallOnClose || ViewManager.Instance.IsActiveView(ViewEnum.PackOpenView))
         {
             if (findTheCard.enabled)
             {
@@ -470,9 +467,9 @@ public class MainCardUI : BaseCardUI
         // locked message, and never twice.
         if (TutorialManager.Instance.IsInSequence && entity is PhotoBoothData)
         {
-            if (!vm.IsActiveView(ViewID.ErrorButOKView))
+            if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
             {
-                vm.AddView(ViewID.ErrorButOKView, (Localization.Instance.GetLocalizedString(card__build__error__card_locked)));
+                vm.AddView(ViewEnum.ErrorButOKView, (Localization.Instance.GetLocalizedString(card__build__error__card_locked)));
             }
             return;
         }
@@ -511,21 +508,21 @@ public class MainCardUI : BaseCardUI
                         }
                         else if (!blueprintData.IsCardOwned())
                         {
-                            if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                            if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                             {
                                 Wallet.Instance.GotoShop(ShopCategoryEnum.CardsPack, entity);
                             }
                         }
                         else if (blueprintData.IsCoasterIncompleted())
                         {
-                            if (vm.IsActiveView((ViewID.ErrorButOKView)))
+                            if (vm.IsActiveView((ViewEnum.ErrorButOKView)))
                             {
-                                vm.RemoveView((ViewID.ErrorButOKView));
+                                vm.RemoveView((ViewEnum.ErrorButOKView));
                             }
 
                             Wallet.Instance.GotoShop(ShopCategoryEnum.CardsPack, entity, park_expansion__error__collection_incomplete, park_expansion__error__collection_incomplete_title);
                         }
-                        else if (vm.IsActiveView(ViewID.BlueprintsSelectionView))
+                        else if (vm.IsActiveView(ViewEnum.BlueprintsSelectionView))
                         {
                             ShowErrorMessage(view__build_menu__error__drag_piece, true);
                         }
@@ -537,15 +534,15 @@ public class MainCardUI : BaseCardUI
                 }
                 else if (isBlueprintSubcard || forceResized || resized)
                 {
-                    if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
                         if (isBlueprintSubcard)
                         {
-                            vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(view__build_menu__error__byo_placing)));
+                            vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(view__build_menu__error__byo_placing)));
                         }
                         else
                         {
-                            vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__cannot_build_coaster_pieces)));
+                            vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__cannot_build_coaster_pieces)));
                         }
                     }
                 }
@@ -558,7 +555,7 @@ public class MainCardUI : BaseCardUI
                     {
                         if (ClickCallback == null)
                         {
-                            vm.AddView(ViewID.ErrorButOKView, (Localization.Instance.GetLocalizedString(ParkEntityCannotPlaceColor)));
+                            vm.AddView(ViewEnum.ErrorButOKView, (Localization.Instance.GetLocalizedString(ParkEntityCannotPlaceColor)));
                         }
                         else
                         {
@@ -570,7 +567,7 @@ public class MainCardUI : BaseCardUI
                     }
                     else if (ParkEditor.GetCurrentParkState() == ParkEditor.ParkState.FairLandmarkMode)
                     {
-                        if (vm.IsActiveView(ViewID.TradingCardView))
+                        if (vm.IsActiveView(ViewEnum.TradingCardView))
                         {
                             if (inBuildMenu)
                             {
@@ -581,31 +578,31 @@ public class MainCardUI : BaseCardUI
                                 {
                                     if (entity.cardRarity == CardRarityEnum.Legendary && CardInventory.Instance.IsOwningAllCardsFromRarity(CardRarityEnum.Special, true))
                                     {
-                                        if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                                        if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                                         {
-                                            vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(view__trading_landmark__error__no_special)));
+                                            vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(view__trading_landmark__error__no_special)));
                                         }
                                     }
                                     else
                                     {
-                                        if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                                        if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                                         {
-                                            vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(view__trading_landmark__error__no_card)));
+                                            vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(view__trading_landmark__error__no_card)));
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    vm.AddView(ViewID.TradingConfirmationView, entity);
+                                    vm.AddView(ViewEnum.TradingConfirmationView, entity);
                                 }
                             }
                             else
                             {
                                 // Outside the build menu, dragging up clears the current trading
                                 // selection.
-                                if (vm.IsActiveView(ViewID.TradingConfirmationView))
+                                if (vm.IsActiveView(ViewEnum.TradingConfirmationView))
                                 {
-                                    vm.UpdateView(ViewID.TradingConfirmationView, null);
+                                    vm.UpdateView(ViewEnum.TradingConfirmationView, null);
                                 }
                             }
                         }
@@ -623,15 +620,15 @@ public class MainCardUI : BaseCardUI
                             //If the player doesn't have enough money
                             if ((!isWaterPark && !Wallet.Instance.HasEnoughSoftCurrency(placingCost)) || (isWaterPark && !Wallet.Instance.HasEnoughFameCurrency(placingCost)))
                             {
-                                if (vm.IsActiveView(ViewID.BuildingView) && !vm.IsActiveView(ViewID.ErrorButOKView))
+                                if (vm.IsActiveView(ViewEnum.BuildingView) && !vm.IsActiveView(ViewEnum.ErrorButOKView))
                                 {
                                     if (!isWaterPark)
                                     {
-                                        vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__not_enough_money)));
+                                        vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__not_enough_money)));
                                     }
                                     else
                                     {
-                                        vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__not_enough_fame)));
+                                        vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__not_enough_fame)));
                                     }
                                 }
                                 // A failed funds check stops the drag handling here, so nothing is
@@ -643,9 +640,9 @@ public class MainCardUI : BaseCardUI
                         // building this card.
                         if (greenCheckmark && greenCheckmark.gameObject.activeSelf)
                         {
-                            if (vm.IsActiveView(ViewID.BuildingView) && !vm.IsActiveView(ViewID.ErrorButOKView))
+                            if (vm.IsActiveView(ViewEnum.BuildingView) && !vm.IsActiveView(ViewEnum.ErrorButOKView))
                             {
-                                vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_placing_modifier__isactive)));
+                                vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_placing_modifier__isactive)));
                             }
                         }
                         else
@@ -661,11 +658,11 @@ public class MainCardUI : BaseCardUI
             {
                 if (ParkEditor.GetCurrentParkState() == ParkEditor.ParkState.FairLandmarkMode)
                 {
-                    if (vm.IsActiveView(ViewID.TradingCardView) && !inBuildMenu)
+                    if (vm.IsActiveView(ViewEnum.TradingCardView) && !inBuildMenu)
                     {
-                        if (vm.IsActiveView(ViewID.TradingConfirmationView))
+                        if (vm.IsActiveView(ViewEnum.TradingConfirmationView))
                         {
-                            vm.UpdateView(ViewID.TradingConfirmationView, null);
+                            vm.UpdateView(ViewEnum.TradingConfirmationView, null);
                         }
                     }
                 }
@@ -684,9 +681,9 @@ public class MainCardUI : BaseCardUI
             CoroutineRunner.RunCoroutine(DoReplaceCoasterTrack());
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.CardSlide);
             ViewManager vm = ViewManager.Instance;
-            vm.RemoveView(ViewID.ConfirmBuildView);
-            vm.RemoveView(ViewID.BuildingCoasterBlueprintView);
-            vm.AddView(ViewID.CoasterBuildingTransition, null);
+            vm.RemoveView(ViewEnum.ConfirmBuildView);
+            vm.RemoveView(ViewEnum.BuildingCoasterBlueprintView);
+            vm.AddView(ViewEnum.CoasterBuildingTransition, null);
             BlueprintsSelectionView.lastSelectedBlueprint = (BlueprintCoasterData)entity;
         }
     }
@@ -703,8 +700,8 @@ public class MainCardUI : BaseCardUI
         yield return null;
 
         ViewManager vm = ViewManager.Instance;
-        vm.RemoveView(ViewID.CoasterBuildingTransition);
-        vm.AddView(ViewID.ConfirmBuildView, parkEntity);
+        vm.RemoveView(ViewEnum.CoasterBuildingTransition);
+        vm.AddView(ViewEnum.ConfirmBuildView, parkEntity);
         // Completes the snail drag tutorial step once the blueprint is applied.
         if (TutorialManager.Instance.IsInStep && TutorialManager.Instance.currentTuto.triggerId == "DragAndDropSnail")
         {
@@ -847,7 +844,7 @@ public class MainCardUI : BaseCardUI
         ViewManager vm = ViewManager.Instance;
         if (!silent)
         {
-            vm.RemoveView(ViewID.ErrorButOKView);
+            vm.RemoveView(ViewEnum.ErrorButOKView);
         }
 
         if (ParkEditor.GetCurrentParkState() == ParkEditor.ParkState.FairLandmarkMode)
@@ -869,9 +866,9 @@ public class MainCardUI : BaseCardUI
                 {
                     if (!silent)
                     {
-                        if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                        if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                         {
-                            vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__cannot_build_coaster_pieces)));
+                            vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__cannot_build_coaster_pieces)));
                         }
                     }
                     return false;
@@ -888,13 +885,13 @@ public class MainCardUI : BaseCardUI
                 BaseCoasterData baseCoasterData = entity as BaseCoasterData;
                 if (Account.Instance.PlayerLevel < baseCoasterData.Train.levelUnlock)
                 {
-                    vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_locked)));
+                    vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_locked)));
                 }
                 else
                 {
-                    if (vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.RemoveView((ViewID.ErrorButOKView));
+                        vm.RemoveView((ViewEnum.ErrorButOKView));
                     }
                     Wallet.Instance.GotoShop(ShopCategoryEnum.CardsPack, entity, park_expansion__error__collection_incomplete, park_expansion__error__collection_incomplete_title);
                 }
@@ -907,9 +904,9 @@ public class MainCardUI : BaseCardUI
 
                 if (!silent)
                 {
-                    if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__cannot_build_coaster_pieces)));
+                        vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__cannot_build_coaster_pieces)));
                     }
                 }
                 return false;
@@ -933,31 +930,31 @@ public class MainCardUI : BaseCardUI
                     {
                         if (card[1] > card[0])
                         {
-                            if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                            if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                             {
-                                vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(PARK_ENTITY_ERROR_PLACING_MESSAGE_ID)));
+                                vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(PARK_ENTITY_ERROR_PLACING_MESSAGE_ID)));
                             }
                         }
                         else
                         {
-                            if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                            if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                             {
-                                vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(PARK_ENTITY_ERROR_PLACING_MAX_LEVEL_MESSAGE_ID)));
+                                vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(PARK_ENTITY_ERROR_PLACING_MAX_LEVEL_MESSAGE_ID)));
                             }
                         }
                     }
                     else if (entity is BaseCoasterData || entity is CoasterStationData)
                     {
-                        if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                        if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                         {
-                            vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(PARK_ENTITY_COASTER_MAX_LEVEL_MESSAGE_ID)));
+                            vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(PARK_ENTITY_COASTER_MAX_LEVEL_MESSAGE_ID)));
                         }
                     }
                     else
                     {
-                        if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                        if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                         {
-                            vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(PARK_ENTITY_ERROR_PLACING_MAX_LEVEL_MESSAGE_ID)));
+                            vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(PARK_ENTITY_ERROR_PLACING_MAX_LEVEL_MESSAGE_ID)));
                         }
                     }
                 }
@@ -966,9 +963,9 @@ public class MainCardUI : BaseCardUI
             {
                 if (!silent)
                 {
-                    if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.AddView(ViewID.ErrorButOKView, Localization.Instance.GetLocalizedString(park_editor__error__max_entities_reached));
+                        vm.AddView(ViewEnum.ErrorButOKView, Localization.Instance.GetLocalizedString(park_editor__error__max_entities_reached));
                     }
                 }
             }
@@ -991,23 +988,23 @@ public class MainCardUI : BaseCardUI
             {
                 if (Account.Instance.PlayerLevel < entity.levelUnlock)
                 {
-                    if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_locked)));
+                        vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_locked)));
                     }
                 }
                 else if (allowBuildCoasterPart)
                 {
-                    if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_unlocked_not_owned)));
+                        vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_unlocked_not_owned)));
                     }
                 }
                 else if (!string.IsNullOrEmpty(entity.achievementUnlock))
                 {
-                    if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_locked__by_achievement)));
+                        vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(card__build__error__card_locked__by_achievement)));
                     }
                 }
                 else if (entity is PhotoBoothData)
@@ -1016,27 +1013,27 @@ public class MainCardUI : BaseCardUI
                     goSocialDialog.title = Localization.Instance.GetLocalizedString(ParkEntityPhotoBoothLocked);
                     goSocialDialog.acceptButtonString = Localization.Instance.GetLocalizedString(ParkConstants.LocalizationKeyYes);
                     goSocialDialog.acceptButtonCallback = GoToSocialView;
-                    vm.AddView((ViewID.GameDialogView), goSocialDialog);
+                    vm.AddView((ViewEnum.GameDialogView), goSocialDialog);
                 }
-                else if (entity.seasonal != SeasonalEnum.Any && entity.seasonal != SeasonalManager.Instance.SeasonEnum)
+                else if (entity.seasonal != FilterEnum.None && entity.seasonal != SeasonalManager.Instance.SeasonEnum)
                 {
-                    if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(view__error__season_card_only)));
+                        vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(view__error__season_card_only)));
                     }
                 }
                 else if (entity.cardType == CardTypeEnum.Skin)
                 {
-                    if (!vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (!vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.AddView((ViewID.ErrorButOKView), (Localization.Instance.GetLocalizedString(park_expansion__error__skin_not_found)));
+                        vm.AddView((ViewEnum.ErrorButOKView), (Localization.Instance.GetLocalizedString(park_expansion__error__skin_not_found)));
                     }
                 }
                 else
                 {
-                    if (vm.IsActiveView(ViewID.ErrorButOKView))
+                    if (vm.IsActiveView(ViewEnum.ErrorButOKView))
                     {
-                        vm.RemoveView(ViewID.ErrorButOKView);
+                        vm.RemoveView(ViewEnum.ErrorButOKView);
                     }
                     Wallet.Instance.GotoShop(ShopCategoryEnum.CardsPack, entity);
                 }
@@ -1072,14 +1069,14 @@ public class MainCardUI : BaseCardUI
                 EventSystem.Dispatch(CoasterBuildingEvent.ChangeStationModifier, entity);
             }
 
-            ViewManager.Instance.RemoveView(ViewID.BuildingCoasterBlueprintView);
-            ViewManager.Instance.RemoveView(ViewID.BuildingView);
+            ViewManager.Instance.RemoveView(ViewEnum.BuildingCoasterBlueprintView);
+            ViewManager.Instance.RemoveView(ViewEnum.BuildingView);
             CoasterBuildingView.OpenButtonsPanel();
         }
         //drag new building
         else if (fromDrag)
         {
-            ViewManager.Instance.RemoveView(ViewID.BlueprintsSelectionView);
+            ViewManager.Instance.RemoveView(ViewEnum.BlueprintsSelectionView);
             EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
 
             DragBuildingNewParkEntityCommandStruct commandData = new DragBuildingNewParkEntityCommandStruct();
@@ -1095,7 +1092,7 @@ public class MainCardUI : BaseCardUI
         //base case new BuildingPE
         else
         {
-            ViewManager.Instance.RemoveView(ViewID.BuildingCoasterBlueprintView);
+            ViewManager.Instance.RemoveView(ViewEnum.BuildingCoasterBlueprintView);
             EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
             BuildingNewParkEntityCommandStruct commandData = new BuildingNewParkEntityCommandStruct();
             commandData.parkEntityData = entity;
@@ -1106,8 +1103,8 @@ public class MainCardUI : BaseCardUI
 
     private void GoToSocialView(object data)
     {
-        ViewManager.Instance.RemoveView(ViewID.GameDialogView);
-        ViewManager.Instance.AddView(ViewID.SocialMenuView);
+        ViewManager.Instance.RemoveView(ViewEnum.GameDialogView);
+        ViewManager.Instance.AddView(ViewEnum.SocialMenuView);
     }
 
     #endregion
@@ -1214,11 +1211,11 @@ public class MainCardUI : BaseCardUI
     {
         if (localize)
         {
-            ViewManager.Instance.AddView(ViewID.ErrorButOKView, Localization.Instance.GetLocalizedString(token));
+            ViewManager.Instance.AddView(ViewEnum.ErrorButOKView, Localization.Instance.GetLocalizedString(token));
         }
         else
         {
-            ViewManager.Instance.AddView(ViewID.ErrorButOKView, token);
+            ViewManager.Instance.AddView(ViewEnum.ErrorButOKView, token);
         }
     }
     #endregion  

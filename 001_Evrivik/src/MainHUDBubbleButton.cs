@@ -131,7 +131,7 @@ public class MainHUDBubbleButton : MonoBehaviour {
 			}
 
 			//Reset info view's current open bubble
-			MainHUDInfoBubblesView infoBubblesView = ViewManager.Instance.GetActiveView<MainHUDInfoBubblesView>(ViewManager.MainHUDInfoBubblesViewKey);
+			MainHUDInfoBubblesView infoBubblesView = ViewManager.Instance.GetActiveView<MainHUDInfoBubblesView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDInfoBubblesViewKey);
 			// Only resets the view's record if it still points to this button, so a bubble opened
 			// by another button stays tracked.
 			if (infoBubblesView != null && infoBubblesView.CurrentMainHUDBubbleOpen == this) {
@@ -154,13 +154,13 @@ public class MainHUDBubbleButton : MonoBehaviour {
 				ViewManager viewManager = ViewManager.Instance;
 
 				//Create the view if needed, or get an active one otherwise
-				if (!viewManager.IsActiveView(ViewManager.MainHUDInfoBubblesViewKey)) {
-					viewManager.AddView(ViewManager.MainHUDInfoBubblesViewKey);
+				if (!viewManager.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDInfoBubblesViewKey)) {
+					viewManager.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDInfoBubblesViewKey);
 				} else {
-					viewManager.UpdateView(ViewManager.MainHUDInfoBubblesViewKey);
+					viewManager.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDInfoBubblesViewKey);
 				}
 
-				MainHUDInfoBubblesView activeView = viewManager.GetActiveView<MainHUDInfoBubblesView>(ViewManager.MainHUDInfoBubblesViewKey);
+				MainHUDInfoBubblesView activeView = viewManager.GetActiveView<MainHUDInfoBubblesView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDInfoBubblesViewKey);
 				if (activeView != null) {
 					//Add the bubble instance to the transform that belongs to the view
 					CoroutineRunner.RunCoroutine(DelayAddBubbleToView(activeView));

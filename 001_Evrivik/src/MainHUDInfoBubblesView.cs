@@ -1,4 +1,3 @@
-using FancyScrollView.ExamplesTwo;
 using Evrivik.RCTM.Views;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,7 +29,7 @@ public class MainHUDInfoBubblesView : BaseView
 		// Pressing the open bubble's button toggles it shut; skipped when it is the same bubble,
 		// which handles itself.
 		if (currentMainHUDBubbleOpen != null && currentMainHUDBubbleOpen != bubble) {
-			currentMainHUDBubbleOpen.BubbleButtonPressed ();
+			currentMainHUDBubbleOpen.BubbleButtonPressed (false);
 		}
 		currentMainHUDBubbleOpen = null;
 	}

@@ -10,7 +10,6 @@ using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.UI;
 using Copper.Utils;
 using Evrivik.RCTM.Achievements;
-using Evrivik.RCTM.DEV;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Views;
 using Copper.Module.ViewManagerSystem;
@@ -241,7 +240,7 @@ public class MainHudTopUIBars : MonoBehaviour {
 
 	public void UI_OpenSettings() {
 		EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed);
-		ViewManager.Instance.AddView(ViewManager.SettingsViewKey);
+		ViewManager.Instance.AddView(ViewEnum.SettingsViewKey);
 	}
 
 	/// <summary>

@@ -31,6 +31,10 @@ public class Mall
 	public delegate void RerollCallback (bool success);
 
 	const int numRerollableCard = 4;
+	/// <summary>
+	/// The slot after the rerollable ones holds the weekend bulk deal.
+	/// </summary>
+	public const int BULK_DEAL_WEEKEND_INDEX = numRerollableCard;
 
 	public string[] cards;
 	public int[] costIndexes;
@@ -222,7 +226,7 @@ public class Mall
 			BaseCardData card = null;
 			// A seasonal pick is only tried while a season is active. If it finds nothing, a
 			// non-seasonal card of the same rarity is tried next.
-			if (SeasonalManager.Instance.SeasonEnum != SeasonalEnum.None) {
+			if (SeasonalManager.Instance.SeasonEnum != FilterEnum.None) {
 				card = CardDatabase.GetWeightedRandomCardOfRarity (rarity, null, previousCards, seasonal, true, false);
 			}
 			if (card == null) {
@@ -475,7 +479,7 @@ public class Mall
 	public static void OpenMall ()
 	{
 		EventSystem.Dispatch (UIEvent.MainHUDUIButtonPressed);
-		ViewManager.Instance.AddView (ViewIDs.MALL_VIEW);
+		ViewManager.Instance.AddView (ViewEnum.MALL_VIEW);
 	}
 
 	public void RerollConfirmation (RerollCallback callback)
@@ -505,7 +509,7 @@ public class Mall
 			// back, so it must be a RerollCallback.
 			dialog.acceptButtonCallbackData = callback;
 			dialog.closeButtonEnabled = true;
-			ViewManager.Instance.AddView (ViewIDs.GAME_DIALOG, dialog);
+			ViewManager.Instance.AddView (ViewEnum.GAME_DIALOG, dialog);
 		} else {
 			callback.Invoke (false);
 			return;
@@ -635,15 +639,15 @@ public class Mall
 			// The weekend slot can only be bought during a double reward weekend, even though its
 			// card stays visible the rest of the week.
 			if (pos == numRerollableCard && !DoubleReward.IsDoubleRewardWeekend ()) {
-				vm.RemoveView (ViewIDs.GAME_WARNING_MESSAGE);
-				vm.AddView (ViewIDs.GAME_WARNING_MESSAGE, l.GetLocalizedString (view__mall_landmark__weekend__error));
+				vm.RemoveView (ViewEnum.GAME_WARNING_MESSAGE);
+				vm.AddView (ViewEnum.GAME_WARNING_MESSAGE, l.GetLocalizedString (view__mall_landmark__weekend__error));
 				return false;
 			}
 
 			// A card with no remaining stored sum is refused before any currency is taken.
 			if (data != null && data.GetRemainingStoredSum () <= 0) {
-				vm.RemoveView (ViewIDs.GAME_WARNING_MESSAGE);
-				vm.AddView (ViewIDs.GAME_WARNING_MESSAGE, l.GetLocalizedString (view__mall_landmark__maxed_out__error));
+				vm.RemoveView (ViewEnum.GAME_WARNING_MESSAGE);
+				vm.AddView (ViewEnum.GAME_WARNING_MESSAGE, l.GetLocalizedString (view__mall_landmark__maxed_out__error));
 				return false;
 			}
 		}
@@ -667,8 +671,8 @@ public class Mall
 						if (Wallet.Instance.ConsumeHeartCurrency (cost)) {
 							consumed = true;
 						} else {
-							vm.RemoveView (ViewIDs.GAME_WARNING_MESSAGE);
-							vm.AddView (ViewIDs.GAME_WARNING_MESSAGE, l.GetLocalizedString (view__mall_landmark__appreciation__error));
+							vm.RemoveView (ViewEnum.GAME_WARNING_MESSAGE);
+							vm.AddView (ViewEnum.GAME_WARNING_MESSAGE, l.GetLocalizedString (view__mall_landmark__appreciation__error));
 						}
 					} else if (currType == CurrencyTypeEnum.Coin) {
 						if (Wallet.Instance.ConsumeSoftCurrency ((uint)cost)) {
@@ -753,11 +757,11 @@ public class Mall
 
 						SaveMall ();
 
-						vm.RemoveView (ViewIDs.GAME_WARNING_MESSAGE);
+						vm.RemoveView (ViewEnum.GAME_WARNING_MESSAGE);
 						GameWarningMessageView.GameWarningMessageObject gwmo = new GameWarningMessageView.GameWarningMessageObject ();
 						gwmo.isWarning = false;
 						gwmo.message = string.Format (l.GetLocalizedString (view__mall_landmark__confirm_purchase__white_error), l.GetLocalizedString (data.locNameId));
-						vm.AddView (ViewIDs.GAME_WARNING_MESSAGE, gwmo);
+						vm.AddView (ViewEnum.GAME_WARNING_MESSAGE, gwmo);
 
 						return true;
 					}

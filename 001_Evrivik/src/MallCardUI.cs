@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Evrivik.RCTM.Cardulum;
-using Evrivik.RCTM.ParkFlow;
-using static EvrivikInputActions;
 using Copper.Module.ViewManagerSystem;
 using FixedPoint = System.Int64;
 using Evrivik.RCTM.L10N;
@@ -26,9 +24,9 @@ public class MallCardUI : BuildMenuCardUI
         }
         // The find-the-card text appears only for an unowned prop whose seasonal tag names a
         // season other than the current one, and only in the mall landmark view.
-        if (entity.seasonal != LandmarkSeasonalType.NONE && entity.seasonal != SeasonalManager.Instance.SeasonEnum && !entity.IsCardOwned() && entity is PropData)
+        if (entity.seasonal != Evrivik.RCTM.GeneratedEnums.FilterEnum.None && entity.seasonal != SeasonalManager.Instance.SeasonEnum && !entity.IsCardOwned() && entity is PropData)
         {
-            if (ViewManager.Instance.IsActiveView(ViewManager.View.PARK__MALL__LANDMARK))
+            if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.PARK__MALL__LANDMARK))
                 findTheCard.text = Localization.Instance.GetLocalizedString(MainCardUI.view__mall_landmark__new_card);
         }
         
@@ -44,9 +42,9 @@ public class MallCardUI : BuildMenuCardUI
     {
         ViewManager viewManager = ViewManager.Instance;
         // Taps only act in the mall landmark view and are ignored everywhere else.
-        if (viewManager.IsActiveView(ViewManager.View.PARK__MALL__LANDMARK))
+        if (viewManager.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.PARK__MALL__LANDMARK))
         {
-            viewManager.AddView(ViewManager.View.PARK__PARK_ENTITY__INFO, new ParkEntityInfoView.ParkEntityDataInitializeInfo
+            viewManager.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.PARK__PARK_ENTITY__INFO, new ParkEntityInfoView.ParkEntityDataInitializeInfo
             {
                 cardData = entity,
                 parkEntity = parkEntity,

@@ -88,7 +88,7 @@ public class MallIconMarker : LandmarkIconMarker
 	{
 		// Only polls while the player arranges their own park; visiting a friend or any other park
 		// state leaves the bubbles untouched.
-		if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.ARRANGE)
+		if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.RegularMode)
 			return;
 
 		if (!iconBubble.gameObject.activeInHierarchy)

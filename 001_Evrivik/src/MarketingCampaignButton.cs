@@ -146,14 +146,14 @@ public class MarketingCampaignButton : MonoBehaviour, IEventObserver
 
 	public void UI_OpenMarketingCampaigns()
 	{
-		UIEvent.MainHUDUIButtonPressed.Dispatch( null );
+		EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed, null);
 
 		// With no campaign, the button opens the campaign view. Otherwise it toggles the feedback
 		// panel.
 		if ( MarketingCampaignsManager.Instance.CurrentMarketingState == MarketingCampaignState.None )
 		{
 
-			ViewManager.Instance.AddView( UIViewDataID.MarketingCampaignView );
+			ViewManager.Instance.AddView( Evrivik.RCTM.GeneratedEnums.ViewEnum.MarketingCampaignView );
 		}
 		else
 		{

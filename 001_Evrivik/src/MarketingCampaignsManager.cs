@@ -3,21 +3,16 @@ using System;
 using System.Collections.Generic;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Assets;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.HUD;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Player.Social;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Social;
-using Evrivik.RCTM.Rides.RideRequirements;
-using Evrivik.RCTM.View.Panel;
 using Copper.Module.ViewManagerSystem;
 
 public class MarketingCampaignsManager
@@ -290,18 +285,18 @@ public class MarketingCampaignsManager
                 //Then schedule push notification
                 NotificationsManager.Instance.CancelNotification(PushNoteMarketingHash);
 
-                DateTime? notificationTime = TimeManager.Instance.GetDateTimeForWaitTime((float)currentCampaignTotalTime.Value.TotalMinutes);
+                DateTime? notificationTime = TimeManager.Instance.GetDateTimeForWaitTime((float)currentCampaignTotalTime.Value.TotalMinutes, null);
                 NotificationsManager.Instance.ScheduleNotification(NotificationsManager.NotificationType.Event, notificationTime.Value, Localization.Instance.GetLocalizedString(PushNoteMarketing), PushNoteMarketingHash);
             }
         }
 
         // This tells park listeners to refresh without saving the world or the server. The state
         // was already saved by the setter.
-        ParkEditor.ParkChangedEventParameter campaignChanged = new ParkEditor.ParkChangedEventParameter();
+        ParkChangedEventParameter campaignChanged = new ParkChangedEventParameter();
         campaignChanged.shouldCauseServerSave = false;
         campaignChanged.shouldSaveWorld = false;
         campaignChanged.parkEntiyChanged = null;
-        EventSystem.Dispatch<ParkEditor.ParkEditorEvent>(ParkEditor.ParkEditorEvent.ParkChanged, campaignChanged);
+        EventSystem.Dispatch<ParkEditorEvent>(ParkEditorEvent.ParkChanged, campaignChanged);
 
         return true;
     }
@@ -316,11 +311,11 @@ public class MarketingCampaignsManager
         //Tooltip
         EventSystem.Dispatch<CampaignBoostEvents>(CampaignBoostEvents.OnMarketingCampaignStateChanged, MarketingCampaignState.None);
 
-        ParkEditor.ParkChangedEventParameter campaignChanged = new ParkEditor.ParkChangedEventParameter();
+        ParkChangedEventParameter campaignChanged = new ParkChangedEventParameter();
         campaignChanged.shouldCauseServerSave = false;
         campaignChanged.shouldSaveWorld = false;
         campaignChanged.parkEntiyChanged = null;
-        EventSystem.Dispatch<ParkEditor.ParkEditorEvent>(ParkEditor.ParkEditorEvent.ParkChanged, campaignChanged);
+        EventSystem.Dispatch<ParkEditorEvent>(ParkEditorEvent.ParkChanged, campaignChanged);
     }
 
     public bool StartTrainStationCampaign()
@@ -346,15 +341,15 @@ public class MarketingCampaignsManager
                 //Then schedule push notification
                 NotificationsManager.Instance.CancelNotification(PushNotePeepTrainHash);
 
-                DateTime? notificationTime = TimeManager.Instance.GetDateTimeForWaitTime((float)currentTrainStationTotalTime.Value.TotalMinutes);
+                DateTime? notificationTime = TimeManager.Instance.GetDateTimeForWaitTime((float)currentTrainStationTotalTime.Value.TotalMinutes, null);
                 NotificationsManager.Instance.ScheduleNotification(NotificationsManager.NotificationType.Event, notificationTime.Value, Localization.Instance.GetLocalizedString(PushNotePeepTrain), PushNotePeepTrainHash);
             }
         }
-        ParkEditor.ParkChangedEventParameter campaignChanged = new ParkEditor.ParkChangedEventParameter();
+        ParkChangedEventParameter campaignChanged = new ParkChangedEventParameter();
         campaignChanged.shouldCauseServerSave = false;
         campaignChanged.shouldSaveWorld = false;
         campaignChanged.parkEntiyChanged = null;
-        EventSystem.Dispatch<ParkEditor.ParkEditorEvent>(ParkEditor.ParkEditorEvent.ParkChanged, campaignChanged);
+        EventSystem.Dispatch<ParkEditorEvent>(ParkEditorEvent.ParkChanged, campaignChanged);
         return true;
     }
 
@@ -367,11 +362,11 @@ public class MarketingCampaignsManager
 
         EventSystem.Dispatch<CampaignBoostEvents>(CampaignBoostEvents.OnTrainStationCampaignStopped);
 
-        ParkEditor.ParkChangedEventParameter campaignChanged = new ParkEditor.ParkChangedEventParameter();
+        ParkChangedEventParameter campaignChanged = new ParkChangedEventParameter();
         campaignChanged.shouldCauseServerSave = false;
         campaignChanged.shouldSaveWorld = false;
         campaignChanged.parkEntiyChanged = null;
-        EventSystem.Dispatch<ParkEditor.ParkEditorEvent>(ParkEditor.ParkEditorEvent.ParkChanged, campaignChanged);
+        EventSystem.Dispatch<ParkEditorEvent>(ParkEditorEvent.ParkChanged, campaignChanged);
     }
 
     private bool LoadMarketingCampaign(LandmarksSaveData landmarkSaveData)
@@ -932,7 +927,7 @@ public class MarketingCampaignsManager
     private void OnMarketingVideoCompleted()
     {
         StartMarketingCampaign(MarketingCampaignState.Free);
-        ViewManager.Instance.RemoveView(ViewName.MarketingBoostPopup, null);
+        ViewManager.Instance.RemoveView(ViewEnum.MarketingBoostPopup, null);
     }
     #endregion
 }

@@ -91,7 +91,7 @@ public class WhackAMoleScoreData
 /// The container that holds the Arcade Gameplay Data
 /// </summary>
 [System.Serializable]
-public class ArcadeGameplayData
+public partial class ArcadeGameplayData
 {
     /// <summary>
     /// The Player Ship Y Lower Limit
@@ -218,7 +218,7 @@ public class ArcadeGameplayData
 /// The container that holds the Arcade AI Data
 /// </summary>
 [System.Serializable]
-public class ArcadeAIData
+public partial class ArcadeAIData
 {
     /// <summary>
     /// The speed boost time in seconds
@@ -285,7 +285,7 @@ public class ArcadeAIData
 /// The container that holds the Arcade Score Data
 /// </summary>
 [System.Serializable]
-public class ArcadeScoreData
+public partial class ArcadeScoreData
 {
     /// <summary>
     /// The score bracket
@@ -322,7 +322,7 @@ public class ArcadeScoreData
 /// The container that holds the Hammer Gameplay Data
 /// </summary>
 [System.Serializable]
-public class HammerGameplayData
+public partial class HammerGameplayData
 {
     /// <summary>
     /// The eliminate per row
@@ -522,7 +522,7 @@ public class WaterGunGameplayData
 /// The container that holds the FortuneTeller Gameplay Data
 /// </summary>
 [System.Serializable]
-public class FortuneTellerGameplayData
+public partial class FortuneTellerGameplayData
 {
     /// <summary>
     /// The each card count

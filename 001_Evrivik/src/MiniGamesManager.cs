@@ -1,14 +1,11 @@
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.GUI;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Notification;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Social;
@@ -67,6 +64,14 @@ public class MiniGamesManager
         {
             isMiniGameInProgress = value;
         }
+    }
+
+    /// <summary>
+    /// The view that shows the running mini game's score; score changes are sent to it as an int.
+    /// </summary>
+    public int CurrentMiniGameScoreIdentifier
+    {
+        get { return (int)ViewEnum.MiniGameView; }
     }
 
     public int CurrentMiniGameCost
@@ -323,7 +328,7 @@ public class MiniGamesManager
                 }
         }
         
-        ViewManager.Instance.AddView((int)ViewCodeName.MiniGamesPopupView);
+        ViewManager.Instance.AddView((int)ViewEnum.MiniGamesPopupView);
     }
 
     public void OpenMiniGamePopupFromBubble()
@@ -332,7 +337,7 @@ public class MiniGamesManager
         if (!TutorialManager.Instance.IsInSequence)
         {
             currentMiniGame = miniGameUIOrder[0];
-            ViewManager.Instance.AddView((int)ViewCodeName.MiniGamesPopupView);
+            ViewManager.Instance.AddView((int)ViewEnum.MiniGamesPopupView);
         }
     }
 
@@ -365,7 +370,7 @@ public class MiniGamesManager
                {"miniGameLaunchedAmount", data.currentPriceIteration},
                {"miniGameLaunchedPlayerLevel", Account.Instance.PlayerLevel}
             });
-            ViewManager.Instance.AddView((int)ViewCodeName.MiniGameView);
+            ViewManager.Instance.AddView((int)ViewEnum.MiniGameView);
 
             // Defers connection checks while the game runs. FinalizeMiniGame resumes them with the
             // mini-game retry message.
@@ -444,11 +449,11 @@ public class MiniGamesManager
         ViewManager viewManager = ViewManager.Instance;
         // Polls every 0.5 s until the last connection check succeeded and the connection popup is
         // closed. Only then are the score popup and analytics shown or sent.
-        while (!ConnectionManager.GetLastInternetConnectionCheckResult() || viewManager.IsActiveView((int)ViewCodeName.ConnectionManagerPopupView))
+        while (!ConnectionManager.GetLastInternetConnectionCheckResult() || viewManager.IsActiveView((int)ViewEnum.ConnectionManagerPopupView))
         {
             yield return internetConnectionCheckWait;
         }
-        ViewManager.Instance.UpdateView((int)ViewCodeName.MiniGameScorePopupView, new object[] { previousScore, rewards });
+        ViewManager.Instance.UpdateView((int)ViewEnum.MiniGameScorePopupView, new object[] { previousScore, rewards });
 
         AnalyticsWrapper.SendEvent(AnalyticsConstants.MiniGameDoneEventName, new Dictionary<string, object>()
         {
@@ -466,12 +471,12 @@ public class MiniGamesManager
         // directly and the HUD regains focus.
         if (!TutorialManager.Instance.IsInSequence)
         {
-            ViewManager.Instance.AddView((int)ViewCodeName.MiniGamesRewardsPopupView, rewardDict);
+            ViewManager.Instance.AddView((int)ViewEnum.MiniGamesRewardsPopupView, rewardDict);
         }
         else
         {
             StartRewardCeremony(rewardDict, fxOriginPos);
-            ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewCodeName.MainHUD).ViewGainedFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUDView).ViewGainedFocus();
         }
     }
 
@@ -490,7 +495,7 @@ public class MiniGamesManager
     private IEnumerator RewardCeremonyCoroutine(Dictionary<CurrencyTypeEnum, int> rewardDict, Vector3 fxOriginPos, Transform parent)
     {
         yield return new WaitForEndOfFrame();
-        MainHUDView mainHUDViewInstance = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewCodeName.MainHUD);
+        MainHUDView mainHUDViewInstance = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUDView);
         if (mainHUDViewInstance)
         {
             if (parent == null)

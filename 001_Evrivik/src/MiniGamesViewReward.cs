@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.GameFinance;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.MiniGames;
 
 using DG.Tweening;
 

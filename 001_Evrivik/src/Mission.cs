@@ -283,7 +283,7 @@ public class Mission
         dialog.ticketIconEnabled = true;
         dialog.cost = localization.StringFormatGameCurrency(missionTable.GetCompleteCost(), false);
 
-		ViewManager.Instance.AddView(SpecialViewsHash.GameDialog, dialog);
+		ViewManager.Instance.AddView(ViewEnum.GameDialog, dialog);
     }
 
     public void CompleteMissionWithHardCurrency(object data)
@@ -304,7 +304,7 @@ public class Mission
             viewCommandObject.type = MissionView.MissionViewCommand.SkipMission;
             viewCommandObject.position = position;
 
-			ViewManager.Instance.UpdateView(Views.MissionView, viewCommandObject);
+			ViewManager.Instance.UpdateView(ViewEnum.MissionView, viewCommandObject);
         }
     }
 
@@ -384,7 +384,7 @@ public class Mission
             viewCommandObject.currentCurrency = Wallet.Instance.HardCurrency;
             viewCommandObject.isMainHudFXParent = levelUp;
 
-			ViewManager.Instance.UpdateView(Views.MissionView, viewCommandObject);
+			ViewManager.Instance.UpdateView(ViewEnum.MissionView, viewCommandObject);
         }
         
         // Soft Currency
@@ -405,7 +405,7 @@ public class Mission
             viewCommandObject.currentCurrency = Wallet.Instance.SoftCurrency;
             viewCommandObject.isMainHudFXParent = levelUp;
             
-			ViewManager.Instance.UpdateView(Views.MissionView, viewCommandObject);
+			ViewManager.Instance.UpdateView(ViewEnum.MissionView, viewCommandObject);
         }
 
         // XP
@@ -422,7 +422,7 @@ public class Mission
             // The XP effect uses the main HUD when a level-up or pack ceremony is pending.
             viewCommandObject.isMainHudFXParent = levelUp || MainHUDView.triggerOpenPackCeremony.Count > 0;
 
-            ViewManager.Instance.UpdateView(Views.MissionView, viewCommandObject);
+            ViewManager.Instance.UpdateView(ViewEnum.MissionView, viewCommandObject);
         }
 
         // Analytics
@@ -469,7 +469,7 @@ public class Mission
 
         if (MainHUDView.triggerOpenPackCeremony.Count > 0)
         {
-            CardInventory.Instance.StartOpenPackCeremony(MainHUDView.triggerOpenPackCeremony.Peek(), queue: true);
+            CardInventory.Instance.StartOpenPackCeremony(MainHUDView.triggerOpenPackCeremony.Peek(), chain: true);
         }
 
         // Held until the pack ceremony clears it elsewhere; only then is the general ceremony lock

@@ -149,7 +149,7 @@ public class MissionBubble : MonoBehaviour
             {
                 // The view is added only when it is not already open, which avoids stacking a
                 // second mission view.
-                if (!ViewManager.Instance.IsActiveView((int)HashIDs.ViewHashId.MissionView))
+                if (!ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView))
                 {
                     EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed);
                     
@@ -158,7 +158,7 @@ public class MissionBubble : MonoBehaviour
                         type = MissionView.MissionViewCommand.Initialize,
                         selectedTab = tab
                     };
-                    ViewManager.Instance.AddView((int)HashIDs.ViewHashId.MissionView, commandObj);
+                    ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView, commandObj);
                 }
             }
             else
@@ -175,9 +175,9 @@ public class MissionBubble : MonoBehaviour
         {
             missionBubble.CloseBubble();
         }
-        if (ViewManager.Instance.IsActiveView((int)HashIDs.ViewHashId.MissionView))
+        if (ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView))
         {
-            ViewManager.Instance.RemoveView((int)HashIDs.ViewHashId.MissionView);
+            ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView);
         }
     }
     
@@ -278,7 +278,7 @@ public class MissionBubble : MonoBehaviour
 
     public bool IsMissionViewOpened()
     {
-        return ViewManager.Instance.IsActiveView((int)HashIDs.ViewHashId.MissionView);
+        return ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView);
     }
 
     public bool AreAllBubbleClosed()
@@ -289,7 +289,7 @@ public class MissionBubble : MonoBehaviour
 
     public void OpenMissionView(int tab)
     {
-        if (!ViewManager.Instance.IsActiveView((int)HashIDs.ViewHashId.MissionView))
+        if (!ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView))
         {
             EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed);
             
@@ -298,7 +298,7 @@ public class MissionBubble : MonoBehaviour
                 type = MissionView.MissionViewCommand.Initialize,
                 selectedTab = tab
             };
-            ViewManager.Instance.AddView((int)HashIDs.ViewHashId.MissionView, commandObj);
+            ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView, commandObj);
 
             // All bubble popups are hidden once the mission view opens, because the view replaces
             // them.
@@ -362,9 +362,9 @@ public class MissionBubble : MonoBehaviour
         var viewManager = ViewManager.Instance;
         
         //wait for an active view to close
-        while( viewManager.IsActiveView((int)HashIDs.ViewHashId.MissionView) 
-               || viewManager.IsActiveView((int)HashIDs.ViewHashId.SlotView)
-               || viewManager.IsActiveView((int)HashIDs.ViewHashId.BattleView))
+        while( viewManager.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView) 
+               || viewManager.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.SlotView)
+               || viewManager.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.BattleView))
         {
             yield return null;
         }
@@ -519,7 +519,7 @@ public class MissionBubble : MonoBehaviour
 
     IEnumerator DelayedOpenCloseChallengePopup()
     {
-        while (ViewManager.Instance.IsActiveView((int)HashIDs.ViewHashId.MissionView))
+        while (ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MissionView))
         {
             yield return null;
         }

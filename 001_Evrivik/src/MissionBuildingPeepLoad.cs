@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using Evrivik.RCTM;
-using Evrivik.RCTM.GameSave;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.Settings;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.PlayerSettings.Profile;
 
 public class MissionBuildingPeepLoad : MissionObjectiveReach, IEventObserver
 {
@@ -87,7 +84,7 @@ public class MissionBuildingPeepLoad : MissionObjectiveReach, IEventObserver
 				{
 					// An entity matches when its card type name or its seasonal tag equals the
 					// category; Any matches every entity.
-					if (param != MissionObjective.Any && ent.parkEntityData.cardType.ToString () != param && ent.parkEntityData.seasonal != param)
+					if (param != MissionObjective.Any && ent.parkEntityData.cardType.ToString () != param && ent.parkEntityData.seasonal.ToString() != param)
 						continue;
 
 					// Props and staff or service buildings are left out; only attractions with a
@@ -140,7 +137,7 @@ public class MissionBuildingPeepLoad : MissionObjectiveReach, IEventObserver
 			{
 				foreach (ParkEntity ent in entList)
 				{
-					if (param != MissionObjective.Any && ent.parkEntityData.cardType.ToString() != param && ent.parkEntityData.seasonal != param)
+					if (param != MissionObjective.Any && ent.parkEntityData.cardType.ToString() != param && ent.parkEntityData.seasonal.ToString() != param)
 						continue;
 
 					if (!(ent.parkEntityData is PropData) && !(ent.parkEntityData is MaintenanceData) && !(ent.parkEntityData is InfoBoothData)
@@ -177,7 +174,7 @@ public class MissionBuildingPeepLoad : MissionObjectiveReach, IEventObserver
 			{
 				foreach (ParkEntity ent in entList)
 				{
-					if (param != MissionObjective.Any && ent.parkEntityData.cardType.ToString() != param && ent.parkEntityData.seasonal != param)
+					if (param != MissionObjective.Any && ent.parkEntityData.cardType.ToString() != param && ent.parkEntityData.seasonal.ToString() != param)
 						continue;
 
 					if (!(ent.parkEntityData is PropData) && !(ent.parkEntityData is MaintenanceData) && !(ent.parkEntityData is InfoBoothData)
@@ -210,7 +207,7 @@ public class MissionBuildingPeepLoad : MissionObjectiveReach, IEventObserver
 	{
 		// Progress is frozen while visiting another park and once the mission is closed or
 		// resolved.
-		if (ParkManager.IsVisiting() 
+		if (Evrivik.RCTM.GameSystem.SystemManager.IsVisitingFriendPark() 
 		    || mission.state == MissionState.Closed || mission.state == MissionState.Resolved)
 			return;
 

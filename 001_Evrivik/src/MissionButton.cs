@@ -1,11 +1,9 @@
 using System;
 using Copper.Utils;
 using DG.Tweening;
-using Evrivik.RCTM.AdsManager;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
-using Speech;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -154,9 +152,9 @@ public class MissionButton : MonoBehaviour, IEventObserver
                 
                 // close the bubbles
                 if(MissionBubble != null)
-                    MissionBubble.CloseChallengePopupProgress(instant: true);
+                    MissionBubble.CloseChallengePopupProgress(force: true);
                 if(MissionBubble != null)
-                    MissionBubble.CloseDoubleRewardPopupProgress(instant: true);
+                    MissionBubble.CloseDoubleRewardPopupProgress(force: true);
             }
         }
 
@@ -212,15 +210,15 @@ public class MissionButton : MonoBehaviour, IEventObserver
 			
 			// close the bubbles
 		  if(MissionBubble != null)
-			 MissionBubble.CloseChallengePopupProgress(instant: true);
+			 MissionBubble.CloseChallengePopupProgress(force: true);
 		  if(MissionBubble != null)
-			 MissionBubble.CloseDoubleRewardPopupProgress(instant: true);
+			 MissionBubble.CloseDoubleRewardPopupProgress(force: true);
 
             // The null check on the coroutine keeps repeated refreshes from starting a second hand
             // loop while one is already pending or running.
             if (handFeedbackCoroutine == null
                 && isTutoMissionPresent
-                && !Copper.Module.ViewManagerSystem.ViewManager.Instance.IsActiveView(ViewId.TUTORIAL_VIEW)
+                && !Copper.Module.ViewManagerSystem.ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.TUTORIAL_VIEW)
                 && missionManager.IsTutoMissionPresentAndCompleted())
             {
                 handFeedbackCoroutine = ShowHandFeedbackForCompletedMission();
@@ -237,7 +235,7 @@ public class MissionButton : MonoBehaviour, IEventObserver
 
     public void OpenCloseBubble()
     {
-        MissionBubble.OpenMissionViewBubble();
+        MissionBubble.OpenMissionViewBubble(0);
     }
 
     private void RemoveHandFeedback()

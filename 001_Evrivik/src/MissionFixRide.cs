@@ -3,8 +3,6 @@ using UnityEngine;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Util;
-using Evrivik.RCTM.Sounds;
 using Evrivik.RCTM;
 
 public class MissionFixRide : MissionObjective, IEventObserver

@@ -3,8 +3,6 @@ using UnityEngine;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Util;
-using Evrivik.RCTM.Sounds;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM;
@@ -16,8 +14,8 @@ public class MissionHelicopter : MissionObjective, IEventObserver
 
 	public override void Generate ()
 	{
-		// Only offered once the heliport is unlocked by level but not yet built.
-		if( !mission.missionTable.tutoOrStart && Account.Instance.PlayerLevel >= LandmarkDatabase.HeliportData.unlockLevel && LandmarksManager.Instance.Heliport.CurrentState == HeliportState.NoHeliport ) {
+		// Only offered once the heliport is unlocked by level and has no helicopter out.
+		if( !mission.missionTable.tutoOrStart && Account.Instance.PlayerLevel >= LandmarkDatabase.HeliportData.unlockLevel && LandmarksManager.Instance.Heliport.CurrentState == Heliport.HeliportViewState.ReadyToUse ) {
 			int minFlight = GetMinObjective1 ();
 			int maxFlight = GetMaxObjective1();
 

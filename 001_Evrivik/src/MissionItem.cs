@@ -1,20 +1,10 @@
-using Evrivik.RCTM.Characters;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.GameLoop;
 using System;
-using Evrivik.RCTM.Characters.PeepComponents;
-using Evrivik.RCTM.Characters.StaffMember;
 using UnityEngine;
 using System.Linq;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Player.BuildingContext;
-using Evrivik.RCTM.Player.RestoContext;
-using Evrivik.RCTM.Player.CoasterContext;
-using Evrivik.RCTM.Player.PeepContext;
-using Evrivik.RCTM.Player.TimeContext;
-using Evrivik.RCTM.Cardulum.Contexts;
 
 /// <summary>
 /// Per-player state for one mission, tied to its MissionTable only by assetName. The table
@@ -408,7 +398,7 @@ public class MissionLimits
         {
             return false;
         }
-        if (m.missionGoalSeasonal != null && m.missionGoalSeasonal != string.Empty && m.missionGoalSeasonal != baseCardData.seasonal)
+        if (m.missionGoalSeasonal != null && m.missionGoalSeasonal != string.Empty && m.missionGoalSeasonal != baseCardData.seasonal.ToString())
         {
             return false;
         }

@@ -4,8 +4,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Util;
-using Evrivik.RCTM.Sounds;
 using Evrivik.RCTM;
 
 public class MissionItemPlaced : MissionObjectiveReach, IEventObserver

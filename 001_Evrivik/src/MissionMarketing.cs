@@ -3,11 +3,8 @@ using UnityEngine;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Util;
-using Evrivik.RCTM.Sounds;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Marketing;
 
 public class MissionMarketing: MissionObjective, IEventObserver
 {
@@ -17,7 +14,7 @@ public class MissionMarketing: MissionObjective, IEventObserver
 	public override void Generate ()
 	{
 		// Only offered when marketing is unlocked and a campaign is ready to start.
-		if( !mission.missionTable.tutoOrStart && Account.Instance.PlayerLevel >= MarketingCampaignsManager.Instance.GetLevelToUnlockMarketing && MarketingCampaignsManager.Instance.CurrentMarketingState == MarketingCampaignsManager.MarketingState.Ready ) {
+		if( !mission.missionTable.tutoOrStart && Account.Instance.PlayerLevel >= MarketingCampaignsManager.Instance.GetLevelToUnlockMarketing && MarketingCampaignsManager.Instance.CurrentMarketingState == MarketingCampaignState.None ) {
 			int minFlight = GetMinObjective1 ();
 			int maxFlight = GetMaxObjective1();
 

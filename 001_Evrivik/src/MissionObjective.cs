@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.DataTable;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;

@@ -3,13 +3,10 @@ using UnityEngine;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Util;
-using Evrivik.RCTM.Sounds;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Shops;
-using Evrivik.RCTM.Currencies;
 
 public class MissionOpenPack : MissionObjective, IEventObserver
 {

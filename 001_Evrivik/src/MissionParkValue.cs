@@ -6,8 +6,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Util;
-using Evrivik.RCTM.Sounds;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Views;
 using Evrivik.RCTM.L10N;

@@ -2,15 +2,11 @@ using UnityEngine;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Util;
-using Evrivik.RCTM.Sounds;
-using Evrivik.RCTM.Game.Park;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Cardulum;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Views;
 using Evrivik.RCTM;
-using Evrivik.RCTM.Database.JSONEntities;
 
 public class MissionPeepCount : MissionObjectiveReach, IEventObserver
 {
@@ -51,7 +47,7 @@ public class MissionPeepCount : MissionObjectiveReach, IEventObserver
 	protected int GetCurrentPeepCount()
 	{
 		// Falls back to the park manager when the HUD reports a negative value.
-		MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.viewId);
+		MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 
 		int peepCount = mainHUDView.GetCurrentPeepAmountValue();
 		if(peepCount < 0 && ParkManager.currentParkManager != null) {

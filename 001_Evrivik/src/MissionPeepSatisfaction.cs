@@ -38,7 +38,7 @@ public class MissionPeepSatisfaction : MissionObjectiveReach, IEventObserver
 
 	protected int GetCurrentPeepSatisfaction()
 	{
-		MainHUDView view = Copper.Module.ViewManagerSystem.ViewManager.Instance.GetStayAliveView<MainHUDView>(HUDStayAliveViewEnum.MainHUD);
+		MainHUDView view = Copper.Module.ViewManagerSystem.ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUD);
 		// A negative HUD value is taken as "not ready yet", and the simulation average is used
 		// instead.
 		int currentValue = Mathf.FloorToInt(view.GetCurrentPeepSatisfactionValue());

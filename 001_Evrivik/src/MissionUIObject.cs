@@ -1,7 +1,4 @@
 using DG.Tweening;
-using Evrivik.RCTM.App;
-using Evrivik.RCTM.Config;
-using Evrivik.RCTM.Exceptions;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Utils;

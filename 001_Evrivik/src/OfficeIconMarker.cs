@@ -86,7 +86,7 @@ public class OfficeIconMarker : LandmarkIconMarker
     {
         // Friend parks and edit mode leave the marker untouched, so the heart bubble is not
         // re-evaluated there.
-        if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkStateEnum.Default)
+        if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.RegularMode)
         {
             return;
         }

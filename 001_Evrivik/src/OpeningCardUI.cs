@@ -1,8 +1,6 @@
 using DG.Tweening;
 using Evrivik.RCTM.Cardulum;
-using Evrivik.RCTM.Coaster;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.ParkFlow;
 using Evrivik.RCTM.Sound;
 using System;
 using UnityEngine;

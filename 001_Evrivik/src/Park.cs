@@ -332,7 +332,7 @@ public class Park : MonoBehaviour, Evrivik.RCTM.Events.IEventObserver
 
         if (isNewEntity)
         {
-            AchievementManager.Instance.UpdateAchievementLists(parkEntity, true);
+            AchievementManager.Instance.UpdateAchievementLists(parkEntity, true, false);
         }
 
         // parkStatisticsCalc must exist before the first add or remove, so
@@ -1079,7 +1079,7 @@ public class Park : MonoBehaviour, Evrivik.RCTM.Events.IEventObserver
             NatureEvents e = (NatureEvents)gameEvent;
             switch (e)
             {
-                case NatureEvents.Event:
+                case NatureEvents.DayNightTimeChanged:
                     {
                         // The night-light update runs as a coroutine because it waits until a
                         // current park is registered.
@@ -1094,7 +1094,7 @@ public class Park : MonoBehaviour, Evrivik.RCTM.Events.IEventObserver
             LocalizationEvent e = (LocalizationEvent)gameEvent;
             switch (e)
             {
-                case LocalizationEvent.LocalizationChanged:
+                case LocalizationEvent.LanguageChanged:
                     {
                         CoroutineRunner.RunCoroutine(LocalizeParkEntitiesNames());
                     }
@@ -1186,7 +1186,7 @@ public class Park : MonoBehaviour, Evrivik.RCTM.Events.IEventObserver
             InfluenceSystemEvent e = (InfluenceSystemEvent)gameEvent;
             switch (e)
             {
-                case InfluenceSystemEvent.ProcessActions:
+                case InfluenceSystemEvent.EntityConnectionToEntranceChangedStatus:
                     {
                         if (data != null && data is InfluenceSystemEventCommandStruct)
                         {

@@ -12,10 +12,8 @@ using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Coverage;
 using Evrivik.RCTM.IAP;
-using Copper.Debugging;
 using Copper.Utils;
 using Evrivik.RCTM.Sound;
-using TMPro;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.ApplicationState;
 using Evrivik.RCTM.ParkEditor;
@@ -912,7 +910,7 @@ public class ParkEditor : IEventObserver
                     // coaster type and the entity has that same coaster type. Every coaster of an
                     // upgraded type therefore plays the effect.
                     if ((basicBrick != null && basicBrick.data != null && basicBrick.data.identificationName == cardData.entityData.identificationName)
-                        || (basicBrick != null && basicBrick.data != null && cardData.entityData.GetCoasterType() != POOLCoasterTypeEnum.Unknown && basicBrick.data.GetCoasterType() == cardData.entityData.GetCoasterType())) {
+                        || (basicBrick != null && basicBrick.data != null && cardData.entityData.GetCoasterType() != CoasterTypeEnum.None && basicBrick.data.GetCoasterType() == cardData.entityData.GetCoasterType())) {
                         parkEntity.PlayUpgradeVFX();
                     }
                 }
@@ -1652,7 +1650,7 @@ public class ParkEditor : IEventObserver
                 if (collectableBrick != null) {
                     // A tap first collects full cash, or else repairs a broken entity. Either one
                     // ends the tap without opening the info panel.
-                    if (collectableBrick.IsFilledToCollect() && !(collectableBrick.IsInfluencedByCollectorBooth)) { // The collectable bricks influenced by a collector booth are excluded because we do not want the player to accidently collect their cash
+                    if (collectableBrick.IsFilledToCollect() != CollectableBrick.CollectStatus.NotCollectable && !(collectableBrick.IsInfluencedByCollectorBooth)) { // The collectable bricks influenced by a collector booth are excluded because we do not want the player to accidently collect their cash
                         collectableBrick.CollectCash(true, false);
                         CloseInfoPanelView();
                         return;
@@ -2996,7 +2994,7 @@ public class ParkEditor : IEventObserver
 
     public void DeleteCoasterTracks(ParkEntity coasterEntity)
     {
-        CoasterTrackManipulator.DeleteCoasterTracks(coasterEntity, true);
+        CoasterTrackManipulator.DeleteCoasterTracks(coasterEntity, true, null, default);
     }
 
     public void ReplaceCoasterTrackWithCustomBlueprint(ParkEntity coaster, BlueprintCoasterData bpData)

@@ -10,13 +10,11 @@ using Copper.Utils;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.AI.Peeps;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Common;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Debugging;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.GameSystem.Save;
 using Evrivik.RCTM.Influence;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Views;
@@ -1367,7 +1365,7 @@ public class ParkEntity : IEventObserver
 
 	private void HideMarker()
 	{
-		var heartsViewOpen = !ViewManager.Instance.IsActiveView(ConstantStrings.ParkUI.HEARTHUDVIEW);
+		var heartsViewOpen = !ViewManager.Instance.IsActiveView(ViewEnum.HeartHUDView);
 		ParkEntitiesIconMarkerManager.Instance.HideParkEntityIconMarker(this, heartsViewOpen);
 	}
 
@@ -1480,7 +1478,7 @@ public class ParkEntity : IEventObserver
 
 				if(coasterBrick != null)
 				{
-					coasterBrick.SetTrainPaused(wait: true, force: false);
+					coasterBrick.SetTrainPaused(isPaused: true, forceEnableTrain: false);
 				}
 			}
 			else if(!SystemManager.IsVisitingFriendPark())
@@ -1504,11 +1502,11 @@ public class ParkEntity : IEventObserver
 				{
 					// While the colour selection view is open, the coaster train is paused by
 					// force and the view is refreshed for this entity.
-					var colorModeInActiveView = ViewManager.Instance.IsActiveView(ConstantStrings.ParkUI.COLOR_SELECTION_HUD_VIEW);
+					var colorModeInActiveView = ViewManager.Instance.IsActiveView(ViewEnum.ColorSelectionHUDView);
 					shouldBeAnimated = shouldBeAnimated && !colorModeInActiveView;
 
 					var wait = !shouldBeAnimated;
-					coasterBrick.SetTrainPaused(wait: wait, force: colorModeInActiveView);
+					coasterBrick.SetTrainPaused(isPaused: wait, forceEnableTrain: colorModeInActiveView);
 
 					if(colorModeInActiveView)
 					{
@@ -1516,7 +1514,7 @@ public class ParkEntity : IEventObserver
 						trackColorCommand.type = ColorSelectionViewCommand.UpdateViewUI;
 						trackColorCommand.parkEntity = this;
 
-						ViewManager.Instance.UpdateView(ConstantStrings.ParkUI.COLOR_SELECTION_HUD_VIEW, trackColorCommand);
+						ViewManager.Instance.UpdateView(ViewEnum.ColorSelectionHUDView, trackColorCommand);
 					}
 				}
 			}
@@ -1525,7 +1523,7 @@ public class ParkEntity : IEventObserver
 				parkEntityComponentInstance.SetExtrasInRideEnabled(true);
 				parkEntityComponentInstance.SetAnimationEnabled(true);
 				parkEntityComponentInstance.SetLightingAnimationEnabled(true);
-				if(coasterBrick != null) coasterBrick.SetTrainPaused(wait: false);
+				if(coasterBrick != null) coasterBrick.SetTrainPaused(isPaused: false);
 			}
 		}
 	}
@@ -1577,7 +1575,7 @@ public class ParkEntity : IEventObserver
 		{
 			switch((NatureEvents)gameEvent)
 			{
-				case NatureEvents.DayNightEvent:
+				case NatureEvents.DayNightTimeChanged:
 				{
 					SetNightLightsState();
 					break;

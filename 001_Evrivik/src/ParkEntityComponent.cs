@@ -167,6 +167,7 @@ public class ParkEntityComponent : MonoBehaviour
 		public BaseCardData parkEntityData;
 		public BaseCardData subPrefabData;
 		public bool isFirstAttempt;
+		public string assetBundleName;
 	}
 
 	public struct OnParkEntityComponentLoadedParam
@@ -1701,7 +1702,7 @@ public class ParkEntityComponent : MonoBehaviour
 		}
 
 		// collector bubble regular icon update logic
-		if(ParkEditor.GetCurrentParkState() == ParkEditor.ParkState.GeneralMode && ParkEntitiesIconMarkerManager.CanUpdateCollectorDelay && Time.time >= nextCollectorBubbleTime)
+		if(ParkEditor.GetCurrentParkState() == ParkEditor.ParkState.RegularMode && ParkEntitiesIconMarkerManager.CanUpdateCollectorDelay && Time.time >= nextCollectorBubbleTime)
 		{
 			if (parkEntity != null && parkEntity.parkEntityData is CollectorBoothData)
 			{

@@ -113,19 +113,19 @@ public class ParkEntityIconMarker : MonoBehaviour
             CoasterBrick coasterBrick = parkEntity.construction.GetBrick<CoasterBrick>();
             if (coasterBrick != null && coasterBrick.GetCoasterStationData().bubbleHeight > 0.0f)
             {
-                markerHeight = coasterBrick.GetCoasterStationData().bubbleHeight * GridSystem.BLOCK_WIDTH;
+                markerHeight = coasterBrick.GetCoasterStationData().bubbleHeight * ParkConstants.PARK_TILE_SIZE;
             }
         }
         else if ((parkEntity.parkEntityData as BaseParkEntityData) != null)
         {
             // A bubbleHeight of zero falls back to one block, so the icon never sits at ground
-            // level; for example a height of 2 gives 2 * BLOCK_WIDTH above the entity.
-            markerHeight = (((parkEntity.parkEntityData as BaseParkEntityData).bubbleHeight == 0) ? 1 : (parkEntity.parkEntityData as BaseParkEntityData).bubbleHeight) * GridSystem.BLOCK_WIDTH;
+            // level; for example a height of 2 gives 2 * PARK_TILE_SIZE above the entity.
+            markerHeight = (((parkEntity.parkEntityData as BaseParkEntityData).bubbleHeight == 0) ? 1 : (parkEntity.parkEntityData as BaseParkEntityData).bubbleHeight) * ParkConstants.PARK_TILE_SIZE;
         }
         else
         {
             // Entities whose data is not BaseParkEntityData get a default height of one block.
-            markerHeight = GridSystem.BLOCK_WIDTH;
+            markerHeight = ParkConstants.PARK_TILE_SIZE;
         }
         
         // markerHeightUp must be set before SetEntityPosition, which adds it to the entity
@@ -149,7 +149,7 @@ public class ParkEntityIconMarker : MonoBehaviour
     public void InitializeAsEntranceIconMarker(World world)
     {
         isEntranceMarker = true;
-        markerHeight = GridSystem.BLOCK_WIDTH * 3;
+        markerHeight = ParkConstants.PARK_TILE_SIZE * 3;
         markerHeightUp = Vector3.up * markerHeight;
 
         // The gate spans the two middle blocks of row zero; for a width of 20 these are columns 10
@@ -161,7 +161,7 @@ public class ParkEntityIconMarker : MonoBehaviour
 
         Vector3 middlePositionOfGate = (centerRightBlock.Get3DPosition() + centerLeftBlock.Get3DPosition()) / 2.0f;
         // The gate marker is pushed three blocks back along z and raised three blocks.
-        middlePositionOfGate.z -= GridSystem.BLOCK_WIDTH * 3.0f;
+        middlePositionOfGate.z -= ParkConstants.PARK_TILE_SIZE * 3.0f;
 
         // Set entity position
         entityPosition = middlePositionOfGate;
@@ -430,7 +430,7 @@ public class ParkEntityIconMarker : MonoBehaviour
             if (currentMarker == Marker.Collect || currentMarker == Marker.CollectFull)
             {
                 ParkEntrance parkEntrance = ParkManager.currentPark.GetParkEntrance();
-                parkEntrance.CollectCash(sendAnalytics: true);
+                parkEntrance.CollectCash();
                 SetMarker(Marker.None);
                 // Secondary gate markers are set up again after the cash marker is cleared.
                 parkEntrance.SetSecondaryIconMarkers();
@@ -438,7 +438,7 @@ public class ParkEntityIconMarker : MonoBehaviour
             else if (currentMarker == Marker.FireworksShow)
             {
                 ParkManager.currentParkManager.UnselectCurrentParkEntity();
-                ViewManager.Instance.AddView(ViewManager.AssetID.FireworksInfoPopup);
+                ViewManager.Instance.AddView(ViewEnum.FireworksInfoPopup);
 
                 // After the fireworks popup, the gate falls back to the mini-game icon if a free
                 // game is still available.
@@ -482,7 +482,7 @@ public class ParkEntityIconMarker : MonoBehaviour
                     CollectableBrick collectableBrick = parkEntity.construction.GetBrick<CollectableBrick>();
                     if (collectableBrick != null)
                     {
-                        collectableBrick.CollectCash(sendAnalytics: true);
+                        collectableBrick.CollectCash();
 
                         if (TutorialManager.Instance.IsInSequence &&
                             TutorialManager.Instance.IsSequenceCompleted(1005) &&
@@ -569,7 +569,7 @@ public class ParkEntityIconMarker : MonoBehaviour
                             if (mainHUDView == null)
                             {
                                 // The HUD view is looked up once and then cached in this field.
-                                mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewManager.AssetID.MainHUDView);
+                                mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
                             }
                             if (mainHUDView != null)
                             {

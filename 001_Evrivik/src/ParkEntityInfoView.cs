@@ -245,23 +245,23 @@ public class ParkEntityInfoView : BaseView {
     private SpecialInsertSelectionView specialInsertView;
     private CasinoView casinoView;
 
-    public override void TransitionIn(ViewManagerSystem.ViewTransitionComplete onInComplete)
+    public override void TransitionIn(ViewTransitionComplete onInComplete)
     {
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen);
 
         // Only one underlying view loses focus, the special insert one taking precedence, so the
         // close handler can give focus back to it.
-        if (ViewManager.Instance.IsActiveView(SpecialInsertSelectionView.VIEW_ID))
+        if (ViewManager.Instance.IsActiveView(ViewEnum.SpecialInsertSelectionView))
         {
-            specialInsertView = ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(SpecialInsertSelectionView.VIEW_ID);
+            specialInsertView = ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(ViewEnum.SpecialInsertSelectionView);
             if (specialInsertView != null)
             {
                 specialInsertView.ViewLostFocus();
             }
         }
-        else if (ViewManager.Instance.IsActiveView(CasinoView.VIEW_ID))
+        else if (ViewManager.Instance.IsActiveView(ViewEnum.CasinoView))
         {
-            casinoView = ViewManager.Instance.GetActiveView<CasinoView>(CasinoView.VIEW_ID);
+            casinoView = ViewManager.Instance.GetActiveView<CasinoView>(ViewEnum.CasinoView);
             if (casinoView != null)
             {
                 casinoView.ViewLostFocus();
@@ -276,7 +276,7 @@ public class ParkEntityInfoView : BaseView {
         base.TransitionIn(onInComplete);
     }
 
-    public override void TransitionOut(ViewManagerSystem.ViewTransitionComplete onOutComplete)
+    public override void TransitionOut(ViewTransitionComplete onOutComplete)
     {
         UILayoutUtils.OnOrientationChange -= OnOrientationChange;
 
@@ -305,24 +305,24 @@ public class ParkEntityInfoView : BaseView {
         {
             // Only one originating view is closed and remembered, checked in this order, so at
             // most one of these reopen flags is set by this step.
-            if (ViewManager.Instance.IsActiveView(ParkEntitySelectionView.VIEW_ID))
+            if (ViewManager.Instance.IsActiveView(ViewEnum.ParkEntitySelectionView))
             {
-                ViewManager.Instance.RemoveView(ParkEntitySelectionView.VIEW_ID);
+                ViewManager.Instance.RemoveView(ViewEnum.ParkEntitySelectionView);
                 reopenBuildMenuOnClose = true;
             }
-            else if (ViewManager.Instance.IsActiveView(SpecialInsertSelectionView.VIEW_ID))
+            else if (ViewManager.Instance.IsActiveView(ViewEnum.SpecialInsertSelectionView))
             {
-                ViewManager.Instance.RemoveView(SpecialInsertSelectionView.VIEW_ID);
+                ViewManager.Instance.RemoveView(ViewEnum.SpecialInsertSelectionView);
                 reopenBlueprintsSelectionOnClose = true;
             }
-            else if (ViewManager.Instance.IsActiveView(MallMainView.VIEW_ID))
+            else if (ViewManager.Instance.IsActiveView(ViewEnum.MallMainView))
             {
-                ViewManager.Instance.RemoveView(MallMainView.VIEW_ID);
+                ViewManager.Instance.RemoveView(ViewEnum.MallMainView);
                 reopenMallOnClose = true;
             }
-            else if (ViewManager.Instance.IsActiveView(MiniGameOpenView.VIEW_ID))
+            else if (ViewManager.Instance.IsActiveView(ViewEnum.MiniGameOpenView))
             {
-                ViewManager.Instance.RemoveView(MiniGameOpenView.VIEW_ID);
+                ViewManager.Instance.RemoveView(ViewEnum.MiniGameOpenView);
                 reopenMiniGameOnClose = true;
             }
 
@@ -709,9 +709,9 @@ public class ParkEntityInfoView : BaseView {
                 SetHeaderFont(blueFontColor, false);
                 break;
         }
-        // The rarity label and text are hidden only for the Default rarity. Other non-standard
+        // The rarity label and text are hidden only for the None rarity. Other non-standard
         // rarities such as Special keep them visible with the fallback header.
-        if (entityData.cardRarity == CardRarityEnum.Default)
+        if (entityData.cardRarity == CardRarityEnum.None)
         {
             rarityText.enabled = false;
             rarityText.gameObject.SetActive(false);
@@ -856,7 +856,7 @@ public class ParkEntityInfoView : BaseView {
             boxButtonParent.SetActive(false);
         }
 
-        if (ViewManager.Instance.IsActiveView(CasinoView.VIEW_ID))
+        if (ViewManager.Instance.IsActiveView(ViewEnum.CasinoView))
         {
             buildButtonParent.SetActive(false);
         }
@@ -998,7 +998,7 @@ public class ParkEntityInfoView : BaseView {
 
         // Focus is handed back to a special-insert or casino view that is still open. The editor
         // HUD is rebuilt only when no other view is resumed and the player is in editor mode.
-        if (viewManager.IsActiveView(SpecialInsertSelectionView.VIEW_ID))
+        if (viewManager.IsActiveView(ViewEnum.SpecialInsertSelectionView))
         {
             if (specialInsertView != null)
             {
@@ -1008,7 +1008,7 @@ public class ParkEntityInfoView : BaseView {
         }
         else if (!reopenBlueprintsSelectionOnClose)
         {
-            if (viewManager.IsActiveView(CasinoView.VIEW_ID))
+            if (viewManager.IsActiveView(ViewEnum.CasinoView))
             {
                 if (casinoView != null)
                 {
@@ -1017,28 +1017,28 @@ public class ParkEntityInfoView : BaseView {
             }
             else if (!reopenMallOnClose && ParkEditor.GetCurrentParkState() == ParkEditor.ParkState.EditorMode)
             {
-                viewManager.AddView(ParkDropdownMenuView.VIEW_ID);
-                viewManager.AddView(ParkSelectionHUDEditorView.VIEW_ID);
-                viewManager.AddView(ParkHUDEditorView.VIEW_ID);
+                viewManager.AddView(ViewEnum.ParkDropdownMenuView);
+                viewManager.AddView(ViewEnum.ParkSelectionHUDEditorView);
+                viewManager.AddView(ViewEnum.ParkHUDEditorView);
                 EventSystem.Dispatch(GameStateEvent.NormalGameState);
             }
         }
 
-        if (viewManager.IsActiveView(ParkEntityInfoObjectData.VIEW_ID))
+        if (viewManager.IsActiveView(ViewEnum.ParkEntityInfoObjectData))
         {
             InfoPanelView.InfoPanelViewCommandStruct commandToGetData = new InfoPanelView.InfoPanelViewCommandStruct();
             commandToGetData.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.REFRESH_VIEW;
 
-            viewManager.UpdateView(ParkEntityInfoObjectData.VIEW_ID, commandToGetData);
+            viewManager.UpdateView(ViewEnum.ParkEntityInfoObjectData, commandToGetData);
         }
 
         // This view is removed before the reopen branches below, so the view each of them adds
         // opens on top of the park rather than under this card.
-        viewManager.RemoveView(ParkEntityInfoView.VIEW_ID);
+        viewManager.RemoveView(ViewEnum.ParkEntityInfoView);
 
         if (reopenBuildMenuOnClose)
         {
-            MainHUDView mainHudView = viewManager.GetStayAliveView<MainHUDView>(Evrivik.RCTM.Views.LayerViewManager.ViewContainerHUD.MainHUDView.VIEW_ID);
+            MainHUDView mainHudView = viewManager.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
             if (mainHudView)
             {
                 mainHudView.OpenBuildMenu(true);
@@ -1048,9 +1048,9 @@ public class ParkEntityInfoView : BaseView {
         {
             // MainHUD is removed and added again after the selection view, keeping the HUD in
             // info-only mode stacked on top of it.
-            viewManager.RemoveView(MainHUDView.VIEW_ID);
-            viewManager.AddView(SpecialInsertSelectionView.VIEW_ID, bigCard.parkEntity);
-            viewManager.AddView(MainHUDView.VIEW_ID, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+            viewManager.RemoveView(ViewEnum.MainHUDView);
+            viewManager.AddView(ViewEnum.SpecialInsertSelectionView, bigCard.parkEntity);
+            viewManager.AddView(ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
         }
         else if (reopenMallOnClose)
         {
@@ -1058,7 +1058,7 @@ public class ParkEntityInfoView : BaseView {
         }
         else if (reopenMiniGameOnClose)
         {
-            ViewManager.Instance.AddView(MiniGameOpenView.VIEW_ID);
+            ViewManager.Instance.AddView(ViewEnum.MiniGameOpenView);
         }
     }
 
@@ -1119,15 +1119,15 @@ public class ParkEntityInfoView : BaseView {
                 ViewManager viewManager = ViewManager.Instance;
                 // The not-enough popup appears only over the main HUD and never stacks on a popup
                 // that is already open.
-                if (viewManager.IsActiveView(MainHUDView.VIEW_ID) && !viewManager.IsActiveView(FloatingPopupView.VIEW_ID))
+                if (viewManager.IsActiveView(ViewEnum.MainHUDView) && !viewManager.IsActiveView(ViewEnum.FloatingPopupView))
                 {
                     if (bWaterpark)
                     {
-                        viewManager.AddView(FloatingPopupView.VIEW_ID, Localization.Instance.GetLocalizedString(card__build__error__not_enough_fame));
+                        viewManager.AddView(ViewEnum.FloatingPopupView, Localization.Instance.GetLocalizedString(card__build__error__not_enough_fame));
                     }
                     else
                     {
-                        viewManager.AddView(FloatingPopupView.VIEW_ID, Localization.Instance.GetLocalizedString(card__build__error__not_enough_money));
+                        viewManager.AddView(ViewEnum.FloatingPopupView, Localization.Instance.GetLocalizedString(card__build__error__not_enough_money));
                     }
                 }
             }
@@ -1164,12 +1164,12 @@ public class ParkEntityInfoView : BaseView {
         // Refreshes this card from its entity so that the new level, cost and limits are shown.
         Initialize(bigCard.entity);
 
-        if (ViewManager.Instance.IsActiveView(ParkEntitySelectionView.VIEW_ID))
+        if (ViewManager.Instance.IsActiveView(ViewEnum.ParkEntitySelectionView))
         {
-            ViewManager.Instance.UpdateView(ParkEntitySelectionView.VIEW_ID,
+            ViewManager.Instance.UpdateView(ViewEnum.ParkEntitySelectionView,
                 ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
         }
-        else if (ViewManager.Instance.IsActiveView(SpecialInsertSelectionView.VIEW_ID))
+        else if (ViewManager.Instance.IsActiveView(ViewEnum.SpecialInsertSelectionView))
         {
             SpecialInsertSelectionView.RefreshView();
         }
@@ -1223,12 +1223,12 @@ public class ParkEntityInfoView : BaseView {
             yield return null;
         }
 
-        while (ViewManager.Instance.IsActiveView(ParkEntityRewardView.VIEW_ID))
+        while (ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityRewardView))
             yield return null;
 
         // Waits until the re-opened instance is gone too, so this coroutine never adds a second
         // copy of this view while one is still active.
-        while (ViewManager.Instance.IsActiveView(ParkEntityInfoView.VIEW_ID))
+        while (ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView))
             yield return null;
 
         // The card is reopened only after six frames in a row, at least 0.1 s after this point,
@@ -1254,11 +1254,11 @@ public class ParkEntityInfoView : BaseView {
         if (!TutorialManager.Instance.IsInSequence && !EventSystem.IsProcessingEvents() && PlayerNotificationPopupManager.Instance.CanStartTuto())
         {
             ViewManager viewManager = ViewManager.Instance;
-            viewManager.AddView(ParkEntityInfoView.VIEW_ID, parkEntityData);
-            viewManager.UpdateView(MainHUDView.VIEW_ID, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
-            viewManager.RemoveView(DetailView.VIEW_ID);
-            viewManager.RemoveView(InfoPanelView.VIEW_ID);
-            viewManager.RemoveView(MainBackgroundView.VIEW_ID);
+            viewManager.AddView(ViewEnum.ParkEntityInfoView, parkEntityData);
+            viewManager.UpdateView(ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+            viewManager.RemoveView(ViewEnum.DetailView);
+            viewManager.RemoveView(ViewEnum.InfoPanelView);
+            viewManager.RemoveView(ViewEnum.MainBackgroundView);
         }
     }
 
@@ -1309,12 +1309,12 @@ public class ParkEntityInfoView : BaseView {
 
         if (ParkEditor.GetCurrentParkState() == ParkEditor.ParkState.FairLandmarkMode)
         {
-            viewManager.AddView(FairLandmarkTradeView.VIEW_ID, bigCard.entity);
-            viewManager.RemoveView(MainHUDView.VIEW_ID);
+            viewManager.AddView(ViewEnum.FairLandmarkTradeView, bigCard.entity);
+            viewManager.RemoveView(ViewEnum.MainHUDView);
 
             if (reopenBuildMenuOnClose)
             {
-                MainHUDView mainHudView = viewManager.GetStayAliveView<MainHUDView>(Evrivik.RCTM.Views.LayerViewManager.ViewContainerHUD.MainHUDView.VIEW_ID);
+                MainHUDView mainHudView = viewManager.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
                 if (mainHudView)
                 {
                     mainHudView.OpenBuildMenu(true);
@@ -1327,7 +1327,7 @@ public class ParkEntityInfoView : BaseView {
     {
         if (LandmarksManager.Instance.Heliport.SendHelicopter(bigCard.entity))
         {
-            ViewManager.Instance.RemoveView(MainHUDView.VIEW_ID);
+            ViewManager.Instance.RemoveView(ViewEnum.MainHUDView);
         }
     }
 

@@ -2,8 +2,6 @@ using Evrivik.RCTM.DataManager;
 using System;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Guests;
-using Evrivik.RCTM.Statistics;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.DeLorean;

@@ -7,13 +7,11 @@ using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Lottery;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
-using Evrivik.Save;
 using System;
 using System.Collections;
 using UnityEngine;
@@ -338,7 +336,7 @@ public class ParkEntrance : MonoBehaviour, IEventObserver
             Wallet.Instance.AddFameCurrency((ulong)amount);
             if (!shouldDelayLerp)
             {
-                MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewIDEnum.MainHUDView);
+                MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUDView);
                 if (mainHUDView != null)
                     mainHUDView.StartRefreshLerpFameCurrency(currentCurrency, Wallet.Instance.FameCurrency, false, true);
             }
@@ -352,7 +350,7 @@ public class ParkEntrance : MonoBehaviour, IEventObserver
 
             if (!shouldDelayLerp)
             {
-                MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewIDEnum.MainHUDView);
+                MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUDView);
                 if (mainHUDView != null)
                     mainHUDView.StartRefreshLerpSoftCurrency(softCurrency, Wallet.Instance.SoftCurrency);
             }
@@ -436,7 +434,7 @@ public class ParkEntrance : MonoBehaviour, IEventObserver
             // set.
             if (fireworksAudioSource == null)
             {
-                fireworksAudioSource = SoundManager.Instance.AddSfxObject();
+                fireworksAudioSource = SoundManager.Instance.AddSfxObject(true);
                 fireworksAudioSource.transform.SetParent(fireworksParticleSystems[0].transform.parent);
                 fireworksAudioSource.transform.localPosition = Vector3.zero;
                 fireworksAudioSource.spatialBlend = 1f;

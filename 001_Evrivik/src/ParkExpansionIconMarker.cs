@@ -372,9 +372,9 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 
 	public void HandleEvent(IComparable gameEvent, object data)
 	{
-		// Only LocalizationEvent.Set is handled. Prices are reformatted for the current language,
+		// Only LocalizationEvent.LanguageChanged is handled. Prices are reformatted for the current language,
 		// and each text is skipped if it is null.
-		if (!(gameEvent is LocalizationEvent) || (LocalizationEvent)gameEvent != LocalizationEvent.Set)
+		if (!(gameEvent is LocalizationEvent) || (LocalizationEvent)gameEvent != LocalizationEvent.LanguageChanged)
 		{
 			return;
 		}

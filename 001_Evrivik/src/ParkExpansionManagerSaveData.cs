@@ -1,6 +1,5 @@
 using System;
 using Evrivik.RCTM.DataManager;
-using Evrivik.RCTM.Saves;
 using UnityEngine;
 
 [Serializable]

@@ -1,26 +1,17 @@
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM;
-using Evrivik.RCTM.AirSpring;
-using Evrivik.RCTM.AirSpring.Notifications;
-using Evrivik.RCTM.ActionTracking;
 using Evrivik.RCTM.DataManager;
-using Evrivik.RCTM.DataContainer;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Hub;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Social;
-using Evrivik.RCTM.Generation;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Views;
 using UnityEngine;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.DeLorean;
-using Evrivik.RCTM.GenericCollections;
-using PotatoSDK.psShare;
 using Evrivik.RCTM.L10N;
-using BitBenderGames;
 
 
 /// <summary>

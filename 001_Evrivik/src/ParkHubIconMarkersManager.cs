@@ -5,7 +5,6 @@ using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTS.Technical;
 using UnityEngine;
 
 /// <summary>

@@ -217,7 +217,7 @@ public class ParkHubManager
 				targetPosition.x = parkHubCamera.maxWorldLimit.x;
 			}
 
-			parkHubCamera.SetDestinationPosition(targetPosition, 1.5f, OpenScenarioSelectionOnStart, OpenScenarioSelectionOnComplete);
+			parkHubCamera.SetDestinationPosition(targetPosition, 1.5f, OpenScenarioSelectionOnStart, OpenScenarioSelectionOnComplete, false);
 		}
 		else
 		{
@@ -234,7 +234,7 @@ public class ParkHubManager
 				targetPosition.x = parkHubCamera.maxWorldLimit.x;
 			}
 
-			parkHubCamera.SetDestinationPosition(targetPosition, 0.5f, null, BackFromScenarioSelectionOnComplete);
+			parkHubCamera.SetDestinationPosition(targetPosition, 0.5f, null, BackFromScenarioSelectionOnComplete, false);
 		}
 	}
 
@@ -316,7 +316,7 @@ public class ParkHubManager
 
 		currentState = ParkHubState.ParkHub;
 		InputSystem.DisableAllInputs();
-		parkHubCamera.SetDestinationPosition(parkHubCamera.CameraStartingPosition, 1.5f, GoBackToParkHUBOnStart, GoBackToParkHUBOnComplete);
+		parkHubCamera.SetDestinationPosition(parkHubCamera.CameraStartingPosition, 1.5f, GoBackToParkHUBOnStart, GoBackToParkHUBOnComplete, false);
 		parkHubCamera.SetZoomDist(-7.5f, false, false);
 	}
 

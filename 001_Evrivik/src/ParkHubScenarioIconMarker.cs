@@ -62,7 +62,7 @@ public class ParkHubScenarioIconMarker : ParkHubIconMarker, IEventObserver
 		if (gameEvent is LocalizationEvent)
 		{
 			LocalizationEvent localizationEvent = (LocalizationEvent)gameEvent;
-			if (localizationEvent == LocalizationEvent.LocaleChanged)
+			if (localizationEvent == LocalizationEvent.LanguageChanged)
 			{
 				// Text is rebuilt on locale change because it was formatted once with the level
 				// number and does not retranslate on its own.
@@ -179,7 +179,7 @@ public class ParkHubScenarioIconMarker : ParkHubIconMarker, IEventObserver
 	public void UI_OpenScenarioSelection()
 	{
 		CloseMarkerBubble();
-		ParkHubManager.Instance.OpenScenarioSelection();
+		ParkHubManager.Instance.OpenScenarioSelection(true);
 	}
 
 	private void SetMarker(ParkHubIconMarker.ParkHubMarker marker)

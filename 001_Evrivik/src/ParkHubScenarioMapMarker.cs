@@ -1,5 +1,4 @@
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Quests.AchievementCounter;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Utils;

@@ -82,7 +82,7 @@ public class ParkHubScenarioView : MonoBehaviour
 	{
 		if (mainHud == null)
 		{
-			mainHud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewManager.ViewIDs.MAIN_HUD);
+			mainHud = ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MAIN_HUD);
 		}
 		if ((bool)mainHud)
 		{
@@ -100,7 +100,7 @@ public class ParkHubScenarioView : MonoBehaviour
 		ScenarioManager.Instance.OnCancelScenario -= UI_CloseView;
 		if (mainHud == null)
 		{
-			mainHud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewManager.ViewIDs.MAIN_HUD);
+			mainHud = ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MAIN_HUD);
 		}
 		if ((bool)mainHud)
 		{
@@ -245,7 +245,7 @@ public class ParkHubScenarioView : MonoBehaviour
 		gameDialog.acceptButtonString = Localization.Instance.GetLocalizedString(CancelScenarioButton);
 		gameDialog.useRedButton = true;
 		gameDialog.acceptButtonCallback = DoDeleteScenario;
-		ViewManager.Instance.AddView(ViewManager.ViewIDs.MESSAGEBOX, gameDialog);
+		ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MESSAGEBOX, gameDialog);
 	}
 
 	private void DoDeleteScenario(object data)
@@ -254,18 +254,18 @@ public class ParkHubScenarioView : MonoBehaviour
 		// was open.
 		if (Account.Instance.ActiveScenario == (ScenarioManager.ScenarioType)scenarioID)
 		{
-			ViewManager.Instance.AddView(ViewManager.ViewIDs.SCENARIO_CANCEL);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SCENARIO_CANCEL);
 			ScenarioManager.Instance.CancelScenario();
 		}
 	}
 
 	public void UI_CloseView()
 	{
-		if (ViewManager.Instance.IsActiveView(ViewManager.ViewIDs.SCENARIO_CANCEL))
+		if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SCENARIO_CANCEL))
 		{
-			ViewManager.Instance.RemoveView(ViewManager.ViewIDs.SCENARIO_CANCEL);
+			ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SCENARIO_CANCEL);
 		}
-		ParkHubManager.Instance.OpenScenarioSelection(isOpening: false);
+		ParkHubManager.Instance.OpenScenarioSelection(fromParkHub: false);
 		ParkHubIconMarkersManager.Instance.UpdateParkHubScenarioIconMarkersState(-1);
 		base.gameObject.SetActive(value: false);
 	}
@@ -314,7 +314,7 @@ public class ParkHubScenarioView : MonoBehaviour
 		{
 			// Inactive scenarios show their full duration, stored in days, as seconds; for
 			// example, 2 days gives 172800 s.
-			timerText.text = Localization.Instance.StringFormatSeconds(ScenarioManager.Instance.Scenarios[scenarioID].Duration * 86400f, showDaysIfNecessary: true);
+			timerText.text = Localization.Instance.StringFormatSeconds(ScenarioManager.Instance.Scenarios[scenarioID].Duration * 86400f);
 			nextTime = Time.time + 1f;
 		}
 	}

@@ -41,7 +41,7 @@ public class ParkHubWaterParkIconMarker : ParkHubIconMarker, IEventObserver {
             LocalizationEvent evt = (LocalizationEvent)gameEvent;
             switch (evt)
             {
-                case LocalizationEvent.LanguageChangedEvent:
+                case LocalizationEvent.LanguageChanged:
                     // Re-format the required-level text in the new language. The 25 passed in must
                     // match the level threshold checked below.
                     requiredLevelText.text = String.Format(Localization.Instance.GetLocalizedString(view__scenario__park_hub__min_level_required), 25);

@@ -269,7 +269,7 @@ public class ParkManager : IEventObserver
 	{
 		PrepareToExitPark();
 
-		ViewManager.Instance.AddView(ViewManagerNames.PARK_SELECTOR);
+		ViewManager.Instance.AddView(ViewEnum.ParkSelectionMenuView);
 	}
 
 	/// <summary>
@@ -551,19 +551,19 @@ public class ParkManager : IEventObserver
 	/// </summary>
 	private IEnumerator InternetConnectionCheck()
 	{
-		if (!ViewManager.Instance.IsActiveView(ViewManagerNames.TRANSITION_SCREEN))
+		if (!ViewManager.Instance.IsActiveView(ViewEnum.InterstitialLoadingView))
 		{
 			if (SystemManager.IsVisitingFriendPark())
 			{
-				ViewManager.Instance.AddView(ViewManagerNames.TRANSITION_SCREEN, true);
+				ViewManager.Instance.AddView(ViewEnum.InterstitialLoadingView, true);
 			}
 			else if (SystemManager.IsBackFromVisiting())
 			{
-				ViewManager.Instance.AddView(ViewManagerNames.TRANSITION_SCREEN);
+				ViewManager.Instance.AddView(ViewEnum.InterstitialLoadingView);
 			}
 			else
 			{
-				ViewManager.Instance.AddView(ViewManagerNames.LOADING_IN_GAME);
+				ViewManager.Instance.AddView(ViewEnum.LoadingView);
 			}
 		}
 		if (ConnectionManager.StartCheckForInternetConnection(String.Empty))
@@ -600,7 +600,7 @@ public class ParkManager : IEventObserver
 	{
 		if (dialog != null)
 		{
-			ViewManager.Instance.RemoveView(ViewManagerNames.EXIT_GAME);
+			ViewManager.Instance.RemoveView(ViewEnum.GameDialog);
 			dialog = null;
 		}
 
@@ -618,9 +618,9 @@ public class ParkManager : IEventObserver
 	/// </summary>
 	private IEnumerator RunLoadWorld()
 	{
-		if (ViewManager.Instance.IsActiveView(ViewManagerNames.LOADING_IN_GAME))
+		if (ViewManager.Instance.IsActiveView(ViewEnum.LoadingView))
 		{
-			ViewManager.Instance.RemoveView(ViewManagerNames.LOADING_IN_GAME);
+			ViewManager.Instance.RemoveView(ViewEnum.LoadingView);
 		}
 
 		SceneManager.sceneLoaded += OnSceneLoadComplete;
@@ -651,7 +651,7 @@ public class ParkManager : IEventObserver
 		}
 
 		// Update the progress bar
-		ViewManager.Instance.UpdateView(ViewManagerNames.TRANSITION_SCREEN, 0.05f);
+		ViewManager.Instance.UpdateView(ViewEnum.InterstitialLoadingView, 0.05f);
 		yield return null;
 
 		// Tiles and props are built only after every fence resource has loaded.
@@ -676,7 +676,7 @@ public class ParkManager : IEventObserver
 			var parkEntitySaveData = parkSaveData.parkEntitiesSaveData;
 
 			// ParkEntity loading stage
-			ViewManager.Instance.UpdateView(ViewManagerNames.TRANSITION_SCREEN, 0.1f);
+			ViewManager.Instance.UpdateView(ViewEnum.InterstitialLoadingView, 0.1f);
 
 			yield return null;
 
@@ -735,13 +735,10 @@ public class ParkManager : IEventObserver
 			currentPark.SavePark();
 		}
 
-		ViewManager.Instance.UpdateView(ViewManagerNames.TRANSITION_SCREEN, 0.2f);
+		ViewManager.Instance.UpdateView(ViewEnum.InterstitialLoadingView, 0.2f);
 		yield return null;
 
 		// The season is switched off for the session when no announcement exists for it.
-		SeasonalManager.Instance.SeasonEnum
-			= SeasonalManager.CheckCurrentAvailableSeason();
-
 		//End of the seasonal event cleaning
 		if (!AnnouncementManager.Instance.IsAnnouncementForSeasonPresent(
 			 SeasonalManager.Instance.SeasonEnum.ToString()))
@@ -769,7 +766,7 @@ public class ParkManager : IEventObserver
 		worldGround.UpdateCombinedGroundMesh();
 		InfluenceSystem.Instance.InitializeInfluenceSubsystems();
 
-		ViewManager.Instance.UpdateView(ViewManagerNames.TRANSITION_SCREEN, 0.01f);
+		ViewManager.Instance.UpdateView(ViewEnum.InterstitialLoadingView, 0.01f);
 		yield return null;
 
 		//Start Peeps
@@ -779,7 +776,7 @@ public class ParkManager : IEventObserver
 		//Enable shadows only after loading finishes.
 		ParkSettingsManager.Instance.EnableShadows();
 
-		ViewManager.Instance.UpdateView(ViewManagerNames.TRANSITION_SCREEN, 0.1f);
+		ViewManager.Instance.UpdateView(ViewEnum.InterstitialLoadingView, 0.1f);
 
 		yield return null;
 
@@ -791,7 +788,7 @@ public class ParkManager : IEventObserver
 			progress += 0.01f;
 			if (progress < 0.6f)
 			{
-				ViewManager.Instance.UpdateView(ViewManagerNames.TRANSITION_SCREEN, 0.01f);
+				ViewManager.Instance.UpdateView(ViewEnum.InterstitialLoadingView, 0.01f);
 			}
 			yield return null;
 		}
@@ -829,10 +826,10 @@ public class ParkManager : IEventObserver
 		}
 
 		SaveManager.BackupGameSave();
-		ViewManager.Instance.UpdateView(ViewManagerNames.TRANSITION_SCREEN, 1.0f);
+		ViewManager.Instance.UpdateView(ViewEnum.InterstitialLoadingView, 1.0f);
 
 		MemoryCleaner.CleanMemory();
-		ViewManager.Instance.RemoveView(ViewManagerNames.TRANSITION_SCREEN);
+		ViewManager.Instance.RemoveView(ViewEnum.InterstitialLoadingView);
 		// Unsubscribed here so later scene loads, such as the hub, do not start Initialize again.
 		SceneManager.sceneLoaded -= OnSceneLoadComplete;
 
@@ -1000,7 +997,7 @@ public class ParkManager : IEventObserver
 		assetLoadingErrorDialog.acceptButtonString = Localization.Instance.GetLocalizedString(ParkConstants.LocalizationKeyYes);
 		assetLoadingErrorDialog.closeButtonEnabled = false;
 
-		ViewManager.Instance.AddView(ViewManagerNames.MASTER_DIALOG, assetLoadingErrorDialog);
+		ViewManager.Instance.AddView(ViewEnum.GameDialog, assetLoadingErrorDialog);
 	}
 
 	public void ForceRefreshUnderbuildingWorldBlocks(ParkEntity parkEntity)

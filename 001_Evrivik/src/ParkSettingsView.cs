@@ -2,14 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Evrivik.RCTM.Player;
 using Copper.Module.ViewManagerSystem;
-using Evrivik.RCTM.Monetization;
-using Evrivik.RCTM.Drop;
-using Evrivik.RCTM.Player.Permission;
 using Evrivik.RCTM.Data;
-using Evrivik.RCTM.Construction.Queue;
 using Evrivik.RCTM.AI.Peeps;
-using Evrivik.RCTM.Sound.GameMusic;
-using Evrivik.RCTM.LiveOps.Scenario;
 using Evrivik.RCTM.Views;
 
 /// <summary>

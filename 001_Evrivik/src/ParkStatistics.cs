@@ -169,7 +169,7 @@ public class ParkStatisticsCalculator
             {
                 CollectiblePEData parkStat = collectableCardDatabase[i];
                 // Seasonal cards are left out of the maximum.
-                if (parkStat.seasonal == SeasonEnum.Always)
+                if (parkStat.seasonal == FilterEnum.None)
                 {
                     switch (parkStat.cardType)
                     {
@@ -252,7 +252,7 @@ public class ParkStatisticsCalculator
             for (int i = 0; i < count; i++)
             {
                 BathroomData parkStat = toiletCollectibleDatabase[i];
-                if (parkStat.seasonal == SeasonEnum.Always)
+                if (parkStat.seasonal == FilterEnum.None)
                 {
                     entityCount = parkStat.placingLimitation[parkStat.placingLimitation.Length - 1];
                     if (parkStat.MaxCapacity(100, out maxTotalCapacityWithLevel))
@@ -458,7 +458,7 @@ public class ParkStatisticsCalculator
             {
                 foreach (ParkEntity parkEntity in toilets)
                 {
-                    if (parkEntity.parkEntityData is not BathroomData)
+                    if (!(parkEntity.parkEntityData is BathroomData))
                         continue;
                     
                     // The delta is the difference between the new level and the previous one,
@@ -520,7 +520,7 @@ public class ParkStatisticsCalculator
             {
                 foreach (ParkEntity parkEntity in restos)
                 {
-                    if (parkEntity.parkEntityData is not RestoData restoData)
+                    if (!(parkEntity.parkEntityData is RestoData restoData))
                         continue;
 
                     if (parkEntity.parkEntityData.identificationName == card.entityData.identificationName)

@@ -155,7 +155,7 @@ public class ParkTiler : MonoBehaviour, IEventObserver
 
         // Splits the atlas into numberOfCells by numberOfCells cells. Every *Index field below
         // must be a valid cell index for this grid.
-        textureTilesUVs = tools.TextureGridSeperation(numberOfCells);
+        textureTilesUVs = TextureGridSeperation(numberOfCells);
 
         pathUVs = new UVTilePattern[NUMBER_OF_TEXTURE_VARIATION][];
 
@@ -345,7 +345,7 @@ public class ParkTiler : MonoBehaviour, IEventObserver
         // Holds the material from before this call, so the change callback fires only when the
         // material is first set or actually swapped.
         var otherParkTileMaterial = parkTileMaterial;
-        if (SeasonalManager.Instance.SeasonEnum != SeasonEnum.None && !SeasonalManager.Instance.IsSeasonalFXDisabled)
+        if (SeasonalManager.Instance.SeasonEnum != Evrivik.RCTM.GeneratedEnums.FilterEnum.None && !SeasonalManager.Instance.IsSeasonalFXDisabled)
         {
             var currentSeasonString = SeasonalManager.Instance.SeasonEnum.ToString();
             for (int i = 0, n = alternativeTexturesPacks.Length; i < n; i++)
@@ -483,6 +483,30 @@ public class ParkTiler : MonoBehaviour, IEventObserver
     public Vector2[] GetGrassUV()
     {
         return textureTilesUVs[grassIndex];
+    }
+
+    /// <summary>
+    /// Splits the atlas into cells by cells squares, numbered from the top left, row by row. Each
+    /// cell gives the UVs of a tile quad: bottom left, bottom right, top left, top right.
+    /// </summary>
+    private static Vector2[][] TextureGridSeperation(int cells)
+    {
+        Vector2[][] cellUVs = new Vector2[cells * cells][];
+        float size = 1f / cells;
+        for (int row = 0; row < cells; row++)
+        {
+            for (int column = 0; column < cells; column++)
+            {
+                float left = column * size;
+                float top = 1f - row * size;
+                cellUVs[row * cells + column] = new Vector2[]
+                {
+                    new Vector2(left, top - size), new Vector2(left + size, top - size),
+                    new Vector2(left, top), new Vector2(left + size, top)
+                };
+            }
+        }
+        return cellUVs;
     }
     
     #region GameState

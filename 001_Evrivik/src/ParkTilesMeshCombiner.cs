@@ -105,7 +105,7 @@ public class ParkTilesMeshCombiner : MonoBehaviour, IEventObserver
 		}
 		else if (gameEvent is TerraformEditorEvent terraformEditorEvent)
 		{
-			if (terraformEditorEvent == TerraformEditorEvent.ChangeTilesStart)
+			if (terraformEditorEvent == TerraformEditorEvent.PaintingPathStart)
 			{
 				EventSystem.Unregister(this, typeof(TerraformEditorEvent));
 				if (delaySeparateMeshesCoroutine != null)

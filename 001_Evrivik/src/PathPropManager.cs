@@ -2,12 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Evrivik.RCTM.Debugging;
-using Evrivik.RCTM.Entities;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Localization;
 using Evrivik.RCTM.ParkEditor;
-using Evrivik.RCTM.Simulation;
 using Copper.Utils;
 using UnityEngine;
 
@@ -424,7 +421,7 @@ public class PathPropManager : IEventObserver //Manages modifications (add and r
             switch (natureEvent)
             {
                 
-                case NatureEvents.PhaseUpdated:
+                case NatureEvents.DayNightTimeChanged:
                     CoroutineRunner.RunCoroutine(SetPropLightsStateAsync());
                     break;
             }

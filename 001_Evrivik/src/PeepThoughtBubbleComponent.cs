@@ -8,15 +8,13 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.MarketingCampaigns;
 using UnityEngine;
 using UnityEngine.UI;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Achievements;
 using Assets.Scripts.AI.Peeps.Events;
-using Evrivik.RCTM.Views.PeepView;
+using static Evrivik.RCTM.Views.PeepView;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.ParkEntity;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Social;
 
@@ -414,7 +412,7 @@ public class PeepThoughtBubbleComponent : MonoBehaviour
             isDoubleHeart = false;
 
             //Heart Mechanic
-            if ((SocialPlatformsManager.Instance.IsSignedInFacebook() || SocialPlatformsManager.Instance.IsSignedInGooglePlayServices()) && Evrivik.RCTM.Player.Account.Instance.PlayerLevel >= MarketingCampaignsManager.Instance.GetLevelToUnlockHeartCurrency && thoughtString.isPositive)
+            if ((SocialPlatformsManager.Instance.IsFacebookConnected() || SocialPlatformsManager.Instance.IsGamingNetworkConnected()) && Evrivik.RCTM.Player.Account.Instance.PlayerLevel >= MarketingCampaignsManager.Instance.GetLevelToUnlockHeartCurrency && thoughtString.isPositive)
             {
                 // heartDropRate is a fraction of 1, scaled to percent to compare with the integer
                 // roll. Example: 0.25 becomes 25, so rolls below 25 drop a heart.

@@ -1,8 +1,6 @@
 using Assets.Scripts.AI.Peeps.Events;
-using Assets.Scripts.GameSystem.Data;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Social;
-using Evrivik.Statics.Collections;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

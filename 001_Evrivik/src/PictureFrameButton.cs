@@ -1,18 +1,14 @@
 using System;
-using Copper.Events;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Misc;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.RCTMSystems;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
-using Reports;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -73,7 +69,7 @@ public class PictureFrameButton : MonoBehaviour
             //and it is either not filtered or refers to a card that is not owned by the player
             //OR if it is refered to DoubleXP item while DoubleXP event is not on
             //then hide it                        
-            if (seasonal != Evrivik.RCTM.GeneratedEnums.FilterEnum.NoFilter && seasonal != SeasonalManager.Instance.SeasonEnum && (
+            if (seasonal != Evrivik.RCTM.GeneratedEnums.FilterEnum.None && seasonal != SeasonalManager.Instance.SeasonEnum && (
                 string.IsNullOrEmpty(filter) ||
                 filter != null && Evrivik.RCTM.Cardulum.CardInventory.Instance.GetOwnedCardById(filter) == null) ||
                 filter != null && filter.Equals(DoubleXPFilter) && !DoubleReward.IsDoubleRewardWeekend(false)
@@ -102,13 +98,13 @@ public class PictureFrameButton : MonoBehaviour
             return false;
         }
 
-        if ((filter == null || filter == string.Empty) && seasonal == Evrivik.RCTM.GeneratedEnums.FilterEnum.NoFilter)
+        if ((filter == null || filter == string.Empty) && seasonal == Evrivik.RCTM.GeneratedEnums.FilterEnum.None)
         {
             return false;
         }
         // A seasonal frame with no filter unlocks once the player owns seasonal items for that
         // season value.
-        if (seasonal != Evrivik.RCTM.GeneratedEnums.FilterEnum.NoFilter && string.IsNullOrEmpty(filter) && Evrivik.RCTM.Cardulum.CardInventory.Instance.IsOwningSeasonalItems(seasonal))
+        if (seasonal != Evrivik.RCTM.GeneratedEnums.FilterEnum.None && string.IsNullOrEmpty(filter) && Evrivik.RCTM.Cardulum.CardInventory.Instance.IsOwningSeasonalItems(seasonal))
         {
             return false;
         }

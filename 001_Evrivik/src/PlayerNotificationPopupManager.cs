@@ -1,20 +1,15 @@
 using System;
 using System.Collections;
-using Copper.Events;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.FBInstant.FBAnalytics.FBAnalyticsScripts;
 using Evrivik.RCTM.GameState;
-using Evrivik.RCTM.Misc;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.RCTMSystems;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
 using RCTM.Managers;
-using Reports;
 using UnityEngine;
 
 /// <summary>

@@ -26,9 +26,9 @@ public class PushNotificationsPopupView : BaseView
         var viewManager = ViewManager.Instance;
         // On leaving, the gameplay overlays hidden for this modal are added back before the
         // showing flag is cleared.
-        viewManager.AddView((int)OverlayType.INT_MainHUD);
-        viewManager.AddView((int)OverlayType.INT_ActivityIndicator);
-        viewManager.AddView((int)GameBarType.GAME_MainGameBar);
+        viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD);
+        viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_ActivityIndicator);
+        viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
 
         MemoryCleaner.CleanMemory();
 
@@ -61,7 +61,7 @@ public class PushNotificationsPopupView : BaseView
             { "pNPopupAnswer", "Accept" }
         });
 
-        ViewManager.Instance.RemoveView((int)ModalType.MOD_PushNotificationsPopup);
+        ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_PushNotificationsPopup);
     }
 
     /// <summary>
@@ -74,7 +74,7 @@ public class PushNotificationsPopupView : BaseView
         {
             { "pNPopupAnswer", "Later" }
         });
-        ViewManager.Instance.RemoveView((int)ModalType.MOD_PushNotificationsPopup);
+        ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_PushNotificationsPopup);
     }
 
     /// <summary>
@@ -92,7 +92,7 @@ public class PushNotificationsPopupView : BaseView
             { "pNPopupAnswer", "No" }
         });
 
-        ViewManager.Instance.RemoveView((int)ModalType.MOD_PushNotificationsPopup);
+        ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_PushNotificationsPopup);
     }
 
     #endregion

@@ -6,7 +6,6 @@ using AssetBundles;
 
 using Copper.Utils;
 
-using Evrivik.RCTM.SharedData.Cards;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Debugging;
 
@@ -189,7 +188,7 @@ public class ResourceManager
         // seasonal must not be null or GetHashCode throws.
         if (parkEntityData.subCategory == SubCategoryEnum.Seasonal)
         {
-            string seasonal = parkEntityData.seasonal;
+            string seasonal = parkEntityData.seasonal.ToString();
             int seasonHash = seasonal.GetHashCode();
             // Caches the name per season hash so ToLower and concatenation run only once for each
             // season.

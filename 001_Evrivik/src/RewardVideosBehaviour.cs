@@ -193,7 +193,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
 
         if (!this.videoStarted)
         {            
-            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(ViewType.LoadingCircle);
+            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingCircle);
         }
     }
 
@@ -219,7 +219,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
 
                 IronSource.Agent.onApplicationPause(false);
             }
-            else if ((ApplicationStateEvent)gameEvent == ApplicationStateEvent.ApplicationPaused)
+            else if ((ApplicationStateEvent)gameEvent == ApplicationStateEvent.ApplicationMinimized)
             {
                 IronSource.Agent.onApplicationPause(true);
             }
@@ -275,7 +275,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
 		
         this.currentVideoType = RewardVideosManager.RewardVideoType.None;
 
-        Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(ViewType.LoadingCircle);
+        Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingCircle);
         ConnectionManager.ResetLoadingOverlay();
     }
     
@@ -341,7 +341,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
 
     void RewardedVideoAdShowFailedEvent(IronSourceError error)
     {
-        Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(ViewType.LoadingCircle);
+        Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingCircle);
 		
         if (this.lastVideoRequestSucceeded && this.currentVideoType != this.previousVideoType)
         {
@@ -377,7 +377,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
     {
         this.shouldShowRewardPopup = true;
 
-        Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(ViewType.LoadingCircle);
+        Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingCircle);
 
         EventSystem.Dispatch(UIEvent.VideoAdPlacementExited);
     }
@@ -417,7 +417,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
                 popup.closeButtonEnabled = false;
                 popup.acceptButtonString = Localization.Instance.GetLocalizedString(GenericOk);
 
-                Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView(ViewType.GameDialog, popup);
+                Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.GameDialog, popup);
 
                 rewardAmount = 0;
             }
@@ -433,7 +433,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
         this.shouldShowRewardPopup = true;
         IronSource.Agent.getOfferwallCredits();
 
-        Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(ViewType.LoadingCircle);
+        Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingCircle);
 
         EventSystem.Dispatch(UIEvent.VideoAdPlacementExited);
     }

@@ -13,10 +13,7 @@ using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.Rides;
-using Copper.CustomAttribute;
 using Copper.Module.ViewManagerSystem;
-using Copper.Utils.SerializationHelpers;
 using RidePreference = Evrivik.RCTM.AI.Peeps.PeepCategory.RidePreference;
 
 /// <summary>
@@ -233,7 +230,7 @@ public class SaveBlueprintPopupView : BaseView
         private void BuildRecipes()
         {
             string name;
-            Card card;
+            BaseCardData card;
             Sprite sprite;
 
             // A name that doesn't resolve to a CoasterSpecialInsertData makes the cast null, and
@@ -304,18 +301,18 @@ public class SaveBlueprintPopupView : BaseView
         public void UI_CloseButtonTapped(bool hasBeenSaved = false)
         {
             ViewManager viewManager = ViewManager.Instance;
-            viewManager.RemoveView((int)ViewList.SaveBlueprintPopupView, null, false);
+            viewManager.RemoveView((int)ViewEnum.SaveBlueprintPopupView, null, false);
 
             if (isInCoasterEditor)
             {
                 var param = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
                 param.enable2 = hasBeenSaved;
                 param.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.RETURN_FROM_SAVE_POPUP;
-                viewManager.UpdateView((int)ViewList.CoasterBuildingView, param);
+                viewManager.UpdateView((int)ViewEnum.CoasterBuildingView, param);
             }
             else
             {
-                viewManager.UpdateView((int)ViewList.BlueprintsSelectionView, null);
+                viewManager.UpdateView((int)ViewEnum.BlueprintsSelectionView, null);
             }
         }
 

@@ -2,7 +2,6 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Notification;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Views;
 using System;
@@ -60,7 +59,7 @@ public class ScenarioGoalButton : MonoBehaviour
 	public void UI_OpenView()
 	{
 		notif.SetActive(false);
-		ViewManager.Instance.AddView(ViewID.ShowScenario);
+		ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ShowScenario);
 	}
 
 	private void Update()

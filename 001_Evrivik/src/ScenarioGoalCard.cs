@@ -2,7 +2,7 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Scenario;
-using Evrivik.RCTM.Scenario.Scenario;
+using static Evrivik.RCTM.Scenario.Scenario;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -133,7 +133,7 @@ public class ScenarioGoalCard : MonoBehaviour
 
             // Outside the Active state the goal counts as reached, so the bar shows full, e.g.
             // "50/50" instead of "30/50".
-            float currentValue = (status == ScenarioGoalStatus.Active) ? crit.goalProgress : crit.goal;
+            float currentValue = (status == ScenarioGoalStatus.InProgress) ? crit.goalProgress : crit.goal;
             goals[i].text = string.Format(GoalFormat, localization.StringFormatGameCurrency(currentValue, false), localization.StringFormatGameCurrency(crit.goal, false));
             // Guards the division below against a zero goal and skips bars when none are assigned.
             if (crit.goal > 0 && scrollBars.Length > 0)

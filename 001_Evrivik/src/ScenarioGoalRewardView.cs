@@ -38,7 +38,7 @@ public class ScenarioGoalRewardView : BaseView
     {
         // The HUD switches to info-only and any selection or thought bubbles are cleared before
         // the popup fills itself in.
-        ViewManager.Instance.UpdateView((int)ViewList.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+        ViewManager.Instance.UpdateView((int)ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
         ParkManager.currentParkManager.UnselectCurrentParkEntity();
         PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
@@ -137,19 +137,19 @@ public class ScenarioGoalRewardView : BaseView
     {
         // Screenshot mode swaps the HUD to the ended view and removes overlays that would cover
         // the park, then closes this popup.
-        ViewManager.Instance.UpdateView((int)ViewList.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToScenarioEndedView);
+        ViewManager.Instance.UpdateView((int)ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToScenarioEndedView);
 
         var viewManager = ViewManager.Instance;
 
-        viewManager.RemoveView((int)ViewList.CoasterStatisticsView);
-        viewManager.RemoveView((int)ViewList.CoasterQuickInfoView);
-        viewManager.RemoveView((int)ViewList.DirectionalButtonsView);
+        viewManager.RemoveView((int)ViewEnum.CoasterStatisticsView);
+        viewManager.RemoveView((int)ViewEnum.CoasterQuickInfoView);
+        viewManager.RemoveView((int)ViewEnum.DirectionalButtonsView);
 
         CloseView();
     }
 
     private void CloseView()
     {
-        ViewManager.Instance.RemoveView((int)ViewList.ScenarioGoalRewardView);
+        ViewManager.Instance.RemoveView((int)ViewEnum.ScenarioGoalRewardView);
     }
 }

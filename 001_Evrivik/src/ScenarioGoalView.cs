@@ -64,12 +64,12 @@ public class ScenarioGoalView : BaseView
 
     public override void TransitionIn(ViewTransitionComplete onInComplete)
     {
-        ViewManager.Instance.UpdateView((int)ViewIds.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+        ViewManager.Instance.UpdateView((int)ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
         ParkManager.currentParkManager.UnselectCurrentParkEntity();
         PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 
-        ViewManager.Instance.RemoveView((int)ViewIds.EV_DailySpecialMenuView, null, false);
+        ViewManager.Instance.RemoveView((int)ViewEnum.EV_DailySpecialMenuView, null, false);
 
         EventSystem.Dispatch<GameStateEvent>(GameStateEvent.CleanUIGameState, null);
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen);
@@ -82,7 +82,7 @@ public class ScenarioGoalView : BaseView
     {
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
 
-        ViewManager.Instance.AddView((int)ViewIds.EV_DailySpecialMenuView, null);
+        ViewManager.Instance.AddView((int)ViewEnum.EV_DailySpecialMenuView, null);
 
         EventSystem.Dispatch<GameStateEvent>(GameStateEvent.NormalGameState, null);
         base.TransitionOut(onOutComplete);
@@ -104,7 +104,7 @@ public class ScenarioGoalView : BaseView
 
     public void UI_CloseView()
     {
-        ViewManager.Instance.RemoveView((int)ViewIds.EV_EventPreview, null, false);
+        ViewManager.Instance.RemoveView((int)ViewEnum.EV_EventPreview, null, false);
     }
 
     public void UI_OpenScenarioSummaryPopup()
@@ -252,13 +252,13 @@ public class ScenarioGoalView : BaseView
                 acceptButtonCallback = this.ConfirmEarlyClaim,
                 closeButtonEnabled = true,
             };
-            vm.AddView((int)ViewIds.EV_GameDialogView, gameDialog);
+            vm.AddView((int)ViewEnum.EV_GameDialogView, gameDialog);
         }
         else
         {
             // Avoids stacking a second alert when one is already shown.
-            if (!vm.IsActiveView((int)ViewIds.EV_SignInAlertView))
-                vm.AddView((int)ViewIds.EV_SignInAlertView, Localization.Instance.GetLocalizedString(view__scenario__reward__claim__error));
+            if (!vm.IsActiveView((int)ViewEnum.EV_SignInAlertView))
+                vm.AddView((int)ViewEnum.EV_SignInAlertView, Localization.Instance.GetLocalizedString(view__scenario__reward__claim__error));
         }
     }
     void ConfirmEarlyClaim(object data)

@@ -192,7 +192,7 @@ public class ScenarioMapIconMarker : MonoBehaviour {
 		if (Account.Instance.UnlockedScenariosNumber-1 < scenarioId ||
 		    ScenarioManager.Instance.Scenarios.Count <= scenarioId) {
 			SetMarker(ParkHubMarker.Locked);
-		} else if (Account.Instance.ActiveScenario == scenarioId) {
+		} else if (Account.Instance.ActiveScenario == (ScenarioManager.ScenarioType)scenarioId) {
 			// Completion is checked only for the active scenario; other played ones fall to Ready.
 			if (ScenarioManager.Instance.IsCurrentScenarioCompleted()) {
 				SetMarker(ParkHubMarker.Completed);

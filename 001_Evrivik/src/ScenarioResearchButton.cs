@@ -4,15 +4,12 @@ using System;
 
 using Copper.Module.ViewManagerSystem;
 
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Marketing;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Scenario;
-using Evrivik.RCTM.UI.Utils;
 
 /// <summary>
 /// Hub button for timed research, redrawn every frame from the shared research manager.
@@ -117,7 +114,7 @@ public class ScenarioResearchButton : MonoBehaviour
 		// offer the video while waiting.
 		if (!researchManager.IsInProgress())
 		{
-			ViewManager.Instance.AddView((ushort) UIPopupManager.UIPopup.ScenarioResearchView, null);
+			ViewManager.Instance.AddView((ushort) Evrivik.RCTM.GeneratedEnums.ViewEnum.ScenarioResearchView, null);
 		}
 		else if (researchManager.IsReady())
 		{

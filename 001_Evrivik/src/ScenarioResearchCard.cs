@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
 
 using Copper.Module.ViewManagerSystem;
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.IAP;

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.MemoryManagement;
@@ -44,7 +43,7 @@ public class ScenarioResearchVideo : MonoBehaviour
 		dialog.title = localization.GetLocalizedString("view__scenario__research__sponsored_title");
 		dialog.acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyYes);
 		dialog.acceptButtonCallback = PlayVideo;
-		ViewManager.Instance.AddView ((ushort) UIPopupManager.UIPopup.ScenarioResearchVideoSkip, dialog);
+		ViewManager.Instance.AddView ((ushort) Evrivik.RCTM.GeneratedEnums.ViewEnum.ScenarioResearchVideoSkip, dialog);
 	}
 
 	private void PlayVideo (object data = null)
@@ -67,7 +66,7 @@ public class ScenarioResearchVideo : MonoBehaviour
 			{
 				// With no connection the game is closed with an error message.
 				SystemManager.Instance.CloseGame(Localization.Instance.GetLocalizedString("error_no_internet_connection"), "DailyReward:DismissedVideoAdPopup");
-				ViewManager.Instance.RemoveView((ushort)UIPopupManager.UIPopup.VideoLoading);
+				ViewManager.Instance.RemoveView((ushort)Evrivik.RCTM.GeneratedEnums.ViewEnum.VideoLoading);
 			}
 			else
 			{
@@ -78,7 +77,7 @@ public class ScenarioResearchVideo : MonoBehaviour
 					// The completion callback is set before the video is shown, so the research is
 					// shortened when playback completes.
 					RewardVideosManager.Instance.OnScenarioResearchVideoCompletedEvent = OnVideoCompletedEvent;
-					ViewManager.Instance.AddView((ushort) UIPopupManager.UIPopup.VideoLoading, null);
+					ViewManager.Instance.AddView((ushort) Evrivik.RCTM.GeneratedEnums.ViewEnum.VideoLoading, null);
 					RewardVideosManager.Instance.ShowScenarioResearchVideo();
 				}
 				else
@@ -91,7 +90,7 @@ public class ScenarioResearchVideo : MonoBehaviour
 							{ RewardVideosBehaviour.videoAdWidget, RewardVideosManager.RewardVideoType.ScenarioResearch.ToString()}
 						});
 
-					ViewManager.Instance.RemoveView((ushort)UIPopupManager.UIPopup.VideoLoading);
+					ViewManager.Instance.RemoveView((ushort)Evrivik.RCTM.GeneratedEnums.ViewEnum.VideoLoading);
 				}
 			}
 		}
@@ -99,7 +98,7 @@ public class ScenarioResearchVideo : MonoBehaviour
 
 	public void OnVideoCompletedEvent()
 	{
-		ViewManager.Instance.RemoveView((ushort)UIPopupManager.UIPopup.VideoLoading);
+		ViewManager.Instance.RemoveView((ushort)Evrivik.RCTM.GeneratedEnums.ViewEnum.VideoLoading);
 		ScenarioResearchManager.Instance.ShortenResearch();
 	}
 }

@@ -20,13 +20,13 @@ public class ScenarioResearchView : BaseView
 
     public override void TransitionIn(ViewTransitionComplete onInComplete)
     {
-        ViewManager.Instance.UpdateView((int)ViewIds.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+        ViewManager.Instance.UpdateView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
         ParkManager.currentParkManager.UnselectCurrentParkEntity();
         PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 
         // Hidden while this view is open and added back in TransitionOut.
-        ViewManager.Instance.RemoveView((int)ViewIds.EV_DailySpecialMenuView, null, false);
+        ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.EV_DailySpecialMenuView, null, false);
 
         EventSystem.Dispatch<GameStateEvent>(GameStateEvent.CleanUIGameState, null);
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen);
@@ -38,7 +38,7 @@ public class ScenarioResearchView : BaseView
     {
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
 
-        ViewManager.Instance.AddView((int)ViewIds.EV_DailySpecialMenuView, null);
+        ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.EV_DailySpecialMenuView, null);
 
         EventSystem.Dispatch<GameStateEvent>(GameStateEvent.NormalGameState, null);
         base.TransitionOut(onOutComplete);
@@ -55,6 +55,6 @@ public class ScenarioResearchView : BaseView
     public void UI_CloseView()
     {
         // Removes the DailyEventGoals view id, not this class's own type.
-        ViewManager.Instance.RemoveView((int)ViewIds.DailyEventGoals, null, false);
+        ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.DailyEventGoals, null, false);
     }
 }

@@ -1,4 +1,3 @@
-using Evrivik.RCTM.Common;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
@@ -152,21 +151,21 @@ public class ScenarioRewardRecapView : BaseView
     {
         // Set before the claim call so the back key stays blocked while loading shows.
         isClaiming = true;
-        ViewManager.Instance.AddView((int)ViewIds.PrivateLoading, null);
+        ViewManager.Instance.AddView((int)ViewEnum.PrivateLoading, null);
         ScenarioManager.Instance.ClaimScenario();
     }
 
 
     public void UI_Back()
     {
-        ViewManager.Instance.RemoveView((int)ViewIds.ScenarioSummary, null, false);
+        ViewManager.Instance.RemoveView((int)ViewEnum.ScenarioSummary, null, false);
         ParkHubManager.Instance.OpenScenarioDetail((int)Account.Instance.ActiveScenario);
     }
 
 
     void CloseView()
     {
-        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewIds.MainHUDView);
+        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUDView);
         // Lock is held while all currencies and XP are credited, then released.
         MainHUDView.ceremonyLock = true;
 
@@ -206,7 +205,7 @@ public class ScenarioRewardRecapView : BaseView
         // Saves before the loading and summary views are removed.
         ScenarioManager.Instance.DoServerSave();
 
-        ViewManager.Instance.RemoveView((int)ViewIds.PrivateLoading, null, false);
-        ViewManager.Instance.RemoveView((int)ViewIds.ScenarioSummary, null, false);
+        ViewManager.Instance.RemoveView((int)ViewEnum.PrivateLoading, null, false);
+        ViewManager.Instance.RemoveView((int)ViewEnum.ScenarioSummary, null, false);
     }
 }

@@ -5,6 +5,6 @@ public class ScenarioSummaryPopupView : GameDialogView
 {
     public ScenarioSummaryPopupView()
     {
-        viewId = (int)ViewIds.EV_ScenarioSummaryPopupView;
+        viewId = (int)Evrivik.RCTM.GeneratedEnums.ViewEnum.EV_ScenarioSummaryPopupView;
     }
 }

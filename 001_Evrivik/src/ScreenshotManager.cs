@@ -206,7 +206,7 @@ public class ScreenshotManager : IEventObserver
                     // A seasonal frame without a filter unlocks when the player owns items of that
                     // season. Any frame with a filter unlocks only when that item is placed in the
                     // current park, whatever its season.
-                    if ((data2.seasonal != FilterEnum.NON_SEASONAL && string.IsNullOrEmpty(data2.filter) && CardInventory.Instance.IsOwningSeasonalItems(data2.seasonal)) ||
+                    if ((data2.seasonal != FilterEnum.None && string.IsNullOrEmpty(data2.filter) && CardInventory.Instance.IsOwningSeasonalItems(data2.seasonal)) ||
                         (!string.IsNullOrEmpty(data2.filter) && ParkManager.currentPark.HasPlacedItem(data2.filter)))
                     {
                         // NewFrameAvailable is set only when AddUnlockedFrame returns true, so a

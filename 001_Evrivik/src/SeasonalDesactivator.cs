@@ -90,7 +90,7 @@ public class SeasonalDesactivator : MonoBehaviour, IEventObserver
             
             // Shows the object only while a season is active and seasonal effects are not turned
             // off. Otherwise it is hidden.
-            if (SeasonalManager.Instance.SeasonEnum != SeasonEnum.None && !SeasonalManager.Instance.IsSeasonalFXDisabled)
+            if (SeasonalManager.Instance.SeasonEnum != Evrivik.RCTM.GeneratedEnums.FilterEnum.None && !SeasonalManager.Instance.IsSeasonalFXDisabled)
             {
                 target.SetActive(true);
                 EnableSounds();

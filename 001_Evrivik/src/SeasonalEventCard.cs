@@ -2,12 +2,9 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-using Evrivik.RCTM.Analytics;
 
-using Evrivik.RCTM.FSM;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Scripts.Gui;
 
 /// <summary>
 /// Card for one seasonal reward bracket, showing its boosts, progress and claim state.

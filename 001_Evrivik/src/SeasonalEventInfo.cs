@@ -1,7 +1,4 @@
-using Copper.Litter.Cmdbg;
 using Copper.Module.ViewManagerSystem;
-using Copper.PrefabPooling;
-using Copper.SceneManagement;
 using Copper.Utils;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;

@@ -1,3 +1,4 @@
+using Evrivik.RCTM.Seasonal;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.PostProcessing;

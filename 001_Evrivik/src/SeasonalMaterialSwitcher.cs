@@ -1,3 +1,4 @@
+using Evrivik.RCTM.Seasonal;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,7 +48,7 @@ public class SeasonalMaterialSwitcher : MonoBehaviour
             // updated either.
             if (seasonalSwitchingMaterials.Count > 0)
             {
-                if (SeasonalManager.Instance.SeasonEnum != Evrivik.RCTM.GeneratedEnums.SeasonalEventEnum.none && !SeasonalManager.Instance.IsSeasonalFXDisabled)
+                if (SeasonalManager.Instance.SeasonEnum != Evrivik.RCTM.GeneratedEnums.FilterEnum.None && !SeasonalManager.Instance.IsSeasonalFXDisabled)
                 {
                     String enumKey = SeasonalManager.Instance.SeasonEnum.ToString();
 
@@ -119,7 +120,7 @@ public class SeasonalMaterialSwitcher : MonoBehaviour
     /// </summary>
     public void EnableSeasonalForSpecificMaterialOnly()
     {
-        if (SeasonalManager.Instance.SeasonEnum != Evrivik.RCTM.GeneratedEnums.SeasonalEventEnum.none && !SeasonalManager.Instance.IsSeasonalFXDisabled)
+        if (SeasonalManager.Instance.SeasonEnum != Evrivik.RCTM.GeneratedEnums.FilterEnum.None && !SeasonalManager.Instance.IsSeasonalFXDisabled)
         {
             String enumKey = SeasonalManager.Instance.SeasonEnum.ToString();
 

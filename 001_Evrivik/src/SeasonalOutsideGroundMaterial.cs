@@ -1,3 +1,4 @@
+using Evrivik.RCTM.Seasonal;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

@@ -58,7 +58,7 @@ public class SelectLanguageButton : MonoBehaviour, IEventObserver
 
         // The loading view goes up before the change starts and is removed only once
         // isLoadingLanguage turns false.
-        ViewManager.Instance.AddView((System.IComparable)ViewEnum.LoadingView, null);
+        ViewManager.Instance.AddView((System.IComparable)Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingView, null);
         Copper.Utils.CoroutineRunner.RunCoroutine(Localization.Instance.ChangeLanguage(languageToApply));
         // Both coroutines run on CoroutineRunner instead of this object, so they keep going even
         // if this button is disabled during the reload.
@@ -72,7 +72,7 @@ public class SelectLanguageButton : MonoBehaviour, IEventObserver
             yield return null;
         }
 
-        ViewManager.Instance.RemoveView((System.IComparable)ViewEnum.LoadingView);
+        ViewManager.Instance.RemoveView((System.IComparable)Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingView);
     }
 
     public void HandleEvent(System.IComparable gameEvent, object data)

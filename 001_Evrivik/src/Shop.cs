@@ -13,7 +13,6 @@ using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.DataManager;
 using Copper.Module.ViewManagerSystem;
-using Evrivik.RCTM.DataManager.JSON;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.L10N;
@@ -713,11 +712,11 @@ public class  Shop
 		MainHUDView.ClearScreen();
 
 		ViewManager viewManager = ViewManager.Instance;
-		viewManager.UpdateView((ushort)MainHUDView.ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
-		viewManager.RemoveView((ushort)CurrencyHUDView.ViewID.CurrencyHUDView);
-		viewManager.RemoveView((ushort)FilterView.ViewID.FilterView);
+		viewManager.UpdateView((ushort)ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+		viewManager.RemoveView((ushort)ViewEnum.CurrencyHUDView);
+		viewManager.RemoveView((ushort)ViewEnum.FilterView);
 
-		viewManager.AddView((ushort)ShopView.ViewID.ShopView, new object[] { defaultCategory, fromPack });
+		viewManager.AddView((ushort)ViewEnum.ShopView, new object[] { defaultCategory, fromPack });
 
 		EventSystem.Dispatch(GameStateEvent.CleanUIGameState);
 	}
@@ -725,10 +724,10 @@ public class  Shop
 	public void CloseShopUi()
 	{
 		ViewManager viewManager = ViewManager.Instance;
-		viewManager.RemoveView((ushort)ShopView.ViewID.ShopView);
-		viewManager.AddView((ushort)NavigationView.ViewID.NavigationView);
-		viewManager.AddView((ushort)CurrencyHUDView.ViewID.CurrencyHUDView);
-		viewManager.AddView((ushort)PlayMenuView.ViewID.PlayMenuView);
+		viewManager.RemoveView((ushort)ViewEnum.ShopView);
+		viewManager.AddView((ushort)ViewEnum.NavigationView);
+		viewManager.AddView((ushort)ViewEnum.CurrencyHUDView);
+		viewManager.AddView((ushort)ViewEnum.PlayMenuView);
 
 		EventSystem.Dispatch(GameStateEvent.NormalGameState);
 	}
@@ -1288,7 +1287,7 @@ public class  Shop
 			// Without a view and button there is no animation step, so the lock and the recap view
 			// are cleared here.
 			MainHUDView.triggerOpenPackCeremonyLock = false;
-			ViewManager.Instance.RemoveView((ushort)PurchaseRecapView.ViewID.PurchaseRecapView);
+			ViewManager.Instance.RemoveView((ushort)ViewEnum.PurchaseRecapView);
 		}
 	}
 
@@ -1304,11 +1303,11 @@ public class  Shop
 		if (!shopButton)
 		{
 			MainHUDView.triggerOpenPackCeremonyLock = false;
-			ViewManager.Instance.RemoveView((ushort)PurchaseRecapView.ViewID.PurchaseRecapView);
+			ViewManager.Instance.RemoveView((ushort)ViewEnum.PurchaseRecapView);
 			yield break;
 		}
 
-		MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((ushort)MainHUDView.ViewID.MainHUDView);
+		MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((ushort)ViewEnum.MainHUDView);
 
 		// Coins are also animated when the pack converted cards into coins.
 		Boolean displayCoins = shopPack.articleAmountCoins > 0 || (pack != null && pack.totalConvertedCoins != 0);
@@ -1364,7 +1363,7 @@ public class  Shop
 		if (!shopButton)
 		{
 			MainHUDView.triggerOpenPackCeremonyLock = false;
-			ViewManager.Instance.RemoveView((ushort)PurchaseRecapView.ViewID.PurchaseRecapView);
+			ViewManager.Instance.RemoveView((ushort)ViewEnum.PurchaseRecapView);
 			yield break;
 		}
 
@@ -1375,6 +1374,6 @@ public class  Shop
 
 		// Every exit from this coroutine releases the lock and removes the recap view.
 		MainHUDView.triggerOpenPackCeremonyLock = false;
-		ViewManager.Instance.RemoveView((ushort)PurchaseRecapView.ViewID.PurchaseRecapView);
+		ViewManager.Instance.RemoveView((ushort)ViewEnum.PurchaseRecapView);
 	}
 }

@@ -438,7 +438,7 @@ public class ShopBanner : MonoBehaviour
                     continue;
                 }
 
-                if (card.seasonal != SeasonalEnum.None &&
+                if (card.seasonal != FilterEnum.None &&
                     card.seasonal != SeasonalManager.Instance.SeasonEnum &&
                     !card.IsCardOwned())
                 {
@@ -510,7 +510,7 @@ public class ShopBanner : MonoBehaviour
                     if (card.cardType == CardTypeEnum.Blueprint ||
                         card.cardRarity == CardRarityEnum.Special ||
                         card.filter == FilterEnum.Flag ||
-                        card.seasonal != SeasonalEnum.None)
+                        card.seasonal != FilterEnum.None)
                     {
                         continue;
                     }
@@ -665,7 +665,7 @@ public class ShopBanner : MonoBehaviour
                 }
 
                 // Only unowned cards get this far, so this skips cards from another season.
-                if (card.seasonal != SeasonalEnum.None &&
+                if (card.seasonal != FilterEnum.None &&
                     card.seasonal != SeasonalManager.Instance.SeasonEnum &&
                     !card.IsCardOwned())
                 {

@@ -640,7 +640,7 @@ public class ShopButton : MonoBehaviour
 		// Inactive, level-locked or off-season packs return without any dialog or feedback.
 		if (shopPack.isActive && shopPack.levelUnlock <= Account.Instance.PlayerLevel)
 		{
-			if (shopPack.seasonal == ShopPackSeasonalEnum.Undefined || shopPack.seasonal == SeasonalManager.Instance.SeasonEnum)
+			if (shopPack.seasonal == FilterEnum.None || shopPack.seasonal == SeasonalManager.Instance.SeasonEnum)
 			{
 				if (shopView != null)
 				{

@@ -106,9 +106,9 @@ public class ShowTextOnButtonClick : MonoBehaviour
 	{
 		ViewManager viewManager = ViewManager.Instance;
 		// Prevents stacking message views when the button is tapped repeatedly.
-		if (!viewManager.IsActiveView((System.IComparable)ViewEnum.ErrorMessageView))
+		if (!viewManager.IsActiveView((System.IComparable)Evrivik.RCTM.GeneratedEnums.ViewEnum.ErrorMessageView))
 		{
-			viewManager.AddView((System.IComparable)ViewEnum.ErrorMessageView, Localization.Instance.GetLocalizedString(message));
+			viewManager.AddView((System.IComparable)Evrivik.RCTM.GeneratedEnums.ViewEnum.ErrorMessageView, Localization.Instance.GetLocalizedString(message));
 		}
 	}
 }

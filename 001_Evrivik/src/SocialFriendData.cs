@@ -29,7 +29,7 @@ public class SocialFriendData : MonoBehaviour
     [SerializeField] private GameObject giftFriendGameObject = null;
     [SerializeField] private GameObject friendData = null;
 
-    private SocialViewFilters filter = SocialViewFilters.FRIENDS;
+    private SocialViewFilters filter = SocialViewFilters.FacebookFriends;
 
     static readonly Color BLUE = new Color(0.016f, 0.357f, 0.447f);
     static readonly Color BURN = new Color(0.267f, 0.004f, 0.004f);

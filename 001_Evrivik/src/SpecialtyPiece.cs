@@ -605,7 +605,7 @@ public class SpecialtyPiece : IDisposable
         if (curSplinePoints.Length > lastPointAfterSpecial)
         {
             tmpColor = curSplinePoints[lastPointAfterSpecial].color;
-            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, EndIndex, lastPointAfterSpecial, iterations, ref fillupPoint, maxBanking, 0.5f))
+            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, EndIndex, lastPointAfterSpecial, iterations, out fillupPoint, maxBanking, 0.5f))
             {
 
                 // The new point alternates white and blue with its neighbor so adjacent points
@@ -629,7 +629,7 @@ public class SpecialtyPiece : IDisposable
         // Assumes a point exists before StartIndex; a piece starting at index 0 would read outside
         // the array.
         tmpColor = curSplinePoints[firstPointBeforeSpecial].color;
-        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, firstPointBeforeSpecial, StartIndex, iterations, ref fillupPoint, maxBanking, 0.5f))
+        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, firstPointBeforeSpecial, StartIndex, iterations, out fillupPoint, maxBanking, 0.5f))
         {
             fillupPoint.color = tmpColor == Color.white ? Color.blue : Color.white;
             paramList.Add(FillUpParam(true, true, StartIndex, fillupPoint));

@@ -2,7 +2,6 @@ using System;
 using Dreamteck.Splines;
 using Evrivik.RCTM.Database;
 using UnityEngine;
-using Evrivik.RCTM.Coaster.Types;
 using Evrivik.RCTM.GameSystem;
 
 /// <summary>

@@ -2,7 +2,6 @@ using Carbon.UI;
 using Copper;
 using Evrivik.RCTM;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.GameSystem.Quest;
 using Evrivik.RCTM.IAP;
 using Evrivik.RCTM.L10N;
 using System;

@@ -18,11 +18,11 @@ public class TradingFairCaptionPopupView : BaseView
     {
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen);
 
-        if (ViewManager.Instance.IsActiveView(ViewID.PARK_ENTITY_MENU))
+        if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.PARK_ENTITY_MENU))
         {
             // Kept so focus goes back to the same build menu instance in TransitionOut. It stays
             // null when the build menu was not open.
-            buildMenuView = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewID.PARK_ENTITY_MENU);
+            buildMenuView = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.PARK_ENTITY_MENU);
 
             if (buildMenuView != null)
             {
@@ -56,6 +56,6 @@ public class TradingFairCaptionPopupView : BaseView
 
     public void UI_ClosePopup()
     {
-        ViewManager.Instance.RemoveView(ViewID.MODULE_TRADING_FAIR_CAPTION_POPUP, null);
+        ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MODULE_TRADING_FAIR_CAPTION_POPUP, null);
     }
 }

@@ -4,14 +4,9 @@ using UnityEngine.UI;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.Database.Decoration;
-using Evrivik.RCTM.Elements;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.Extensions;
-using Evrivik.RCTM.GameButton;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.GameView;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
 
@@ -57,7 +52,7 @@ public class TradingFairIconMarker : LandmarkIconMarker
     {
         // Nothing is refreshed while visiting a friend's park or editing, so the bubbles keep
         // whatever state they had.
-        if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.NORMAL)
+        if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.RegularMode)
             return;
 
         // Retries every 30 seconds only while the icon is hidden, so a level-up is picked up
@@ -167,7 +162,7 @@ public class TradingFairIconMarker : LandmarkIconMarker
 
         EventSystem.Dispatch(GameStateEvent.TradingFairLandmarkState, null);
 
-        ViewManager.Instance.AddView((int)VIEW_ID.TradingFair, null);
+        ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.TradingFair, null);
     }
 
     private void SetMarker(TradingFairMarker marker)

@@ -5,8 +5,6 @@ using Copper.Module.ViewManagerSystem;
 using UnityEngine.UI;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.GeneratedEnums;
-using Copper.EventSystem;
-using Evrivik.RCTM.Animation;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Analytic;

@@ -115,9 +115,9 @@ public class TradingFairView : BaseView
                 return;
             }
 
-            if (viewUIType == ParkEntitySelectionView.SelectionViewUIType.RuleDescriptions)
+            if (viewUIType == ParkEntitySelectionView.SelectionViewUIType.ShowingCards)
             {
-                // Shows rule descriptions by collapsing the rules panel vertically; any other UI
+                // Showing the cards collapses the rules panel vertically; any other UI
                 // type expands it again.
                 rulesBackgroundTransform.DOScaleY(0, 0.2f).SetEase(Ease.InOutCubic);
             }

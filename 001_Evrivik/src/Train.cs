@@ -1,6 +1,5 @@
 using Dreamteck.Splines;
 using UnityEngine;
-using UnityEngine.Assertions;
 using System;
 using System.Collections.Generic;
 using Evrivik.RCTM;

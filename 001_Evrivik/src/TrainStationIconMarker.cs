@@ -1,4 +1,3 @@
-using com.adjust.sdk;
 using Evrivik.RCTM;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Events;
@@ -145,7 +144,7 @@ public class TrainStationIconMarker : LandmarkIconMarker, Evrivik.RCTM.Events.IE
     /// </summary>
     private void Update()
     {
-        if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.EDITOR_NONE)
+        if (SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.RegularMode)
         {
             return;
         }
@@ -233,13 +232,13 @@ public class TrainStationIconMarker : LandmarkIconMarker, Evrivik.RCTM.Events.IE
     {
         // The level gate comes first, so a low-level player sees the locked marker even while a
         // boost is running.
-        if (Player.Account.Instance.PlayerLevel < trainStationData.levelUnlock)
+        if (Evrivik.RCTM.Player.Account.Instance.PlayerLevel < trainStationData.levelUnlock)
             SetMarker(TrainStationMarker.TooLowLevel);
         else if (!MarketingCampaignsManager.Instance.IsTrainStationSent && 
-                 !Player.Wallet.Instance.HasEnoughHeartCurrency(trainStationData.boostCost))
+                 !Evrivik.RCTM.Player.Wallet.Instance.HasEnoughHeartCurrency(trainStationData.boostCost))
             SetMarker(TrainStationMarker.NotEnoughHearts);
         else if (!MarketingCampaignsManager.Instance.IsTrainStationSent &&
-                 Player.Wallet.Instance.HasEnoughHeartCurrency(trainStationData.boostCost))
+                 Evrivik.RCTM.Player.Wallet.Instance.HasEnoughHeartCurrency(trainStationData.boostCost))
             SetMarker(TrainStationMarker.EnoughHearts);
         else if (MarketingCampaignsManager.Instance.IsTrainStationSent)
             SetMarker(TrainStationMarker.TrainStationSent);
@@ -344,7 +343,7 @@ public class TrainStationIconMarker : LandmarkIconMarker, Evrivik.RCTM.Events.IE
     {
         // Hearts are spent and the campaign started only if the wallet could pay; otherwise an
         // error view is shown, once.
-        if (Player.Wallet.Instance.ConsumeHeartCurrency(trainStationData.boostCost))
+        if (Evrivik.RCTM.Player.Wallet.Instance.ConsumeHeartCurrency(trainStationData.boostCost))
         {
             MarketingCampaignsManager.Instance.StartTrainStationCampaign();
 

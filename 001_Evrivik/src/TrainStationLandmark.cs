@@ -10,9 +10,7 @@ using Evrivik.RCTM.AI.Peeps;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.Management;
 using Evrivik.RCTM.MemoryManagement;
-using Evrivik.RCTM.BiomeSystem;
 
 /// <summary>
 /// Landmark that shuttles two trains between tunnel and station and shows a crowd of visitors while

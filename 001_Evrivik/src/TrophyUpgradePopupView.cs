@@ -9,7 +9,6 @@ using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Utils;
-using Evrivik.RCTM.GlobalRewards;
 using Evrivik.RCTM;
 using Evrivik.RCTM.L10N;
 

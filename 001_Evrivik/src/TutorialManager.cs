@@ -22,6 +22,11 @@ using UnityEngine;
 
 public class TutorialManager : IEventObserver
 {
+	/// <summary>
+	/// The start reward of the running tutorial sequence; 0 when it gives none.
+	/// </summary>
+	public static int batbucksReward;
+
 	private static readonly string error_save_before_load = "error_save_before_load";
 	private static readonly string TutorialManager_SaveTutorial = "TutorialManager:SaveTutorial";
 
@@ -359,6 +364,24 @@ public class TutorialManager : IEventObserver
 	}
 
 	/// <summary>
+	/// The sequence whose first step is started by sequenceTrigger; false when the table has none.
+	/// </summary>
+	public bool IsSequenceCompleted(string sequenceTrigger)
+	{
+		if (tutorialDatabase != null)
+		{
+			foreach (var element in tutorialDatabase)
+			{
+				if (element.Value.step == 1 && element.Value.sequenceTrigger == sequenceTrigger)
+				{
+					return IsSequenceCompleted(element.Value.sequence);
+				}
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
 	/// Finds a data row whose sequenceTrigger matches. Step 1 starts a sequence only when none is
 	/// running, it is not completed, and the level gate passes; its old step records are cleared so
 	/// it replays from a clean state. A later step is returned only if it directly follows lastTuto
@@ -616,7 +639,7 @@ public class TutorialManager : IEventObserver
 			var loc = Localization.Instance;
 			var dialog = new GameDialog(loc.GetLocalizedString(ScenarioManager.Instance.currentScenario.LocExtendedDescID));
 			dialog.title = loc.GetLocalizedString(ScenarioManager.Instance.currentScenario.LocNameID);
-			ViewManager.Instance.AddView(GameDialog.ViewId, dialog);
+			ViewManager.Instance.AddView(ViewEnum.GameDialog, dialog);
 		}
 	}
 
@@ -733,10 +756,10 @@ public class TutorialManager : IEventObserver
 
 	public bool CanRedirectToShop()
 	{
-		return !IsInSequence || ViewManager.Instance.IsActiveView(GTUTO02Popup.ViewId)
-			|| ViewManager.Instance.IsActiveView(ShopView.ViewId)
-			|| ViewManager.Instance.IsActiveView(CardPackView.ViewId)
-			|| ViewManager.Instance.IsActiveView(PlayerNotificationPopup.ViewId);
+		return !IsInSequence || ViewManager.Instance.IsActiveView(ViewEnum.GTUTO02Popup)
+			|| ViewManager.Instance.IsActiveView(ViewEnum.ShopView)
+			|| ViewManager.Instance.IsActiveView(ViewEnum.CardPackView)
+			|| ViewManager.Instance.IsActiveView(ViewEnum.PlayerNotificationPopup);
 	}
 
 	/// <summary>
@@ -763,7 +786,7 @@ public class TutorialManager : IEventObserver
 				});
 			}
 
-			ViewManager.Instance.AddView(TutorialView.ViewId, currentTuto);
+			ViewManager.Instance.AddView(ViewEnum.TutorialView, currentTuto);
 		}
 	}
 
@@ -782,7 +805,7 @@ public class TutorialManager : IEventObserver
 		var lastSeq = currentTuto;
 
 		var seqCompleted = false;
-		if (ViewManager.Instance.IsActiveView(TutorialView.ViewId))
+		if (ViewManager.Instance.IsActiveView(ViewEnum.TutorialView))
 		{
 			var currentView = UnityEngine.Object.FindObjectOfType<TutorialView>();
 			if (currentView)
@@ -888,7 +911,7 @@ public class TutorialManager : IEventObserver
 			if (currentTuto.sequence == 39)
 			{
 				//Update ParkEntitySelectionView
-				ViewManager.Instance.UpdateView(ParkEntitySelectionView.ViewId, ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
+				ViewManager.Instance.UpdateView(ViewEnum.ParkEntitySelectionView, ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
 			}
 		}
 
@@ -944,14 +967,14 @@ public class TutorialManager : IEventObserver
 
 		if (currentTuto.sequence == 9 && IsSequenceCompleted(9))
 		{
-			ViewManager.Instance.UpdateView(CrewTrainingView.ViewId, null);
+			ViewManager.Instance.UpdateView(ViewEnum.CrewTrainingView, null);
 		}
 
 		RefreshMainHud();
 
 		if (skip)
 		{
-			ViewManager.Instance.RemoveView(TutorialView.ViewId);
+			ViewManager.Instance.RemoveView(ViewEnum.TutorialView);
 
 			// Skipping early steps still grants the rewards those steps would have given, so a
 			// skip never costs the player an item.
@@ -1120,7 +1143,7 @@ public class TutorialManager : IEventObserver
 	public static void RefreshMainHud()
 	{
 		MainHUDView currentView;
-		currentView = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.ViewId);
+		currentView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 		if (currentView)
 		{
 			currentView.SetMainHUDViewType(currentView.LastCommand, false);
@@ -1129,7 +1152,7 @@ public class TutorialManager : IEventObserver
 
 	private void RunNextStep()
 	{
-		ViewManager.Instance.RemoveView(TutorialView.ViewId);
+		ViewManager.Instance.RemoveView(ViewEnum.TutorialView);
 
 		RunStepAfterAllSet(GetNextStep(currentTuto));
 	}
@@ -1162,7 +1185,7 @@ public class TutorialManager : IEventObserver
 		{
 			// Keeps the grayed blocker of an open tutorial view reset each frame while the effects
 			// play.
-			if (ViewManager.Instance.IsActiveView(TutorialView.ViewId))
+			if (ViewManager.Instance.IsActiveView(ViewEnum.TutorialView))
 				UnityEngine.Object.FindObjectOfType<TutorialView>().ResetBlockGrayed();
 			yield return null;
 		}

@@ -9,6 +9,11 @@ using Evrivik.RCTM.GeneratedEnums;
 [Serializable]
 public class TutorialSequenceData
 {
+	/// <summary>
+	/// Key of the tutorial in the associated tutorials table.
+	/// </summary>
+	public int id;
+
 	public string sequenceTrigger;
 	public GameContextEnum gameContext;
 

@@ -284,7 +284,7 @@ public partial class TutorialView : Evrivik.RCTM.Views.BaseView, Evrivik.RCTM.Ev
 		// back on just what this call turned off. Buttons under this view, under the overlay, and
 		// the settings button stay usable.
 		Button[] allButtons = UnityEngine.Object.FindObjectsOfType<Button>();
-		Evrivik.RCTM.Views.MainHUDView mainHudView = Copper.Module.ViewManagerSystem.ViewManager.Instance.GetStayAliveView<Evrivik.RCTM.Views.MainHUDView> ("UI_MAIN_HUD");
+		Evrivik.RCTM.Views.MainHUDView mainHudView = Copper.Module.ViewManagerSystem.ViewManager.Instance.GetStayAliveView<Evrivik.RCTM.Views.MainHUDView> (Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_MAIN_HUD);
 		Button settingButton = (mainHudView != null)? mainHudView.GetSettingsButton() : null;
 		Transform overlayTransform = GameObject.Find (OverlayEverything).transform;
 		for (int i = 0, c = allButtons.Length; i < c; ++i) {
@@ -751,6 +751,14 @@ public partial class TutorialView : Evrivik.RCTM.Views.BaseView, Evrivik.RCTM.Ev
 			}
 
 			yield return waitFor0_1SecondsInstance;
+		}
+	}
+
+	// Sequence 16, step 2: the same terraforming stroke, shown beside the merry-go-round.
+	private IEnumerator TerraformingTutoHandMovementType2() {
+		List<ParkEntity> entityList = ParkManager.currentPark ? ParkManager.currentPark.GetParkEntitiesById (Flat_MerryGoRound) : null;
+		if (entityList != null && entityList.Count > 0) {
+			yield return ShowTerraformTutoHandMovement (entityList [0]);
 		}
 	}
 

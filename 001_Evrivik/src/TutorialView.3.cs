@@ -1,52 +1,62 @@
 using System.Collections;
 using System.Collections.Generic;
-using Copper.Model;
 using Copper.Utils;
-using DataUtils;
 using DG.Tweening;
-using GameCenterModule;
-using I2.Loc;
-using Evrivik.RCTM.Application;
-using Evrivik.RCTM.Camera;
 using Evrivik.RCTM.Cardulum;
-using Evrivik.RCTM.Configs;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Model;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Task;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.Views.UI;
-using RCTM.Cardulum;
-using RCTM.Collectables;
-using RCTM.Helper;
-using RCTM.Lootbox;
-using RCTM.Mission.Data;
-using RCTM.ParkEditor;
-using RCTM.Tasks;
-using Settings;
-using Spline;
-using Stores;
 using UnityEngine;
 using UnityEngine.UI;
 
 public partial class TutorialView : BaseView, IEventObserver
 {
+    private readonly static string DIALOG_LABEL_TEXT = "DIALOG_LABEL_TEXT";
+    private readonly static string MARKER_CARD = "MARKER_CARD";
+    private readonly static string PARK_PREVIEW_MINIATURE = "PARK_PREVIEW_MINIATURE";
+    private readonly static string string_HandDown = "HandDown";
+    private readonly static string string_InfoPanelBig_PriceButton = "InfoPanelBig_PriceButton";
+    private readonly WaitForSeconds waitFor0_75SecondsInstance = new WaitForSeconds(0.75f);
+
+    /// <summary>
+    /// Tutorial sequences named by the trigger that starts them in the tutorial table.
+    /// </summary>
+    private static class TutorialSequenceType
+    {
+        public const string OpenMall = "OpenMall";
+        public const string MallBuyOffer = "MallBuyOffer";
+        public const string FilterCoasterInInventory = "FilterCoasterInInventory";
+    }
+
+    /// <summary>
+    /// Moves the park camera onto the landmark's spawnpoint, with the zoom and rotation of the other
+    /// landmark tutorials.
+    /// </summary>
+    private static void GoToLandmark(LandmarksIconMarkerManager.LandmarksMarker landmark)
+    {
+        Vector3 position = LandmarksIconMarkerManager.FindSpawnpoint(landmark);
+        ParkCamera parkCamera = Camera.main.GetComponent<ParkCamera>();
+        parkCamera.SetDestPos(new Vector2(position.x, position.z));
+        parkCamera.SetZoomDist(30);
+        parkCamera.SetRotationPos(0);
+    }
+
     /// <summary>
     /// Centres the camera on the trains landmark, opens its marker bubbles and points the tutorial
-    /// hand and marker at it. FindGameObjectWithTag returns null when no active object has the tag,
-    /// and the transform access that follows would then throw.
+    /// hand and marker at it. GetLandmarkIconMarker returns null when the landmark has no marker,
+    /// and the access that follows would then throw.
     /// </summary>
     private IEnumerator FocusTrain()
     {
-        GameObject trains = GameObject.FindGameObjectWithTag(LandmarksIconMarkerManager.ICON_MARKER_TRAINS);
+        GameObject trains = LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.TrainStation).gameObject;
 
-        LandmarksIconMarkerManager.Instance.clickOnIcon(LandmarksIconMarkerManager.LandmarksMarker.Trains);
-        CameraControllerSimple.Instance.GoToLandmark(trains.transform.position);
+        LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.TrainStation).UI_IconButtonPressed();
+        GoToLandmark(LandmarksIconMarkerManager.LandmarksMarker.TrainStation);
         Marker.SetActive(true);
         HandMove.enabled = true;
 
@@ -55,7 +65,7 @@ public partial class TutorialView : BaseView, IEventObserver
         yield return null;
         Marker.transform.position = trains.transform.position;
 
-        LandmarksIconMarkerManager.Instance.OpenIconMarkerBubbles(LandmarksIconMarkerManager.LandmarksMarker.Trains);
+        LandmarksIconMarkerManager.Instance.OpenIconMarkerBubbles(LandmarksIconMarkerManager.LandmarksMarker.TrainStation);
     }
 
     /// <summary>
@@ -72,10 +82,10 @@ public partial class TutorialView : BaseView, IEventObserver
 
     private IEnumerator FocusBillboard()
     {
-        GameObject billoard = GameObject.FindGameObjectWithTag(LandmarksIconMarkerManager.ICON_MARKER_BILLBOARD);
+        GameObject billoard = LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Billboard).gameObject;
 
-        LandmarksIconMarkerManager.Instance.clickOnIcon(LandmarksIconMarkerManager.LandmarksMarker.Billboard);
-        CameraControllerSimple.Instance.GoToLandmark(billoard.transform.position);
+        LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Billboard).UI_IconButtonPressed();
+        GoToLandmark(LandmarksIconMarkerManager.LandmarksMarker.Billboard);
         Marker.SetActive(true);
         HandMove.enabled = true;
 
@@ -125,10 +135,10 @@ public partial class TutorialView : BaseView, IEventObserver
     
     private IEnumerator FocusMall()
     {
-        GameObject mall = GameObject.FindGameObjectWithTag(LandmarksIconMarkerManager.ICON_MARKER_MALL);
+        GameObject mall = LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Mall).gameObject;
         
-        LandmarksIconMarkerManager.Instance.clickOnIcon(LandmarksIconMarkerManager.LandmarksMarker.Mall);
-        CameraControllerSimple.Instance.GoToLandmark(mall.transform.position);
+        LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Mall).UI_IconButtonPressed();
+        GoToLandmark(LandmarksIconMarkerManager.LandmarksMarker.Mall);
         
         // Unlike the trains and billboard focus, this one does not activate Marker. It relies on
         // the marker already being active from an earlier step.
@@ -144,7 +154,7 @@ public partial class TutorialView : BaseView, IEventObserver
     {
         // Sets a fixed camera pose before GoToLandmark runs inside FocusCasino, so the landmark
         // move always starts from the same place whatever the player did with the camera before.
-        CameraControllerSimple.Instance.SetCameraPosition(89.780f, 15.807f, 80.419f, 0.859f, -1.4f, 0);
+        Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(89.780f, 80.419f));
         HandMove.enabled = true;
         yield return StartCoroutine(FocusCasino());
         LandmarksIconMarkerManager.Instance.OpenIconMarkerBubbles(LandmarksIconMarkerManager.LandmarksMarker.Casino);
@@ -152,10 +162,10 @@ public partial class TutorialView : BaseView, IEventObserver
     
     private IEnumerator FocusCasino()
     {
-        GameObject casino = GameObject.FindGameObjectWithTag(LandmarksIconMarkerManager.ICON_MARKER_CASINO);
+        GameObject casino = LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Casino).gameObject;
         
-        LandmarksIconMarkerManager.Instance.clickOnIcon(LandmarksIconMarkerManager.LandmarksMarker.Casino);
-        CameraControllerSimple.Instance.GoToLandmark(casino.transform.position);
+        LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Casino).UI_IconButtonPressed();
+        GoToLandmark(LandmarksIconMarkerManager.LandmarksMarker.Casino);
         
         HandMove.enabled = true;
         
@@ -169,18 +179,18 @@ public partial class TutorialView : BaseView, IEventObserver
     {
         // Fixed starting camera position for the heliport, set for the same reason as the casino
         // pose.
-        CameraControllerSimple.Instance.SetCameraPosition(-31, 15.807f, 84);
+        Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(-31, 84));
         HandMove.enabled = true;
         yield return StartCoroutine(FocusHelico()); 
-        LandmarksIconMarkerManager.Instance.OpenIconMarkerBubbles(LandmarksIconMarkerManager.LandmarksMarker.Helico);
+        LandmarksIconMarkerManager.Instance.OpenIconMarkerBubbles(LandmarksIconMarkerManager.LandmarksMarker.Heliport);
     }
     
     private IEnumerator FocusHelico()
     {
-        GameObject heli = GameObject.FindGameObjectWithTag(LandmarksIconMarkerManager.ICON_MARKER_HELIPORT);
+        GameObject heli = LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Heliport).gameObject;
         
-        LandmarksIconMarkerManager.Instance.clickOnIcon(LandmarksIconMarkerManager.LandmarksMarker.Helico);
-        CameraControllerSimple.Instance.GoToLandmark(heli.transform.position);
+        LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Heliport).UI_IconButtonPressed();
+        GoToLandmark(LandmarksIconMarkerManager.LandmarksMarker.Heliport);
         
         HandMove.enabled = true;
         
@@ -192,10 +202,10 @@ public partial class TutorialView : BaseView, IEventObserver
         
     private IEnumerator FocusFair()
     {
-        GameObject fair = GameObject.FindGameObjectWithTag(LandmarksIconMarkerManager.ICON_MARKER_FAIR);
+        GameObject fair = LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.TradingFair).gameObject;
 
-        LandmarksIconMarkerManager.Instance.clickOnIcon(LandmarksIconMarkerManager.LandmarksMarker.Fair);
-        CameraControllerSimple.Instance.GoToLandmark(fair.transform.position);
+        LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.TradingFair).UI_IconButtonPressed();
+        GoToLandmark(LandmarksIconMarkerManager.LandmarksMarker.TradingFair);
         HandMove.enabled = true;
 
         yield return null;
@@ -263,16 +273,15 @@ public partial class TutorialView : BaseView, IEventObserver
             {
                 if (tutoText != null)
                 {
-                    markerGameObject = tutoText.FindGameObjectWithTagOnMe(MARKER_CARD);
+                    markerGameObject = System.Array.Find(tutoText.GetComponentsInChildren<Transform>(true), child => child.CompareTag(MARKER_CARD))?.gameObject;
                 }
             }
 
             if (markerGameObject != null)
             {
                 Transform markerTransform = markerGameObject.transform;
-                // The card marker is a world-space UI element, so it is projected through the UI
-                // camera into the screen space that Marker uses.
-                Vector3 end = UICamera.currentCamera.WorldToScreenPoint(markerTransform.position);
+                // UI positions are already in the screen space that Marker uses.
+                Vector3 end = markerTransform.position;
 
                 Marker.transform.position = end;
 
@@ -296,7 +305,7 @@ public partial class TutorialView : BaseView, IEventObserver
             go = GameObject.FindGameObjectWithTag(PARK_PREVIEW_MINIATURE);
             if (go != null && go.activeInHierarchy)
             {
-                currentTuto.focusObjectTransform = go.transform;
+                currentTuto.pointOfInterest = PARK_PREVIEW_MINIATURE;
             }
 
             yield return null;
@@ -351,10 +360,10 @@ public partial class TutorialView : BaseView, IEventObserver
     
     private IEnumerator FocusOffice()
     {
-        GameObject office = GameObject.FindGameObjectWithTag(LandmarksIconMarkerManager.ICON_MARKER_OFFICE);
+        GameObject office = LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Office).gameObject;
         
-        LandmarksIconMarkerManager.Instance.clickOnIcon(LandmarksIconMarkerManager.LandmarksMarker.Office);
-        CameraControllerSimple.Instance.GoToLandmark(office.transform.position);
+        LandmarksIconMarkerManager.Instance.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.Office).UI_IconButtonPressed();
+        GoToLandmark(LandmarksIconMarkerManager.LandmarksMarker.Office);
         
         HandMove.enabled = true;
         
@@ -890,28 +899,28 @@ public partial class TutorialView : BaseView, IEventObserver
                     // current step, length uses step+1, exit uses step+2 and validate uses step+3.
                     // The table must keep this order.
                     TutorialSequenceData tuto =
-                        TutorialManager.GetTutorial((int) TutorialSequenceType.PlaceCoaster, currentTuto.step + 3);
+                        TutorialManager.GetTutorial(currentTuto.sequence, currentTuto.step + 3);
                     TutoText.text = Localization.Instance.GetLocalizedString(tuto.text[0]);
                     TutoPage.text = tuto.stepRatio;
                 }
                 else if (go.name == ExitModeButton)
                 {
                     TutorialSequenceData tuto =
-                        TutorialManager.GetTutorial((int) TutorialSequenceType.PlaceCoaster, currentTuto.step + 2);
+                        TutorialManager.GetTutorial(currentTuto.sequence, currentTuto.step + 2);
                     TutoText.text = Localization.Instance.GetLocalizedString(tuto.text[0]);
                     TutoPage.text = tuto.stepRatio;
                 }
                 else if (go.tag == CoasterBuilderHUDView_TestButton)
                 {
                     TutorialSequenceData tuto =
-                        TutorialManager.GetTutorial((int) TutorialSequenceType.PlaceCoaster, currentTuto.step);
+                        TutorialManager.GetTutorial(currentTuto.sequence, currentTuto.step);
                     TutoText.text = Localization.Instance.GetLocalizedString(tuto.text[0]);
                     TutoPage.text = tuto.stepRatio;
                 }
                 else if (go.tag == CoasterBuilderHUDView_CoasterLength)
                 {
                     TutorialSequenceData tuto =
-                        TutorialManager.GetTutorial((int) TutorialSequenceType.PlaceCoaster, currentTuto.step + 1);
+                        TutorialManager.GetTutorial(currentTuto.sequence, currentTuto.step + 1);
                     TutoText.text = Localization.Instance.GetLocalizedString(tuto.text[0]);
                     TutoPage.text = tuto.stepRatio;
                 }
@@ -919,7 +928,7 @@ public partial class TutorialView : BaseView, IEventObserver
             else
             {
                 TutorialSequenceData tuto =
-                    TutorialManager.GetTutorial((int) TutorialSequenceType.PlaceCoaster, currentTuto.step);
+                    TutorialManager.GetTutorial(currentTuto.sequence, currentTuto.step);
                 TutoText.text = Localization.Instance.GetLocalizedString(tuto.text[0]);
                 TutoPage.text = tuto.stepRatio;
             }
@@ -1010,13 +1019,13 @@ public partial class TutorialView : BaseView, IEventObserver
             HandLeft.GetComponent<MovingFeedback>().enabled = true;
             MarkerLeft.enabled = false;
             
-            OtherHandDown.enabled = true;
-            OtherHandDown.GetComponent<MovingFeedback>().enabled = true;
-            OtherMarkerDown.enabled = false;
+            HandDown.enabled = true;
+            HandDown.GetComponent<MovingFeedback>().enabled = true;
+            MarkerDown.enabled = false;
 
-            for (int i = 0, iMax = OtherHandDown.transform.childCount; i < iMax; i++)
+            for (int i = 0, iMax = HandDown.transform.childCount; i < iMax; i++)
             {
-                Transform childTransform = OtherHandDown.transform.GetChild(i);
+                Transform childTransform = HandDown.transform.GetChild(i);
 
                 if (childTransform.name == string_HandDown)
                 {
@@ -1029,7 +1038,7 @@ public partial class TutorialView : BaseView, IEventObserver
             yield return null;
         }
         
-        ApplyPartialBlocker();
+        SetPartialBlocker();
         SetBlockerColor(ALPHA_GRAYED);
         
         FinishStep();
@@ -1047,7 +1056,7 @@ public partial class TutorialView : BaseView, IEventObserver
     {
         EventSystem.Dispatch(TutorialEvent.Tutorial, string_InfoPanelBig_PriceButton);
         
-        ApplyPartialBlocker();
+        SetPartialBlocker();
         SetBlockerColor(ALPHA_GRAYED);
         GameObject go = null;
         
@@ -1065,19 +1074,19 @@ public partial class TutorialView : BaseView, IEventObserver
                 HandLeft.GetComponent<MovingFeedback>().enabled = false;
                 MarkerLeft.enabled = false;
             
-                OtherHandDown.enabled = true;
-                OtherHandDown.GetComponent<MovingFeedback>().enabled = true;
+                HandDown.enabled = true;
+                HandDown.GetComponent<MovingFeedback>().enabled = true;
                 // Anchors the hand horizontally over the centre of the price button, measured in
                 // from the right edge of the screen. For example, a 200-wide button on a 1000-wide
                 // screen gives an anchor of 0.9.
-                OtherHandDown.GetComponent<RectTransform>().anchorMin = new Vector2(1 - go.GetComponent<RectTransform>().GetWidth() / (2 * Screen.width), OtherHandDown.GetComponent<RectTransform>().anchorMin.y);
-                OtherHandDown.GetComponent<RectTransform>().anchorMax = new Vector2(1 - go.GetComponent<RectTransform>().GetWidth() / (2 * Screen.width), OtherHandDown.GetComponent<RectTransform>().anchorMax.y);
-                OtherHandDown.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, OtherHandDown.GetComponent<RectTransform>().anchoredPosition.y);
-                OtherMarkerDown.enabled = false;
+                HandDown.GetComponent<RectTransform>().anchorMin = new Vector2(1 - go.GetComponent<RectTransform>().GetWidth() / (2 * Screen.width), HandDown.GetComponent<RectTransform>().anchorMin.y);
+                HandDown.GetComponent<RectTransform>().anchorMax = new Vector2(1 - go.GetComponent<RectTransform>().GetWidth() / (2 * Screen.width), HandDown.GetComponent<RectTransform>().anchorMax.y);
+                HandDown.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, HandDown.GetComponent<RectTransform>().anchoredPosition.y);
+                MarkerDown.enabled = false;
 
-                for (int i = 0, iMax = OtherHandDown.transform.childCount; i < iMax; i++)
+                for (int i = 0, iMax = HandDown.transform.childCount; i < iMax; i++)
                 {
-                    Transform childTransform = OtherHandDown.transform.GetChild(i);
+                    Transform childTransform = HandDown.transform.GetChild(i);
 
                     if (childTransform.name == string_HandDown)
                     {
@@ -1094,8 +1103,8 @@ public partial class TutorialView : BaseView, IEventObserver
         HandLeft.enabled = false;
         HandLeft.GetComponent<MovingFeedback>().enabled = false;
 
-        OtherHandDown.enabled = false;
-        OtherHandDown.GetComponent<MovingFeedback>().enabled = false;
+        HandDown.enabled = false;
+        HandDown.GetComponent<MovingFeedback>().enabled = false;
 
         FinishStep();
     }

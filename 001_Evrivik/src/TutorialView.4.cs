@@ -4,18 +4,10 @@ using System.Collections;
 using Evrivik.RCTM.Events;
 using System.Collections.Generic;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.NavigationHandlers;
-using Evrivik.RCTM.PlayerUserData;
-using Evrivik.RCTM.Services;
-using Evrivik.RCTM.Utils.Extensions;
-using Evrivik.RCTM.Utils.Helpers;
 using Evrivik.RCTM.Views;
-using RCT.GameData;
-using RCTM.TCStateHandlers;
 
 
 //Terraforming elements
-using Evrivik.RCTT.CameraControls;
 
 public partial class TutorialView : BaseView,  IEventObserver
 {
@@ -25,17 +17,17 @@ public partial class TutorialView : BaseView,  IEventObserver
     /// </summary>
     private IEnumerator PointScenario1()
     {
-        // Hides any cone left from an earlier call, because this.cone is overwritten just below.
-        if (this.cone != null)
-            this.cone.SetActive(false);
+        // Hides any cone left from an earlier call, because cone is overwritten just below.
+        if (cone != null)
+            cone.SetActive(false);
 
         // The cone is taken to be the first child of the tagged object, so that child has to exist
         // when this runs.
-        this.cone = GameObject.FindGameObjectWithTag("Inner_Cone_Scenario_1").transform.GetChild(0).gameObject;
-        if (this.cone != null)
+        cone = GameObject.FindGameObjectWithTag("Inner_Cone_Scenario_1").transform.GetChild(0).gameObject;
+        if (cone != null)
         {
             this.DisableAllButtons();
-            this.cone.SetActive(true);
+            cone.SetActive(true);
             InputSystem.EnableAllDispatch();
             // Only the scenario bubble button is re-enabled after DisableAllButtons, so it is the
             // one tappable control besides the tutorial itself.
@@ -53,7 +45,7 @@ public partial class TutorialView : BaseView,  IEventObserver
             {
                 yield return null;
             }
-            this.cone.SetActive(false);
+            cone.SetActive(false);
 
             this.EnableAllButtons();
         }

@@ -7,16 +7,11 @@ using DG.Tweening;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 
-using Evrivik.RCTM.CameraController;
 using Evrivik.RCTM.Cardulum;
-using Evrivik.RCTM.Card;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.GameConfiguration;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.ParkObject;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.Utilities;
 using Evrivik.RCTM.Views;
 
 using UnityEngine;
@@ -303,9 +298,9 @@ public partial class TutorialView : BaseView, IEventObserver
 			// Focus is taken while the skip dialog is up. Closing the dialog gives it back, and
 			// confirming finishes the step as skipped.
 			ViewLostFocus();
-			GameDialog dialog = new GameDialog((int)LocalizedStringId.GENERIC__SKIP_TITLE, new GameDialogCallback(Skip));
+			GameDialog dialog = new GameDialog((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.GENERIC__SKIP_TITLE, new GameDialogCallback(Skip));
 			dialog.closeButtonCallback = new GameDialogCallback(CancelSkip);
-			ViewManager.Instance.AddView((int)LocalizedStringId.GENERIC__SKIP_TITLE, dialog);
+			ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.GENERIC__SKIP_TITLE, dialog);
 		}
 	}
 
@@ -611,7 +606,7 @@ public partial class TutorialView : BaseView, IEventObserver
 		}
 
 		// hide all fair windows for heart path tuto
-		MainHUDView mainHud = ViewManager.Instance.AddView((int)LocalizedStringId.UI_MAIN_HUD, null) as MainHUDView;
+		MainHUDView mainHud = ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_MAIN_HUD, null) as MainHUDView;
 		if (mainHud)
 		{
 			// clear screen
@@ -661,11 +656,11 @@ public partial class TutorialView : BaseView, IEventObserver
 		// `&&` binds tighter than `||`, so each exemption applies only to its own view. For
 		// example, an active main HUD holds back every sequence except 39. The flavor text view
 		// has no exemption.
-		while (ViewManager.Instance.IsActiveView (LocalizedStringId.UI_MAIN_HUD) && currentTuto.sequence != 39
-			|| ViewManager.Instance.IsActiveView (LocalizedStringId.UI_DIALOG_LOADING_PARK) && currentTuto.sequence != 43
-			|| ViewManager.Instance.IsActiveView (LocalizedStringId.TERRAFORM_and_SCENERY_USE_FOR_JUNK_AND_BIG_ALERTS) && currentTuto.sequence != 36
-			|| ViewManager.Instance.IsActiveView (LocalizedStringId.PARK_CONTENT_PREVIEW_VIEW_LEVELUP) && currentTuto.sequence != 45
-			|| ViewManager.Instance.IsActiveView (LocalizedStringId.GENERIC__FLAVOR_TEXTS__FLAVOR_TEXT_1) || (ViewManager.Instance.IsActiveView (LocalizedStringId.UI_DIALOG_INFO_CARD_BIG) && currentTuto.sequence != 201))
+		while (ViewManager.Instance.IsActiveView (Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_MAIN_HUD) && currentTuto.sequence != 39
+			|| ViewManager.Instance.IsActiveView (Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_DIALOG_LOADING_PARK) && currentTuto.sequence != 43
+			|| ViewManager.Instance.IsActiveView (Evrivik.RCTM.GeneratedEnums.ViewEnum.TERRAFORM_and_SCENERY_USE_FOR_JUNK_AND_BIG_ALERTS) && currentTuto.sequence != 36
+			|| ViewManager.Instance.IsActiveView (Evrivik.RCTM.GeneratedEnums.ViewEnum.PARK_CONTENT_PREVIEW_VIEW_LEVELUP) && currentTuto.sequence != 45
+			|| ViewManager.Instance.IsActiveView (Evrivik.RCTM.GeneratedEnums.ViewEnum.GENERIC__FLAVOR_TEXTS__FLAVOR_TEXT_1) || (ViewManager.Instance.IsActiveView (Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_DIALOG_INFO_CARD_BIG) && currentTuto.sequence != 201))
 		{
 			// The tutorial HUD stays hidden, rechecked every frame, until none of these views is
 			// active.
@@ -737,13 +732,13 @@ public partial class TutorialView : BaseView, IEventObserver
 		// Tab index 1 is selected. An already active mission view is updated in place rather than
 		// added again.
 		MissionView.MissionViewCommandObject command = new MissionView.MissionViewCommandObject() { type = MissionView.MissionViewCommand.Initialize, selectedTab = 1 };
-		if (ViewManager.Instance.IsActiveView (LocalizedStringId.UI_MISSION_VIEW))
+		if (ViewManager.Instance.IsActiveView (Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_MISSION_VIEW))
 		{
-			ViewManager.Instance.UpdateView (LocalizedStringId.UI_MISSION_VIEW, command);
+			ViewManager.Instance.UpdateView (Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_MISSION_VIEW, command);
 		}
 		else
 		{
-			ViewManager.Instance.AddView (LocalizedStringId.UI_MISSION_VIEW, command);
+			ViewManager.Instance.AddView (Evrivik.RCTM.GeneratedEnums.ViewEnum.UI_MISSION_VIEW, command);
 		}
 		yield return null;
 	}

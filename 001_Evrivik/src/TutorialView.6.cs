@@ -162,7 +162,7 @@ public partial class TutorialView : BaseView, IEventObserver {
 
         yield return waitFor0_5SecondsInstance;
 
-        StartCoroutine(DragSpecialInsert());
+        StartCoroutine(WaitThenDragSpecialInsert());
     }
 
     #endregion
@@ -235,6 +235,18 @@ public partial class TutorialView : BaseView, IEventObserver {
         }
 
         EventSystem.Dispatch(GameStateEvent.NormalGameState);
+        yield return null;
+    }
+
+    /// <summary>
+    /// Brings the main HUD back in full view, adding it first if it is not open.
+    /// </summary>
+    private IEnumerator ShowMainHUD() {
+        var viewManager = ViewManager.Instance;
+        if (!viewManager.IsActiveView(MainHUDViewId)) {
+            viewManager.AddView(MainHUDViewId, null);
+        }
+        viewManager.UpdateView(MainHUDViewId, MainHUDView.UpdateViewCommand.ChangeToFullView);
         yield return null;
     }
 

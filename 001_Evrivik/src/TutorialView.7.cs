@@ -6,8 +6,6 @@ using Evrivik.RCTM.Views;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.GLOBAL;
-using Evrivik.RCTM.Input;
 
 public partial class TutorialView : BaseView, IEventObserver
 {
@@ -30,7 +28,7 @@ public partial class TutorialView : BaseView, IEventObserver
 		if (!TutorialManager.Instance.IsSequenceCompleted(43))
 		{
 			EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed);
-			ViewManager.Instance.AddView(ViewId.ParkStats);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkStats);
 		}
 	}
 
@@ -38,7 +36,7 @@ public partial class TutorialView : BaseView, IEventObserver
 	{
 		yield return StartCoroutine(ShowMainHUD());
 		ViewManager viewManager = ViewManager.Instance;
-		if (viewManager.IsActiveView(ViewId.ThoughtBubbles))
+		if (viewManager.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ThoughtBubbles))
 		{
 			PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 		}
@@ -79,7 +77,7 @@ public partial class TutorialView : BaseView, IEventObserver
 		if (!TutorialManager.Instance.IsSequenceCompleted(45))
 		{
 			EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed);
-			ViewManager.Instance.AddView(ViewId.GemsIapShop);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.GemsIapShop);
 		}
 	}
 
@@ -87,7 +85,7 @@ public partial class TutorialView : BaseView, IEventObserver
 	{
 		yield return StartCoroutine(ShowMainHUD());
 		ViewManager viewManager = ViewManager.Instance;
-		if (viewManager.IsActiveView(ViewId.ThoughtBubbles))
+		if (viewManager.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ThoughtBubbles))
 		{
 			PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 		}
@@ -120,7 +118,7 @@ public partial class TutorialView : BaseView, IEventObserver
 		yield return StartCoroutine(NextButtonNeeded());
 		yield return StartCoroutine(ShowMainHUD());
 		ViewManager viewManager = ViewManager.Instance;
-		if (viewManager.IsActiveView(ViewId.ThoughtBubbles))
+		if (viewManager.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ThoughtBubbles))
 		{
 			PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 		}
@@ -149,9 +147,9 @@ public partial class TutorialView : BaseView, IEventObserver
 	private IEnumerator Seq47()
 	{
 		ViewManager viewManager = ViewManager.Instance;
-		if (!viewManager.IsActiveView(ViewId.DailyReward))
+		if (!viewManager.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.DailyReward))
 		{
-			viewManager.AddView(ViewId.DailyReward);
+			viewManager.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.DailyReward);
 		}
 		// Runs whether or not the view had to be added.
 		GivePackTutorialFair();
@@ -161,14 +159,14 @@ public partial class TutorialView : BaseView, IEventObserver
 	private IEnumerator Seq49()
 	{
 		ViewManager viewManager = ViewManager.Instance;
-		viewManager.RemoveView(ViewId.DailyReward);
-		if (viewManager.IsActiveView(ViewId.ParkEntitySelection))
+		viewManager.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.DailyReward);
+		if (viewManager.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkEntitySelection))
 		{
 			// Category, subcategory and filter are applied in this order. The filter is meant to
 			// apply inside the ride subcategory of attractions.
-			viewManager.UpdateView(ViewId.ParkEntitySelection, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetCategory, Evrivik.RCTM.GeneratedEnums.CategoryEnum.Attraction, false });
-			viewManager.UpdateView(ViewId.ParkEntitySelection, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetSubCategory, Evrivik.RCTM.GeneratedEnums.SubCategoryEnum.Ride, false });
-			viewManager.UpdateView(ViewId.ParkEntitySelection, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, Evrivik.RCTM.GeneratedEnums.FilterEnum.Junior, false });
+			viewManager.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkEntitySelection, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetCategory, Evrivik.RCTM.GeneratedEnums.CategoryEnum.Attraction, false });
+			viewManager.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkEntitySelection, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetSubCategory, Evrivik.RCTM.GeneratedEnums.SubCategoryEnum.Ride, false });
+			viewManager.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkEntitySelection, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, Evrivik.RCTM.GeneratedEnums.FilterEnum.Junior, false });
 		}
 		// Waits one frame so the selection updates take effect before the drag hint starts. The
 		// drag coroutine is started and not awaited.
@@ -180,7 +178,7 @@ public partial class TutorialView : BaseView, IEventObserver
 	{
 		yield return StartCoroutine(ShowMainHUD());
 		ViewManager viewManager = ViewManager.Instance;
-		if (viewManager.IsActiveView(ViewId.ThoughtBubbles))
+		if (viewManager.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ThoughtBubbles))
 		{
 			PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 		}
@@ -212,7 +210,7 @@ public partial class TutorialView : BaseView, IEventObserver
 		{
 			// The info view is closed without waiting, so the camera move and the selection event
 			// below happen in the same frame as the close starts.
-			if (ViewManager.Instance.IsActiveView(ViewId.ParkEntityInfo))
+			if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkEntityInfo))
 			{
 				StartCoroutine(CloseParkEntityInfoView());
 			}
@@ -245,13 +243,26 @@ public partial class TutorialView : BaseView, IEventObserver
 		}
 	}
 
+	/// <summary>
+	/// Closes the park entity info view through its own close button path.
+	/// </summary>
+	private IEnumerator CloseParkEntityInfoView()
+	{
+		ParkEntityInfoView infoView = ViewManager.Instance.GetActiveView<ParkEntityInfoView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkEntityInfo);
+		if (infoView != null)
+		{
+			infoView.UI_CloseButtonClick();
+		}
+		yield return null;
+	}
+
 	private IEnumerator CloseInfoPanelAndFocusEntrance()
 	{
 		InfoPanelView.InfoPanelViewCommandStruct infoPanelCommand = new InfoPanelView.InfoPanelViewCommandStruct();
 		infoPanelCommand.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.CLOSE_VIEW;
 		// The info panel is closed through a command struct sent via the view manager, and not by
 		// removing the view.
-		ViewManager.Instance.UpdateView(ViewId.InfoPanel, infoPanelCommand);
+		ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.InfoPanel, infoPanelCommand);
 		ParkEntrance parkEntrance = null;
 		if (ParkManager.currentPark)
 		{
@@ -270,7 +281,7 @@ public partial class TutorialView : BaseView, IEventObserver
 
 	private IEnumerator CloseShopAndMissionBubble()
 	{
-		if (ViewManager.Instance.IsActiveView(ViewId.Shop))
+		if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.Shop))
 		{
 			Shop.Instance.CloseShopUi();
 		}

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using DG.Tweening;
-using Mushrooms.Enums;
 using DBModel;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
@@ -192,7 +191,7 @@ public partial class TutorialView : BaseView, IEventObserver
 		if (currentTuto != null && currentTuto.sequence == 11 && currentTuto.step <= 6 && !CanUpgradeMerryGoRound())
 		{
 			Hud.SetActive(false);
-			ViewManager.Instance.RemoveView((int)View.TutorialView);
+			ViewManager.Instance.RemoveView((int)ViewEnum.TutorialView);
 		}
 
 		if (pointOfInterest != null && pointOfInterest.Length > 0 && pointOfInterest[0] != null)
@@ -379,8 +378,8 @@ public partial class TutorialView : BaseView, IEventObserver
 			// to Utilities, so that the item the step points at is listed.
 			if (currentTuto.sequence == 1007 && currentTuto.step == 3)
 			{
-				ViewManager.Instance.UpdateView((int)View.ParkEntitySelectionView, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetSubCategory, SubCategoryEnum.Service, false });
-				ViewManager.Instance.UpdateView((int)View.ParkEntitySelectionView, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, FilterEnum.Utilities, false });
+				ViewManager.Instance.UpdateView((int)ViewEnum.ParkEntitySelectionView, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetSubCategory, SubCategoryEnum.Service, false });
+				ViewManager.Instance.UpdateView((int)ViewEnum.ParkEntitySelectionView, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, FilterEnum.Utilities, false });
 			}
 		}
 	}
@@ -545,7 +544,7 @@ public partial class TutorialView : BaseView, IEventObserver
 
 	private IEnumerator OpenCloseMissionBubble()
 	{
-		MissionBubble.OpenMissionViewBubble();
+		MissionBubble.OpenMissionViewBubble(0);
 		yield return null;
 	}
 

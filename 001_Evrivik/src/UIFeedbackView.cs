@@ -89,15 +89,15 @@ public class UIFeedbackView : BaseView
     {
         // Adds the feedback view on demand so callers need not open it first. The update below
         // assumes it now exists.
-        if (!ViewManager.Instance.IsActiveView(ViewId.UIFeedback))
+        if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.UIFeedback))
         {
-            ViewManager.Instance.AddView(ViewId.UIFeedback, null);
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.UIFeedback, null);
         }
         CoinCollectFeedbackData data = new CoinCollectFeedbackData();
         data.amount = coinsAmount;
         data.position = anchorPosition;
         data.isGain = isGain;
-        ViewManager.Instance.UpdateView(ViewId.UIFeedback,data);
+        ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.UIFeedback,data);
     }
 
     private void PlayCoinCollectFeedback(CoinCollectFeedbackData data)

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Evrivik.RCTM.MQ;
-using Evrivik.RCTM.MQ.MQProtocols;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Views;
 
@@ -46,7 +44,7 @@ public static class UndoManager
         {
             CoasterBuildingView.CoasterBuildingViewCommandStruct request = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
             request.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.REGISTER_UNDO_ACTION;
-            ViewManager.Instance.UpdateView(ViewConstants.COASTER_BUILDING, request);
+            ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.COASTER_BUILDING, request);
         }
     }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Purchasing;
 using Evrivik.RCTM.Data;
 using Evrivik.RCTM.L10N;
 
@@ -55,7 +54,7 @@ public class VIPMonthlySubscription : Evrivik.RCTM.Views.BaseView
 	
 	public void CloseDialog()
 	{
-		Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Copper.Module.ViewManagerSystem.ViewID.VipMonthlySubscriptionView);
+		Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.VipMonthlySubscriptionView);
 	}
 	
 	public void ConfirmPurchase()
@@ -64,7 +63,7 @@ public class VIPMonthlySubscription : Evrivik.RCTM.Views.BaseView
 		// skipped when no GameDialog was ever received.
 		CloseDialog();
 		
-		Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Copper.Module.ViewManagerSystem.ViewID.BaseDialogView);
+		Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.BaseDialogView);
 		if(dialog != null && dialog.acceptButtonCallback != null)
 		{
 			dialog.acceptButtonCallback(dialog.acceptButtonCallbackData);

@@ -340,7 +340,7 @@ public class VisitingGiftManager
 			parkEntity.PlayCollectVFX(currencyType);
 
 			// UI Feedback
-			UIFeedbackView.AddCoinsCollectedUIElement(parkEntity.gameObject.transform.position, (ulong)amount);
+			UIFeedbackView.AddCoinsCollectedUIElement(parkEntity.gameObject.transform.position, (ulong)amount, true);
 		}
 		else if (parkEntity == cardGiver)
 		{
@@ -362,7 +362,7 @@ public class VisitingGiftManager
 		}
 
 		// Disables marker on parkEntity
-		ParkEntitiesIconMarkerManager.Instance.HideParkEntityIconMarker(parkEntity);
+		ParkEntitiesIconMarkerManager.Instance.HideParkEntityIconMarker(parkEntity, false);
 
 		// increments visit counters
 
@@ -446,7 +446,7 @@ public class VisitingGiftManager
 
 		friendsHUDViewData.deltaTime = difference;
 
-		ViewManager.Instance.UpdateView(ViewConstants._FRIENDS_HUD_VIEW, friendsHUDViewData);
+		ViewManager.Instance.UpdateView(ViewEnum._FRIENDS_HUD_VIEW, friendsHUDViewData);
 	}
 
 	public void SendGiftingAnalyticsEvent()

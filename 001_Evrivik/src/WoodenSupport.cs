@@ -295,7 +295,7 @@ public class WoodenSupport : MonoBehaviour
         if (block == null)
             return CanPlaceTest.NoPark;
         // Paths are checked before entities, so a path that also holds an entity counts as a path.
-        if (block.Status == BlockStatus.Path)
+        if (block.IsUsingPathTexture())
             return CanPlaceTest.OnPath;
         if (block.ParkEntity != null)
             return CanPlaceTest.OnEntity;

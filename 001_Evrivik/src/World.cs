@@ -9,7 +9,6 @@ using Copper;
 using Copper.Utils;
 
 using Evrivik.RCTM.Core.AI;
-using Evrivik.RCTM.Serialization;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Sound;
@@ -294,7 +293,7 @@ public class World
 
                         // Knowledge and connections are not recalculated here, so callers must
                         // refresh path connectivity afterwards.
-                        pe.CheckConnectionToPath(this,doRecalculateConnection:false, doRecalculateKnowledge:false, doEffectUpdate:true);
+                        pe.CheckConnectionToPath(this,forceUpdate:false, applyVisualState:true);
                     }
 
                     worldBlock.UpdateParkTile(true);
@@ -336,7 +335,7 @@ public class World
                     HashSet<ParkEntity> neighbours = worldBlock.GetNeighbouringParkEntities();
                     foreach (ParkEntity pe in neighbours)
                     {
-                        pe.CheckConnectionToPath(this, doRecalculateConnection:false, doRecalculateKnowledge:false, doEffectUpdate:true);
+                        pe.CheckConnectionToPath(this, forceUpdate:false, applyVisualState:true);
                     }
 
                     // Play Path Placing Sound
@@ -443,7 +442,7 @@ public class World
 
         // A loaded entity recalculates its connection without effect updates; a new one does the
         // reverse.
-        parkEntity.CheckConnectionToPath(this, doRecalculateConnection: !isNewEntity, doRecalculateKnowledge:false, doEffectUpdate: isNewEntity);
+        parkEntity.CheckConnectionToPath(this, forceUpdate: !isNewEntity, applyVisualState: isNewEntity);
 
         // update blocks that share neighboring ParkTiles (need update because of shadow)
         modifiedBlocks.AddRange(GetBlockNeighbours(position, parkEntitySize));
@@ -856,7 +855,7 @@ public class World
         for (int i = 0; i < worldWidthSize; i++)
         for (int j = 0; j < worldHeightSize; j++)
         {
-            if (worldBlocks[i][j].Status == WorldBlock.BlockStatus.Path)
+            if (worldBlocks[i][j].Status == WorldBlock.NodeStatus.Open)
                 pathFindingBlocks[worldBlocks[i][j].index] = worldBlocks[i][j];
         }
     }
@@ -1158,7 +1157,7 @@ public class World
         // Saving before LoadWorld would write an empty layout over the real one, so the game is
         // closed instead.
         if (!isLoaded) {
-            SystemManager.Instance.CloseGame(Localization.Instance.GetLocalizedString("error_save_before_load"), callContext:"world:SaveWorld");
+            SystemManager.Instance.CloseGame(Localization.Instance.GetLocalizedString("error_save_before_load"), info:"world:SaveWorld");
             return;
         }
         // if we have already queued a late save, do nothing

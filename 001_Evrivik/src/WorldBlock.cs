@@ -458,6 +458,25 @@ public class WorldBlock : Evrivik.RCTM.Core.AI.GridNode
 		return parkEntities;
     }
 
+	/// <summary>
+	/// Where a peep standing on this block walks to reach the entity: the first orthogonal neighbour that holds it.
+	/// Vector3.zero when no neighbour does.
+	/// </summary>
+	public bool GetNeighbouringParkEntityPositionForWalking(ParkEntity entity, out Vector3 position)
+	{
+		for (int i = TOP_NEIGHBOUR; i < this.neighbours.Length; i += 2)
+		{
+			if (this.neighbours[i] != null && this.neighbours[i].ParkEntity == entity)
+			{
+				position = this.neighbours[i].Get3DPosition();
+				return true;
+			}
+		}
+
+		position = Vector3.zero;
+		return false;
+	}
+
 	public bool HasNeighbouringParkEntity()
     {
 		for (int i = TOP_NEIGHBOUR; i < this.neighbours.Length; i += 2)

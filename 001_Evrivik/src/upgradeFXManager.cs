@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CarbonCore.Utils.Unity;
-using MetaVirusEntity.Runtime;
 using UnityEngine;
 
 /// <summary>

@@ -37,9 +37,9 @@ namespace Evrivik.Core.DeviceSegmentedSettings
 		[SerializeField] private SegmentSettings         defaultSettings;
 		[SerializeField] private List<SegmentSettings>   segmentSettings;
 
-		public IEnumerable   SegmentDefinitions => segmentDefinitions;
+		public IEnumerable<SegmentDefinition> SegmentDefinitions => segmentDefinitions;
 		public SegmentSettings   DefaultSettings    => defaultSettings;
-		public IEnumerable   DefinitionSettings => segmentSettings;
+		public IEnumerable<SegmentSettings> DefinitionSettings => segmentSettings;
 
 		public string ToJSON()
 		{

@@ -227,7 +227,7 @@ namespace Evrivik.Core.DeviceSegmentedSettings
                 }
             }
 
-            DebugTools.LogError("[SettingsProvider] - Could not find settings for segment with name '{}', falling back on the default settings.", segmentName);
+            DebugTools.LogError("[SettingsProvider] - Could not find settings for segment with name '{0}', falling back on the default settings.", segmentName);
             return LoadedConfig.DefaultSettings;
         }
     }

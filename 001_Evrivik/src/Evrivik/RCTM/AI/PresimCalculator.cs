@@ -1,18 +1,12 @@
 using System;
-using CarbonCore.Utils.Diagnostics;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Coverage;
 using Evrivik.RCTM.Debugging;
-using Evrivik.RCTM.Entities;
-using Evrivik.RCTM.Entities.Bonuses;
-using Evrivik.RCTM.Entities.Bricks;
-using Evrivik.RCTM.Entities.ParkEntity;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Misc;
 using Evrivik.RCTM.Social;
 using UnityEngine;
 
@@ -230,8 +224,8 @@ namespace Evrivik.RCTM.AI
 
             baseScore = (baseScore * (restoValues.coverageAdjustment + (coverageSystem.GetCoverageForType(CoverageSystem.CoverageType.Restos) * (1f - restoValues.coverageAdjustment))) *
                          restoPriceBonus) + infoBoothCoverage;
-            // The diversity bonus is added only when the lacking food type is Haute.
-            if (ParkManager.currentPark.ParkStatistics.lackOfDiversityFoodType == RestoType.Haute)
+            // The diversity bonus is added only when no food type is lacking (the restos are diverse).
+            if (ParkManager.currentPark.ParkStatistics.lackOfDiversityFoodType == FoodTypeEnum.None)
             {
                 baseScore += parameters.bonusValues[(int)PresimParameters.AdjustmentBonusTypesIndex.RestoDiversity].bonus;
             }

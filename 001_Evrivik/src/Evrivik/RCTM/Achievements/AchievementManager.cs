@@ -513,14 +513,14 @@ namespace Evrivik.RCTM.Achievements
             {
                 AchievementProgress progress = GetAchievementProgress(item.assetName);
 
-                if (string.IsNullOrEmpty(item.packID) && progress != null && progress.State == AchievementState.Active)
+                if (string.IsNullOrEmpty(item.packID) && progress != null && progress.State == AchievementState.InProgress)
                 {
                     filter = item.filter;
                     break;
                 }
             }
 
-            ViewManager.Instance.AddView((int)ViewType.AchievementView, filter);
+            ViewManager.Instance.AddView((int)ViewEnum.AchievementView, filter);
         }
 
         /// <summary>
@@ -594,13 +594,13 @@ namespace Evrivik.RCTM.Achievements
 
 
                         // The open view is refreshed only when it is active.
-                        if (!ViewManager.Instance.IsActiveView((int)ViewType.AchievementView))
+                        if (!ViewManager.Instance.IsActiveView((int)ViewEnum.AchievementView))
                         {
                             return;
                         }
 
                         ViewManager.Instance.UpdateView(
-                            (int)ViewType.AchievementView, new object[] { achievementProgress, achievementId });
+                            (int)ViewEnum.AchievementView, new object[] { achievementProgress, achievementId });
 
                         break;
 
@@ -638,10 +638,10 @@ namespace Evrivik.RCTM.Achievements
                                         continue;
                                     }
                                     var achievementProg = GetAchievementProgress(achievement.assetName);
-                                    // Only achievements that are untracked or still Active are
+                                    // Only achievements that are untracked or still InProgress are
                                     // updated. Resolved (completed, unclaimed) and Closed
                                     // (claimed) entries never move again.
-                                    if (achievementProg == null || achievementProg.State == AchievementState.Active)
+                                    if (achievementProg == null || achievementProg.State == AchievementState.InProgress)
                                     {
                                         // Goals fall into three groups. The first adds the
                                         // dispatched value to stored progress. The second replaces
@@ -703,11 +703,11 @@ namespace Evrivik.RCTM.Achievements
 
                                         // Re-fetched because the progress entry may have been
                                         // created by the call above.
-                                        if (ViewManager.Instance.IsActiveView((int)ViewType.AchievementView))
+                                        if (ViewManager.Instance.IsActiveView((int)ViewEnum.AchievementView))
                                         {
                                             achievementProg = GetAchievementProgress(achievement.assetName);
                                             ViewManager.Instance.UpdateView(
-                                                (int)ViewType.AchievementView, new object[] { achievementProg, achievement.assetName });
+                                                (int)ViewEnum.AchievementView, new object[] { achievementProg, achievement.assetName });
                                         }
                                     }
                                 }
@@ -768,7 +768,7 @@ namespace Evrivik.RCTM.Achievements
                         coloredBuildings++;
                     }
 
-                    if (entity.parkEntityData.seasonal == SeasonalEnum.NonSeasonal &&
+                    if (entity.parkEntityData.seasonal == FilterEnum.None &&
                         string.IsNullOrEmpty(entity.parkEntityData.achievementUnlock) &&
                         entity.parkEntityData.subCategory !=
                         SubCategoryEnum.Compound) //Check if is not seasonal, is not a achievement item and not a mini-ride from compound
@@ -903,7 +903,7 @@ namespace Evrivik.RCTM.Achievements
                 CheckCustomizedBuildings();
             }
 
-            if (entity.parkEntityData.seasonal != SeasonalEnum.NonSeasonal ||
+            if (entity.parkEntityData.seasonal != FilterEnum.None ||
                 !string.IsNullOrEmpty(entity.parkEntityData.achievementUnlock) ||
                 entity.parkEntityData.subCategory ==
                 SubCategoryEnum.Compound) //Check if is seasonal or achievementUnlock, it adds nothing

@@ -185,7 +185,7 @@ namespace Evrivik.RCTM.Cardulum
                             // A null payload counts as true, so the selection view opens by
                             // default.
                             if (data == null || (bool)data)
-                                ViewManager.Instance.AddView(ViewDatabase.ParkEntitySelectionView, null);
+                                ViewManager.Instance.AddView(ViewEnum.ParkEntitySelectionView, null);
                             break;
 
                         case UIEvent.OpenPackPressed:
@@ -648,7 +648,7 @@ namespace Evrivik.RCTM.Cardulum
 
             if (pack != null)
             {
-                pack.OpenPack();
+                pack.OpenPack(false);
                 this.StartOpenPackCeremony(pack);
             }
 
@@ -739,7 +739,7 @@ namespace Evrivik.RCTM.Cardulum
 
             if (pack != null)
             {
-                pack.OpenPack();
+                pack.OpenPack(false);
 
                 this.StartOpenPackCeremony(pack);
             }
@@ -1175,7 +1175,7 @@ namespace Evrivik.RCTM.Cardulum
 
                 ChangeTotalPlacingCostInTheBox(ownedCard.entityData.GetPlacingCost(), true);
                 CardInventory.Instance.SaveCardInventory();
-                ViewManager.Instance.UpdateView(ViewDatabase.CardContainerView, null);
+                ViewManager.Instance.UpdateView(ViewEnum.CardContainerView, null);
                 return true;
             }
             return false;
@@ -1262,7 +1262,7 @@ namespace Evrivik.RCTM.Cardulum
                 // found, which can push the unsigned total out of step.
                 ChangeTotalPlacingCostInTheBox(ownedCard.entityData.GetPlacingCost(), false);
                 CardInventory.Instance.SaveCardInventory();
-                ViewManager.Instance.UpdateView(ViewDatabase.CardContainerView, null);
+                ViewManager.Instance.UpdateView(ViewEnum.CardContainerView, null);
             }
         }
 
@@ -1382,7 +1382,7 @@ namespace Evrivik.RCTM.Cardulum
                         continue;
                     }
 
-                    if (card.filter == filter && card.seasonal == FilterEnum.NoFilter)
+                    if (card.filter == filter && card.seasonal == FilterEnum.None)
                     {
                         if (!card.IsCardOwned())
                         {
@@ -1421,7 +1421,7 @@ namespace Evrivik.RCTM.Cardulum
             for (int i = 0; i < totalAmountOfColorsInDatabase; i++)
             {
                 BaseCardData card = CardDatabase.ColorDatabase[i];
-                if (card.seasonal != FilterEnum.NoFilter)
+                if (card.seasonal != FilterEnum.None)
                 {
                     totalAmountOfEventColors++;
                 }
@@ -1476,7 +1476,7 @@ namespace Evrivik.RCTM.Cardulum
                     card.levelUnlock <= Account.Instance.PlayerLevel && 
                     !card.identificationName.Contains(ParkEntityPhotoBoothId) && 
                     card.cardType != CardTypeEnum.Skin &&
-                    (card.seasonal == FilterEnum.NoFilter || card.seasonal == SeasonalManager.Instance.SeasonEnum) &&
+                    (card.seasonal == FilterEnum.None || card.seasonal == SeasonalManager.Instance.SeasonEnum) &&
                     (blueprint == null || (blueprint.IsPremadeCoaster() && blueprint.CanDropBlueprintCard())))
                 {
                     return false;
@@ -1527,7 +1527,7 @@ namespace Evrivik.RCTM.Cardulum
 
                     CardPack pack = new CardPack(); //we fetch the cards only as the ceremony needs to be opened through the pack trigger.
                     pack.Generate(CardPack.GetCardPackOfPackId(Pack_VIP_Collector));
-                    pack.OpenPack();
+                    pack.OpenPack(true);
 
                     if (delayed)
                     {

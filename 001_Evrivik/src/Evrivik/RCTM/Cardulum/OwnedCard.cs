@@ -6,13 +6,9 @@ using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Database;
 
 using Evrivik.RCTM.GameSystem;
-using Copper.Module.EventSystem;
 using Copper.Module.ViewManagerSystem;
 
-using Evrivik.RCTM.Currencies;
 using Evrivik.RCTM.L10N;
-using UnityEngine.Purchasing;
-using MiniJSON;
 
 using Evrivik.RCTM.GeneratedEnums;
 

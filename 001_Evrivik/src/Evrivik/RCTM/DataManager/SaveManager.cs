@@ -501,7 +501,7 @@ namespace Evrivik.RCTM.DataManager {
 						gameDialog.title = Localization.Instance.GetLocalizedString("generic__error");
 						gameDialog.acceptButtonString = Localization.Instance.GetLocalizedString("generic__ok");
 						gameDialog.closeButtonEnabled = false;
-						ViewManager.Instance.AddView(ViewIds.Dialog.GAME_DIALOG.GetHashCode(), gameDialog);
+						ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.GAME_DIALOG.GetHashCode(), gameDialog);
 						AnalyticsWrapper.SendCorruptedSaveEvent(savePath, AnalyticsConstants.NoBackupEventValue);
 						return null;
 					}
@@ -513,14 +513,14 @@ namespace Evrivik.RCTM.DataManager {
 						gameDialog.title = Localization.Instance.GetLocalizedString("generic__error");
 						gameDialog.acceptButtonString = Localization.Instance.GetLocalizedString("generic__ok");
 						gameDialog.closeButtonEnabled = false;
-						ViewManager.Instance.AddView(ViewIds.Dialog.GAME_DIALOG.GetHashCode(), gameDialog);
+						ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.GAME_DIALOG.GetHashCode(), gameDialog);
 						AnalyticsWrapper.SendCorruptedSaveEvent(savePath, AnalyticsConstants.BackupRecoveredEventValue);
 					}catch(Exception){
 						GameDialog gameDialog = new GameDialog(Localization.Instance.GetLocalizedString("error__lost_files"));
 						gameDialog.title = Localization.Instance.GetLocalizedString("generic__error");
 						gameDialog.acceptButtonString = Localization.Instance.GetLocalizedString("generic__ok");
 						gameDialog.closeButtonEnabled = false;
-						ViewManager.Instance.AddView(ViewIds.Dialog.GAME_DIALOG.GetHashCode(), gameDialog);
+						ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.GAME_DIALOG.GetHashCode(), gameDialog);
 						AnalyticsWrapper.SendCorruptedSaveEvent(savePath, AnalyticsConstants.BackupCorruptedEventValue);
 					}
 				}

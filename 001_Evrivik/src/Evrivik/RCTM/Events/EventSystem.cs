@@ -40,6 +40,18 @@ namespace Evrivik.RCTM.Events {
         public static void Dispatch<T>(T gameEvent, object data = null) where T : IComparable {
             Instance.DispatchInternal(gameEvent, data);
         }
+
+        /// <summary>
+        /// Several values reach the handlers as one object[], in the order given, the form the
+        /// handlers unpack (e.g. { AchievementGoalEnum, value }).
+        /// </summary>
+        public static void Dispatch<T>(T gameEvent, object data, object data2, params object[] moreData) where T : IComparable {
+            object[] allData = new object[moreData.Length + 2];
+            allData[0] = data;
+            allData[1] = data2;
+            moreData.CopyTo(allData, 2);
+            Instance.DispatchInternal(gameEvent, allData);
+        }
         
         /// <summary>
         /// Also true while the last event's handlers are running, when the queue is already empty.

@@ -17,14 +17,12 @@ using Evrivik.RCTM.Analytic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using OFA = SA.Common.Models.OperationFinishedArguments;
 using SA.Common.Pattern;
 
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.Debugging;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.Views.Common;
 
 namespace Evrivik.RCTM.GameSystem
 {
@@ -181,7 +179,7 @@ namespace Evrivik.RCTM.GameSystem
 
 		public void Initialize(bool firstLoad = true)
 		{
-			ViewManager.Instance.AddView(ViewTypeManager.CURRENT_VIEW_LOADING, null);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_LOADING, null);
 
 			if (firstLoad)
 			{
@@ -211,12 +209,12 @@ namespace Evrivik.RCTM.GameSystem
 			ViewManager viewMgr = ViewManager.Instance;
 
 			// Wait for the splash loading view to close before the fetching view replaces it.
-			while (viewMgr.IsActiveView(ViewTypeManager.CURRENT_VIEW_LOADING))
+			while (viewMgr.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_LOADING))
 			{
 				yield return null;
 			}
 			
-			viewMgr.AddView(ViewTypeManager.CURRENT_VIEW_LOADING_FETCHING, null);
+			viewMgr.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_LOADING_FETCHING, null);
 
 			// Not awaited; localization and the checks below run while this scene loads.
 			SceneManager.LoadSceneAsync(SCENE_LOADING);
@@ -352,9 +350,9 @@ namespace Evrivik.RCTM.GameSystem
 			ViewManager viewMgr = ViewManager.Instance;
 
 			// The start-up flow has already added this view, so it is added only when missing.
-			if (!viewMgr.IsActiveView(ViewTypeManager.CURRENT_VIEW_LOADING_FETCHING))
+			if (!viewMgr.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_LOADING_FETCHING))
 			{
-				viewMgr.AddView(ViewTypeManager.CURRENT_VIEW_LOADING_FETCHING, null);
+				viewMgr.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_LOADING_FETCHING, null);
 			}
 
 			// With no name given, the scene comes from the current status. The main park and
@@ -403,7 +401,7 @@ namespace Evrivik.RCTM.GameSystem
 				float p = async.progress * LOADING_BAR_UPDATE_SIZE_SMALL;
 				// The view receives the change since the previous frame, so previous must be
 				// updated after each call.
-				viewMgr.UpdateView(ViewTypeManager.CURRENT_VIEW_LOADING_FETCHING, p - previous);
+				viewMgr.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_LOADING_FETCHING, p - previous);
 				previous = p;
 
 				yield return async;
@@ -438,7 +436,7 @@ namespace Evrivik.RCTM.GameSystem
 					closeButtonCallback = UI_ClosePopup
 				};
 
-				ViewManager.Instance.AddView(ViewTypeManager.CURRENT_VIEW_HW_ISSUE_POPUP, dialog);
+				ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_HW_ISSUE_POPUP, dialog);
 				
 				// Trigger Analytics event for the low memory device
 				AnalyticsWrapper.InitializeSDKs();
@@ -464,7 +462,7 @@ namespace Evrivik.RCTM.GameSystem
 		{
 			if (dialog != null)
 			{
-				ViewManager.Instance.RemoveView(ViewTypeManager.CURRENT_VIEW_HW_ISSUE_POPUP);
+				ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_HW_ISSUE_POPUP);
 				dialog = null;
 			}
 
@@ -488,7 +486,7 @@ namespace Evrivik.RCTM.GameSystem
 			// appears whose only exit is OK, which quits; the close button is disabled.
 			if((message != null && message.Length > 0) || (info != null && info.Length > 0))
 			{
-				ViewManager.Instance.RemoveView(ViewTypeManager.CURRENT_VIEW_LOADING_FETCHING);
+				ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_LOADING_FETCHING);
 
 				Localization loc = Localization.Instance;
 				string errorMessage = loc.GetLocalizedString("generic__error_message");
@@ -513,7 +511,7 @@ namespace Evrivik.RCTM.GameSystem
 					closeButtonEnabled = false
 				};
 
-				ViewManager.Instance.AddView(ViewTypeManager.CURRENT_VIEW_ERROR_POPUP, dialog);
+				ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_ERROR_POPUP, dialog);
 			} else {
 				SocialPlatformsManager.Instance.OnAppQuitting();
 				AppQuit();
@@ -560,7 +558,7 @@ namespace Evrivik.RCTM.GameSystem
 			dialog.acceptButtonCallback = OnRequestPermissionDialogDismissed;
 			dialog.closeButtonEnabled = true;
 			dialog.closeButtonCallback = AppQuit;
-			ViewManager.Instance.AddView(ViewTypeManager.CURRENT_VIEW_ERROR_POPUP, dialog);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CURRENT_VIEW_ERROR_POPUP, dialog);
 		}
 
 		private void OnRequestPermissionDialogDismissed(object data = null)

@@ -1,5 +1,4 @@
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.AssetSystem;
 using Copper.Utils;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.DeLorean;
@@ -243,7 +242,7 @@ namespace Evrivik.RCTM.IAP
                 if (isVIP != PlayerLevel.isVIP || isVIP != Account.Instance.VIP)
                 {
                     Account.Instance.VIP = isVIP;
-                    ViewManager.Instance.UpdateView(ShopViewLocker.Id);
+                    ViewManager.Instance.UpdateView(ViewEnum.ShopViewLocker);
                     BaseCoasterData.ComputeAllCoasterStats(CoasterTypeEnum.None);
                 }
             }
@@ -569,9 +568,9 @@ namespace Evrivik.RCTM.IAP
             {
                 var viewMan = ViewManager.Instance;
 
-                if (!viewMan.IsActiveView(misc_multi_popup_loader.view_id))
+                if (!viewMan.IsActiveView(ViewEnum.LoadingCircle))
                 {
-                    viewMan.AddView(misc_multi_popup_loader.view_id);
+                    viewMan.AddView(ViewEnum.LoadingCircle);
                 }
 
                 isRestoring = true;
@@ -581,8 +580,8 @@ namespace Evrivik.RCTM.IAP
                 {
                     isRestoring = false;
 
-                    viewMan.RemoveView(misc_multi_popup_loader.view_id, null, false);
-                    viewMan.RemoveView(LoadingView.Id, null, false);
+                    viewMan.RemoveView(ViewEnum.LoadingCircle, null, false);
+                    viewMan.RemoveView(ViewEnum.LoadingView, null, false);
 
                     if (isVIP)
                     {
@@ -596,7 +595,7 @@ namespace Evrivik.RCTM.IAP
                         dialog.title = localization.GetLocalizedString(subscription__vip);
                         dialog.acceptButtonString = localization.GetLocalizedString(generic__ok);
                         dialog.closeButtonEnabled = true;
-                        viewMan.AddView(GenericGameViewLocker.Id, dialog);
+                        viewMan.AddView(ViewEnum.GenericGameViewLocker, dialog);
                     }
                 });
             }
@@ -707,7 +706,7 @@ namespace Evrivik.RCTM.IAP
             dialog.closeButtonCallback = GivePack;
             dialog.closeButtonCallbackData = shopPack;
             dialog.closeButtonEnabled = true;
-            viewManager.AddView(GenericGameViewLocker.Id, dialog);
+            viewManager.AddView(ViewEnum.GenericGameViewLocker, dialog);
         }
 
         private void GivePack(object data)
@@ -735,7 +734,7 @@ namespace Evrivik.RCTM.IAP
 
             var viewManager = ViewManager.Instance;
 
-            viewManager.RemoveView(misc_multi_popup_loader.view_id, null, false);
+            viewManager.RemoveView(ViewEnum.LoadingCircle, null, false);
 
             var localization = Localization.Instance;
             var dialog = new GameDialog(localization.GetLocalizedString(RetryMessageLoc));
@@ -746,7 +745,7 @@ namespace Evrivik.RCTM.IAP
             dialog.closeButtonCallback = UI_CloseCallback;
             dialog.closeButtonCallbackData = product;
             dialog.closeButtonEnabled = true;
-            viewManager.AddView(GenericGameViewLocker.Id, dialog);
+            viewManager.AddView(ViewEnum.GenericGameViewLocker, dialog);
 
             if (shopView != null)
             {
@@ -803,13 +802,13 @@ namespace Evrivik.RCTM.IAP
             if (data is Product)
             {
                 var viewManager = ViewManager.Instance;
-                viewManager.AddView(misc_multi_popup_loader.view_id);
+                viewManager.AddView(ViewEnum.LoadingCircle);
                 shopView.ViewGainedFocus();
                 var product = (Product)data;
                 PurchaseItem(product.definition.id, shopView);
 
                 var purchaseContext = SystemManager.Instance.CurrentGameStatus.ToString();
-                IDictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
+                Dictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
                 {
                     {"purchaseFailProductID", product.definition.id},
                     {"purchaseRetry", "Yes"},
@@ -827,7 +826,7 @@ namespace Evrivik.RCTM.IAP
                 var product = (Product)data;
                 DispatchPurchaseSuccess(product, false);
                 var purchaseContext = SystemManager.Instance.CurrentGameStatus.ToString();
-                IDictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
+                Dictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
                 {
                     {"purchaseFailProductID", product.definition.id},
                     {"purchaseRetry", "No"},
@@ -839,7 +838,7 @@ namespace Evrivik.RCTM.IAP
         private void ValidateWithPlayfabConfirmation(Product product)
         {
             var viewManager = ViewManager.Instance;
-            viewManager.RemoveView(misc_multi_popup_loader.view_id, null, false);
+            viewManager.RemoveView(ViewEnum.LoadingCircle, null, false);
 
             var dialog = new GameDialog("Do you want to validate with playfab? if no, you will not receive your pack right away, you have to restart the game to restore the non-received purchase.");
             dialog.title = "Playfab validation";
@@ -849,7 +848,7 @@ namespace Evrivik.RCTM.IAP
             dialog.closeButtonCallback = ValidateWithPlayfabConfirmationNo;
             dialog.closeButtonCallbackData = product;
             dialog.closeButtonEnabled = true;
-            viewManager.AddView(GenericGameViewLocker.Id, dialog);
+            viewManager.AddView(ViewEnum.GenericGameViewLocker, dialog);
 
             if (shopView != null)
             {
@@ -864,7 +863,7 @@ namespace Evrivik.RCTM.IAP
                 if(shopView != null)
                 {
                     var viewManager = ViewManager.Instance;
-                    viewManager.AddView(misc_multi_popup_loader.view_id);
+                    viewManager.AddView(ViewEnum.LoadingCircle);
                     shopView.ViewGainedFocus();
                 }
         
@@ -936,7 +935,7 @@ namespace Evrivik.RCTM.IAP
                               else
                               {
                                   SocialPlatformsUtil.displayPlayfabErrorMessage(error);
-                                  IDictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
+                                  Dictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
                                   {
                                       {"errorPurchase", "Problem while validating with Playfab, validate ios receipt error : " + error.ErrorMessage}
                                   };
@@ -951,7 +950,7 @@ namespace Evrivik.RCTM.IAP
                     {
                         DebugTools.LogError("IAP Playfab exception");
 
-                        IDictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
+                        Dictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
                         {
                             {"errorPurchase", "Problem while validating with Playfab, Playfab exception on ios"}
                         };
@@ -1008,7 +1007,7 @@ namespace Evrivik.RCTM.IAP
                                else
                                {
                                    SocialPlatformsUtil.displayPlayfabErrorMessage(error);
-                                   IDictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
+                                   Dictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
                                   {
                                       {"errorPurchase", "Problem while validating with Playfab, validate android receipt error : " + error.ErrorMessage}
                                   };
@@ -1022,7 +1021,7 @@ namespace Evrivik.RCTM.IAP
                     catch (Exception)
                     {
                         DebugTools.LogError("IAP Playfab exception");
-                        IDictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
+                        Dictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
                         {
                             {"errorPurchase", "Problem while validating with Playfab, Playfab exception on android"}
                         };
@@ -1033,7 +1032,7 @@ namespace Evrivik.RCTM.IAP
                 else
                 {
                     DebugTools.LogError("IAP Playfab validation, wrong platform");
-                    IDictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
+                    Dictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
                         {
                             {"errorPurchase", "Problem while validating with Playfab, wrong platform"}
                         };
@@ -1044,7 +1043,7 @@ namespace Evrivik.RCTM.IAP
             else
             {
                 DebugTools.LogError("IAP No Playfab Connection");
-                IDictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
+                Dictionary<string, object> paramsAnalytics = new Dictionary<string, object>()
                         {
                             {"errorPurchase", "Problem while validating with Playfab, Playfab not connected"}
                         };

@@ -1154,9 +1154,9 @@ namespace Evrivik.RCTM.Influence
                 InfluenceSystemEvent influenceEvent = (InfluenceSystemEvent)gameEvent;
                 switch (influenceEvent)
                 {
-                    // A cancelled edit re-applies influence and coverage from the entity's current
+                    // A change of connection re-applies influence and coverage from the entity's current
                     // state, whether connected or not.
-                    case InfluenceSystemEvent.CancelEditingParkEntity:
+                    case InfluenceSystemEvent.EntityConnectionToEntranceChangedStatus:
                         UpdateInfluenceAndCoverageData(eventStruct.parkEntity);
                         break;
                     default:

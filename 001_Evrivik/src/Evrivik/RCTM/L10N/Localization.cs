@@ -3,7 +3,6 @@ using System.Text;
 using Copper.Utils;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Importers;
 using UnityEngine;
 using Evrivik.RCTM.Social;
 using System.Collections;

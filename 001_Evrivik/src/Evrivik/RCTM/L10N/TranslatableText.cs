@@ -63,7 +63,7 @@ namespace Evrivik.RCTM.L10N
 				{
 					// Only a locale change triggers a refresh. Other localization events are
 					// ignored.
-					case LocalizationEvent.LOCALE_CHANGED:
+					case LocalizationEvent.LanguageChanged:
 						ApplyTranslation();
 						break;
 				}

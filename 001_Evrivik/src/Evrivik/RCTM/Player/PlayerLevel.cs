@@ -5,14 +5,10 @@ using Copper.Data;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Generic;
-using Evrivik.RCTM.Generic.SerializableDictionary;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.IAP;
-using Evrivik.RCTM.Quest;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -327,7 +323,7 @@ namespace Evrivik.RCTM.Player
     public void UI_OpenCloseBubble()
     {
 	    SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen);
-			Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView(ViewNameMap.PLAYER_PROFILE_VIEW);
+			Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView(ViewEnum.PLAYER_PROFILE_VIEW);
     }
 
 	    public void OnXP2DVFXStarted()

@@ -183,7 +183,7 @@ namespace Evrivik.RCTM.Player
                 SaveWallet();
 
                 // Update HUD
-                MainHUDView hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewsEnum.Views_MainHUDView) as MainHUDView;
+                MainHUDView hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.Views_MainHUDView) as MainHUDView;
                 if (hud != null)
                 {
                     // The counter animates from the old to the new value, e.g. 500 to 350 after
@@ -308,7 +308,7 @@ namespace Evrivik.RCTM.Player
                 SaveWallet();
 
                 // Update HUD
-                MainHUDView hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewsEnum.Views_MainHUDView) as MainHUDView;
+                MainHUDView hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.Views_MainHUDView) as MainHUDView;
                 if (hud != null)
                 {
                     hud.StartRefreshLerpHardCurrency(oldHardCurrency, hardCurrency);
@@ -373,7 +373,7 @@ namespace Evrivik.RCTM.Player
                 SaveWallet(false);
 
                 // Update HUD
-                MainHUDView hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewsEnum.Views_MainHUDView) as MainHUDView;
+                MainHUDView hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.Views_MainHUDView) as MainHUDView;
                 if (hud != null)
                 {
                     hud.StartRefreshLerpHeartCurrency(oldHeartCurrency, heartCurrency);
@@ -411,12 +411,12 @@ namespace Evrivik.RCTM.Player
             if (amount > heartCurrency && !string.IsNullOrEmpty(message))
             {
                 // Any open shop pop-up is removed first so only the new message is shown.
-                if (ViewManager.Instance.IsActiveView(ViewsEnum.Views_PopUpShopView))
+                if (ViewManager.Instance.IsActiveView(ViewEnum.Views_PopUpShopView))
                 {
-                    ViewManager.Instance.RemoveView(ViewsEnum.Views_PopUpShopView);
+                    ViewManager.Instance.RemoveView(ViewEnum.Views_PopUpShopView);
                 }
 
-                ViewManager.Instance.AddView(ViewsEnum.Views_PopUpShopView, (object) Localization.Instance.GetLocalizedString(message));
+                ViewManager.Instance.AddView(ViewEnum.Views_PopUpShopView, (object) Localization.Instance.GetLocalizedString(message));
             }
 
             return amount <= heartCurrency;
@@ -440,7 +440,7 @@ namespace Evrivik.RCTM.Player
                 SaveWallet();
 
                 // Update HUD
-                MainHUDView hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewsEnum.Views_MainHUDView) as MainHUDView;
+                MainHUDView hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.Views_MainHUDView) as MainHUDView;
                 if (hud != null)
                 {
                     hud.StartRefreshLerpFameCurrency(oldFameCurrency, fameCurrency);
@@ -495,8 +495,8 @@ namespace Evrivik.RCTM.Player
             // the tutorial check below is skipped.
             if (currency == ShopCategoryEnum.CardsPack && SystemManager.IsPlayingScenario())
             {
-                ViewManager.Instance.RemoveView(ViewsEnum.Views_PopUpShopView);
-                ViewManager.Instance.AddView(ViewsEnum.Views_PopUpShopView, (object) Localization.Instance.GetLocalizedString(card__scenario__error__not_enough_cards));
+                ViewManager.Instance.RemoveView(ViewEnum.Views_PopUpShopView);
+                ViewManager.Instance.AddView(ViewEnum.Views_PopUpShopView, (object) Localization.Instance.GetLocalizedString(card__scenario__error__not_enough_cards));
                 return;
             }
 
@@ -513,7 +513,7 @@ namespace Evrivik.RCTM.Player
             {
                 case ShopCategoryEnum.Coins:
                     GameDialog gameDialog = new GameDialog(string.Format(localization.GetLocalizedString(park_expansion__error__not_enough_money)));
-                    gameDialog.viewId = ViewsEnum.Views_PopUpYesNoView;
+                    gameDialog.viewId = (int)ViewEnum.Views_PopUpYesNoView;
                     gameDialog.title = localization.GetLocalizedString(park_expansion__error__not_enough_money_title);
                     gameDialog.acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyYes);
                     gameDialog.acceptButtonCallback = GotoShopView;
@@ -522,30 +522,30 @@ namespace Evrivik.RCTM.Player
                     gameDialog.acceptButtonCallbackData = currency;
                     gameDialog.closeButtonCallback = ClosePopupShopView;
                     gameDialog.closeButtonCallbackData = currency;
-                    ViewManager.Instance.AddView(ViewsEnum.Views_PopUpYesNoView, gameDialog);
+                    ViewManager.Instance.AddView(ViewEnum.Views_PopUpYesNoView, gameDialog);
                     break;
                 case ShopCategoryEnum.Tickets:
 
                     gameDialog = new GameDialog(string.Format(localization.GetLocalizedString(park_expansion__error__not_enough_ticket)));
-                    gameDialog.viewId = ViewsEnum.Views_PopUpYesNoView;
+                    gameDialog.viewId = (int)ViewEnum.Views_PopUpYesNoView;
                     gameDialog.title = localization.GetLocalizedString(park_expansion__error__not_enough_ticket_title);
                     gameDialog.acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyYes);
                     gameDialog.acceptButtonCallback = GotoShopView;
                     gameDialog.acceptButtonCallbackData = currency;
                     gameDialog.closeButtonCallback = ClosePopupShopView;
                     gameDialog.closeButtonCallbackData = currency;
-                    ViewManager.Instance.AddView(ViewsEnum.Views_PopUpYesNoView, gameDialog);
+                    ViewManager.Instance.AddView(ViewEnum.Views_PopUpYesNoView, gameDialog);
                     break;
                 case ShopCategoryEnum.Fame:
                     gameDialog = new GameDialog(string.Format(localization.GetLocalizedString(RedirectDescriptionFame)));
-                    gameDialog.viewId = ViewsEnum.Views_PopUpYesNoView;
+                    gameDialog.viewId = (int)ViewEnum.Views_PopUpYesNoView;
                     gameDialog.title = localization.GetLocalizedString(RedirectTitleFame);
                     gameDialog.acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyYes);
                     gameDialog.acceptButtonCallback = GotoShopView;
                     gameDialog.acceptButtonCallbackData = currency;
                     gameDialog.closeButtonCallback = ClosePopupShopView;
                     gameDialog.closeButtonCallbackData = currency;
-                    ViewManager.Instance.AddView(ViewsEnum.Views_PopUpYesNoView, gameDialog);
+                    ViewManager.Instance.AddView(ViewEnum.Views_PopUpYesNoView, gameDialog);
                     break;
                 case ShopCategoryEnum.CardsPack:
                     string gameDialogTitle;
@@ -584,7 +584,7 @@ namespace Evrivik.RCTM.Player
                         gameDialogString = localization.GetLocalizedString(park_expansion__error__not_enough_card);
                     }
                     gameDialog = new GameDialog(gameDialogString);
-                    gameDialog.viewId = ViewsEnum.Views_PopUpYesNoView;
+                    gameDialog.viewId = (int)ViewEnum.Views_PopUpYesNoView;
                     gameDialog.title = gameDialogTitle;
                     gameDialog.acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyYes);
                     gameDialog.acceptButtonCallback = GotoShopView;
@@ -596,7 +596,7 @@ namespace Evrivik.RCTM.Player
                     // The close callback always gets the bare category, because ClosePopupShopView
                     // casts its data straight to ShopCategoryEnum.
                     gameDialog.closeButtonCallbackData = currency;
-                    ViewManager.Instance.AddView(ViewsEnum.Views_PopUpYesNoView, gameDialog);
+                    ViewManager.Instance.AddView(ViewEnum.Views_PopUpYesNoView, gameDialog);
                     break;
                 default:
                     // Do nothing
@@ -633,7 +633,7 @@ namespace Evrivik.RCTM.Player
                 }
 
                 // The cards pop-up is closed first so the shop does not open underneath it.
-                ViewManager.Instance.RemoveView(ViewsEnum.Views_PopUpCardsView);
+                ViewManager.Instance.RemoveView(ViewEnum.Views_PopUpCardsView);
 
                 ShopPack entityShop = null;
                 // A pack is only focused if it is in the current shop list. If the card's own pack

@@ -10,6 +10,7 @@ using Evrivik.RCTM.Debugging;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Data;
+using Evrivik.RCTM.DataManager;
 using Copper.Module.ViewManagerSystem;
 
 using UnityEngine;
@@ -77,7 +78,7 @@ namespace Evrivik.RCTM.SaveManager
                 }
                 catch
                 {
-                    ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_not_enough_storage"), "SaveManager:StartSaveManager");
+                    Evrivik.RCTM.GameSystem.SystemManager.Instance.CloseGame(Localization.Instance.GetLocalizedString("error_not_enough_storage"), "SaveManager:StartSaveManager");
                 }
             }
 
@@ -141,7 +142,7 @@ namespace Evrivik.RCTM.SaveManager
             // While visiting, only card inventory, wallet and gifting data may be saved;
             // everything else belongs to the friend's park.
             if (!isAllowedToSave || saveData.SAVE_PATH == null
-                || (ParkManager.IsVisiting() 
+                || (Evrivik.RCTM.GameSystem.SystemManager.IsVisitingFriendPark() 
                     && !(saveData is CardInventorySaveData) 
                     && !(saveData is WalletSaveData) 
                     && !(saveData is PlayerGiftingInfoSaveData)))
@@ -308,7 +309,7 @@ namespace Evrivik.RCTM.SaveManager
                         recoveryDialog.title = Localization.Instance.GetLocalizedString(GenericErrorTitle);
                         recoveryDialog.acceptButtonString = Localization.Instance.GetLocalizedString(GenericOk);
                         recoveryDialog.closeButtonEnabled = false;
-                        ViewManager.Instance.AddView((int)UI.UIViewKeys.ViewKeys.Confirmation, recoveryDialog);
+                        ViewManager.Instance.AddView(GeneratedEnums.ViewEnum.GameDialog, recoveryDialog);
                         
                         AnalyticsWrapper.SendCorruptedSaveEvent(saveData.SAVE_PATH, AnalyticsConstants.NoBackupEventValue);
                         return null;
@@ -322,7 +323,7 @@ namespace Evrivik.RCTM.SaveManager
                         recoveryDialog.title = Localization.Instance.GetLocalizedString(GenericErrorTitle);
                         recoveryDialog.acceptButtonString = Localization.Instance.GetLocalizedString(GenericOk);
                         recoveryDialog.closeButtonEnabled = false;
-                        ViewManager.Instance.AddView((int)UI.UIViewKeys.ViewKeys.Confirmation, recoveryDialog);
+                        ViewManager.Instance.AddView(GeneratedEnums.ViewEnum.GameDialog, recoveryDialog);
                         
                         AnalyticsWrapper.SendCorruptedSaveEvent(saveData.SAVE_PATH, AnalyticsConstants.BackupRecoveredEventValue);
                     }
@@ -332,7 +333,7 @@ namespace Evrivik.RCTM.SaveManager
                         recoveryDialog.title = Localization.Instance.GetLocalizedString(GenericErrorTitle);
                         recoveryDialog.acceptButtonString = Localization.Instance.GetLocalizedString(GenericOk);
                         recoveryDialog.closeButtonEnabled = false;
-                        ViewManager.Instance.AddView((int)UI.UIViewKeys.ViewKeys.Confirmation, recoveryDialog);
+                        ViewManager.Instance.AddView(GeneratedEnums.ViewEnum.GameDialog, recoveryDialog);
                         
 
                         AnalyticsWrapper.SendCorruptedSaveEvent(saveData.SAVE_PATH, AnalyticsConstants.BackupCorruptedEventValue);
@@ -451,7 +452,7 @@ namespace Evrivik.RCTM.SaveManager
             {
                 DebugTools.LogError(ex.Message);
                 // Any write failure is treated as out of storage and closes the game.
-                ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_not_enough_storage"), "SaveManager:SaveJSON");
+                Evrivik.RCTM.GameSystem.SystemManager.Instance.CloseGame(Localization.Instance.GetLocalizedString("error_not_enough_storage"), "SaveManager:SaveJSON");
             }
 
             return compressedJsonString;

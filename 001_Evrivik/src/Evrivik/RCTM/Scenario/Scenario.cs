@@ -1,7 +1,6 @@
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Bricks;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.GeneratedEnums;
@@ -563,9 +562,9 @@ namespace Evrivik.RCTM.Scenario
 
 		public void RefreshGoalsUI()
 		{
-			if (ViewManager.Instance.IsActiveView(Views.ViewID.ShowScenario))
+			if (ViewManager.Instance.IsActiveView(ViewEnum.ScenarioGoalView))
 			{
-				ViewManager.Instance.UpdateView(Views.ViewID.ShowScenario, true);
+				ViewManager.Instance.UpdateView(ViewEnum.ScenarioGoalView, true);
 			}
 		}
 
@@ -578,7 +577,7 @@ namespace Evrivik.RCTM.Scenario
 			bool flag = false;
 			if (mainHudView == null)
 			{
-				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(Views.ViewID.MainHUD);
+				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 			}
 			if (mainHudView != null)
 			{
@@ -658,7 +657,7 @@ namespace Evrivik.RCTM.Scenario
 			bool flag = false;
 			if (mainHudView == null)
 			{
-				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(Views.ViewID.MainHUD);
+				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 			}
 			if (mainHudView != null)
 			{
@@ -979,7 +978,7 @@ namespace Evrivik.RCTM.Scenario
 			bool flag = false;
 			if (mainHudView == null)
 			{
-				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(Views.ViewID.MainHUD);
+				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 			}
 			if (mainHudView != null)
 			{

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using CarbonCore.Utils.Unity.Runtime.Common;
-using Evrivik.RCTM.Common;
 using Evrivik.RCTM.Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;

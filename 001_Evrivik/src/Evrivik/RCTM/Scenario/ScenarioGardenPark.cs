@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Evrivik.RCTM.Level;
 
 namespace Evrivik.RCTM.Scenario
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Evrivik.RCTM.Level;
 
 namespace Evrivik.RCTM.Scenario
 {

@@ -730,7 +730,7 @@ namespace Evrivik.RCTM.Scenario
                 Localization loc = Localization.Instance;
                 GameDialog popup = new GameDialog(loc.GetLocalizedString(currentScenario.LocExtendedDescID));
                 popup.title = loc.GetLocalizedString(currentScenario.LocNameID);
-                ViewManager.Instance.AddView(ViewManager.Views.GameDialog, popup);
+                ViewManager.Instance.AddView(ViewEnum.GameDialog, popup);
             }
         }
 
@@ -913,7 +913,7 @@ namespace Evrivik.RCTM.Scenario
             }
             else if (SystemManager.IsInParkHub())
             {
-                ViewManager.Instance.AddView(ViewManager.Views.UILoadingScreenViews, null);
+                ViewManager.Instance.AddView(ViewEnum.UILoadingScreenViews, null);
                 
                 //PARK HUB only need card inventory
                 CardInventory.Instance.LoadAbstractCardInventory(currentScenario.IdentificationName, GameStatus.Scenario);
@@ -960,7 +960,7 @@ namespace Evrivik.RCTM.Scenario
                 CardDatabase.Dispose();
                 SimulationManager.Instance.Dispose();
                 LandmarksManager.Instance.Dispose();
-                ViewManager.Instance.RemoveView(ViewManager.Views.UILoadingScreenViews);
+                ViewManager.Instance.RemoveView(ViewEnum.UILoadingScreenViews);
             }
 
             DispatchOnScenarioCoinsCollectCalculated(coinsToCollect);

@@ -1,6 +1,5 @@
 namespace Evrivik.RCTM.Seasonal
 {
-    using CMap.Cmaps;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -9,8 +9,6 @@ using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.AI;
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Currency;
-using Evrivik.RCTM.DataState;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
@@ -374,7 +372,7 @@ namespace Evrivik.RCTM.Social
             }
 
             //Add View LeaderboardView_LoadingData
-            ViewManager.Instance.AddView(ViewConstants.LeaderboardViewLoadingData);
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.LeaderboardViewLoadingData);
 
             var request = new GetLeaderboardRequest
             {

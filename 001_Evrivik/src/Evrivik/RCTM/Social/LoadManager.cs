@@ -10,8 +10,8 @@ namespace Evrivik.RCTM.Social
         public void Start()
         {
             // The loading view is shown before the park opens, so it covers the loading time.
-            ViewManager.Instance.AddView((int)UIViewKeys.ViewKeys.VisitingModeLoading, null);
-            ParkManager.OpenPark();
+            ViewManager.Instance.AddView(GeneratedEnums.ViewEnum.InterstitialLoadingView, null);
+            ParkManager.LoadPark(GameSystem.GameStatus.MainPark);
         }
     }
 }

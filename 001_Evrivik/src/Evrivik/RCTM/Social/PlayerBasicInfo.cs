@@ -9,7 +9,6 @@ using Evrivik.RCTM.AI;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Resources = Evrivik.RCTM.Resources;
 
 namespace Evrivik.RCTM.Social
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CarbonCore.Utils.Editor;
 using Copper.Utils;
-using Evrivik.Configs;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GameSystem;

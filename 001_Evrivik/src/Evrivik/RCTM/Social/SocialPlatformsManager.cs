@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.ViewManagerSystem.View;
 using Copper.Utils;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Achievements;
@@ -16,7 +15,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.GeneratedEnums.API_Enums;
 using Evrivik.RCTM.IAP;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
@@ -25,11 +23,9 @@ using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
 using PlayFab;
 using PlayFab.ClientModels;
-using RollerCoaster.Simulation.SimulationManagers;
 using SA.Common.Models;
 using SA.Common.Pattern;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 namespace Evrivik.RCTM.Social
 {
@@ -277,8 +273,8 @@ namespace Evrivik.RCTM.Social
 			} else if(Application.platform == RuntimePlatform.Android){
 				socialNetwork = new GooglePlayGamesSocial();
 			} else {
-				ViewManager.Instance.AddView(ViewIds.CommonDialog, new GameDialog("Cannot connect to Gaming Network in editor") {
-					viewId = ViewIds.CommonDialog
+				ViewManager.Instance.AddView(ViewEnum.CommonDialog, new GameDialog("Cannot connect to Gaming Network in editor") {
+					viewId = (int)ViewEnum.CommonDialog
 				});
 			}
 			
@@ -337,8 +333,8 @@ namespace Evrivik.RCTM.Social
 			}
 
 			ViewManager viewManager = ViewManager.Instance;
-			if (viewManager.IsActiveView(ViewIds.SocialBlocker)) {
-				viewManager.RemoveView(ViewIds.SocialBlocker, null);
+			if (viewManager.IsActiveView(ViewEnum.SocialBlocker)) {
+				viewManager.RemoveView(ViewEnum.SocialBlocker, null);
 			}
 		}
 
@@ -558,7 +554,7 @@ namespace Evrivik.RCTM.Social
 		/// </summary>
 		private void OnLocalSaveGameTaken() {
 			onLocalSaveGameTaken -= OnLocalSaveGameTaken;
-			SocialAccountLinkingManager.LinkDeviceToPlayfab();
+			SocialAccountLinkingManager.LinkDeviceToPlayfab(false);
 			DeleteServerPlayerData();
 		}
 
@@ -569,7 +565,7 @@ namespace Evrivik.RCTM.Social
 		/// </summary>
 		private void OnServerSaveGameTaken() {
 			onServerSaveGameTaken -= OnServerSaveGameTaken;
-			SocialAccountLinkingManager.LinkDeviceToPlayfab();
+			SocialAccountLinkingManager.LinkDeviceToPlayfab(false);
 			SaveManager.DeleteAllSaves();
 			
 			PlayerPrefs.SetString(PLAYER_SAVE_GAME_CHECKSUM_KEY, string.Empty);
@@ -661,7 +657,7 @@ namespace Evrivik.RCTM.Social
 		private void OnUpdateUserDataFailure() {
 			SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
 			canManageFacebookConnection = true;
-			ViewManager.Instance.RemoveView(ViewIds.SocialBlocker);
+			ViewManager.Instance.RemoveView(ViewEnum.SocialBlocker);
 		}
 
 		private void OnGamingNetworkPlayerConnected (bool success) {			
@@ -711,7 +707,7 @@ namespace Evrivik.RCTM.Social
 			} else {
 				AllowSaving = true;
 				canManageFacebookConnection = true;
-				ViewManager.Instance.RemoveView(ViewIds.SocialBlocker);
+				ViewManager.Instance.RemoveView(ViewEnum.SocialBlocker);
 			}
 		}
 
@@ -759,7 +755,7 @@ namespace Evrivik.RCTM.Social
 			// can choose which save to keep.
 			if (onlinePlayfabIDGP == null) {
 				SocialAccountLinkingManager.OnGamingNetworkAccountLinked += OnGamingNetworkAccountLinked;
-				SocialAccountLinkingManager.LinkGamingNetworkToPlayfab();
+				SocialAccountLinkingManager.LinkGamingNetworkToPlayfab(false);
 			} else {
 				GetPlayfabBasicUserInformation(onlinePlayfabIDGP, false);
 			}
@@ -790,18 +786,18 @@ namespace Evrivik.RCTM.Social
 						shouldDismissOnButtonClicked = true,
 						acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyOk),
 						closeButtonEnabled = false,
-						viewId = ViewIds.CommonDialog
+						viewId = (int)ViewEnum.CommonDialog
 					};
 				} else {
 					gameDialog = new GameDialog(localization.GetLocalizedString("popup__googleplaygames_disconnect__message")) {
 						title = localization.GetLocalizedString("popup__googleplaygames_disconnect__title"),
 						acceptButtonCallback = AcceptToggleGamingNetworkConnectionStatus,
 						acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyYes),
-						viewId = ViewIds.CommonDialog
+						viewId = (int)ViewEnum.CommonDialog
 					};
 				}
 
-				ViewManager.Instance.AddView(ViewIds.CommonDialog, gameDialog);
+				ViewManager.Instance.AddView(ViewEnum.CommonDialog, gameDialog);
 			} else {
 				if (hasTriedToConnectOnce && Application.platform == RuntimePlatform.IPhonePlayer) {
 					Localization localization = Localization.Instance;
@@ -811,10 +807,10 @@ namespace Evrivik.RCTM.Social
 						shouldDismissOnButtonClicked = true,
 						acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyOk),
 						closeButtonEnabled = false,
-						viewId = ViewIds.CommonDialog
+						viewId = (int)ViewEnum.CommonDialog
 					};
 
-					ViewManager.Instance.AddView(ViewIds.CommonDialog, gameDialog);
+					ViewManager.Instance.AddView(ViewEnum.CommonDialog, gameDialog);
 				} else {
 					CoroutineRunner.RunCoroutine(CheckInternetConnectionAndToggleGamingNetworkConnectionStatus());
 				}
@@ -856,8 +852,8 @@ namespace Evrivik.RCTM.Social
 			}
 
 			ViewManager viewManager = ViewManager.Instance;
-			if (!viewManager.IsActiveView(ViewIds.SocialBlocker)) {
-				viewManager.AddView(ViewIds.SocialBlocker);
+			if (!viewManager.IsActiveView(ViewEnum.SocialBlocker)) {
+				viewManager.AddView(ViewEnum.SocialBlocker);
 			}
 			AllowSaving = false;
 				canManageFacebookConnection = false;
@@ -899,15 +895,15 @@ namespace Evrivik.RCTM.Social
 		/// </summary>
 		public void TakeLocalSaveGameOnGamingNetworkConnected() {
 			ViewManager viewManager = ViewManager.Instance;
-			if (!viewManager.IsActiveView(ViewIds.SocialBlocker)) {
-				viewManager.AddView(ViewIds.SocialBlocker);
+			if (!viewManager.IsActiveView(ViewEnum.SocialBlocker)) {
+				viewManager.AddView(ViewEnum.SocialBlocker);
 			}
 			AllowSaving = true;
 			canManageFacebookConnection = false;
 			
 			if (IsInLoadingScreen) {
 				SocialAccountLinkingManager.OnGamingNetworkAccountLinked += OnGamingNetworkAccountLinked;
-				SocialAccountLinkingManager.LinkGamingNetworkToPlayfab();
+				SocialAccountLinkingManager.LinkGamingNetworkToPlayfab(false);
 			} else {
 				deleteServerPlayerDataCallback += OnGamingNetworkAccountLinked;
 				onLocalSaveGameTaken += OnLocalSaveGameTaken;
@@ -922,7 +918,7 @@ namespace Evrivik.RCTM.Social
 		/// </summary>
 		public void TakeServerSaveGameOnGamingNetworkConnected() {
 			if (IsInLoadingScreen) {
-				SocialAccountLinkingManager.LinkGamingNetworkToPlayfab();
+				SocialAccountLinkingManager.LinkGamingNetworkToPlayfab(false);
 				SaveManager.DeleteAllSaves();
 				
 				PlayerPrefs.SetString(PLAYER_SAVE_GAME_CHECKSUM_KEY, string.Empty);
@@ -1271,7 +1267,7 @@ namespace Evrivik.RCTM.Social
 				OnlinePlayerBasicInfo.SetPlayerName(friendPlayerBasicInfo.playerName, false);
 			}
 			
-			ViewManager.Instance.AddView(ViewIds.PlayerBasicInfoRetrieved, isForFacebookSave);
+			ViewManager.Instance.AddView(ViewEnum.PlayerBasicInfoRetrieved, isForFacebookSave);
 			AllowSaving = false;
 			if (hasEnteredPark && canManageFacebookConnection) {
 				MainHUDView.ClearScreen();
@@ -1290,12 +1286,12 @@ namespace Evrivik.RCTM.Social
 
 		private void ShowUnableToVisitWarning (String messageId, bool shouldSendGiftCloseDialog = true) {
 			ViewManager viewManager = ViewManager.Instance;
-			if (!viewManager.IsActiveView(ViewIds.CommonToast)) {
-				viewManager.AddView(ViewIds.CommonToast, Localization.Instance.GetLocalizedString(messageId));
+			if (!viewManager.IsActiveView(ViewEnum.CommonToast)) {
+				viewManager.AddView(ViewEnum.CommonToast, Localization.Instance.GetLocalizedString(messageId));
 			}
 			if (shouldSendGiftCloseDialog) {
-				viewManager.RemoveView(ViewIds.SocialDetailsResults);
-				viewManager.AddView(ViewIds.SocialDetails);
+				viewManager.RemoveView(ViewEnum.SocialDetailsResults);
+				viewManager.AddView(ViewEnum.SocialDetails);
 			}
 		}
 
@@ -1467,7 +1463,7 @@ namespace Evrivik.RCTM.Social
 				gameDialog.acceptButtonString = Localization.Instance.GetLocalizedString(ParkConstants.LocalizationKeyYes);
 				gameDialog.closeButtonCallback = RefuseToggleFacebookConnectionStatus;
 
-				ViewManager.Instance.AddView(ViewIds.CommonDialog, gameDialog);
+				ViewManager.Instance.AddView(ViewEnum.CommonDialog, gameDialog);
 			} else {
 				CoroutineRunner.RunCoroutine(CheckInternetConnectionAndToggleFacebookConnectionStatus());
 			}
@@ -1475,22 +1471,22 @@ namespace Evrivik.RCTM.Social
 
 		private void AcceptToggleFacebookConnectionStatus(System.Object data) {
 			ViewManager viewManager = ViewManager.Instance;
-			if (viewManager.IsActiveView(ViewIds.SocialDetailsResults)) {
-				viewManager.RemoveView(ViewIds.SocialDetailsResults);
-				viewManager.AddView(ViewIds.SocialDetails);
+			if (viewManager.IsActiveView(ViewEnum.SocialDetailsResults)) {
+				viewManager.RemoveView(ViewEnum.SocialDetailsResults);
+				viewManager.AddView(ViewEnum.SocialDetails);
 			}
-			viewManager.RemoveView(ViewIds.CommonDialog);
+			viewManager.RemoveView(ViewEnum.CommonDialog);
 			
 			CoroutineRunner.RunCoroutine(CheckInternetConnectionAndToggleFacebookConnectionStatus());
 		}
 
 		private void RefuseToggleFacebookConnectionStatus(System.Object data) {
 			ViewManager viewManager = ViewManager.Instance;
-			if (viewManager.IsActiveView(ViewIds.SocialDetailsResults)) {
-				viewManager.RemoveView(ViewIds.SocialDetailsResults);
-				viewManager.AddView(ViewIds.SocialDetails);
+			if (viewManager.IsActiveView(ViewEnum.SocialDetailsResults)) {
+				viewManager.RemoveView(ViewEnum.SocialDetailsResults);
+				viewManager.AddView(ViewEnum.SocialDetails);
 			}
-			viewManager.RemoveView(ViewIds.CommonDialog);
+			viewManager.RemoveView(ViewEnum.CommonDialog);
 		}
 
 		private IEnumerator CheckInternetConnectionAndToggleFacebookConnectionStatus() {
@@ -1517,8 +1513,8 @@ namespace Evrivik.RCTM.Social
 			}
 
 			ViewManager viewManager = ViewManager.Instance;
-			if (!viewManager.IsActiveView(ViewIds.SocialBlocker)) {
-				viewManager.AddView(ViewIds.SocialBlocker);
+			if (!viewManager.IsActiveView(ViewEnum.SocialBlocker)) {
+				viewManager.AddView(ViewEnum.SocialBlocker);
 			}
 			canManageFacebookConnection = false;
 			SocialEventManager.DispatchFacebookStatusChangeInitiated(true);
@@ -1536,7 +1532,7 @@ namespace Evrivik.RCTM.Social
 			AllowSaving = true;
 			canManageFacebookConnection = true;
 			SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
-			ViewManager.Instance.RemoveView(ViewIds.SocialBlocker);
+			ViewManager.Instance.RemoveView(ViewEnum.SocialBlocker);
 		}
 
 		public void CancelFacebookConnection() {
@@ -1546,7 +1542,7 @@ namespace Evrivik.RCTM.Social
 			AllowSaving = true;
 			canManageFacebookConnection = true;
 			SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
-			ViewManager.Instance.RemoveView(ViewIds.SocialBlocker);
+			ViewManager.Instance.RemoveView(ViewEnum.SocialBlocker);
 		}
 
 		private void DisconnectFacebook() {
@@ -1618,8 +1614,8 @@ namespace Evrivik.RCTM.Social
 		/// </summary>
 		private void FinishFacebookConnection(System.Object data) {
 			ViewManager viewManager = ViewManager.Instance;
-			if (!IsInLoadingScreen && !viewManager.IsActiveView(ViewIds.SocialBlocker)) {
-				viewManager.AddView(ViewIds.SocialBlocker);
+			if (!IsInLoadingScreen && !viewManager.IsActiveView(ViewEnum.SocialBlocker)) {
+				viewManager.AddView(ViewEnum.SocialBlocker);
 			}
 
 			FB_Result callback = null;
@@ -1635,7 +1631,7 @@ namespace Evrivik.RCTM.Social
 			}
 			if(callback != null && (((FB_LoginResult)callback).IsCanceled || callback.IsFailed)) { 
 				canManageFacebookConnection = true;
-				viewManager.RemoveView(ViewIds.SocialBlocker);
+				viewManager.RemoveView(ViewEnum.SocialBlocker);
 			}
 
 			facebookAuthenticatedEarlier = true;
@@ -1668,8 +1664,8 @@ namespace Evrivik.RCTM.Social
 
 		public void TakeLocalSaveGameOnFacebookConnected() {
 			ViewManager viewManager = ViewManager.Instance;
-			if (!viewManager.IsActiveView(ViewIds.SocialBlocker)) {
-				viewManager.AddView(ViewIds.SocialBlocker);
+			if (!viewManager.IsActiveView(ViewEnum.SocialBlocker)) {
+				viewManager.AddView(ViewEnum.SocialBlocker);
 			}
 			AllowSaving = true;
 			canManageFacebookConnection = false;
@@ -1700,8 +1696,8 @@ namespace Evrivik.RCTM.Social
 			}
 			
 			ViewManager viewManager = ViewManager.Instance;
-			viewManager.RemoveView(ViewIds.SocialBlocker);
-			viewManager.AddView(ViewIds.SocialDetailsNoConnection, gameDialog);
+			viewManager.RemoveView(ViewEnum.SocialBlocker);
+			viewManager.AddView(ViewEnum.SocialDetailsNoConnection, gameDialog);
 		}
 
 		public void GetFacebookUserData() {
@@ -1922,7 +1918,7 @@ namespace Evrivik.RCTM.Social
 				yield return null;
 			}
 			if (LeaderboardsManager.Instance.ShouldShowNewRankPopup()) {
-				ViewManager.Instance.AddView(ViewIds.PopupNewRank, LeaderboardsManager.Instance.NewRankData);
+				ViewManager.Instance.AddView(ViewEnum.PopupNewRank, LeaderboardsManager.Instance.NewRankData);
 			}
 		}
 
@@ -2426,9 +2422,9 @@ namespace Evrivik.RCTM.Social
 		}
 
 		private IEnumerator ShowWifiWarning() {
-			ViewManager.Instance.AddView(ViewIds.WifiWarning);
+			ViewManager.Instance.AddView(ViewEnum.WifiWarning);
 			yield return new WaitForSeconds(2f);
-			ViewManager.Instance.RemoveView(ViewIds.WifiWarning);
+			ViewManager.Instance.RemoveView(ViewEnum.WifiWarning);
 		}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using Boomlagoon.JSON;
 using PlayFab;
 using PlayFab.ClientModels;
 
@@ -37,6 +36,7 @@ namespace Evrivik.RCTM.UI
         OpenTradingFairPack,
         OpenTradingFairPackEnded,
         ItemsLocatorPressed,
-        ItemsLocatorArrowPressed
+        ItemsLocatorArrowPressed,
+        DeactivateUIEvent
     }
 }

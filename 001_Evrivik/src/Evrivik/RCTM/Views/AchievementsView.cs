@@ -89,11 +89,11 @@ namespace Evrivik.RCTM.Views
 			// Entering this screen narrows the HUD, drops the park selection and cleans the UI
 			// game state. UI_CloseView undoes this by re-adding the HUD views and dispatching
 			// NormalGameState.
-			viewManager.UpdateView(MainHUDView.ViewId, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+			viewManager.UpdateView(ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 			ParkManager.currentParkManager.UnselectCurrentParkEntity();
 			PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 
-			viewManager.RemoveView(CareerView.ViewId);
+			viewManager.RemoveView(ViewEnum.CareerView);
 
 			EventSystem.Dispatch(GameStateEvent.CleanUIGameState);
 
@@ -126,12 +126,12 @@ namespace Evrivik.RCTM.Views
 		{
 			// This removes the view registered as ViewsManager.IafView, not this view's own
 			// viewID.
-			ViewManager.Instance.RemoveView(ViewsManager.IafView.ViewID);
+			ViewManager.Instance.RemoveView(ViewEnum.IafView);
 
 			ViewManager viewManager = ViewManager.Instance;
-			viewManager.AddView(MainHUDView.ViewId);
-			viewManager.AddView(CareerView.ViewId);
-			viewManager.AddView(ViewsManager.RegularHUDView.ViewID);
+			viewManager.AddView(ViewEnum.MainHUDView);
+			viewManager.AddView(ViewEnum.CareerView);
+			viewManager.AddView(ViewEnum.RegularHUDView);
 
 			EventSystem.Dispatch(GameStateEvent.NormalGameState);
 		}

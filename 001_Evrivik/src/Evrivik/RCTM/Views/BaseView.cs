@@ -110,7 +110,7 @@ namespace Evrivik.RCTM.Views
 
 			if (TutorialManager.Instance.IsInSequence)
 			{
-				tutorialView = ViewManager.Instance.GetActiveView<TutorialView>(TutorialView.ViewId);
+				tutorialView = ViewManager.Instance.GetActiveView<TutorialView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.TutorialView);
 			}
 
 			// During a tutorial sequence, back is honoured only when the tutorial HUD is inactive
@@ -121,7 +121,7 @@ namespace Evrivik.RCTM.Views
 				tutorialView.IsHudActive == false &&
 				ViewManager.Instance.IsFading() == false)))
 			{
-				if (!ViewManager.Instance.IsActiveView(TrainingManual.Views.BoardingView.ViewId))
+				if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.BoardingView))
 				{
 					OnBackButtonPressedCallBack();
 				}

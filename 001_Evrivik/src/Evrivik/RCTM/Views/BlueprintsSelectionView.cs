@@ -1,6 +1,5 @@
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Achievements;
-using Evrivik.RCTM.Admin;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DataManager;
@@ -8,7 +7,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Maths;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
@@ -102,15 +100,15 @@ namespace Evrivik.RCTM.Views
 
         public override void TransitionIn(ViewTransitionComplete onInComplete)
         {
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewIds.MainHudView).ViewLostFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHudView).ViewLostFocus();
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen, 1f);
 
             EventSystem.Dispatch(GameStateEvent.BlueprintSelectionState);
 
             var viewManager = ViewManager.Instance;
-            viewManager.RemoveView(ViewIds.ParkEntitiesUI, null, false);
-            viewManager.RemoveView(ViewIds.DrawerUIView, null, false);
-            viewManager.RemoveView(ViewIds.CatalogUIView, null, false);
+            viewManager.RemoveView(ViewEnum.ParkEntitiesUI, null, false);
+            viewManager.RemoveView(ViewEnum.DrawerUIView, null, false);
+            viewManager.RemoveView(ViewEnum.CatalogUIView, null, false);
 
             // This is unsubscribed in TransitionOut. The two must stay paired, or a removed view
             // would keep receiving layout refreshes.
@@ -126,9 +124,9 @@ namespace Evrivik.RCTM.Views
             EventSystem.Dispatch(GameStateEvent.QuitBlueprintSelectionState);
 
             var viewManager = ViewManager.Instance;
-            viewManager.AddView(ViewIds.ParkEntitiesUI, null);
-            viewManager.AddView(ViewIds.DrawerUIView, null);
-            viewManager.AddView(ViewIds.CatalogUIView, null);
+            viewManager.AddView(ViewEnum.ParkEntitiesUI, null);
+            viewManager.AddView(ViewEnum.DrawerUIView, null);
+            viewManager.AddView(ViewEnum.CatalogUIView, null);
 
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose, 1f);
             base.TransitionOut(onOutComplete);
@@ -313,7 +311,7 @@ namespace Evrivik.RCTM.Views
                     savingInfo.coasterEntity = coasterEntity;
                     savingInfo.inCoasterEditor = false;
                     savingInfo.blueprintView = this;
-                    ViewManager.Instance.AddView(ViewIds.SaveBlueprintPopupView, savingInfo);
+                    ViewManager.Instance.AddView(ViewEnum.SaveBlueprintPopupView, savingInfo);
                 }
                 else
                 {
@@ -329,15 +327,15 @@ namespace Evrivik.RCTM.Views
             }
             else
             {
-                ViewManager.Instance.AddView(ViewIds.ErrorPopup, Localization.Instance.GetLocalizedString(invalidcoasterToken));
+                ViewManager.Instance.AddView(ViewEnum.ErrorPopup, Localization.Instance.GetLocalizedString(invalidcoasterToken));
             }
         }
 
         public void UI_Accept()
         {
             ViewManager viewManager = ViewManager.Instance;
-            viewManager.RemoveView(ViewIds.BlueprintsSelectionView, null, false);
-            viewManager.AddView(ViewIds.MainHudView, null);
+            viewManager.RemoveView(ViewEnum.BlueprintsSelectionView, null, false);
+            viewManager.AddView(ViewEnum.MainHudView, null);
 
             var data = new ParkEntityConstructionEventParamter();
             data.parkEntityUnderConstruction = coasterEntity;
@@ -362,8 +360,8 @@ namespace Evrivik.RCTM.Views
         public void UI_Cancel()
         {
             ViewManager viewManager = ViewManager.Instance;
-            viewManager.RemoveView(ViewIds.BlueprintsSelectionView, null, false);
-            viewManager.AddView(ViewIds.MainHudView, null);
+            viewManager.RemoveView(ViewEnum.BlueprintsSelectionView, null, false);
+            viewManager.AddView(ViewEnum.MainHudView, null);
 
             // The track is reset only if a blueprint preview changed it, before returning to
             // normal play.

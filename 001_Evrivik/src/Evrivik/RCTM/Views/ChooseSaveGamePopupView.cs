@@ -4,14 +4,11 @@ using Evrivik.RCTM.Social;
 using Evrivik.RCTM.L10N;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Player;
-using UnityEngine.Purchasing;
 using System;
 using PlayFab;
 using PlayFab.ClientModels;
 using Evrivik.RCTM.DeLorean;
 using System.Collections.Generic;
-using Evrivik.RCTM.Facebook;
-using Evrivik.RCTM.DotWeenUtils;
 using Evrivik.RCTM.MemoryManagement;
 
 namespace Evrivik.RCTM.Views
@@ -109,8 +106,8 @@ namespace Evrivik.RCTM.Views
             MemoryCleaner.CleanMemory();
 
             ViewManager viewManager = ViewManager.Instance;
-            viewManager.RemoveView((int)ViewID.LOADING_BOX, null);
-            viewManager.RemoveView((int)ViewID.HUD_MAIN, null);
+            viewManager.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.LOADING_BOX, null);
+            viewManager.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.HUD_MAIN, null);
 
             // Online data
             ulong parkValue = SocialPlatformsManager.Instance.OnlinePlayerBasicInfo.ParkValue;
@@ -180,12 +177,12 @@ namespace Evrivik.RCTM.Views
             GameDialog gameDialogData = new GameDialog(Localization.Instance.GetLocalizedString(InformationPopupMessage));
             gameDialogData.title = Localization.Instance.GetLocalizedString(InformationPopupTitle); ;
             gameDialogData.closeButtonCallback = CloseInformationPopup;
-            Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView((int)ViewID.POPUP_GAME_DIALOG, gameDialogData);
+            Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.POPUP_GAME_DIALOG, gameDialogData);
         }
 
         void CloseInformationPopup(object data) 
         {
-            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((int)ViewID.POPUP_GAME_DIALOG ,null);
+            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.POPUP_GAME_DIALOG ,null);
         }
 
         public void UI_TakeOnlineSave() 
@@ -206,7 +203,7 @@ namespace Evrivik.RCTM.Views
             // Only this popup is removed here. Unlike the local path, the park views are not
             // re-added, which leaves navigation after taking the server save to the platform
             // manager.
-            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((int)ViewID.POPUP_SAVEGAME_STRATEGIE, null);
+            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.POPUP_SAVEGAME_STRATEGIE, null);
         }
 
         public void UI_TakeLocalSave()
@@ -239,7 +236,7 @@ namespace Evrivik.RCTM.Views
             // The dialog has no close button, so the player's only way out is OK, which cancels
             // the linking in OnPopupDismissed.
             gameDialogData.closeButtonEnabled = false;
-            Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView((int)ViewID.POPUP_GAME_DIALOG, gameDialogData);
+            Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.POPUP_GAME_DIALOG, gameDialogData);
         }
 
         public void UI_GoBackToChoose()
@@ -263,7 +260,7 @@ namespace Evrivik.RCTM.Views
 
             // The dialog is removed last. BackToPark removes only the save-choice popup and does
             // not touch this one.
-            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((int)ViewID.POPUP_GAME_DIALOG, null);
+            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.POPUP_GAME_DIALOG, null);
         }
 
         /// <summary>
@@ -329,10 +326,10 @@ namespace Evrivik.RCTM.Views
         {
             MemoryCleaner.CleanMemory();
             Copper.Module.ViewManagerSystem.ViewManager manager = Copper.Module.ViewManagerSystem.ViewManager.Instance;
-            manager.RemoveView((int)ViewID.POPUP_SAVEGAME_STRATEGIE, null);
-            manager.AddView((int)ViewID.MAIN_SCREEN_BG, null);
-            manager.AddView((int)ViewID.HUD_MAIN, null);
-            manager.AddView((int)ViewID.PARK_STATS_BAR, null);
+            manager.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.POPUP_SAVEGAME_STRATEGIE, null);
+            manager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MAIN_SCREEN_BG, null);
+            manager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.HUD_MAIN, null);
+            manager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.PARK_STATS_BAR, null);
         }
 
         public override void UpdateView(object data)

@@ -63,10 +63,10 @@ namespace Evrivik.RCTM.Views
     
             // The HUD reference is kept so UI_CloseView can give it focus back when this popup
             // closes.
-            if (ViewManager.Instance.IsActiveView((int)InternalViews.ViewNames.EditModeHUD))
+            if (ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.EditModeHUDView))
             {
                 editModeHudView = ViewManager.Instance.GetActiveView<EditModeHUDView>(
-                    (int)InternalViews.ViewNames.EditModeHUD);
+                    (int)Evrivik.RCTM.GeneratedEnums.ViewEnum.EditModeHUDView);
     
                 if (editModeHudView != null)
                 {
@@ -194,7 +194,7 @@ namespace Evrivik.RCTM.Views
 
             // Focus is restored only if the HUD is still active and was captured when this popup
             // opened.
-            if (ViewManager.Instance.IsActiveView((int)InternalViews.ViewNames.EditModeHUD)
+            if (ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.EditModeHUDView)
                 && editModeHudView != null)
             {
                 editModeHudView.ViewGainedFocus();

@@ -11,7 +11,6 @@ using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.Tutorial;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
@@ -773,7 +772,7 @@ namespace Evrivik.RCTM.Views
 				treeRemovalDialog.acceptButtonCallback = ExitBuilderModeButtonPressed;
 				treeRemovalDialog.acceptButtonCallbackData = null;
 
-				ViewManager.Instance.AddView( ScreenId.Dialog, treeRemovalDialog );
+				ViewManager.Instance.AddView( ViewEnum.Dialog, treeRemovalDialog );
 	        }
 
 	        else
@@ -972,7 +971,7 @@ namespace Evrivik.RCTM.Views
 				saveBlueprintParameters.inCoasterEditor = true;
 				saveBlueprintParameters.coasterView = this;
 
-				ViewManager.Instance.AddView( ScreenId.SaveBlueprintPopup, saveBlueprintParameters );
+				ViewManager.Instance.AddView( ViewEnum.SaveBlueprintPopup, saveBlueprintParameters );
 			}
 			else
 			{
@@ -994,7 +993,7 @@ namespace Evrivik.RCTM.Views
 			confirmationDialog.acceptButtonString = localizationComponent.GetLocalizedString( ParkConstants.LocalizationKeyYes );
 			confirmationDialog.acceptButtonCallback = DoDeleteCoasterTracks;
 			confirmationDialog.closeButtonEnabled = true;
-			ViewManager.Instance.AddView( ScreenId.Dialog, confirmationDialog );
+			ViewManager.Instance.AddView( ViewEnum.Dialog, confirmationDialog );
 		}
 
 		/// <summary>
@@ -1079,7 +1078,7 @@ namespace Evrivik.RCTM.Views
 			// The static reference exists only between TransitionIn and TransitionOut.
 			coasterBuildingView = this;
 
-			MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>( ScreenId.MainHUD );
+			MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>( ViewEnum.MainHUD );
 			mainHUDView.ViewLostFocus();
 			SoundManager.Instance.PlaySoundFX( SoundManager.Instance.SoundBank.PopupOpen );
 			// Train pause here is paired with the resume in TransitionOut.
@@ -1111,7 +1110,7 @@ namespace Evrivik.RCTM.Views
 
 			MemoryCleaner.CleanMemory();
 
-			MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>( ScreenId.MainHUD );
+			MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>( ViewEnum.MainHUD );
 			mainHUDView.ViewGainedFocus();
 			SoundManager.Instance.PlaySoundFX( SoundManager.Instance.SoundBank.PopupClose );
 			EventSystem.Dispatch<CampaignBoostEvents>( CampaignBoostEvents.OnTrainShouldResume, null );
@@ -1182,58 +1181,58 @@ namespace Evrivik.RCTM.Views
 
 		public static void OpenButtonsPanel()
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.OPEN_BUTTONS_PANEL;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void SwitchNodeRemovalButtonsEffectEvent( NodeSelectionContext selectionContext, RemoveLastContext removeContext )
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.SWITCH_NODE_REMOVAL_BUTTONS_EFFECT;
 				info.selectionContext = selectionContext;
 				info.removeContext = removeContext;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void CloseInfoView()
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.CLOSE_INFO_UI;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void CloseSuggestedActionText()
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.CLOSE_SUGGESTED_ACTION_TEXT;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void OpenSuggestedActionText()
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.OPEN_SUGGESTED_ACTION_TEXT;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
@@ -1241,7 +1240,7 @@ namespace Evrivik.RCTM.Views
 		{
 			// Every static helper does nothing unless this view is active. Fields left unset in
 			// the struct keep their defaults: 0, false or null.
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				// With the height or angle panel open, xPosition is read as the value and
@@ -1250,51 +1249,51 @@ namespace Evrivik.RCTM.Views
 				info.value1 = xPosition;
 				info.value2 = yPosition;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void UpdateViewFirstNodeSelected( CoasterSuperNode.InfluenceType influenceType )
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.FIRST_NODE_SELECTED;
 				info.influenceType = influenceType;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void UpdateViewNodeSelected( CoasterSuperNode.InfluenceType influenceType, bool enable )
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.NODE_SELECTED;
 				info.influenceType = influenceType;
 				info.enable1 = enable;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void UpdateViewLastNodeSelected( CoasterSuperNode.InfluenceType influenceType, bool trackClosed )
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.LAST_NODE_SELECTED;
 				info.influenceType = influenceType;
 				info.enable1 = trackClosed;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void UpdateViewSpecialNodeSelected( CoasterSuperNode.InfluenceType influenceType, string specialtyPieceId, bool isMirroreable )
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.SPECIAL_NODE_SELECTED;
@@ -1302,49 +1301,49 @@ namespace Evrivik.RCTM.Views
 				info.specialtyPieceId = specialtyPieceId;
 				info.enable1 = isMirroreable;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void UpdateViewUnselectedNode( CoasterSuperNode.InfluenceType influenceType, bool hasBeenModified )
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.NODE_UNSELECTED;
 				info.influenceType = influenceType;
 				info.enable1 = hasBeenModified;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void OpenSpecialInsertsMenu()
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.NODE_UNSELECTED;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void UpdateInfluenceTypeButtons( CoasterSuperNode.InfluenceType influenceType )
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.SWITCH_INFLUENCE_TYPE;
 				info.influenceType = influenceType;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 
 		public static void UpdateCoasterStatsInRunTestView( Train.TrackLayoutParameters coasterStats )
 		{
-			if ( ViewManager.Instance.IsActiveView( ScreenId.Coasterbuildingview ) )
+			if ( ViewManager.Instance.IsActiveView( ViewEnum.Coasterbuildingview ) )
 			{
 				CoasterBuildingViewCommandStruct info = new CoasterBuildingViewCommandStruct();
 				info.command = COASTER_BUILDING_VIEW_COMMAND.UPDATE_RUN_TEST_STATS;
@@ -1352,7 +1351,7 @@ namespace Evrivik.RCTM.Views
 				// marker.
 				info.coasterStats = coasterStats;
 
-				ViewManager.Instance.UpdateView( ScreenId.Coasterbuildingview, info );
+				ViewManager.Instance.UpdateView( ViewEnum.Coasterbuildingview, info );
 			}
 		}
 	}

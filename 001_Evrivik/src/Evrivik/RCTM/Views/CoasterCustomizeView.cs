@@ -3,10 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
-using Evrivik.Logger;
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.Data;
-using Evrivik.RCTM.Enums;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
@@ -40,7 +37,7 @@ namespace Evrivik.RCTM.Views
 
 		public override void TransitionIn(ViewTransitionComplete onInComplete)
 		{
-			ViewManager.Instance.GetStayAliveView<MainHUDView>(HUD_VIEW_ID).ViewLostFocus();
+			ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).ViewLostFocus();
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen);
 			// Blueprints are hidden while a scenario is playing.
 			this.blueprintButton.SetActive(!SystemManager.IsPlayingScenario());
@@ -53,7 +50,7 @@ namespace Evrivik.RCTM.Views
 			// focus is only handed back on a plain close.
 			if(!isEnteringCoasterBuilder && !isEnteringBlueprints)
 			{
-				ViewManager.Instance.GetStayAliveView<MainHUDView>(HUD_VIEW_ID).ViewGainedFocus();
+				ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).ViewGainedFocus();
 			}
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
 			base.TransitionOut(onOutComplete);
@@ -94,8 +91,8 @@ namespace Evrivik.RCTM.Views
 			// re-added in its empty mode.
 			viewManager.RemoveAllViews(false);
 
-			viewManager.AddView(COASTER_BUILDER_DUMMY_VIEW_ID, null);
-			viewManager.AddView(HUD_VIEW_ID, MainHUDView.UpdateViewCommand.ChangeToEmptyView);
+			viewManager.AddView(ViewEnum.CoasterBuilderDummyView, null);
+			viewManager.AddView(ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToEmptyView);
 
 			// Waits one frame so the new views exist before listeners react to the builder enter
 			// event.
@@ -115,7 +112,7 @@ namespace Evrivik.RCTM.Views
 			deleteCoasterDialog.acceptButtonCallback = DoDeleteCoasterTracks;
 			deleteCoasterDialog.closeButtonEnabled = true;
 
-			ViewManager.Instance.AddView(GAME_DIALOG_VIEW_ID, deleteCoasterDialog);
+			ViewManager.Instance.AddView(ViewEnum.GameDialog, deleteCoasterDialog);
 		}
 
 		/// <summary>
@@ -131,10 +128,10 @@ namespace Evrivik.RCTM.Views
 			this.isEnteringBlueprints = true;
 			ViewManager viewManager = ViewManager.Instance;
 			// The flag is set before removal so TransitionOut does not give focus back to the HUD.
-			viewManager.RemoveView(COASTER_CUSTOMIZE_VIEW_ID, null, false);
-			viewManager.RemoveView(HUD_VIEW_ID, null, false);
-			viewManager.AddView(BLUEPRINTS_SELECTION_VIEW_ID, this.coasterEntity);
-			viewManager.AddView(HUD_VIEW_ID, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+			viewManager.RemoveView(ViewEnum.CoasterCustomizeView, null, false);
+			viewManager.RemoveView(ViewEnum.MainHUDView, null, false);
+			viewManager.AddView(ViewEnum.BlueprintsSelectionView, this.coasterEntity);
+			viewManager.AddView(ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 			// Reset after the views are added so the blueprint screen starts with no pending
 			// change.
 			BlueprintsSelectionView.hasMadeAChange = false;
@@ -142,7 +139,7 @@ namespace Evrivik.RCTM.Views
 
 		private void CloseView()
 		{
-			ViewManager.Instance.RemoveView(COASTER_CUSTOMIZE_VIEW_ID, null);
+			ViewManager.Instance.RemoveView(ViewEnum.CoasterCustomizeView, null);
 		}
 	}
 }

@@ -68,21 +68,21 @@ namespace Evrivik.RCTM.Views
 		/// </summary>
 		public static void TurnOffNodeWidgets()
 		{
-			if (ViewManager.Instance.IsActiveView(ViewManager.VIEW_ID.NODE_EDITOR))
+			if (ViewManager.Instance.IsActiveView(ViewEnum.NODE_EDITOR))
 			{
 				CoasterNodeEditorView.CoasterNodeEditorData coasterNodeEditorData = new CoasterNodeEditorView.CoasterNodeEditorData();
 				coasterNodeEditorData.updateType = CoasterNodeEditorView.CoasterNodeEditorUpdateType.TurnOffNodeWidgets;
-				ViewManager.Instance.UpdateView(ViewManager.VIEW_ID.NODE_EDITOR, coasterNodeEditorData);
+				ViewManager.Instance.UpdateView(ViewEnum.NODE_EDITOR, coasterNodeEditorData);
 			}
 		}
 
 		public static void TurnOnNodeWidgets()
 		{
-			if (ViewManager.Instance.IsActiveView(ViewManager.VIEW_ID.NODE_EDITOR))
+			if (ViewManager.Instance.IsActiveView(ViewEnum.NODE_EDITOR))
 			{
 				CoasterNodeEditorView.CoasterNodeEditorData coasterNodeEditorData = new CoasterNodeEditorView.CoasterNodeEditorData();
 				coasterNodeEditorData.updateType = CoasterNodeEditorView.CoasterNodeEditorUpdateType.TurnOnNodeWidgets;
-				ViewManager.Instance.UpdateView(ViewManager.VIEW_ID.NODE_EDITOR, coasterNodeEditorData);
+				ViewManager.Instance.UpdateView(ViewEnum.NODE_EDITOR, coasterNodeEditorData);
 			}
 		}
 

@@ -1,7 +1,6 @@
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using UnityEngine;
-using Vectrosity;
 
 namespace Evrivik.RCTM.Views
 {

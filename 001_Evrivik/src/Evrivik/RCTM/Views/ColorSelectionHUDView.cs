@@ -37,22 +37,22 @@ namespace Evrivik.RCTM.Views
                 AnalyticsWrapper.SendEvent(AnalyticsConstants.ColorCustomizationEventName, analyticsEventData, false);
             }
 
-            ViewManager.Instance.RemoveView(ViewList.ColorSelectionHUD);
+            ViewManager.Instance.RemoveView(ViewEnum.ColorSelectionHUD);
 
             EventSystem.Dispatch(GameStateEvent.QuitColorVariationState);
 
-            // Outside the main park the tutorial HUD comes back instead of the full main HUD.
-            if (global::ParkEditor.GetCurrentParkState() == ParkEditor.ParkEditorState.MainPark)
+            // Outside the regular park mode the tutorial HUD comes back instead of the full main HUD.
+            if (global::ParkEditor.GetCurrentParkState() == global::ParkEditor.ParkState.RegularMode)
             {
-                ViewManager.Instance.UpdateView(ViewList.MainHUD, MainHUDView.UpdateViewCommand.ChangeToFullView);
-                ViewManager.Instance.AddView(ViewList.RepairButtonStay, null);
-                ViewManager.Instance.AddView(ViewList.SideButtonListStay, null);
-                ViewManager.Instance.AddView(ViewList.UpgradeButtonStay, null);
+                ViewManager.Instance.UpdateView(ViewEnum.MainHUD, MainHUDView.UpdateViewCommand.ChangeToFullView);
+                ViewManager.Instance.AddView(ViewEnum.RepairButtonStay, null);
+                ViewManager.Instance.AddView(ViewEnum.SideButtonListStay, null);
+                ViewManager.Instance.AddView(ViewEnum.UpgradeButtonStay, null);
                 EventSystem.Dispatch(GameStateEvent.NormalGameState);
             }
             else
             {
-                ViewManager.Instance.AddView(ViewList.TutorialHUD, null);
+                ViewManager.Instance.AddView(ViewEnum.TutorialHUD, null);
             }
         }
 
@@ -200,7 +200,7 @@ namespace Evrivik.RCTM.Views
                     ColorData data = CardDatabase.ColorDatabase[i];
 
                     // If the card is seasonal and that is not the current season and the player doesn't own it: don't show it.
-                    if (data.seasonal != SeasonalTheme.NONE && data.seasonal != SeasonalManager.Instance.SeasonEnum && !data.IsCardOwned())
+                    if (data.seasonal != FilterEnum.None && data.seasonal != SeasonalManager.Instance.SeasonEnum && !data.IsCardOwned())
                         continue;
 
                     // An owned card goes first even when its unlock level is above the player's.
@@ -256,7 +256,7 @@ namespace Evrivik.RCTM.Views
                         continue;
 
                     // If the card is seasonal and that is not the current season and the player doesn't own it: don't show it.
-                    if (data.seasonal != SeasonalTheme.NONE && data.seasonal != SeasonalManager.Instance.SeasonEnum && !data.IsCardOwned())
+                    if (data.seasonal != FilterEnum.None && data.seasonal != SeasonalManager.Instance.SeasonEnum && !data.IsCardOwned())
                         continue;
 
                     if (data.IsCardOwned())
@@ -725,8 +725,8 @@ namespace Evrivik.RCTM.Views
         {
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen);
 
-            ViewManager.Instance.UpdateView(ViewList.MainHUD, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewList.MainHUD).ViewLostFocus();
+            ViewManager.Instance.UpdateView(ViewEnum.MainHUD, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUD).ViewLostFocus();
 
             // Called once for the current orientation before subscribing to later changes.
             OnOrientationChange();
@@ -768,7 +768,7 @@ namespace Evrivik.RCTM.Views
 
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuClose);
 
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewList.MainHUD).ViewGainedFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUD).ViewGainedFocus();
 
             base.TransitionOut(onOutComplete);
         }

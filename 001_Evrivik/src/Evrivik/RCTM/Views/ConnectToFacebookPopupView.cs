@@ -49,7 +49,7 @@ namespace Evrivik.RCTM.Views
 		{
 			// Memory is cleaned before the view is removed on every close.
 			MemoryCleaner.CleanMemory();
-			ViewManager.Instance.RemoveView(CONNECT_TO_FACEBOOK_POP_UP_ID, null);
+			ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.ConnectToFacebookPopupView, null);
 		}
 	}
 }

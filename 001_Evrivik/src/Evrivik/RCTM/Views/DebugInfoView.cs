@@ -1,10 +1,6 @@
 using Copper;
-using Copper.ModuleManager;
-using Evrivik.Logger;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Server;
-using Evrivik.RCTM.Tools.Debug;
 using Evrivik.RCTM.Utils;
 using UnityEngine;
 using UnityEngine.UI;

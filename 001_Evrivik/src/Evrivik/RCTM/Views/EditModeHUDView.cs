@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.ViewManagerSystem.Views;
-using Copper.Module.ScreenOrientationSystem;
-using Copper.Module.CustomSceneManagement;
 using System.Collections.Generic;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;
@@ -156,10 +153,10 @@ namespace Evrivik.RCTM.Views
 				//REMOVING Unnecessary VIEW
 				ViewManager viewMgr = ViewManager.Instance;
 				// These views are added back in DoQuitMode.
-				viewMgr.RemoveView(ViewID.NAVIGATION_MENU, null, false);
-				viewMgr.RemoveView(ViewID.STATS, null, false);
-				viewMgr.RemoveView(ViewID.HUD, null, false);
-				viewMgr.RemoveView(ViewID.EXPANDED_STATS, null, false);
+				viewMgr.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.NAVIGATION_MENU, null, false);
+				viewMgr.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.STATS, null, false);
+				viewMgr.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.HUD, null, false);
+				viewMgr.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.EXPANDED_STATS, null, false);
 
 				//REMOVING shadows
 				ParkSettingsManager.Instance.DisableShadows();
@@ -196,7 +193,7 @@ namespace Evrivik.RCTM.Views
 				iConfig.titleId = INITIAL_MESSAGE_TITLE_ID;
 				iConfig.messageId = INITIAL_MESSAGE_TEXT_ID;
 				iConfig.OnOkPressedAction = null;
-				ViewManager.Instance.AddView(ViewID.CHRISTY_MESSAGE_POPUP, iConfig);
+				ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CHRISTY_MESSAGE_POPUP, iConfig);
 
 				// Disabling parkboost as soon as flow is triggered
 				Account.Instance.IsParkStateParkEditorMode = true;
@@ -253,7 +250,7 @@ namespace Evrivik.RCTM.Views
 			dialog.acceptButtonCallback = DoRemoveAll;
 			dialog.closeButtonEnabled = true;
 			dialog.useRedButton = true;
-			ViewManager.Instance.AddView(ViewID.GAME_DIALOG, dialog);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.GAME_DIALOG, dialog);
 		}
 
 		private void DoRemoveAll (object data = null)
@@ -313,7 +310,7 @@ namespace Evrivik.RCTM.Views
 			// Set this before RemoveView so TransitionOut sees it and leaves the current filters
 			// applied.
 			isLeavingForTerraform = true;
-			ViewManager.Instance.RemoveView(ViewID.EDIT_MODE_HUD, null, false);
+			ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.EDIT_MODE_HUD, null, false);
 			EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
 		}
 
@@ -506,7 +503,7 @@ namespace Evrivik.RCTM.Views
 				iConfig.messageId = LEAVING_MESSAGE_TEXT_ID;
 				iConfig.OnOkPressedAction = DoQuitMode;
 				iConfig.showCloseButton = true;
-				ViewManager.Instance.AddView(ViewID.CHRISTY_MESSAGE_POPUP, iConfig);
+				ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.CHRISTY_MESSAGE_POPUP, iConfig);
 			}
 		}
 
@@ -538,14 +535,14 @@ namespace Evrivik.RCTM.Views
 			EventSystem.Dispatch(CampaignBoostEvents.OnTrainShouldResume);
 
 			ViewManager viewMgr = ViewManager.Instance;
-			viewMgr.AddView(ViewID.NAVIGATION_MENU);
-			viewMgr.AddView(ViewID.STATS);
-			viewMgr.AddView(ViewID.HUD);
+			viewMgr.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.NAVIGATION_MENU);
+			viewMgr.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.STATS);
+			viewMgr.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.HUD);
 			
 			//Showing the boost icon on the hub
 			ParkEntitiesIconMarkerManager.Instance.ShowEntranceIconMarker();
 			
-			viewMgr.RemoveView(ViewID.EDIT_MODE_HUD, null, false);
+			viewMgr.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.EDIT_MODE_HUD, null, false);
 			EventSystem.Dispatch(GameStateEvent.QuitParkEditorModeState);
 			EventSystem.Dispatch(GameStateEvent.NormalGameState);
 

@@ -1,34 +1,15 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Evrivik.RCTM;
-using Evrivik.RCTM.Analytics;
-using Evrivik.RCTM.Analytics.Factories;
-using Evrivik.RCTM.Analytics.Protocols;
-using Evrivik.RCTM.Architecture.SimulationData;
-using Evrivik.RCTM.Channels.SessionSystem;
-using Evrivik.RCTM.GameObjects;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Landmarks;
 using Evrivik.RCTM.Social.FriendCode;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.Terraform;
-using Evrivik.RCTM.Terraform.ActionModel;
-using Evrivik.RCTM.Tutorial;
-using Evrivik.RCTM.Analytics.Events;
 using Evrivik.RCTM.Achievements;
-using Evrivik.RCTM.Architecture.ParkData.Achievements;
-using Evrivik.RCTM.Architecture.ParkData.Achievements.GoalAchievements;
-using Evrivik.RCTM.Architecture.ParkData.Saver.Interfaces;
-using Evrivik.RCTM.Launchers.Architecture.FrameworkCustomSet;
-using Evrivik.RCTM.NPB.Framework.Structure;
-using Evrivik.RCTM.Users;
 using Copper.Utils;
-using Evrivik.RCTM.SUCSAVE;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Views;
 using Copper.Module.ViewManagerSystem;
-using Copper.CommandSystem;
 
 namespace Evrivik.RCTM.Views
 {
@@ -133,7 +114,7 @@ namespace Evrivik.RCTM.Views
         {
             // The close-with-fireworks view is added before this popup is removed and before the
             // show starts.
-            ViewManager.Instance.AddView((int)ViewManager.EViewId.CloseWithFireworks2);
+            ViewManager.Instance.AddView((int)ViewEnum.CloseWithFireworks2);
             UI_CloseView();
             LandmarksManager.Instance.StartFireworksShow();
         }

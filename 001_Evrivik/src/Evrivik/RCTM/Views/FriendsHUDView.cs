@@ -2,43 +2,19 @@ using UnityEngine;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.L10N;
 using UnityEngine.UI;
-using Copper.RectExtensions;
 
 using System;
 using System.IO;
 
 using UnityEngine;
 using UnityEngine.UI;
-using Copper.RectExtensions;
-using Copper.Module.CameraManagerModule;
-using Copper.Extensions;
 using Copper.Module.ViewManagerSystem;
-using Social.FriendCode;
-using Evrivik.RCTM.OpeGage;
-using Evrivik.RCTM.OpeGage.OpeStatus;
-using Evrivik.RCTM.Architecture.ParkData.Saver;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Architecture.SimulationData;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.Channels.SessionSystem;
-using Evrivik.RCTM.Analytics;
-using Evrivik.RCTM.Analytics.Factories;
-using Evrivik.RCTM.Analytics.Events;
-using Evrivik.RCTM.Analytics.Protocols;
-using Evrivik.RCTM.Landmarks;
-using Evrivik.RCTM.Users;
-using Evrivik.RCTM.Tutorial;
 using Evrivik.RCTM.MemoryManagement;
-using Evrivik.RCTM.Callbacks;
 using Evrivik.RCTM.Social;
-using Evrivik.RCTM.Protocols;
-using Evrivik.RCTM.Notifications;
-using Evrivik.RCTM.Communications.Service;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.Notifications.FriendNotification;
-using Evrivik.RCTM.GameObjects;
 using Evrivik.RCTM.AI;
-using Evrivik.RCTM.AI.Peep;
 
 namespace Evrivik.RCTM.Views
 {
@@ -132,7 +108,7 @@ namespace Evrivik.RCTM.Views
 
 			SocialPlatformsManager manager = SocialPlatformsManager.Instance;
 
-			parkValueText.text = L10N.Localization.Instance.StringFormatParkValue(manager.FriendlyParkValue);
+			parkValueText.text = L10N.Localization.Instance.StringFormatParkValue((long)manager.FriendlyParkValue);
 			friendName.text = manager.FriendlyName;
 
             UnityEngine.Texture2D image = manager.FriendlyPicture;

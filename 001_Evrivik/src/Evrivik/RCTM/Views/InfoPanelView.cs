@@ -5,11 +5,8 @@ using Evrivik.RCTM.Events;
 using UnityEngine.UI;
 using Evrivik.RCTM.Data;
 using Evrivik.RCTM.GameState;
-using Evrivik.RCTM.Config;
 using Evrivik.RCTM.UI;
-using Evrivik.RCTM.AppManager;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.GeneratedModels;
 using Evrivik.RCTM.GeneratedEnums;
 
 namespace Evrivik.RCTM.Views
@@ -36,7 +33,7 @@ namespace Evrivik.RCTM.Views
         #endregion
 
         #region SerializeFields
-        [SerializeField] InfoPanelSmall infoPanelSmall;
+        [SerializeField] InfoPanelProps infoPanelSmall;
         [SerializeField] InfoPanelCollectableEntities infoPanelLarge;
         [SerializeField] InfoPanelParkEntrance infoPanelParkEntrance;
         [SerializeField] InfoPanelProps infoPanelProps;
@@ -104,7 +101,7 @@ namespace Evrivik.RCTM.Views
         {
 
             // The main HUD loses focus while this popup is open; TransitionOut gives it back.
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewLostFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).ViewLostFocus();
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen, 1.0f);
             base.TransitionIn(onInComplete);
         }
@@ -115,7 +112,7 @@ namespace Evrivik.RCTM.Views
             // only on a plain close and stays unfocused for move, recolor and mini-game.
             if (!isMovingEntity && !isColoringEntity && !isEnteringMiniGame)
             {
-                ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewGainedFocus();
+                ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).ViewGainedFocus();
             }
             CloseAllInfoPanels();
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose, 1.0f);

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Config;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Player;

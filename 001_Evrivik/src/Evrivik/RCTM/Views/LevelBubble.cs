@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Copper.UI.Module.DynamicScrollView.Scripts;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Sound;
@@ -57,7 +56,7 @@ namespace Evrivik.RCTM.Views
 
         public override void TransitionIn(ViewTransitionComplete onInComplete)
         {
-            ViewManager.Instance.GetStayAliveView<global::Evrivik.RCTM.Views.MainHUDView>(ViewId.View_Main_HUD).ViewLostFocus();
+            ViewManager.Instance.GetStayAliveView<global::Evrivik.RCTM.Views.MainHUDView>(ViewEnum.View_Main_HUD).ViewLostFocus();
             EventSystem.Dispatch(UIEvent.MainHUDUIButtonPressed);
             // Reset must precede Refresh so every opening starts on the next level rather than the
             // last level browsed.
@@ -69,7 +68,7 @@ namespace Evrivik.RCTM.Views
         public override void TransitionOut(ViewTransitionComplete onOutComplete)
         {
             global::Evrivik.RCTM.Sound.SoundManager.Instance.PlaySoundFX(global::Evrivik.RCTM.Sound.SoundManager.Instance.SoundBank.PopupClose, 1);
-            ViewManager.Instance.GetStayAliveView<global::Evrivik.RCTM.Views.MainHUDView>(ViewId.View_Main_HUD).ViewGainedFocus();
+            ViewManager.Instance.GetStayAliveView<global::Evrivik.RCTM.Views.MainHUDView>(ViewEnum.View_Main_HUD).ViewGainedFocus();
             EventSystem.Dispatch(GameStateEvent.NormalGameState);
             base.TransitionOut(onOutComplete);
         }
@@ -384,7 +383,7 @@ namespace Evrivik.RCTM.Views
                         }
                         // Out-of-season cards are skipped unless already owned. A skipped card
                         // takes no slot.
-                        if (item.seasonal != SeasonalManager.SeasonType.NONE && item.seasonal != SeasonalManager.Instance.SeasonEnum)
+                        if (item.seasonal != FilterEnum.None && item.seasonal != SeasonalManager.Instance.SeasonEnum)
                         {
                             if (!item.IsCardOwned())
                             {
@@ -578,7 +577,7 @@ namespace Evrivik.RCTM.Views
 
         public void UI_CloseView()
         {
-            ViewManager.Instance.RemoveView(ViewId.View_LevelBubble);
+            ViewManager.Instance.RemoveView(ViewEnum.View_LevelBubble);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.Config;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.MemoryManagement;
 using UnityEngine;
@@ -11,7 +10,6 @@ using Evrivik.RCTM.Player;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.Databases.ABTest;
 using System.Collections.Generic;
 
 namespace Evrivik.RCTM.Views
@@ -85,7 +83,7 @@ namespace Evrivik.RCTM.Views
 
 		public void CloseButtonUi ()
 		{
-			ViewManager.Instance.RemoveView (ViewIdsEnum.LEVEL_UP_VIEW);
+			ViewManager.Instance.RemoveView (Evrivik.RCTM.GeneratedEnums.ViewEnum.LevelUpView);
 			CelebrationManager.celebrationFXManager.StopFireworks ();
 			CelebrationManager.celebrationFXManager.StopConfetti ();
 		}
@@ -93,7 +91,7 @@ namespace Evrivik.RCTM.Views
         public override void TransitionIn (ViewTransitionComplete onInComplete)
 		{
 			// The HUD loses focus while the popup is open and regains it in TransitionOut.
-			ViewManager.Instance.GetStayAliveView<MainHUDView> (ViewIdsEnum.MAIN_HUD_VIEW).ViewLostFocus ();
+			ViewManager.Instance.GetStayAliveView<MainHUDView> (Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView).ViewLostFocus ();
 			SoundManager.Instance.PlaySoundFX (SoundManager.Instance.SoundBank.LevelUp);
 			base.TransitionIn (onInComplete);
 		}
@@ -102,7 +100,7 @@ namespace Evrivik.RCTM.Views
 		{
 			CelebrationManager.celebrationFXManager.StopFireworks ();
 			MemoryCleaner.CleanMemory();
-			ViewManager.Instance.GetStayAliveView<MainHUDView> (ViewIdsEnum.MAIN_HUD_VIEW).ViewGainedFocus ();
+			ViewManager.Instance.GetStayAliveView<MainHUDView> (Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView).ViewGainedFocus ();
 			SoundManager.Instance.PlaySoundFX (SoundManager.Instance.SoundBank.PopupClose);
 			base.TransitionOut (onOutComplete);
 		}

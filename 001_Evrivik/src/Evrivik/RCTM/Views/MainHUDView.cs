@@ -12,14 +12,12 @@ using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
-using CarbonCore.Utils.IO;
 using Evrivik.RCTM.Scenario;
 using Copper.Module.ViewManagerSystem;
 using System.Collections.Generic;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.IAP;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.BotSystem;
 
 namespace Evrivik.RCTM.Views
 {
@@ -88,6 +86,19 @@ namespace Evrivik.RCTM.Views
         private MainHudBottomIcons bottomIcons = null;
         [SerializeField]
         private MainHudCenterIcons centerIcons = null;
+
+        // The HUD parts that the heart tutorial clears (TutorialView.ClearScreenForHeartTuto); unset where a HUD has none.
+        public ScreenButtonController scrBtnCtrl = null;
+        public ButtonsView _topButtonsView = null;
+        public Component _getCardsButtonView = null, _squad3Helper = null, _wishListButtonView = null, _mailButtonView = null, _recenterButtonView = null, _settingsButtonView = null;
+
+        public class ButtonsView : MonoBehaviour
+        {
+            public void Hide()
+            {
+                gameObject.SetActive(false);
+            }
+        }
 
         [Space]
         [SerializeField]
@@ -207,7 +218,7 @@ namespace Evrivik.RCTM.Views
                 // In the park hub, back asks to quit from park selection and returns to the hub
                 // from scenario selection. Otherwise it closes the scenario details, and only when
                 // the park hub view is active.
-                if (ParkHubManager.ParkHubState.ParkSelection == parkHubManager.currentState)
+                if (ParkHubManager.ParkHubState.ParkHub == parkHubManager.currentState)
                 {
                     ConfirmQuitGame();
                 }
@@ -215,9 +226,9 @@ namespace Evrivik.RCTM.Views
                 {
                     parkHubManager.GoBackToParkHUB();
                 }
-                else if (ViewManager.Instance.IsActiveView(ViewIndex.PARK_HUB_VIEW))
+                else if (ViewManager.Instance.IsActiveView(ViewEnum.PARK_HUB_VIEW))
                 {
-                    ViewManager.Instance.GetActiveView<ParkHubView>(ViewIndex.PARK_HUB_VIEW).ScenarioDetails.UI_CloseView();
+                    ViewManager.Instance.GetActiveView<ParkHubView>(ViewEnum.PARK_HUB_VIEW).ScenarioDetails.UI_CloseView();
                 }
             }
             else
@@ -278,8 +289,8 @@ namespace Evrivik.RCTM.Views
 
                 if ((ParkManager.currentPark != null) && (ParkManager.currentPark.PeepSpawner != null))
                 {
-                    topUIBars.UpdatePeepSatisfaction();
-                    topUIBars.UpdatePeepAmountText();
+                    topUIBars.UpdatePeepSatisfaction(false);
+                    topUIBars.UpdatePeepAmountText(false);
                     topUIBars.UpdateParkValueText();
                 }
                 // The badge recount and the pack ceremony never run in the same tick. While a
@@ -327,10 +338,10 @@ namespace Evrivik.RCTM.Views
                     lastCommand = UpdateViewCommand.ChangeToScenarioEndedView;
 
                     ViewManager viewManagerInstance = ViewManager.Instance;
-                    viewManagerInstance.RemoveView(ViewIndex.BUILD_MENU_UI, null, false);
-                    viewManagerInstance.RemoveView(ViewIndex.TERRAFORM_MENU_UI, null, false);
-                    viewManagerInstance.RemoveView(ViewIndex.MISSION_BUBBLE_VIEW, null, false);
-                    ViewManager.Instance.AddView(ViewIndex.MAIN_HUD_UI);
+                    viewManagerInstance.RemoveView(ViewEnum.BUILD_MENU_UI, null, false);
+                    viewManagerInstance.RemoveView(ViewEnum.TERRAFORM_MENU_UI, null, false);
+                    viewManagerInstance.RemoveView(ViewEnum.MISSION_BUBBLE_VIEW, null, false);
+                    ViewManager.Instance.AddView(ViewEnum.MAIN_HUD_UI);
                 }
 
                 // This uses true so the peer counts and the player level show their final values
@@ -499,7 +510,7 @@ namespace Evrivik.RCTM.Views
 
                 switch (localEvent)
                 {
-                    case LocalizationEvent.SwitchLanguage:
+                    case LocalizationEvent.LanguageChanged:
                         // Park value and visitor texts refresh only inside a park. Currency texts
                         // refresh in a park and in the park hub. The true argument forces the
                         // texts to refresh for the new language.
@@ -570,30 +581,30 @@ namespace Evrivik.RCTM.Views
         /// </summary>
         public static void ClearScreen()
         {
-            if (ViewManager.Instance.IsActiveView(ViewIndex.INFO_PANEL_VIEW))
+            if (ViewManager.Instance.IsActiveView(ViewEnum.INFO_PANEL_VIEW))
             {
                 InfoPanelView.InfoPanelViewCommandStruct info = new InfoPanelView.InfoPanelViewCommandStruct();
                 info.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.CLOSE_VIEW;
-                ViewManager.Instance.UpdateView(ViewIndex.INFO_PANEL_VIEW, info);
+                ViewManager.Instance.UpdateView(ViewEnum.INFO_PANEL_VIEW, info);
             }
 
             ViewManager viewManagerInstance = ViewManager.Instance;
-            viewManagerInstance.RemoveView(ViewIndex.NEW_MISSION_VIEW, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.CHALLENGE_POPUP_VIEW, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.SCORE_VIEW, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.GUEST_RIDE_VIEW, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.ENTITY_HUD, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.HEAD_QUARTER_OVERVIEW_UI, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.GRID_ELIGIBILITY_HUD, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.STATS_PANEL, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.TRACK_DECORATION_HUD_VIEW, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.TUTORIAL_UI_VIEW, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.EDITOR_METRO_TIMER_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.NEW_MISSION_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.CHALLENGE_POPUP_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.SCORE_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.GUEST_RIDE_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.ENTITY_HUD, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.HEAD_QUARTER_OVERVIEW_UI, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.GRID_ELIGIBILITY_HUD, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.STATS_PANEL, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.TRACK_DECORATION_HUD_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.TUTORIAL_UI_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.EDITOR_METRO_TIMER_VIEW, null, false);
             MissionBubble.CloseMissionBubble();
-            viewManagerInstance.AddView(ViewIndex.TERRAFORM_MENU_UI, null);
-            viewManagerInstance.AddView(ViewIndex.BUILD_MENU_UI, null);
-            viewManagerInstance.AddView(ViewIndex.MISSION_BUBBLE_VIEW, null);
-            viewManagerInstance.AddView(ViewIndex.MAIN_HUD_UI, null);
+            viewManagerInstance.AddView(ViewEnum.TERRAFORM_MENU_UI, null);
+            viewManagerInstance.AddView(ViewEnum.BUILD_MENU_UI, null);
+            viewManagerInstance.AddView(ViewEnum.MISSION_BUBBLE_VIEW, null);
+            viewManagerInstance.AddView(ViewEnum.MAIN_HUD_UI, null);
 
             EventSystem.Dispatch(GameStateEvent.NormalGameState);
         }
@@ -764,7 +775,7 @@ namespace Evrivik.RCTM.Views
                 acceptButtonCallback = QuitGame,
                 closeButtonEnabled = true
             };
-            ViewManager.Instance.AddView(ViewIndex.GAME_DIALOG, quitDialog);
+            ViewManager.Instance.AddView(ViewEnum.GAME_DIALOG, quitDialog);
         }
 
         private void QuitGame(object data = null)
@@ -940,7 +951,7 @@ namespace Evrivik.RCTM.Views
                 acceptButtonString = "Ok",
             };
 
-            ViewManager.Instance.AddView(ViewIndex.GAME_DIALOG, dialog);
+            ViewManager.Instance.AddView(ViewEnum.GAME_DIALOG, dialog);
         }
 
         public void UI_DebugMissionConsole()
@@ -976,11 +987,11 @@ namespace Evrivik.RCTM.Views
             SetMainHUDViewType(UpdateViewCommand.ChangeToScenarioEndedView);
 
             ViewManager viewManagerInstance = ViewManager.Instance;
-            viewManagerInstance.RemoveView(ViewIndex.BUILD_MENU_UI, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.TERRAFORM_MENU_UI, null, false);
-            viewManagerInstance.RemoveView(ViewIndex.MISSION_BUBBLE_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.BUILD_MENU_UI, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.TERRAFORM_MENU_UI, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.MISSION_BUBBLE_VIEW, null, false);
 
-            viewManagerInstance.RemoveView(ViewIndex.INFO_PANEL_VIEW, null, false);
+            viewManagerInstance.RemoveView(ViewEnum.INFO_PANEL_VIEW, null, false);
         }
 
         public void UI_DebugCompleteScenario()

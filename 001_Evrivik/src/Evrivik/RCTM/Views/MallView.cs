@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using CarbonCore.Utils.Unity.Utils;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.Database;
@@ -120,7 +119,7 @@ namespace Evrivik.RCTM.Views
 
         public override void TransitionIn(ViewTransitionComplete onInComplete)
         {
-            MainHUDView mainHud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewNames.MainHUD);
+            MainHUDView mainHud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 
             mainHud.ViewLostFocus();
 
@@ -536,10 +535,10 @@ namespace Evrivik.RCTM.Views
         public void CloseUi()
         {
             ViewManager viewManager = ViewManager.Instance;
-            viewManager.RemoveView(ViewNames.GameWorld);
-            viewManager.AddView(ViewNames.Tiki);
-            viewManager.AddView(ViewNames.GameUI);
-            viewManager.AddView(ViewNames.MainHUD);
+            viewManager.RemoveView(ViewEnum.GameWorld);
+            viewManager.AddView(ViewEnum.Tiki);
+            viewManager.AddView(ViewEnum.GameUI);
+            viewManager.AddView(ViewEnum.MainHUDView);
             EventSystem.Dispatch(GameStateEvent.NormalGameState);
         }
 

@@ -75,7 +75,7 @@ namespace Evrivik.RCTM.Views
 
 		public override void TransitionIn(ViewTransitionComplete onInComplete)
 		{
-			MainHUDView mainHud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewNames.MainHUD);
+			MainHUDView mainHud = ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
 			mainHud.ViewLostFocus();
 
 			ParkManager.currentParkManager.UnselectCurrentParkEntity();
@@ -115,7 +115,7 @@ namespace Evrivik.RCTM.Views
 
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose, 1.0f);
 			// Gives focus back to the HUD that TransitionIn took it from.
-			ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewNames.MainHUD).ViewGainedFocus();
+			ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView).ViewGainedFocus();
 
 			base.TransitionOut(onOutComplete);
 		}
@@ -130,7 +130,7 @@ namespace Evrivik.RCTM.Views
 		{
 			// The reward-video view is added before the video starts, and the popup closes right
 			// away. The boost is then left to the video flow.
-			ViewManager.Instance.AddView(ViewNames.RewardVideo);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.RewardVideo);
 			MemoryCleaner.CleanMemory();
 
 			RewardVideosManager.Instance.ShowMarketingVideo();
@@ -140,7 +140,7 @@ namespace Evrivik.RCTM.Views
 
 		public void UI_OpenTicketStore()
 		{
-			ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewNames.MainHUD).UI_OpenShopTicket();
+			ViewManager.Instance.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView).UI_OpenShopTicket();
 
 			CloseView();
 		}
@@ -163,7 +163,7 @@ namespace Evrivik.RCTM.Views
 
 		private void CloseView()
 		{
-			ViewManager.Instance.RemoveView(ViewNames.Marketing);
+			ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MarketingCampaignsView);
 		}
 	}
 }

@@ -108,7 +108,7 @@ namespace Evrivik.RCTM.Views
         public override void TransitionIn(ViewTransitionComplete onInComplete)
         {
             // The main HUD loses focus while the popup is open.
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewIdx.MainHUD).ViewLostFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUD).ViewLostFocus();
 
             Evrivik.RCTM.Sound.SoundManager.Instance.PlaySoundFX(Evrivik.RCTM.Sound.SoundManager.Instance.SoundBank.PopupOpen, 1.0f);
 
@@ -329,12 +329,12 @@ namespace Evrivik.RCTM.Views
                         // Marks that a game started, so closing the view does not send the park
                         // back to the normal game state.
                         isPlaying = true;
-                        ViewManager.Instance.RemoveView(ViewIdx.MiniGames);
+                        ViewManager.Instance.RemoveView(ViewEnum.MiniGames);
                     }
                 }
-                else if (!ViewManager.Instance.IsActiveView(ViewIdx.Toast))
+                else if (!ViewManager.Instance.IsActiveView(ViewEnum.Toast))
                 {
-                    ViewManager.Instance.AddView(ViewIdx.Toast, string.Format(Localization.Instance.GetLocalizedString(view__minigame__entrance_panel__error_message), Localization.Instance.GetLocalizedString(entity.parkEntityData.locNameId)));
+                    ViewManager.Instance.AddView(ViewEnum.Toast, string.Format(Localization.Instance.GetLocalizedString(view__minigame__entrance_panel__error_message), Localization.Instance.GetLocalizedString(entity.parkEntityData.locNameId)));
                 }
             }
             else
@@ -347,13 +347,13 @@ namespace Evrivik.RCTM.Views
                     reopenMiniGameOnClose = true
                 };
 
-                ViewManager.Instance.AddView(ViewIdx.ParkEntityInfo, info);
+                ViewManager.Instance.AddView(ViewEnum.ParkEntityInfo, info);
             }
         }
 
         public void UI_CloseView()
         {
-            ViewManager.Instance.RemoveView(ViewIdx.MiniGames);
+            ViewManager.Instance.RemoveView(ViewEnum.MiniGames);
 
             // While a mini-game is running, the state is left to the game itself instead of being
             // reset to normal.
@@ -403,7 +403,7 @@ namespace Evrivik.RCTM.Views
             GameDialog gameDialog = new GameDialog(Localization.Instance.GetLocalizedString(view__minigame__entrance_panel__rules_text));
             gameDialog.title = Localization.Instance.GetLocalizedString(view__minigame__entrance_panel__rules_title);
             gameDialog.alignement = TextAnchor.UpperLeft;
-            ViewManager.Instance.AddView(ViewIdx.Doodle, gameDialog);
+            ViewManager.Instance.AddView(ViewEnum.Doodle, gameDialog);
         }
         #endregion
         #endregion

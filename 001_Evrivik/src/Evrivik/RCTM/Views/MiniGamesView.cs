@@ -17,6 +17,8 @@ namespace Evrivik.RCTM.Views
     using Events;
     using UnityEngine;
     using UnityEngine.UI;
+    using Evrivik.RCTM.L10N;
+    using Evrivik.RCTM.Utils;
 
     /// <summary>
     /// Full-screen view for one timed mini-game: countdown, per-second timer, score and bracket
@@ -133,7 +135,7 @@ namespace Evrivik.RCTM.Views
         {
             // Order matters: the HUD loses focus, park music stops, and the main camera is turned
             // off before the mini-game prefab is added.
-            ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewList.MainHUDView).ViewLostFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView).ViewLostFocus();
 
             SoundManager.Instance.StopBGMusic();
 
@@ -427,7 +429,7 @@ namespace Evrivik.RCTM.Views
         
         public void UI_CloseView()
         {
-            ViewManager.Instance.RemoveView((int)GameViewList.MiniGamesView);
+            ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MiniGameView);
         }
 
         IEnumerator StartMiniGame()
@@ -597,7 +599,7 @@ namespace Evrivik.RCTM.Views
             // Rewards are granted only after the tap, at the FX container's position.
             miniGamesManager.GiveMiniGameReward(rewardDict, overlayFXContainer.transform.position);
 
-            ViewManager.Instance.RemoveView((int)GameViewList.MiniGamesView);
+            ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MiniGameView);
         }
 
         void UpdateScore(int score)

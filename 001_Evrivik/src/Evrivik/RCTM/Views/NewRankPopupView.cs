@@ -56,7 +56,7 @@ namespace Evrivik.RCTM.Views
             // entry. A rank of 0 or less gives a negative index and throws.
             int rank = data.rank > 3 ? 3 : data.rank - 1;
             rankedText.text = Localization.Instance.GetLocalizedString(rankTitleLocalization[rank]);
-            string type = Localization.Instance.GetLocalizedString(data.type == NewRankLeaderboardData.RankType.Global ? GlobalRanking : LocalRanking);
+            string type = Localization.Instance.GetLocalizedString(data.type == LeaderboardType.Global ? GlobalRanking : LocalRanking);
             // The message format takes the player name as {0} and the localized leaderboard type
             // as {1}.
             messageText.text = string.Format(Localization.Instance.GetLocalizedString(rankMessageLocalization[rank]), data.name, type);

@@ -7,7 +7,6 @@ using DG.Tweening;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
-using Utils;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
@@ -340,7 +339,7 @@ namespace Evrivik.RCTM.Views
 			dialog.title = Localization.Instance.GetLocalizedString(ConfirmToStoreTitle);
 			dialog.acceptButtonString = Localization.Instance.GetLocalizedString(ParkConstants.LocalizationKeyYes);
 			dialog.acceptButtonCallback = DispatchDeleteParkEntityEvent;
-			ViewManager.Instance.AddView(ViewIDs.View__Default_Ok_Cancel_Dialog,dialog);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__Default_Ok_Cancel_Dialog,dialog);
 		}
 
 		public void UI_SellButton()
@@ -359,7 +358,7 @@ namespace Evrivik.RCTM.Views
 				dialog.title = localizationInstance.GetLocalizedString(ConfirmToSellTitle);
 				dialog.acceptButtonString = localizationInstance.GetLocalizedString(ParkConstants.LocalizationKeyYes);
 				dialog.acceptButtonCallback = DispatchSellParkEntityEvent;
-				ViewManager.Instance.AddView(ViewIDs.View__Default_Ok_Cancel_Dialog,dialog);
+				ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__Default_Ok_Cancel_Dialog,dialog);
 			}
 			else
 			{
@@ -381,7 +380,7 @@ namespace Evrivik.RCTM.Views
 				parkEntity = dataObj.parkEntity
 			};
 
-			ViewManager.Instance.AddView(ViewIDs.View__ColorSelectionHUDView, o);
+			ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__ColorSelectionHUDView, o);
 			CloseView();
 		}
 			
@@ -405,11 +404,11 @@ namespace Evrivik.RCTM.Views
 		public override void TransitionIn(ViewTransitionComplete onInComplete)
 		{
 			ViewManager viewManager = ViewManager.Instance;
-			MainHUDView hudView = viewManager.GetStayAliveView<MainHUDView>(ViewIDs.View__MainHUDView);
+			MainHUDView hudView = viewManager.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__MainHUDView);
 			hudView.ViewLostFocus();
 			// The colour selection HUD is removed while this view is open. TransitionOut adds it
 			// back.
-			viewManager.RemoveView(ViewIDs.View__ColorSelectionHUDView);
+			viewManager.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__ColorSelectionHUDView);
 
 
 
@@ -436,12 +435,12 @@ namespace Evrivik.RCTM.Views
 			ViewManager viewManager = ViewManager.Instance;
 			// The main HUD regains focus only in park mode, and not when leaving for the buy-more
 			// flow.
-			if (currentParkState == global::ParkEditor.ParkState.ParkMode && !isBuyingMore)
+			if (currentParkState == global::ParkEditor.ParkState.RegularMode && !isBuyingMore)
 			{
-				MainHUDView hudView = viewManager.GetStayAliveView<MainHUDView>(ViewIDs.View__MainHUDView);
+				MainHUDView hudView = viewManager.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__MainHUDView);
 				hudView.ViewGainedFocus();
 			}
-			viewManager.AddView(ViewIDs.View__ColorSelectionHUDView);
+			viewManager.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__ColorSelectionHUDView);
 
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
 			base.TransitionOut(onOutComplete);

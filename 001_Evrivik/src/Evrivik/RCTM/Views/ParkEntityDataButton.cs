@@ -2,47 +2,18 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Evrivik.RCTM.InputManagement;
 using UnityEngine;
 using UnityEngine.UI;
-using Copper.App;
-using Copper.Audio;
-using Copper.Design;
 using Copper.Module.ViewManagerSystem;
-using Copper.Nav;
-using CopperScript.BYORT;
-using Evrivik.RCTM.BYORT;
-using Evrivik.RCTM.Level;
 using Evrivik.RCTM.DeLorean;
-using Evrivik.RCTM.Career;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Enums;
-using Evrivik.RCTM.Foundation;
-using Evrivik.RCTM.General;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.ScriptableObjects;
-using Evrivik.RCTM.Audio;
-using Evrivik.RCTM.PvP;
-using Evrivik.RCTM.Quests;
-using Evrivik.RCTM.ViewManagerSystem;
-using Evrivik.RCTM.Views.Cards.Interactions;
-using Evrivik.RCTM.Views.MessageBox;
-using Evrivik.RCTM.Quests.Background;
-using Evrivik.RCTM.Views.MessageBox.MessageBoxHandler;
-using Evrivik.RCTM.Views.Panels;
-using Evrivik.RCTM.PvP.PvPRanking;
-using Evrivik.RCTM.PvP.PvPRanking.UI;
 using DG.Tweening;
 using Object = UnityEngine.Object;
-using Evrivik.RCTM.Views.Coasters;
-using Evrivik.RCTM.Views.Coasters.Customize;
-using Evrivik.RCTM.Views.HUD;
-using CarbonCore.Utils.Unity.Vibration;
+using Evrivik.RCTM.Views;
 
-namespace Evrivik.RCTM.Views
-{
     public partial class ParkEntityDataButton : BaseView
     {
         /// <summary>
@@ -171,7 +142,7 @@ namespace Evrivik.RCTM.Views
         /// </summary>
         private bool CanDestroy(bool isOpeningCard)
         {
-            return !inBuildMenu && !isOpeningCard && !reopenMallOnClose && !ViewManager.Instance.IsActiveView(ViewsID.Hud_mall_mallPurchase);
+            return !inBuildMenu && !isOpeningCard && !reopenMallOnClose && !ViewManager.Instance.IsActiveView(ViewEnum.Hud_mall_mallPurchase);
         }
 
         public void UI_MallPurchase()
@@ -553,35 +524,35 @@ namespace Evrivik.RCTM.Views
                 switch (coasterPart)
                 {
                     case CoasterColorPartFilters.Track:
-                        iconSprite = brick.baseCoasterData.BaseSet.GetImage("Items/ItemImages/");
+                        iconSprite = brick.baseCoasterData.BaseSet.GetImage();
                         break;
                     case CoasterColorPartFilters.Train:
                         var trainMod = brick.GetCoasterTrainModifierData();
                         if (trainMod != null)
                         {
-                            iconSprite = trainMod.GetImage("Items/ItemImages/");
+                            iconSprite = trainMod.GetImage();
                         }
                         else
                         {
-                            iconSprite = brick.baseCoasterData.Train.GetImage("Items/ItemImages/");
+                            iconSprite = brick.baseCoasterData.Train.GetImage();
                         }
                         break;
                     case CoasterColorPartFilters.Station:
                         var stationMod = brick.GetCoasterStationModifierData();
                         if (stationMod != null)
                         {
-                            iconSprite = stationMod.GetImage("Items/ItemImages/");
+                            iconSprite = stationMod.GetImage();
                         }
                         else
                         {
-                            iconSprite = brick.baseCoasterData.Station.GetImage("Items/ItemImages/");
+                            iconSprite = brick.baseCoasterData.Station.GetImage();
                         }
                         break;
                 }
             }
             else
             {
-                iconSprite = entityData.parkEntityData.GetImage("Items/ItemImages/");
+                iconSprite = entityData.parkEntityData.GetImage();
             }
 
             // If no sprite is found, the previous icon and its colour stay as they were.
@@ -598,7 +569,7 @@ namespace Evrivik.RCTM.Views
             // This assumes cardData is a BlueprintCoasterData. Any other type makes bpData null,
             // and the next line then throws.
             var bpData = (cardData as BlueprintCoasterData);
-            bool isCustomBYO = bpData.identificationName.Contains(Localization.string_Custom);
+            bool isCustomBYO = bpData.identificationName.Contains(string_Custom);
 
             var bpCoaster = bpData.CoasterSaveData;
             bool levelRequirementMet = true;
@@ -628,7 +599,7 @@ namespace Evrivik.RCTM.Views
                     // factor of 60.
                     creationTime.text = string.Format(Localization.Instance.GetLocalizedString(MessageID.blueprint_creation_time), Localization.Instance.StringFormatSeconds(elapsedMinutes * 60));
 
-                    var bpCustomImg = (cardData as BlueprintCoasterData).CoasterBYO.GetImage("Items/ItemImages/");
+                    var bpCustomImg = (cardData as BlueprintCoasterData).CoasterBYO.GetImage();
 
                     parkEntityIcon.sprite = bpCustomImg;
                     parkEntityIcon.material = null;
@@ -636,7 +607,7 @@ namespace Evrivik.RCTM.Views
                 }
                 else
                 {
-                    var img = entity.GetImage("Items/ItemImages/");
+                    var img = entity.GetImage();
                     if (parkEntityIcon)
                     {
                         if (img)
@@ -819,7 +790,7 @@ namespace Evrivik.RCTM.Views
 
         public void InitializeCoasterBlueprintBigCard(BaseCardData entityData, ParkEntity parkEntity, BlueprintCoasterData bpData, bool inBuildMenu)
         {
-            bool isCustomBYO = bpData.identificationName.Contains(Localization.string_Custom);
+            bool isCustomBYO = bpData.identificationName.Contains(string_Custom);
 
             cardTypeText.text = EnumToStringConverter.GetStringValueForCoasterType(entityData.GetCoasterType());
             // This reads the bpCoasterData field rather than the bpData argument, so it relies on
@@ -864,7 +835,7 @@ namespace Evrivik.RCTM.Views
 
             if (!isCustomBYO)
             {
-                var img = entity.GetImage("Items/ItemImages/");
+                var img = entity.GetImage();
                 if (parkEntityIcon)
                 {
                     if (img)
@@ -878,7 +849,7 @@ namespace Evrivik.RCTM.Views
             }
             else
             {
-                var bpCustomImg = bpData.CoasterBYO.GetImage("Items/ItemImages/");
+                var bpCustomImg = bpData.CoasterBYO.GetImage();
 
                 parkEntityIcon.sprite = bpCustomImg;
                 parkEntityIcon.material = null;
@@ -951,7 +922,7 @@ namespace Evrivik.RCTM.Views
                             var amountValue = ownedCard.amount;
                             if (cardAmountValue != null)
                             {
-                                amountValue = (float)cardAmountValue;
+                                amountValue = (int)cardAmountValue;
                             }
 
                             if (amountValue >= ownedCard.entityData.GetMaxStored())
@@ -1024,4 +995,3 @@ namespace Evrivik.RCTM.Views
             }
         }
     }
-}

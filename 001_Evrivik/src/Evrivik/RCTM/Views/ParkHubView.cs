@@ -1,4 +1,3 @@
-using Copper.Module.DataManagementSystem;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Scenario;
@@ -63,8 +62,8 @@ namespace Evrivik.RCTM.Views
         {
             // The hub view is removed from the view manager first, and the main HUD is added so it
             // shows over the hub.
-            ViewManager.Instance.RemoveView((int)SceneEnum.ParkHub);
-            ViewManager.Instance.AddView((int)OverlayType.INT_MainHUD);
+            ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkHub);
+            ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD);
 
             ParkHubIconMarkersManager.Instance.Initialize(this.gameObject);
 
@@ -84,7 +83,7 @@ namespace Evrivik.RCTM.Views
 
             if(ScenarioManager.shouldClaimScenario)
             {
-                ViewManager.Instance.AddView((int)ModalType.MOD_ScenarioClaimReward, false);
+                ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_ScenarioClaimReward, false);
             }
 
             // Must stay paired with the Unregister in TransitionOut, or a hidden hub keeps
@@ -100,7 +99,7 @@ namespace Evrivik.RCTM.Views
 
         public override void TransitionOut(ViewTransitionComplete onOutComplete)
         {
-            ViewManager.Instance.RemoveView((int)OverlayType.INT_MainHUD);
+            ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD);
 
             ParkHubIconMarkersManager.Instance.Dispose();
 
@@ -201,7 +200,7 @@ namespace Evrivik.RCTM.Views
 							// Each value is the config park value scaled by ParkValueMultiplier,
 							// e.g. 50 times a multiplier of 1000 shows as 50000 in game currency
 							// format.
-							medalsParkValue[i].text = l10n.StringFormatGameCurrency(medalsConfig[i].parkValue * ScenarioMedalsValue.ParkValueMultiplier);
+							medalsParkValue[i].text = l10n.StringFormatGameCurrency((ulong)medalsConfig[i].parkValue * ScenarioMedalsValue.ParkValueMultiplier);
                         }
                     }
                 }
@@ -211,7 +210,7 @@ namespace Evrivik.RCTM.Views
 
             if(mainHud == null)
             {
-                mainHud = ViewManager.Instance.GetActiveView<MainHUDView>((int)OverlayType.INT_MainHUD);
+                mainHud = ViewManager.Instance.GetActiveView<MainHUDView>((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD);
             }
 
             if (mainHud != null)

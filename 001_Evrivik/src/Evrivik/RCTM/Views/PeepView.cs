@@ -1,7 +1,6 @@
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.AI.Peeps;
 using Evrivik.RCTM.Data;
-using Evrivik.RCTM.Drop;
 using Evrivik.RCTM.Events;
 using UnityEngine;
 using UnityEngine.UI;
@@ -83,7 +82,7 @@ namespace Evrivik.RCTM.Views
             var viewManager = ViewManager.Instance;
             // The HUD is fetched as a stay-alive view and must exist, or this call throws;
             // TransitionOut restores focus the same way.
-            viewManager.GetStayAliveView<MainHUDView>((int)OverlayType.INT_MainHUD).ViewLostFocus();
+            viewManager.GetStayAliveView<MainHUDView>((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD).ViewLostFocus();
             ParkManager.currentParkManager.UnselectCurrentParkEntity();
 
             // Any open marketing campaign feedback is closed so it does not show over this modal.
@@ -93,7 +92,7 @@ namespace Evrivik.RCTM.Views
 
         public override void TransitionOut(ViewTransitionComplete onOutComplete)
         {
-            ViewManager.Instance.GetStayAliveView<MainHUDView>((int)OverlayType.INT_MainHUD).ViewGainedFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD).ViewGainedFocus();
 
             base.TransitionOut(onOutComplete);
         }
@@ -172,7 +171,7 @@ namespace Evrivik.RCTM.Views
 
         void CloseView()
         {
-            ViewManager.Instance.RemoveView((int)ModalType.MOD_PeepView);
+            ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_PeepView);
             // Tapping through tells the thoughts manager the bubbles view was dismissed.
             PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
         }

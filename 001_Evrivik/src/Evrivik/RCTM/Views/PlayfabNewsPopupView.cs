@@ -32,9 +32,9 @@ namespace Evrivik.RCTM.Views
             // returns the game to its normal state.
             MemoryCleaner.CleanMemory();
             var viewManager = ViewManager.Instance;
-            viewManager.AddView((int)OverlayType.INT_MainHUD);
-            viewManager.AddView((int)OverlayType.INT_ActivityIndicator);
-            viewManager.AddView((int)GameBarType.GAME_MainGameBar);
+            viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD);
+            viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_ActivityIndicator);
+            viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
             EventSystem.Dispatch(GameState.GameStateEvent.NormalGameState);
 
             base.TransitionOut(onOutComplete);
@@ -59,7 +59,7 @@ namespace Evrivik.RCTM.Views
                 // news as seen.
                 Utils.PlayerPrefsX.SetString(Social.SocialPlatformsManager.TitleNewsId, itemNews.NewsId);
             }
-            ViewManager.Instance.RemoveView((int)ModalType.MOD_PlayfabNews);
+            ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_PlayfabNews);
         }
 
         public void UI_Facebook_LikeUs_Button()

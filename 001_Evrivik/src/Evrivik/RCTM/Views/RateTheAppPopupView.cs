@@ -82,9 +82,9 @@ namespace Evrivik.RCTM.Views
         {
             MemoryCleaner.CleanMemory();
             var viewManager = ViewManager.Instance;
-            viewManager.AddView((int)OverlayType.INT_MainHUD);
-            viewManager.AddView((int)OverlayType.INT_ActivityIndicator);
-            viewManager.AddView((int)GameBarType.GAME_MainGameBar);
+            viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD);
+            viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_ActivityIndicator);
+            viewManager.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MainHUDView);
 
             PlayerNotificationPopupManager.Instance.IsShowingRatePopup = false;
 
@@ -108,9 +108,9 @@ namespace Evrivik.RCTM.Views
             {
                 // Rating without stars shows an error toast, only when no toast is already up, and
                 // keeps the popup open.
-                if (!ViewManager.Instance.IsActiveView((int)ModalType.MOD_Toast))
+                if (!ViewManager.Instance.IsActiveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_Toast))
                 {
-                    ViewManager.Instance.AddView((int)ModalType.MOD_Toast, Localization.Instance.GetLocalizedString("popup__rating__error"));
+                    ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_Toast, Localization.Instance.GetLocalizedString("popup__rating__error"));
                 }
             }
             else
@@ -187,7 +187,7 @@ namespace Evrivik.RCTM.Views
         /// </summary>
         public void UI_CloseView()
         {
-            ViewManager.Instance.RemoveView((int)ModalType.MOD_RateTheAppPopup);
+            ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.MOD_RateTheAppPopup);
         }
 
         /// <summary>

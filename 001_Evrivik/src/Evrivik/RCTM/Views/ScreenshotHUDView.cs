@@ -64,11 +64,11 @@ namespace Evrivik.RCTM.Views
             ScreenshotManager.Instance.HideNewFrameMarker();
 
             ViewManager viewManager = ViewManager.Instance;
-            viewManager.UpdateView(ViewName.MainHUD, MainHUDView.UpdateViewCommand.ChangeToEmptyView);
-            viewManager.RemoveView(ViewName.Camera, null);
-            viewManager.RemoveView(ViewName.DiscriminationHint, null);
-            viewManager.RemoveView(ViewName.TouchInputHUD, null);
-            viewManager.RemoveView(ViewName.NotificationHUD, null);
+            viewManager.UpdateView(ViewEnum.MainHUD, MainHUDView.UpdateViewCommand.ChangeToEmptyView);
+            viewManager.RemoveView(ViewEnum.Camera, null);
+            viewManager.RemoveView(ViewEnum.DiscriminationHint, null);
+            viewManager.RemoveView(ViewEnum.TouchInputHUD, null);
+            viewManager.RemoveView(ViewEnum.NotificationHUD, null);
 
             // Screenshot callback
             ScreenshotManager.OnScreenshotTaken += OnScreenshotTaken;
@@ -91,13 +91,13 @@ namespace Evrivik.RCTM.Views
             ViewManager viewManager = ViewManager.Instance;
             if (SystemManager.IsPlayingScenario() && ScenarioManager.Instance.IsCurrentScenarioCompleted())
             {
-                viewManager.UpdateView(ViewName.MainHUD, MainHUDView.UpdateViewCommand.ChangeToScenarioEndedView);
+                viewManager.UpdateView(ViewEnum.MainHUD, MainHUDView.UpdateViewCommand.ChangeToScenarioEndedView);
             }
             else
             {
-                viewManager.AddView(ViewName.Camera);
-                viewManager.AddView(ViewName.DiscriminationHint);
-                viewManager.AddView(ViewName.TouchInputHUD);
+                viewManager.AddView(ViewEnum.Camera);
+                viewManager.AddView(ViewEnum.DiscriminationHint);
+                viewManager.AddView(ViewEnum.TouchInputHUD);
                 EventSystem.Dispatch(GameStateEvent.NormalGameState);
             }
 
@@ -118,7 +118,7 @@ namespace Evrivik.RCTM.Views
         public void UI_CloseView()
         {
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuClose);
-            ViewManager.Instance.RemoveView(ViewName.PhotoBooth);
+            ViewManager.Instance.RemoveView(ViewEnum.PhotoBooth);
         }
 
         public void UI_SetPictureFrame(PictureFrameButton pictureFrame)
@@ -136,9 +136,9 @@ namespace Evrivik.RCTM.Views
             {
                 // The tooltip is added only when none is showing and the frame has a lock message,
                 // so repeated taps on locked frames do not stack tooltips.
-                if (!ViewManager.Instance.IsActiveView(ViewName.RestrictedFrameTooltip) && !string.IsNullOrEmpty(currentFrame.lockLocid))
+                if (!ViewManager.Instance.IsActiveView(ViewEnum.RestrictedFrameTooltip) && !string.IsNullOrEmpty(currentFrame.lockLocid))
                 {
-                    ViewManager.Instance.AddView(ViewName.RestrictedFrameTooltip, Localization.Instance.GetLocalizedString(currentFrame.lockLocid));
+                    ViewManager.Instance.AddView(ViewEnum.RestrictedFrameTooltip, Localization.Instance.GetLocalizedString(currentFrame.lockLocid));
                 }
                 // A locked frame is looked up only to read its lock message; clearing it
                 // afterwards means the next tap on any frame, including this one, is never
@@ -257,7 +257,7 @@ namespace Evrivik.RCTM.Views
             // Menus and any lock tooltip are removed before capture so they are left out of the
             // picture; OnScreenshotTaken restores the menus.
             SetUIVisibility(false);
-            ViewManager.Instance.RemoveView(ViewName.RestrictedFrameTooltip);
+            ViewManager.Instance.RemoveView(ViewEnum.RestrictedFrameTooltip);
 
             ScreenshotManager.Instance.GenerateScreenshot();
         }

@@ -144,7 +144,7 @@ namespace Evrivik.RCTM.Views
                         ShopPack pack = Shop.GetShopPackOfId(shopBannerData.relatedShopItem);
                         if (pack != null && pack.isActive && pack.levelUnlock <= Player.Account.Instance.PlayerLevel)
                         {
-                            if (pack.seasonal == SeasonalEnum.Regular || pack.seasonal == SeasonalManager.Instance.SeasonEnum)
+                            if (pack.seasonal == FilterEnum.None || pack.seasonal == SeasonalManager.Instance.SeasonEnum)
                             {
                                 // In the VIP category only the two VIP subscription packs get
                                 // banners; in every other case all eligible packs do.
@@ -295,7 +295,7 @@ namespace Evrivik.RCTM.Views
                         ShopPack pack = Shop.GetShopPackOfId(shopBannerData.relatedShopItem);
                         if (pack != null && pack.isActive && pack.levelUnlock <= Player.Account.Instance.PlayerLevel)
                         {
-                            if (pack.seasonal == SeasonalEnum.Regular || pack.seasonal == SeasonalManager.Instance.SeasonEnum)
+                            if (pack.seasonal == FilterEnum.None || pack.seasonal == SeasonalManager.Instance.SeasonEnum)
                             {
                                 if (nonAreadyPurchaseOrClaimedPack.Contains(pack))
                                 {

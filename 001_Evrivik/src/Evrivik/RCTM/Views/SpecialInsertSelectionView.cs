@@ -1,9 +1,7 @@
 using Copper.Module.ViewManagerSystem;
-using Copper.Overlord_System.Camera_System;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Sound;
-using Observatory.Analytics;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -156,7 +154,7 @@ namespace Evrivik.RCTM.Views
                                             // already owned. This filter must match the placement
                                             // loop below, or the content width and card count
                                             // disagree.
-                                            if (card.seasonal != SeasonalFuncModifier.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
+                                            if (card.seasonal != GeneratedEnums.FilterEnum.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
                                             {
                                                 continue;
                                             }
@@ -190,7 +188,7 @@ namespace Evrivik.RCTM.Views
                         CoasterSpecialInsertData card = CardDatabase.CoasterSpecialInsertDatabase[i];
                         if (card.coasterType == coasterBrick.baseCoasterData.coasterType)
                         {
-                            if (card.seasonal != SeasonalFuncModifier.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
+                            if (card.seasonal != GeneratedEnums.FilterEnum.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
                             {
                                 continue;
                             }
@@ -256,7 +254,7 @@ namespace Evrivik.RCTM.Views
                                     CoasterTrainModifierData card = CardDatabase.CoasterTrainModifierDatabase[i];
                                     if (card.coasterType == coasterBrick.baseCoasterData.coasterType)
                                     {
-                                        if (card.seasonal != SeasonalFuncModifier.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
+                                        if (card.seasonal != GeneratedEnums.FilterEnum.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
                                         {
                                             continue;
                                         }
@@ -308,7 +306,7 @@ namespace Evrivik.RCTM.Views
                     CoasterTrainModifierData card = CardDatabase.CoasterTrainModifierDatabase[i];
                     if (card.coasterType == coasterBrick.baseCoasterData.coasterType)
                     {
-                        if (card.seasonal != SeasonalFuncModifier.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
+                        if (card.seasonal != GeneratedEnums.FilterEnum.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
                         {
                             continue;
                         }
@@ -372,7 +370,7 @@ namespace Evrivik.RCTM.Views
                                     CoasterStationModifierData card = CardDatabase.CoasterStationModifierDatabase[i];
                                     if (card.coasterType == coasterBrick.baseCoasterData.coasterType)
                                     {
-                                        if (card.seasonal != SeasonalFuncModifier.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
+                                        if (card.seasonal != GeneratedEnums.FilterEnum.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
                                         {
                                             continue;
                                         }
@@ -422,7 +420,7 @@ namespace Evrivik.RCTM.Views
                     CoasterStationModifierData card = CardDatabase.CoasterStationModifierDatabase[i];
                     if (card.coasterType == coasterBrick.baseCoasterData.coasterType)
                     {
-                        if (card.seasonal != SeasonalFuncModifier.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
+                        if (card.seasonal != GeneratedEnums.FilterEnum.None && card.seasonal != SeasonalManager.Instance.SeasonEnum && !card.IsCardOwned())
                         {
                             continue;
                         }
@@ -483,7 +481,7 @@ namespace Evrivik.RCTM.Views
             commandStruct.viewCardType = viewCardType;
             commandStruct.coasterBrick = coasterBrick;
 
-            ViewManager.Instance.AddView(ViewIDReferences.SPECIAL_INSERT_SELECTION_VIEW_ID, commandStruct);
+            ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SpecialInsertSelectionView, commandStruct);
         }
 
         /// <summary>
@@ -492,12 +490,12 @@ namespace Evrivik.RCTM.Views
         /// </summary>
         public static void RefreshView()
         {
-            if (ViewManager.Instance.IsActiveView(ViewIDReferences.SPECIAL_INSERT_SELECTION_VIEW_ID))
+            if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SpecialInsertSelectionView))
             {
                 CoasterCardSelectionViewCommandStruct commandStruct = new CoasterCardSelectionViewCommandStruct();
                 commandStruct.viewCommand = ViewCommand.REFRESH_VIEW;
 
-                ViewManager.Instance.UpdateView(ViewIDReferences.SPECIAL_INSERT_SELECTION_VIEW_ID, commandStruct);
+                ViewManager.Instance.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SpecialInsertSelectionView, commandStruct);
             }
         }
 
@@ -507,7 +505,7 @@ namespace Evrivik.RCTM.Views
         /// </summary>
         public static void CloseView()
         {
-            ViewManager.Instance.RemoveView(ViewIDReferences.SPECIAL_INSERT_SELECTION_VIEW_ID);
+            ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.SpecialInsertSelectionView);
 
             // Since there are multiple secondary views opened up to view cards, we need to reopen menu actions
             CoasterBuildingView.OpenButtonsPanel();

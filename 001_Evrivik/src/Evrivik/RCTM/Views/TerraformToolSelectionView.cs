@@ -156,9 +156,9 @@ namespace Evrivik.RCTM.Views
 
             ViewManager viewManager = ViewManager.Instance;
 
-            viewManager.UpdateView(ViewID.MODULE_PARK_ICON_MARKERS, new ParkEntitiesIconMarkersView.IconMarkerTypeFilter[] { ParkEntitiesIconMarkersView.IconMarkerTypeFilter.ShowDisconnected });
-            viewManager.RemoveView(ViewID.HUD_WALLET, null);
-            viewManager.RemoveView(ViewID.HUD_OPTIONS, null);
+            viewManager.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MODULE_PARK_ICON_MARKERS, new ParkEntitiesIconMarkersView.IconMarkerTypeFilter[] { ParkEntitiesIconMarkersView.IconMarkerTypeFilter.ShowDisconnected });
+            viewManager.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.HUD_WALLET, null);
+            viewManager.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.HUD_OPTIONS, null);
 
             // The fence lock depends on player level, which may have changed since the last
             // opening.
@@ -265,7 +265,7 @@ namespace Evrivik.RCTM.Views
 
             ViewManager viewManager = ViewManager.Instance;
 
-            viewManager.UpdateView(ViewID.MODULE_PARK_ICON_MARKERS, null);
+            viewManager.UpdateView(Evrivik.RCTM.GeneratedEnums.ViewEnum.MODULE_PARK_ICON_MARKERS, null);
 
             base.TransitionOut(onOutComplete);
         }
@@ -325,8 +325,8 @@ namespace Evrivik.RCTM.Views
             {
                 // The overlay is removed first so the message is shown again even if one is
                 // already open.
-                ViewManager.Instance.RemoveView(ViewID.FRAME_POPUP_MESSAGE_OVERLAY, null);
-                ViewManager.Instance.AddView(ViewID.FRAME_POPUP_MESSAGE_OVERLAY, Localization.Instance.GetLocalizedString("menu__terraform__cannot_close_during_tuto"));
+                ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY, null);
+                ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY, Localization.Instance.GetLocalizedString("menu__terraform__cannot_close_during_tuto"));
             }
         }
 
@@ -492,9 +492,9 @@ namespace Evrivik.RCTM.Views
                 // stacked.
                 if (Account.Instance.PlayerLevel < 7)
                 {
-                    if (!ViewManager.Instance.IsActiveView(ViewID.FRAME_POPUP_MESSAGE_OVERLAY))
+                    if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY))
                     {
-                        ViewManager.Instance.AddView(ViewID.FRAME_POPUP_MESSAGE_OVERLAY, Localization.Instance.GetLocalizedString("menu__terraform__locked_fence_by_plvl"));
+                        ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY, Localization.Instance.GetLocalizedString("menu__terraform__locked_fence_by_plvl"));
                     }
 
                     return;
@@ -503,7 +503,7 @@ namespace Evrivik.RCTM.Views
                 {
                     // A fence the player does not own opens the purchase confirmation, and the
                     // current selection is kept.
-                    ViewManager.Instance.AddView(ViewID.HUD_STYLE_TYPE_CHANGE_CONFIRMATION, fenceButton.GetFenceID());
+                    ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.HUD_STYLE_TYPE_CHANGE_CONFIRMATION, fenceButton.GetFenceID());
                     return;
                 }
             }
@@ -590,9 +590,9 @@ namespace Evrivik.RCTM.Views
             // fence type is placed.
             if(Account.Instance.PlayerLevel < 7)
             {
-                if (!ViewManager.Instance.IsActiveView(ViewID.FRAME_POPUP_MESSAGE_OVERLAY))
+                if (!ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY))
                 {
-                    ViewManager.Instance.AddView(ViewID.FRAME_POPUP_MESSAGE_OVERLAY, Localization.Instance.GetLocalizedString("menu__terraform__locked_fence_by_plvl"));
+                    ViewManager.Instance.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY, Localization.Instance.GetLocalizedString("menu__terraform__locked_fence_by_plvl"));
                 }
 
                 EventSystem.Dispatch(TerraformEditorEvent.FenceToggleOn, Fence.DONT_DRAW_ID);

@@ -3,10 +3,11 @@ using System.Linq;
 using CarbonCore.Unity.Utils.Logic.BehaviorTree;
 using Evrivik.RCTM.GeneratedEnums;
 using UnityEngine;
-using Carbon = CarbonCore.Unity.Utils.Logic;
 
 namespace Evrivik.RCTM.AI.Peeps
 {
+    using Carbon = global::CarbonCore.Unity.Utils.Logic;
+
     /// <summary>
     /// Leaf that starts the entertainer wave action and records it in the shared context state.
     /// </summary>

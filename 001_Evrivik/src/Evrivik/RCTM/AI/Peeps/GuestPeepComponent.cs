@@ -1,10 +1,8 @@
 using UnityEngine;
-using Assets.Scripts.Entities;
 using Assets.Scripts.AI.Peeps.Events;
-using Evrivik.RCTM.Views.PeepView;
+using static Evrivik.RCTM.Views.PeepView;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Utils;
-using Evrivik.RCTM.Principal;
 using Evrivik.RCTM.GeneratedEnums;
 
 namespace Evrivik.RCTM.AI.Peeps
@@ -88,7 +86,7 @@ namespace Evrivik.RCTM.AI.Peeps
             actor = new GuestActor(gameObject.transform.localPosition, ParkManager.currentPark.GetParkEntitiesMap(), gameObject.name, SimulationParameters.GetRandonVisualTimeInEntityInSeconds());
             actor.SetupActor();
 
-            actor.AddExpressIdeaHandler(new Evrivik.RCTM.AI.Contracts.ExpressIdea(ExpressIdeaHandler));
+            actor.AddExpressIdeaHandler(new Evrivik.RCTM.AI.ExpressIdea(ExpressIdeaHandler));
             actor.AddAnimationCallHandler(AnimateCallHandler);
 
             base.SetupComponent();
@@ -171,7 +169,7 @@ namespace Evrivik.RCTM.AI.Peeps
 
             // A new delegate for the same method on this instance compares equal to the one added
             // in SetupComponent.
-            actor.RemoveExpressIdeaHandler(new Evrivik.RCTM.AI.Contracts.ExpressIdea(ExpressIdeaHandler));
+            actor.RemoveExpressIdeaHandler(new Evrivik.RCTM.AI.ExpressIdea(ExpressIdeaHandler));
             base.OnDestroy();
         }
     }

@@ -22,7 +22,7 @@ namespace Evrivik.RCTM.AI.Peeps
         /// </summary>
         protected CardTypeEnum[] relatedEntityTypes;
 
-        public Need(CardTypeEnum[] relatedEntityTypes)
+        public Need(params CardTypeEnum[] relatedEntityTypes)
         {
             this.relatedEntityTypes = relatedEntityTypes;
             this.percentage = Max_Need_Value;

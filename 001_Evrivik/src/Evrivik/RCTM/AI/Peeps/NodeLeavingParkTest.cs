@@ -1,5 +1,4 @@
 using CarbonCore.Unity.Utils.Logic.BehaviorTree;
-using CarbonCore.Unity.Utils.Logic.BehaviorTree.Decorators;
 using CarbonCore.Unity.Utils.Logic.Enums;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using CarbonCore.Unity.Utils.Contracts.BehaviorTree;
 using CarbonCore.Unity.Utils.Logic.BehaviorTree;
-using Evrivik.RCTM.AI.Contracts;
-using Evrivik.RCTM.AI.Peeps.PeepAwareness;
 using Evrivik.RCTM.Utils;
 
 namespace Evrivik.RCTM.AI.Peeps

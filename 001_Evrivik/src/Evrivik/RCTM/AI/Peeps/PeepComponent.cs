@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.DataAccess;
-using Evrivik.RCTM.AI.Peeps.Events;
-using UnityEngine.Serialization;
 using Assets.Scripts.AI.Peeps.Events;
 using Evrivik.RCTM.GameState;
 using static ParkManager;

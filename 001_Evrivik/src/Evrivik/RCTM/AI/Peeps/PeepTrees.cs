@@ -1,6 +1,5 @@
 using UnityEngine;
 using CarbonCore.Unity.Utils.Contracts.BehaviorTree;
-using CarbonCore.Utils.Random;
 using CarbonCore.Unity.Utils.Logic.BehaviorTree;
 using CarbonCore.Unity.Utils.Logic.Composites;
 using CarbonCore.Unity.Utils.Logic.Enums;

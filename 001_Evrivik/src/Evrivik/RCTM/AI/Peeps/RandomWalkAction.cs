@@ -59,7 +59,7 @@ namespace Evrivik.RCTM.AI.Peeps
             int blockFoodMultiplier = Math.Min(travelData.maxFoodPerTileDecay, blocks);
 
             // check if hygiene should be decreased by janitor being nearby
-            int hygienePenalty = InfluenceSystem.Instance.GetHygienePenaltyFromJanitorCoverage();
+            float hygienePenalty = InfluenceSystem.Instance.GetHygienePenaltyFromJanitorCoverage();
 
             actor.PeepNeeds.AddValuesToNeeds(blockFunMultiplier * travelData.funPerTileDecay,
                                             blockHygieneMultiplier * travelData.hygienePerTileDecay + hygienePenalty,

@@ -1,7 +1,5 @@
 using System;
 using Assets.Scripts.AI.Peeps.Events;
-using Copper.Events;
-using Copper.Extensions;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.AI;
@@ -20,7 +18,6 @@ using Evrivik.RCTM.Views;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.AI.Peeps.Managers;
 using System.Linq;
 
 
@@ -92,7 +89,7 @@ namespace Evrivik.RCTM.Engine.Spawner
 		{
 			if (mainHudView == null || mainHudView.gameObject == null)
 			{
-				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewsEnum.MainHUD);
+				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewEnum.MainHUD);
 
 				if (mainHudView == null)
 				{
@@ -249,7 +246,7 @@ namespace Evrivik.RCTM.Engine.Spawner
 				{
 					if (entertainerPeepData.isSeasonal)
 					{
-						if (entertainerPeepData.typeKey == SeasonalEntertainerType.None)
+						if (entertainerPeepData.typeKey == FilterEnum.None)
 						{
 							DebugTools.LogError("PeepSpawner::Awake - seasonal entertainer is missing seasonal key!");
 							continue;
@@ -590,9 +587,9 @@ namespace Evrivik.RCTM.Engine.Spawner
 			}
 			else if(gameEvent is InfluenceSystemEvent)
 			{
-				if((InfluenceSystemEvent)gameEvent == InfluenceSystemEvent.InfluenceLocalUpdate)
+				if((InfluenceSystemEvent)gameEvent == InfluenceSystemEvent.EntityConnectionToEntranceChangedStatus)
 				{
-					// This cast assumes InfluenceLocalUpdate always carries an
+					// This cast assumes the event always carries an
 					// InfluenceSystemEventCommandStruct payload.
 					InfluenceSystemEventCommandStruct influenceData = (InfluenceSystemEventCommandStruct) data;
 
@@ -839,7 +836,7 @@ namespace Evrivik.RCTM.Engine.Spawner
 		{
 			if (entertainerBuilding.parkEntityData is EntertainerData)
 			{
-				if (entertainerBuilding.parkEntityData.seasonal != SeasonalEntertainerType.None)
+				if (entertainerBuilding.parkEntityData.seasonal != FilterEnum.None)
 				{
 					GameObject entertainerVariation;
 					if(peepVariations.peepSeasonalEntertainers.TryGetValue(entertainerBuilding.parkEntityData.seasonal, out entertainerVariation) && entertainerVariation != null)

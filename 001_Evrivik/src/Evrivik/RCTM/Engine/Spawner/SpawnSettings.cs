@@ -1,4 +1,3 @@
-using Evrivik.RCTM.Engine.Garden;
 using Evrivik.RCTM.Social;
 using System;
 using Evrivik.RCTM.Debugging;

@@ -2,7 +2,10 @@ namespace Evrivik.RCTM.Social.FriendCode
 {
     /// <summary>
     /// Represents data to be minimally passed when add a friend request.
+    /// Serializable so that the object can be sent as the cloud script FunctionParameter; friendId
+    /// is the PlayFab id of the target player.
     /// </summary>
+    [System.Serializable]
     public class AddFriendRequestData : IFriendRequestData
     {
         /// <summary>

@@ -163,7 +163,7 @@ namespace Evrivik.RCTM.Social.FriendCode
             // values must stay in step with the script's return codes.
             FriendCodeErrors friendCodeError = (FriendCodeErrors)Enum.ToObject(typeof(FriendCodeErrors), Result.FunctionResult);
 
-            if (friendCodeError == FriendCodeErrors.Success)
+            if (friendCodeError == FriendCodeErrors.NoError)
             {
                 OnSuccessCallback(friendCodeResult.successCode, friendCodeResult.friendID);
             }

@@ -1,0 +1,9 @@
+public enum CampaignBoostEvents
+{
+	OnMarketingCampaignStateChanged,
+	OnCloseMarketingCampaignFeedBack,
+	OnTrainStationCampaignStarted,
+	OnTrainStationCampaignStopped,
+	OnTrainShouldPause,
+	OnTrainShouldResume
+}

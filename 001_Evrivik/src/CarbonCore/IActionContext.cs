@@ -1,0 +1,6 @@
+/// <summary>
+/// What an AI action works on (the actor that runs it).
+/// </summary>
+public interface IActionContext
+{
+}

@@ -1,0 +1,13 @@
+using Evrivik.RCTM.GeneratedEnums;
+
+namespace Evrivik.RCTM.Views
+{
+	/// <summary>
+	/// The social view (friends and leaderboards, see SocialViewFilters); dialogs opened over it,
+	/// like AddFriendCodeDialogView, hand the focus back to it when they close.
+	/// </summary>
+	public class SocialView : BaseView
+	{
+		public const ViewEnum ViewId = ViewEnum.SocialView;
+	}
+}

@@ -1,0 +1,10 @@
+public enum LandmarksEvents
+{
+	OnCasinoVFXDone,
+	OnHeliportStateChanged,
+	OnBillboardCooldownStarted,
+	OnBillboardCooldownFinished,
+	OnOfficeCollectAllStarted,
+	OnOfficeCollectAllFinished,
+	OnMallCardGiven
+}

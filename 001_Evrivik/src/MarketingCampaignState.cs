@@ -1,0 +1,6 @@
+public enum MarketingCampaignState
+{
+	None,
+	Free,
+	Paid
+}

@@ -1,0 +1,10 @@
+public enum MiniGamesEvents
+{
+	OnMiniGameStarted,
+	OnMiniGameStopped,
+	ScoreBracketUpdated,
+	OnRewardVFXDone,
+	OnFortuneTellerCardTapped,
+	OnMoleTapped,
+	OnMoleAnimationFinished
+}

@@ -1,0 +1,7 @@
+public enum NatureEvents
+{
+	/// <summary>
+	/// Day and night switched; lights follow it.
+	/// </summary>
+	DayNightTimeChanged
+}

@@ -1,0 +1,8 @@
+public enum NodeSelectionContext
+{
+	noNode,
+	firstNode,
+	lastNode,
+	removableNode,
+	nonRemovableNode
+}

@@ -1,0 +1,5 @@
+public enum RemoveLastContext
+{
+	removable,
+	nonRemovable
+}

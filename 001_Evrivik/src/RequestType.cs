@@ -1,0 +1,5 @@
+public enum RequestType
+{
+	Sent,
+	Received
+}

@@ -1,0 +1,6 @@
+public enum WalletEvents
+{
+	HeartCurrencyChanged,
+	HeartsAdded,
+	OnAttractivenessChanged
+}

@@ -1,0 +1,207 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that knows the products it is given and answers unpaid; only StandInStore.MarkPaid (a test's call) lets a purchase through.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Purchasing
+{
+    public enum ProductType { Consumable, NonConsumable, Subscription }
+
+    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable }
+
+    public enum PurchaseFailureReason { PaymentDeclined, UserCancelled }
+
+    public enum PurchaseProcessingResult { Complete, Pending }
+
+    public class ProductDefinition
+    {
+        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        {
+            this.id = id;
+            this.storeSpecificId = string.IsNullOrEmpty(storeSpecificId) ? id : storeSpecificId;
+            this.type = type;
+        }
+
+        public string id { get; private set; }
+        public string storeSpecificId { get; private set; }
+        public ProductType type { get; private set; }
+    }
+
+    // No store answers here, so no price is known.
+    public class ProductMetadata
+    {
+        public string localizedPriceString { get { return string.Empty; } }
+        public decimal localizedPrice { get { return 0m; } }
+        public string isoCurrencyCode { get { return string.Empty; } }
+    }
+
+    public class Product
+    {
+        internal Product(ProductDefinition definition)
+        {
+            this.definition = definition;
+            metadata = new ProductMetadata();
+        }
+
+        public ProductDefinition definition { get; private set; }
+        public ProductMetadata metadata { get; private set; }
+        public bool availableToPurchase { get { return true; } }
+        public string receipt { get; internal set; }
+        public string transactionID { get; internal set; }
+    }
+
+    public class ProductCollection
+    {
+        readonly List<Product> all = new List<Product>();
+
+        internal ProductCollection(IEnumerable<ProductDefinition> definitions)
+        {
+            foreach (var d in definitions) all.Add(new Product(d));
+        }
+
+        public Product WithID(string id)
+        {
+            return all.Find(p => p.definition.id == id);
+        }
+    }
+
+    public class PurchaseEventArgs
+    {
+        internal PurchaseEventArgs(Product product) { purchasedProduct = product; }
+
+        public Product purchasedProduct { get; private set; }
+    }
+
+    public interface IStoreListener
+    {
+        void OnInitialized(IStoreController controller, IExtensionProvider extensions);
+        void OnInitializeFailed(InitializationFailureReason error);
+        PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
+        void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason);
+    }
+
+    public interface IStoreController
+    {
+        ProductCollection products { get; }
+        void InitiatePurchase(Product product);
+        void ConfirmPendingPurchase(Product product);
+    }
+
+    public interface IStoreExtension { }
+
+    public interface IAppleExtensions : IStoreExtension
+    {
+        void RefreshAppReceipt(Action<string> successCallback, Action errorCallback);
+        void RestoreTransactions(Action<bool> callback);
+    }
+
+    public interface IExtensionProvider
+    {
+        T GetExtension<T>() where T : IStoreExtension;
+    }
+
+    public class StandardPurchasingModule
+    {
+        static readonly StandardPurchasingModule instance = new StandardPurchasingModule();
+
+        public static StandardPurchasingModule Instance() { return instance; }
+    }
+
+    public class ConfigurationBuilder
+    {
+        internal readonly List<ProductDefinition> definitions = new List<ProductDefinition>();
+
+        public static ConfigurationBuilder Instance(StandardPurchasingModule module)
+        {
+            return new ConfigurationBuilder();
+        }
+
+        internal void Add(ProductDefinition definition)
+        {
+            definitions.RemoveAll(d => d.id == definition.id);
+            definitions.Add(definition);
+        }
+    }
+
+    public static class UnityPurchasing
+    {
+        // Answers at once through the listener: the products the game asked for, or a failure when it asked for none.
+        public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
+        {
+            if (builder.definitions.Count == 0)
+            {
+                listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+                return;
+            }
+            var store = new StandInStore(listener, builder.definitions);
+            listener.OnInitialized(store, store);
+        }
+    }
+
+    // The stand-in store itself. Every purchase fails as unpaid, unless a test has marked the product paid.
+    public sealed class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions
+    {
+        static readonly HashSet<string> paidProducts = new HashSet<string>();
+        static readonly Dictionary<string, Security.GooglePlayReceipt> issuedReceipts = new Dictionary<string, Security.GooglePlayReceipt>();
+
+        readonly IStoreListener listener;
+        readonly ProductCollection collection;
+        readonly HashSet<Product> pending = new HashSet<Product>();
+
+        internal StandInStore(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
+        {
+            this.listener = listener;
+            collection = new ProductCollection(definitions);
+        }
+
+        // For tests only: purchases of this product id go through from now on.
+        public static void MarkPaid(string productId)
+        {
+            paidProducts.Add(productId);
+        }
+
+        internal static Security.GooglePlayReceipt FindIssuedReceipt(string receipt)
+        {
+            Security.GooglePlayReceipt r;
+            return receipt != null && issuedReceipts.TryGetValue(receipt, out r) ? r : null;
+        }
+
+        public ProductCollection products { get { return collection; } }
+
+        public void InitiatePurchase(Product product)
+        {
+            if (product == null || !paidProducts.Contains(product.definition.id))
+            {
+                listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                return;
+            }
+            var transaction = Guid.NewGuid().ToString("N");
+            var receipt = "{\"Store\":\"StandInStore\",\"TransactionID\":\"" + transaction + "\",\"Payload\":\"\"}";
+            issuedReceipts[receipt] = new Security.GooglePlayReceipt(product.definition.storeSpecificId, transaction, DateTime.UtcNow, Security.GooglePurchaseState.Purchased);
+            product.transactionID = transaction;
+            product.receipt = receipt;
+            if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending)
+                pending.Add(product);
+        }
+
+        public void ConfirmPendingPurchase(Product product)
+        {
+            pending.Remove(product);
+        }
+
+        public T GetExtension<T>() where T : IStoreExtension
+        {
+            return this is T ? (T)(object)this : default(T);
+        }
+
+        // No store account here: nothing to refresh or restore.
+        public void RefreshAppReceipt(Action<string> successCallback, Action errorCallback)
+        {
+            if (errorCallback != null) errorCallback();
+        }
+
+        public void RestoreTransactions(Action<bool> callback)
+        {
+            if (callback != null) callback(false);
+        }
+    }
+}

@@ -1,0 +1,136 @@
+// Stand-in for UnityEngine.GameObject, Component and Behaviour: a real object graph of components, activation, tags,
+// Find and messages.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> comps = new List<Component>();
+        internal Transform tr;
+        internal bool self = true;
+        internal bool isAsset;
+        internal int sceneHandle;
+        public string tag { get; set; } = "Untagged";
+        public int layer { get; set; }
+        public bool isStatic { get; set; }
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, false) { }
+        public GameObject(string name, params Type[] components) : this(name, false)
+        {
+            foreach (var t in components) AddComponent(t);
+        }
+        internal GameObject(string name, bool asset)
+        {
+            this.name = name;
+            isAsset = asset;
+            World.creating = this;
+            tr = new Transform();
+            World.creating = null;
+            comps.Add(tr);
+            if (!asset) World.Register(this);
+        }
+
+        public GameObject gameObject => this;
+        public Transform transform => tr;
+        public Scene scene => new Scene(tr.root.gameObject.sceneHandle);
+        public bool activeSelf => self;
+        public bool activeInHierarchy => self && !isAsset && !destroyed && (tr.parentT == null || tr.parentT.gameObject.activeInHierarchy);
+        public void SetActive(bool value)
+        {
+            if (self == value) return;
+            bool was = activeInHierarchy;
+            self = value;
+            World.ActiveChanged(this, was);
+        }
+        public bool CompareTag(string t) => tag == t;
+
+        public Component AddComponent(Type type) => World.AddComponent(this, type);
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        IEnumerable<Component> Of(Type type) => comps.Where(c => type.IsInstanceOfType(c) && Alive(c));
+        public Component GetComponent(Type type) => Of(type).FirstOrDefault();
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public Component GetComponent(string type) => comps.FirstOrDefault(c => c.GetType().Name == type && Alive(c));
+        public Component[] GetComponents(Type type) => Of(type).ToArray();
+        public T[] GetComponents<T>() => Of(typeof(T)).Cast<T>().ToArray();
+
+        internal IEnumerable<GameObject> Subtree(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            yield return this;
+            foreach (var c in tr.children.ToArray())
+                foreach (var g in c.gameObject.Subtree(includeInactive)) yield return g;
+        }
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => Subtree(includeInactive).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => Subtree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public T GetComponentInParent<T>()
+        {
+            for (var t = tr; t != null; t = t.parentT)
+                if (t.gameObject.activeInHierarchy) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
+            return default(T);
+        }
+
+        public void SendMessage(string methodName) => SendMessage(methodName, null);
+        public void SendMessage(string methodName, object value)
+        {
+            if (activeInHierarchy && !World.Send(this, methodName, value)) Debug.LogError($"SendMessage {methodName} has no receiver!");
+        }
+
+        public static GameObject Find(string name) => World.FindGameObject(name);
+        public static GameObject FindGameObjectWithTag(string tag) => World.Live().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject[] FindGameObjectsWithTag(string tag) => World.Live().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+    }
+
+    public class Component : Object
+    {
+        GameObject go;
+        public Component() { go = World.creating; }
+        internal void Attach(GameObject g) => go = g;
+        public GameObject gameObject => go;
+        public Transform transform => go?.tr;
+        public string tag { get => go.tag; set => go.tag = value; }
+        internal override string NameGet() => go != null ? go.name : base.NameGet();
+        internal override void NameSet(string v) { if (go != null) go.name = v; else base.NameSet(v); }
+        public bool CompareTag(string t) => go.tag == t;
+        public Component GetComponent(Type type) => go.GetComponent(type);
+        public T GetComponent<T>() => go.GetComponent<T>();
+        public Component GetComponent(string type) => go.GetComponent(type);
+        public Component[] GetComponents(Type type) => go.GetComponents(type);
+        public T[] GetComponents<T>() => go.GetComponents<T>();
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => go.GetComponentsInChildren(includeInactive, results);
+        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+        public void SendMessage(string methodName) => go.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool enabledFlag = true;
+        internal bool awoken, started, live;
+        public bool enabled
+        {
+            get => enabledFlag;
+            set
+            {
+                if (enabledFlag == value) return;
+                enabledFlag = value;
+                if (gameObject != null && gameObject.activeInHierarchy && awoken) World.SetLive(this, value);
+            }
+        }
+        public bool isActiveAndEnabled => enabledFlag && gameObject != null && gameObject.activeInHierarchy;
+    }
+}

@@ -1,0 +1,43 @@
+// Stand-in for UnityEngine.MonoBehaviour: coroutines and Invoke driven by the stand-in frame loop (UnityStandIn.EngineLoop).
+using System;
+using System.Collections;
+using UnityStandIn;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        internal Action updateFn, lateFn;
+        internal bool fnResolved;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (!gameObject.activeInHierarchy)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+                return null;
+            }
+            return Coroutines.Start(this, routine);
+        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var m = World.FindMethod(GetType(), methodName, value == null ? 0 : 1);
+            if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
+            var c = StartCoroutine((IEnumerator)m.Invoke(this, value == null ? null : new[] { value }));
+            if (c != null) c.method = methodName;
+            return c;
+        }
+        public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.method == methodName);
+        public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
+        public void StopCoroutine(IEnumerator routine) { if (routine != null) Coroutines.Stop(this, c => c.root == routine); }
+        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
+
+        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
+        public void CancelInvoke() => Invokes.Cancel(this, null);
+        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
+        public bool IsInvoking(string methodName) => Invokes.Has(this, methodName);
+    }
+}
