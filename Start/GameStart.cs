@@ -1,15 +1,24 @@
 using System.Reflection;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.GameSystem;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityStandIn;
 
 // Does what the engine does when the game's first scene opens, and no more: it creates GameInit with the objects
 // that its serialized fields name, then runs the frame loop so that the game's own code runs.
 public static class GameStart
 {
+    // The scene that the start-up flow ends in (the park, or the hub), once it has loaded. Scene files are not
+    // written, so it holds nothing, and nothing past its load can run.
+    public static string ReachedScene { get; private set; }
+
     public static GameInit Launch()
     {
+        ReachedScene = null;
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneLoaded += OnSceneLoaded;
         var init = new GameObject("GameInit");
         init.SetActive(false);
         var gameInit = init.AddComponent<GameInit>();
@@ -21,11 +30,17 @@ public static class GameStart
         return gameInit;
     }
 
-    // Runs frames until the game's flow goes idle (no coroutine, Invoke or scene load left) or maxFrames have run.
+    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name != SystemManager.SCENE_LOADING) ReachedScene = scene.name;
+    }
+
+    // Runs frames until the flow has loaded its scene, goes idle (no coroutine, Invoke or scene load left), the game
+    // quits, or maxFrames have run.
     public static int Run(int maxFrames)
     {
         int frame = 0;
-        while (frame < maxFrames && !EngineLoop.QuitRequested)
+        while (frame < maxFrames && !EngineLoop.QuitRequested && ReachedScene == null)
         {
             EngineLoop.Step();
             frame++;

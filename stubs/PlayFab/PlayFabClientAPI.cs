@@ -607,8 +607,8 @@ namespace PlayFab
         }
 
         /// <summary>
-        /// A callback's own exception is logged, not thrown back into the call, as a back end
-        /// answering later would do.
+        /// The answer comes on the next frame, as a back end's reply would, never inside the call; a callback's own
+        /// exception is logged.
         /// </summary>
         private static void Answer<TResult>(Action<TResult> callback, TResult result)
         {
@@ -616,13 +616,30 @@ namespace PlayFab
             {
                 return;
             }
-            try
+            if (answers == null)
             {
-                callback(result);
+                UnityEngine.GameObject holder = new UnityEngine.GameObject("PlayFabAnswers");
+                UnityEngine.Object.DontDestroyOnLoad(holder);
+                answers = holder.AddComponent<Answers>();
             }
-            catch (Exception e)
+            answers.StartCoroutine(answers.NextFrame(() => callback(result)));
+        }
+
+        private static Answers answers;
+
+        private class Answers : UnityEngine.MonoBehaviour
+        {
+            public System.Collections.IEnumerator NextFrame(Action deliver)
             {
-                UnityEngine.Debug.LogError(e);
+                yield return null;
+                try
+                {
+                    deliver();
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogError(e);
+                }
             }
         }
 

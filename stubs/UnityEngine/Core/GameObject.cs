@@ -14,6 +14,8 @@ namespace UnityEngine
         internal Transform tr;
         internal bool self = true;
         internal bool isAsset;
+        // A blank placeholder for a prefab that isn't here (and its copies): it holds whatever component the code asks of it.
+        internal bool blank;
         internal int sceneHandle;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
@@ -54,7 +56,8 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         IEnumerable<Component> Of(Type type) => comps.Where(c => type.IsInstanceOfType(c) && Alive(c));
-        public Component GetComponent(Type type) => Of(type).FirstOrDefault();
+        public Component GetComponent(Type type) =>
+            Of(type).FirstOrDefault() ?? (blank && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract ? AddComponent(type) : null);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(string type) => comps.FirstOrDefault(c => c.GetType().Name == type && Alive(c));
         public Component[] GetComponents(Type type) => Of(type).ToArray();

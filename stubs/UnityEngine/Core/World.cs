@@ -80,6 +80,7 @@ namespace UnityStandIn
             c.Attach(go);
             go.comps.Add(c);
             if (c is MonoBehaviour mb) behaviours.Add(mb);
+            if (go.blank) Resources.FillBlank(c);
             if (c is Behaviour b && go.activeInHierarchy) Wake(b);
             return c;
         }
@@ -297,7 +298,7 @@ namespace UnityStandIn
 
         static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
         {
-            var g = new GameObject(src.name, true) { self = src.self, tag = src.tag, layer = src.layer, isStatic = src.isStatic, hideFlags = src.hideFlags };
+            var g = new GameObject(src.name, true) { blank = src.blank, self = src.self, tag = src.tag, layer = src.layer, isStatic = src.isStatic, hideFlags = src.hideFlags };
             map[src] = g;
             if (src.tr is RectTransform) ReplaceTransform(g, new RectTransform());
             g.tr.CopyFrom(src.tr);

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Application, SystemInfo, Screen and Caching: answers for this machine as a player build (not the
-// editor) on its own platform (LinuxPlayer, WindowsPlayer or OSXPlayer).
+// editor) of the platform the game is built for (Android), since the game has no path for a desktop player.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -21,9 +21,7 @@ namespace UnityEngine
     {
         public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
         public static string persistentDataPath => EngineLoop.PersistentDataPath;
-        public static RuntimePlatform platform =>
-            RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
-            RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static string version => EngineLoop.Version;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityStandIn;
 
 namespace UnityEngine
@@ -59,8 +60,8 @@ namespace UnityEngine
 
         static Object Placeholder(Type type, string name, string file)
         {
-            if (type == typeof(Object) || type == typeof(GameObject)) return new GameObject(name, true);
-            if (typeof(Component).IsAssignableFrom(type)) { var g = new GameObject(name, true); return g.AddComponent(type); }
+            if (type == typeof(Object) || type == typeof(GameObject)) return new GameObject(name, true) { blank = true };
+            if (typeof(Component).IsAssignableFrom(type)) { var g = new GameObject(name, true) { blank = true }; return g.AddComponent(type); }
             if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(4, 4) { name = name }, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             if (type == typeof(Texture) || type == typeof(Texture2D)) return new Texture2D(4, 4) { name = name };
             if (type == typeof(AudioClip) || type == typeof(Audio.AudioResource)) return new AudioClip { name = name };
@@ -78,6 +79,40 @@ namespace UnityEngine
                 x.name = name;
                 return x;
             }
+            return null;
+        }
+
+        // What a prefab that isn't here holds: what the engine's deserializer leaves in a component (serializable classes
+        // made, arrays and lists empty, strings empty), and blank placeholders where it names other objects.
+        static int fillDepth;
+        internal static void FillBlank(Component c)
+        {
+            if (fillDepth > 2) return;
+            fillDepth++;
+            try
+            {
+                if (c is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Placeholder(typeof(Material), c.name, null);
+                for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && f.GetValue(c) == null)
+                            f.SetValue(c, BlankValue(f.FieldType, f.Name, c.transform));
+            }
+            finally { fillDepth--; }
+        }
+
+        static object BlankValue(Type type, string name, Transform parent)
+        {
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                var g = new GameObject(name, parent.gameObject.isAsset) { blank = true };
+                g.transform.SetParent(parent, false);
+                return type == typeof(GameObject) ? (object)g : g.GetComponent(type);
+            }
+            if (typeof(Object).IsAssignableFrom(type)) return Placeholder(type, name, null);
+            if (type.IsClass && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(type);
             return null;
         }
 
