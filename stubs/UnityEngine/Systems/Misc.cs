@@ -1,17 +1,25 @@
 // Stand-in for the Android bridge (AndroidJavaObject, AndroidJavaClass), AssetBundle, UnityEngine.Analytics and
-// UnityEngine.Profiling: calls do nothing and return the default; nothing native or online is reached.
+// UnityEngine.Profiling: calls do nothing and return the default, but for the bridge's static calls to a device class
+// that a stand-in provides; nothing native or online is reached.
 using System;
+using System.Linq;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    // The device bridge: a Java class that a stand-in provides as a C# class of the same full name takes the static
+    // calls; any other call does nothing and returns the default.
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { }
+        readonly Type type;
+        public AndroidJavaObject(string className, params object[] args) =>
+            type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) => default(T);
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) => default(T);
+        public void CallStatic(string methodName, params object[] args) => Static(methodName, args);
+        public T CallStatic<T>(string methodName, params object[] args) => Static(methodName, args) is T t ? t : default(T);
+        object Static(string methodName, object[] args) =>
+            type?.GetMethod(methodName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)?.Invoke(null, args);
         public T Get<T>(string fieldName) => default(T);
         public T GetStatic<T>(string fieldName) => default(T);
         public void Dispose() { }
