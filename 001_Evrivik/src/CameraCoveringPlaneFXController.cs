@@ -10,6 +10,7 @@ using UnityEngine;
 /// </summary>
 public class CameraCoveringPlaneFXController : MonoBehaviour
 {
+	// The prefab sets the durations; half a second each is chosen here for a plane without one.
 	[SerializeField] private float coverDuration = 0.5f;
 	[SerializeField] private float uncoverDuration = 0.5f;
 

@@ -52,7 +52,7 @@ public class CasinoIconMarker : LandmarkIconMarker
     private void Update()
 	{
 		// Markers stay frozen while visiting a friend's park or while the park is not in the
-		// Opened state.
+		// regular mode.
 		if(SystemManager.IsVisitingFriendPark() || ParkEditor.GetCurrentParkState() != ParkEditor.ParkState.RegularMode)
 		{
 			return;

@@ -251,7 +251,7 @@ public class CategoryButton : MonoBehaviour
             else
             {
                 // The most specific field that is set is sent: a filter first, then a subcategory,
-                // then the whole category. INVALID marks a level that is not set.
+                // then the whole category. None marks a level that is not set.
                 if (buildMenuCategory.subCategory == SubCategoryEnum.None && buildMenuCategory.filter == FilterEnum.None)
                 {
                     ViewManager.Instance.UpdateView(ViewEnum.BUILD_MENU, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetCategory, buildMenuCategory.category, isEmpty});

@@ -3,19 +3,14 @@ using System.Net;
 using System.Net.NetworkInformation;
 using Copper.Utils;
 using Evrivik.RCTM.Debugging;
-using UnityEngine;
 
 /// <summary>
 /// Checks whether the game is online before the flows that need the back end. The check looks only
-/// at this machine: the address in the player pref CHECK_ADDRESS_PREF (a loopback address by
-/// default) must be one of this machine's own addresses, on a network interface that is up. Any
-/// other address is never contacted and counts as offline.
+/// at this machine, where the back end's stand-in keeps its data: the loopback address must be on a
+/// network interface of this machine that is up. Nothing is sent.
 /// </summary>
 public static class ConnectionManager
 {
-	public const string CHECK_ADDRESS_PREF = "ConnectionCheckAddress";
-	private const string DEFAULT_CHECK_ADDRESS = "127.0.0.1";
-
 	/// <summary>
 	/// False while a check runs.
 	/// </summary>
@@ -81,7 +76,7 @@ public static class ConnectionManager
 		// The result comes on the next frame, as callers poll checkingDone.
 		yield return null;
 
-		lastCheckResult = IsAddressOnThisMachineUp(PlayerPrefs.GetString(CHECK_ADDRESS_PREF, DEFAULT_CHECK_ADDRESS));
+		lastCheckResult = IsAddressOnThisMachineUp(IPAddress.Loopback);
 		if (!lastCheckResult && !NotificationIsDelayed && !string.IsNullOrEmpty(retryMessage))
 		{
 			DebugTools.LogError("ConnectionManager - {0}", retryMessage);
@@ -92,21 +87,10 @@ public static class ConnectionManager
 	}
 
 	/// <summary>
-	/// True when the address (an IP address or "localhost") belongs to a network interface of this
-	/// machine that is up. Names are not resolved, so nothing goes out on the network.
+	/// True when the address belongs to a network interface of this machine that is up.
 	/// </summary>
-	private static bool IsAddressOnThisMachineUp(string address)
+	private static bool IsAddressOnThisMachineUp(IPAddress ip)
 	{
-		IPAddress ip;
-		if (address == "localhost")
-		{
-			ip = IPAddress.Loopback;
-		}
-		else if (!IPAddress.TryParse(address, out ip))
-		{
-			return false;
-		}
-
 		foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces())
 		{
 			if (networkInterface.OperationalStatus != OperationalStatus.Up

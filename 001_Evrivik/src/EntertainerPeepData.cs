@@ -7,6 +7,7 @@ using UnityEngine;
 /// </summary>
 public class EntertainerPeepData : MonoBehaviour
 {
+	// The prefab sets the speed; 5 is chosen here for a peep without one.
 	public float speed = 5f;
 	public bool isSeasonal;
 	public FilterEnum typeKey;

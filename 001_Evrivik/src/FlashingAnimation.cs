@@ -8,6 +8,7 @@ using UnityEngine;
 /// </summary>
 public class FlashingAnimation : MonoBehaviour
 {
+    // The prefab sets the tints; yellow and green are chosen here for a node without them.
     [SerializeField]
     private Color tintColor = Color.yellow;
     [SerializeField]

@@ -26,11 +26,6 @@ public class MissionManager
 	private const int MissionViewName = -1243794895;
 
 	/// <summary>
-	/// Draws of a valid mission before a slot is left closed.
-	/// </summary>
-	private const int MaxGenerateAttempts = 10;
-
-	/// <summary>
 	/// While true, the reward ceremonies wait (a challenge ceremony is playing).
 	/// </summary>
 	public static bool DelayMissionFX;
@@ -190,7 +185,7 @@ public class MissionManager
 		List<MissionTable> candidates = missionTables.FindAll(e => !e.tuto && !e.tutoOrStart && !IsInOtherSlot(e.missionId, position));
 
 		Mission mission = null;
-		for (int attempt = 0; attempt < MaxGenerateAttempts && candidates.Count > 0; attempt++)
+		while (candidates.Count > 0)
 		{
 			MissionTable table = candidates[RandomNumberGenerator.Instance.Range(0, candidates.Count)];
 			mission = new Mission(table, position);

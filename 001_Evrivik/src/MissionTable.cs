@@ -16,7 +16,8 @@ public class MissionTable
 	public MissionTypeEnum type;
 	public bool tuto;
 	/// <summary>
-	/// A mission that starts with its goal at the maximum.
+	/// A tutorial or start mission (the first missions of a new game): the objectives do not work
+	/// its goal out from the park.
 	/// </summary>
 	public bool tutoOrStart;
 	public ObjectiveEnum objective;

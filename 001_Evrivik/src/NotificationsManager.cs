@@ -43,19 +43,6 @@ public class NotificationsManager
 	}
 
 	/// <summary>
-	/// The notes not yet shown, soonest first.
-	/// </summary>
-	public List<Notification> PendingNotifications
-	{
-		get
-		{
-			List<Notification> notifications = new List<Notification>(pendingNotifications.Values);
-			notifications.Sort((a, b) => a.time.CompareTo(b.time));
-			return notifications;
-		}
-	}
-
-	/// <summary>
 	/// Drops the notes whose time has passed: the game is open again, so they are no longer shown.
 	/// Later calls do nothing.
 	/// </summary>

@@ -3,8 +3,12 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
 using DG.Tweening;
+using CarbonCore.Utils.Unity.Runtime.MathUtilities;
+using CarbonCore.Utils.Unity.Runtime.Coroutines;
+using CarbonCore.Utils.Unity;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
+using Evrivik.RCTM.Views.FragmentViewStructure;
 using Evrivik.RCTM;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Database;
@@ -23,7 +27,7 @@ public partial class ParkEntityDataButton : BaseView
 
 		// Mall cards run an appearance animation once. The per-index flag is consumed (set false)
 		// so the animation plays only once for that slot.
-		if (reopenMallOnClose || ViewManager.Instance.IsActiveView(ViewEnum.Mall))
+		if (reopenMallOnClose || ViewManager.Instance.IsActiveView(ViewId.Mall))
 		{
 			Mall mall = LandmarksManager.Instance.Mall;
 			if (mall.animCards != null && mall.animCards.Length > mallCardIndex && mall.animCards[mallCardIndex])
@@ -1133,7 +1137,7 @@ public partial class ParkEntityDataButton : BaseView
 		{
 			// Out-of-season, unowned props show as mystery cards. The card's unlock hint is copied
 			// into the mystery description.
-			if (entity.seasonal != FilterEnum.None && entity.seasonal != SeasonalManager.Instance.SeasonEnum && !entity.IsCardOwned() && entity is PropData)
+			if (entity.seasonal != string.Empty && entity.seasonal != SeasonalManager.Instance.Seasonal && !entity.IsCardOwned() && entity is PropData)
 			{
 				mysteryCard.SetActive(true);
 				if (LvlXReq.enabled && LvlXReq.gameObject.activeInHierarchy)
@@ -1165,7 +1169,7 @@ public partial class ParkEntityDataButton : BaseView
 		{
 			if (seasonalIcon[i] != null)
 			{
-				bool activeIcon = (seasonal[i] == entityData.seasonal.ToString() || seasonal[i] == entityData.theme.ToString());
+				bool activeIcon = (seasonal[i] == entityData.seasonal || seasonal[i] == entityData.theme);
 				seasonalIcon[i].SetActive(activeIcon);
 
 				Image icon = seasonalIcon[i].GetComponentInChildren<Image>();
@@ -1317,7 +1321,7 @@ public partial class ParkEntityDataButton : BaseView
 			InitializeCoasterBlueprintPEButtonData(parkEntity, entityData, isOpeningCard);
 
 		// The shop view overrides the earlier button setup and shows the mall-style new-card hint.
-		if (ViewManager.Instance.IsActiveView(ViewEnum.ParkEntitySelectionShop))
+		if (ViewManager.Instance.IsActiveView(ViewId.ParkEntitySelectionShop))
 		{
 			if (buildButtonParent) buildButtonParent.SetActive(false);
 
@@ -1413,7 +1417,7 @@ public partial class ParkEntityDataButton : BaseView
 			}
 		}
 
-		if (reopenMallOnClose || ViewManager.Instance.IsActiveView(ViewEnum.Mall))
+		if (reopenMallOnClose || ViewManager.Instance.IsActiveView(ViewId.Mall))
 		{
 			// In the mall, unowned cards are shown in full colour, undoing the desaturation
 			// applied above.

@@ -2,9 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.CarbonCore.Unity.Utils;
+using Evrivik.RCTM.Events.Data;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Sound;
+using Evrivik.RCTM.Utility;
 using Evrivik.RCTM.Views;
+using Evrivik.RCTM.Views.InputSystem;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -477,19 +481,19 @@ public partial class ParkEntityDataButton : BaseView
                 // Only the first active screen in this order is closed and flagged: build menu,
                 // then blueprint selection, then mall. If two are open, the later ones stay open
                 // and get no reopen flag.
-                if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.VIEW_BUILD_MENU) == true)
+                if (ViewManager.Instance.IsActiveView(ViewID.VIEW_BUILD_MENU) == true)
                 {
-                    ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.VIEW_BUILD_MENU);
+                    ViewManager.Instance.RemoveView(ViewID.VIEW_BUILD_MENU);
                     reopenBuildMenuOnClose = true;
                 }
-                else if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.VIEW_BLUEPRINT_SELECTION_MENU) == true)
+                else if (ViewManager.Instance.IsActiveView(ViewID.VIEW_BLUEPRINT_SELECTION_MENU) == true)
                 {
-                    ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.VIEW_BLUEPRINT_SELECTION_MENU);
+                    ViewManager.Instance.RemoveView(ViewID.VIEW_BLUEPRINT_SELECTION_MENU);
                     reopenBlueprintsSelectionOnClose = true;
                 }
-                else if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.Mall) == true)
+                else if (ViewManager.Instance.IsActiveView(ViewID.Mall) == true)
                 {
-                    ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.Mall);
+                    ViewManager.Instance.RemoveView(ViewID.Mall);
                     reopenMallOnClose = true;
                 }
 
@@ -596,9 +600,9 @@ public partial class ParkEntityDataButton : BaseView
         hasSelectedACard = false;
 
         // An open special insert view is told it lost focus before this card animates in over it.
-        if (ViewManager.Instance.IsActiveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.VIEW_SPECIAL_INSERT))
+        if (ViewManager.Instance.IsActiveView(ViewID.VIEW_SPECIAL_INSERT))
         {
-            specialInsertView = ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.VIEW_SPECIAL_INSERT);
+            specialInsertView = ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(ViewID.VIEW_SPECIAL_INSERT);
             
             if (specialInsertView != null)
             {
@@ -722,6 +726,10 @@ public partial class ParkEntityDataButton : BaseView
     [System.NonSerialized]
     public System.Collections.Generic.List<CollectionButton> collectionButtons;
     private Color mallPurchaseRemainingColor;
+    /// <summary>
+    /// A nullable bool holds three states, and null means no value has been stored yet.
+    /// </summary>
+    private Nullable<bool> previousDoubleRewardWeekend;
     private bool mallPurchaseWeekendEnded;
     private bool isDefaultColorCard;
 

@@ -420,7 +420,8 @@ public class PeepsThoughtsDisplayManager
 	}
 
 	/// <summary>
-	/// The text colour of positive or negative thoughts, from the colour table ("#RRGGBB").
+	/// The text colour of positive or negative thoughts, from the colour table ("#RRGGBB"); black
+	/// (chosen here: the code gives no default) when the table has none.
 	/// </summary>
 	public Color GetThoughtTextColor(PeepThoughtString thoughtString)
 	{
@@ -430,25 +431,7 @@ public class PeepsThoughtsDisplayManager
 		}
 
 		PeepBubbleColor bubbleColor = thoughtColors.Find(e => e.isPositive == thoughtString.isPositive);
-		Color color;
-		return bubbleColor != null && TryParseColor(bubbleColor.color, out color) ? color : Color.black;
-	}
-
-	private static bool TryParseColor(string hex, out Color color)
-	{
-		color = Color.black;
-		if (string.IsNullOrEmpty(hex))
-		{
-			return false;
-		}
-		hex = hex.TrimStart('#');
-		uint value;
-		if (hex.Length != 6 || !uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out value))
-		{
-			return false;
-		}
-		color = new Color(((value >> 16) & 0xFF) / 255f, ((value >> 8) & 0xFF) / 255f, (value & 0xFF) / 255f, 1f);
-		return true;
+		return UiTools.GetColorFromHexCode(bubbleColor != null ? bubbleColor.color : null, Color.black);
 	}
 
 	#endregion

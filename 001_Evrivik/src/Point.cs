@@ -22,11 +22,6 @@ public struct Point
 		return new Point(a.x + b.x, a.y + b.y);
 	}
 
-	public static Point operator -(Point a, Point b)
-	{
-		return new Point(a.x - b.x, a.y - b.y);
-	}
-
 	public static bool operator ==(Point a, Point b)
 	{
 		return a.x == b.x && a.y == b.y;

@@ -27,7 +27,6 @@ public class QualitySettings
 
 	private static QualitySettings instance;
 
-	private bool postProcessingAllowed;
 	private bool shadowsEnabled;
 
 	private string currentExperiment;
@@ -46,14 +45,8 @@ public class QualitySettings
 		}
 	}
 
-	public bool ShadowsEnabled
-	{
-		get { return shadowsEnabled; }
-	}
-
 	public void Init()
 	{
-		postProcessingAllowed = true;
 		shadowsEnabled = true;
 		currentExperiment = null;
 	}
@@ -63,12 +56,9 @@ public class QualitySettings
 		return FRAMES_TO_SKIP;
 	}
 
-	/// <summary>
-	/// Turns the camera's post-processing on, when the settings allow it.
-	/// </summary>
 	public void EnablePostProcessing(Camera camera)
 	{
-		SetPostProcessing(camera, postProcessingAllowed);
+		SetPostProcessing(camera, true);
 	}
 
 	public void ForcePostProcessingOff(Camera camera)

@@ -131,7 +131,7 @@ public class ScenarioGoalCard : MonoBehaviour
         {
             GoalCriteria crit = criterias[i];
 
-            // Outside the Active state the goal counts as reached, so the bar shows full, e.g.
+            // Outside the InProgress state the goal counts as reached, so the bar shows full, e.g.
             // "50/50" instead of "30/50".
             float currentValue = (status == ScenarioGoalStatus.InProgress) ? crit.goalProgress : crit.goal;
             goals[i].text = string.Format(GoalFormat, localization.StringFormatGameCurrency(currentValue, false), localization.StringFormatGameCurrency(crit.goal, false));

@@ -10,6 +10,7 @@ using UnityEngine;
 /// </summary>
 public class VFX2DAnimationController : MonoBehaviour
 {
+	// The template sets the durations; half a second each is chosen here for one without them.
 	[SerializeField] private float explosionDuration = 0.5f;
 	[SerializeField] private float flightDuration = 0.5f;
 

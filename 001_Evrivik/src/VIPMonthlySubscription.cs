@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Purchasing;
 using Evrivik.RCTM.Data;
 using Evrivik.RCTM.L10N;
 

@@ -855,7 +855,7 @@ public class World
         for (int i = 0; i < worldWidthSize; i++)
         for (int j = 0; j < worldHeightSize; j++)
         {
-            if (worldBlocks[i][j].Status == WorldBlock.NodeStatus.Open)
+            if (worldBlocks[i][j].IsWalkablePath())
                 pathFindingBlocks[worldBlocks[i][j].index] = worldBlocks[i][j];
         }
     }

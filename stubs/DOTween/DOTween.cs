@@ -292,13 +292,13 @@ namespace DG.Tweening
         }
 
         /// <summary>Kills every running tween whose target is <paramref name="target"/>; returns how many.</summary>
-        public static int Kill(object target, bool complete = false)
+        public static int Kill(object target)
         {
             int count = 0;
             foreach (Tween t in active.ToArray())
             {
                 if (t.killed || !ReferenceEquals(t.target, target)) continue;
-                t.Kill(complete);
+                t.Kill();
                 count++;
             }
             return count;

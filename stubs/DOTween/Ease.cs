@@ -7,12 +7,12 @@ namespace DG.Tweening
     {
         Linear,
         InSine, OutSine, InOutSine,
-        InQuad, OutQuad, InOutQuad,
+        OutQuad,
         InCubic, OutCubic, InOutCubic,
-        InExpo, OutExpo, InOutExpo,
-        InCirc, OutCirc, InOutCirc,
+        InOutExpo,
+        InCirc, OutCirc,
         InBack, OutBack, InOutBack,
-        InBounce, OutBounce, InOutBounce
+        OutBounce
     }
 
     public enum LoopType { Restart, Yoyo, Incremental }
@@ -21,7 +21,7 @@ namespace DG.Tweening
     /// LocalAxisAdd: the end value is added to the start rotation around the local axes.</summary>
     public enum RotateMode { Fast, FastBeyond360, LocalAxisAdd }
 
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+    public enum LogBehaviour { ErrorsOnly }
 
     public delegate void TweenCallback();
 
@@ -37,31 +37,22 @@ namespace DG.Tweening
                 case Ease.InSine: return 1f - (float)Math.Cos(x * HalfPi);
                 case Ease.OutSine: return (float)Math.Sin(x * HalfPi);
                 case Ease.InOutSine: return -((float)Math.Cos(Math.PI * x) - 1f) / 2f;
-                case Ease.InQuad: return x * x;
                 case Ease.OutQuad: return 1f - (1f - x) * (1f - x);
-                case Ease.InOutQuad: return x < 0.5f ? 2f * x * x : 1f - (-2f * x + 2f) * (-2f * x + 2f) / 2f;
                 case Ease.InCubic: return x * x * x;
                 case Ease.OutCubic: return 1f - Cube(1f - x);
                 case Ease.InOutCubic: return x < 0.5f ? 4f * x * x * x : 1f - Cube(-2f * x + 2f) / 2f;
-                case Ease.InExpo: return x <= 0f ? 0f : (float)Math.Pow(2, 10 * x - 10);
-                case Ease.OutExpo: return x >= 1f ? 1f : 1f - (float)Math.Pow(2, -10 * x);
                 case Ease.InOutExpo:
                     if (x <= 0f || x >= 1f) return x <= 0f ? 0f : 1f;
                     return x < 0.5f ? (float)Math.Pow(2, 20 * x - 10) / 2f : (2f - (float)Math.Pow(2, -20 * x + 10)) / 2f;
                 case Ease.InCirc: return 1f - (float)Math.Sqrt(Math.Max(0, 1 - x * x));
                 case Ease.OutCirc: return (float)Math.Sqrt(Math.Max(0, 1 - (x - 1) * (x - 1)));
-                case Ease.InOutCirc:
-                    return x < 0.5f ? (1f - (float)Math.Sqrt(Math.Max(0, 1 - 4 * x * x))) / 2f
-                        : ((float)Math.Sqrt(Math.Max(0, 1 - (-2 * x + 2) * (-2 * x + 2))) + 1f) / 2f;
                 case Ease.InBack: return (s + 1f) * x * x * x - s * x * x;
                 case Ease.OutBack: return 1f + (s + 1f) * Cube(x - 1f) + s * (x - 1f) * (x - 1f);
                 case Ease.InOutBack:
                     float s2 = s * 1.525f;
                     return x < 0.5f ? (2 * x) * (2 * x) * ((s2 + 1) * 2 * x - s2) / 2f
                         : ((2 * x - 2) * (2 * x - 2) * ((s2 + 1) * (x * 2 - 2) + s2) + 2) / 2f;
-                case Ease.InBounce: return 1f - OutBounce(1f - x);
                 case Ease.OutBounce: return OutBounce(x);
-                case Ease.InOutBounce: return x < 0.5f ? (1f - OutBounce(1f - 2 * x)) / 2f : (1f + OutBounce(2 * x - 1)) / 2f;
                 default: return x;
             }
         }

@@ -16,10 +16,10 @@ namespace DG.Tweening
             return new Tweener(target, duration, V3(() => target.position, v => target.position = v, endValue, snapping));
         }
 
-        public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOMoveY(this Transform target, float endValue, float duration)
         {
             return new Tweener(target, duration, F(() => target.position.y,
-                v => { Vector3 p = target.position; p.y = Snap(v, snapping); target.position = p; }, endValue));
+                v => { Vector3 p = target.position; p.y = v; target.position = p; }, endValue));
         }
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
@@ -27,16 +27,16 @@ namespace DG.Tweening
             return new Tweener(target, duration, V3(() => target.localPosition, v => target.localPosition = v, endValue, snapping));
         }
 
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration)
         {
             return new Tweener(target, duration, F(() => target.localPosition.x,
-                v => { Vector3 p = target.localPosition; p.x = Snap(v, snapping); target.localPosition = p; }, endValue));
+                v => { Vector3 p = target.localPosition; p.x = v; target.localPosition = p; }, endValue));
         }
 
-        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
         {
             return new Tweener(target, duration, F(() => target.localPosition.y,
-                v => { Vector3 p = target.localPosition; p.y = Snap(v, snapping); target.localPosition = p; }, endValue));
+                v => { Vector3 p = target.localPosition; p.y = v; target.localPosition = p; }, endValue));
         }
 
         // ---- Transform: rotation
@@ -147,9 +147,9 @@ namespace DG.Tweening
         }
 
         /// <summary>Kills the running tweens of this object; returns how many.</summary>
-        public static int DOKill(this Component target, bool complete = false)
+        public static int DOKill(this Component target)
         {
-            return DOTween.Kill(target, complete);
+            return DOTween.Kill(target);
         }
 
         // ---- Colours
@@ -210,11 +210,6 @@ namespace DG.Tweening
                     set(v);
                 };
             };
-        }
-
-        static float Snap(float v, bool snapping)
-        {
-            return snapping ? Mathf.Round(v) : v;
         }
     }
 }

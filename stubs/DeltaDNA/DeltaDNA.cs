@@ -33,8 +33,6 @@ namespace DeltaDNA
 
     public class Engagement
     {
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-
         public Engagement(string decisionPoint)
         {
             DecisionPoint = decisionPoint;
@@ -45,11 +43,7 @@ namespace DeltaDNA
         public string Error { get; private set; }
         public Dictionary<string, object> JSON { get; private set; }
 
-        public Engagement AddParam(string key, object value)
-        {
-            parameters[key] = value;
-            return this;
-        }
+        public Engagement AddParam(string key, object value) { return this; }
     }
 
     public abstract class GameEvent

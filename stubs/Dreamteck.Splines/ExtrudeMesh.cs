@@ -50,7 +50,7 @@ namespace Dreamteck.Splines
             Build();
         }
 
-        internal override void Run(float deltaTime)
+        void Update()
         {
             if (computer != null && (dirty || computer != builtComputer || computer.version != builtVersion)) Build();
         }

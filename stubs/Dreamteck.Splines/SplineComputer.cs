@@ -240,13 +240,13 @@ namespace Dreamteck.Splines
             return sampleLengths[i] + (sampleLengths[i + 1] - sampleLengths[i]) * (float)(at - i);
         }
 
-        /// <summary>The percent that lies <paramref name="distance"/> world units along the spline from <paramref name="from"/>.</summary>
-        internal double Travel(double from, float distance)
+        /// <summary>The percent that lies <paramref name="distance"/> world units along the spline from its start.</summary>
+        internal double Travel(float distance)
         {
             Sample();
             int last = sampleLengths.Length - 1;
             if (last == 0) return 0.0;
-            float target = LengthAt(from) + distance;
+            float target = distance;
             if (target <= 0f) return 0.0;
             if (target >= sampleLengths[last]) return 1.0;
             int lo = 0, hi = last;

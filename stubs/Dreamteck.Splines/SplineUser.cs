@@ -1,28 +1,20 @@
-// Stand-in for Dreamteck Splines (Dreamteck.Splines): the components that work along a SplineComputer, and the follower that moves along it.
+// Stand-in for Dreamteck Splines (Dreamteck.Splines): the components that work along a SplineComputer, and the follower that keeps a place on it.
 using UnityEngine;
 
 namespace Dreamteck.Splines
 {
-    /// <summary>A component that reads a spline, in the frame-loop step that updateMethod names.</summary>
+    /// <summary>A component that reads a spline.</summary>
     public class SplineUser : MonoBehaviour
     {
-        public enum UpdateMethod { Update, FixedUpdate, LateUpdate }
+        public enum UpdateMethod { Update }
 
         public UpdateMethod updateMethod = UpdateMethod.Update;
         public SplineComputer computer;
-
-        protected void Update() { if (updateMethod == UpdateMethod.Update) Run(Time.deltaTime); }
-
-        protected void LateUpdate() { if (updateMethod == UpdateMethod.LateUpdate) Run(Time.deltaTime); }
-
-        protected void FixedUpdate() { if (updateMethod == UpdateMethod.FixedUpdate) Run(Time.fixedDeltaTime); }
-
-        internal virtual void Run(float deltaTime) { }
     }
 
     /// <summary>
-    /// Keeps a place on its spline (result). While autoFollow is on it travels followSpeed world units a second
-    /// (looping on a closed spline, stopping at the ends of an open one) and carries its transform along.
+    /// Keeps a place on its spline (result), set by the game; it never travels on its own, as the game
+    /// switches it off (enabled, autoFollow) before use.
     /// </summary>
     public class SplineFollower : SplineUser
     {
@@ -40,24 +32,12 @@ namespace Dreamteck.Splines
         /// <summary>Goes to the place <paramref name="distance"/> world units from the start of the spline.</summary>
         public void SetDistance(float distance)
         {
-            if (computer != null) SetPercent(computer.Travel(0.0, distance));
+            if (computer != null) SetPercent(computer.Travel(distance));
         }
 
         public void Restart(double startPosition = 0.0)
         {
             SetPercent(startPosition);
-        }
-
-        internal override void Run(float deltaTime)
-        {
-            if (!autoFollow || computer == null || followSpeed == 0f) return;
-            float length = computer.CalculateLength();
-            if (length <= 0f) return;
-            float distance = computer.CalculateLength(0.0, current.percent) + followSpeed * deltaTime;
-            if (computer.isClosed) distance = Mathf.Repeat(distance, length);
-            SetPercent(computer.Travel(0.0, distance));
-            transform.position = current.position;
-            transform.rotation = Quaternion.LookRotation(current.direction, current.normal);
         }
     }
 }

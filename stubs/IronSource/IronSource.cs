@@ -5,16 +5,6 @@ using UnityEngine;
 
 public class IronSourceError
 {
-    readonly int code;
-    readonly string description;
-
-    internal IronSourceError(int code, string description)
-    {
-        this.code = code;
-        this.description = description;
-    }
-
-    public override string ToString() { return code + " : " + description; }
 }
 
 public class IronSourcePlacement
@@ -33,7 +23,7 @@ public class IronSourceConfig
 public class IronSource
 {
     static readonly IronSource agent = new IronSource();
-    static readonly IronSourceError noFill = new IronSourceError(509, "No ads to show");
+    static readonly IronSourceError noFill = new IronSourceError();
 
     public static IronSource Agent { get { return agent; } }
 

@@ -16,7 +16,7 @@ namespace PlayFab.ClientModels
     public class LoginWithFacebookRequest { public string TitleId; public bool? CreateAccount; public string AccessToken; }
     public class LoginWithGoogleAccountRequest { public string TitleId; public bool? CreateAccount; public string ServerAuthCode; }
     public class LoginWithGameCenterRequest { public string TitleId; public bool? CreateAccount; public string PlayerId; }
-    public class LoginResult { public string PlayFabId; public bool NewlyCreated; }
+    public class LoginResult { public string PlayFabId; }
 
     // Links and unlinks.
     public class LinkCustomIDRequest { public string CustomId; public bool? ForceLink; }

@@ -48,12 +48,7 @@ namespace PlayFab
 
         internal static string Folder
         {
-            get
-            {
-                return string.IsNullOrEmpty(PlayFabSettings.StoreFolder)
-                    ? Path.Combine(UnityEngine.Application.persistentDataPath, "backend")
-                    : PlayFabSettings.StoreFolder;
-            }
+            get { return Path.Combine(UnityEngine.Application.persistentDataPath, "backend"); }
         }
 
         private static string PlayersFolder { get { return Path.Combine(Folder, "players"); } }

@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab client API (PlayFab.PlayFabClientAPI): an in-process back end that answers each call at once through the caller's callbacks, from the local store (LocalStore) and title.json.
+// Stand-in for the PlayFab client API (PlayFab.PlayFabClientAPI): an in-process back end that answers each call on the next frame through the caller's callbacks, from the local store (LocalStore) and title.json.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -126,8 +126,8 @@ namespace PlayFab
         }
 
         /// <summary>
-        /// Finds the player of the login, or makes it when the request allows (NewlyCreated true),
-        /// and makes it the session's player.
+        /// Finds the player of the login, or makes it when the request allows, and makes it the
+        /// session's player.
         /// </summary>
         private static void Login(string kind, string id, bool? createAccount, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
@@ -138,7 +138,6 @@ namespace PlayFab
             }
             var logins = LocalStore.LoadLogins();
             string playFabId = LinkedPlayer(logins, kind, id);
-            bool created = false;
             if (playFabId == null || LocalStore.LoadPlayer(playFabId) == null)
             {
                 if (createAccount != true)
@@ -149,10 +148,9 @@ namespace PlayFab
                 playFabId = LocalStore.CreatePlayer().PlayFabId;
                 logins[kind + ":" + id] = playFabId;
                 LocalStore.SaveLogins(logins);
-                created = true;
             }
             sessionPlayFabId = playFabId;
-            Answer(resultCallback, new LoginResult { PlayFabId = playFabId, NewlyCreated = created });
+            Answer(resultCallback, new LoginResult { PlayFabId = playFabId });
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP's receipt checking (UnityEngine.Purchasing.Security): the store keys are empty and the validator refuses every receipt but those the stand-in store issued for a product a test marked paid.
+// Stand-in for Unity IAP's receipt checking (UnityEngine.Purchasing.Security): the store keys are empty and the validator refuses every receipt.
 using System;
 
 namespace UnityEngine.Purchasing.Security
@@ -12,16 +12,9 @@ namespace UnityEngine.Purchasing.Security
         DateTime purchaseDate { get; }
     }
 
+    // The validator never hands one out.
     public class GooglePlayReceipt : IPurchaseReceipt
     {
-        internal GooglePlayReceipt(string productID, string transactionID, DateTime purchaseDate, GooglePurchaseState purchaseState)
-        {
-            this.productID = productID;
-            this.transactionID = transactionID;
-            this.purchaseDate = purchaseDate;
-            this.purchaseState = purchaseState;
-        }
-
         public string productID { get; private set; }
         public string transactionID { get; private set; }
         public DateTime purchaseDate { get; private set; }
@@ -58,9 +51,7 @@ namespace UnityEngine.Purchasing.Security
 
         public IPurchaseReceipt[] Validate(string unityIAPReceipt)
         {
-            var receipt = StandInStore.FindIssuedReceipt(unityIAPReceipt);
-            if (receipt == null) throw new IAPSecurityException("Receipt not issued by the store");
-            return new IPurchaseReceipt[] { receipt };
+            throw new IAPSecurityException("Receipt refused");
         }
     }
 }

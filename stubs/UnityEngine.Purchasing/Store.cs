@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that knows the products it is given and answers unpaid; only StandInStore.MarkPaid (a test's call) lets a purchase through.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that knows the products it is given and answers every purchase unpaid.
 using System;
 using System.Collections.Generic;
 
@@ -6,7 +6,7 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable, NonConsumable, Subscription }
 
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable }
+    public enum InitializationFailureReason { NoProductsAvailable }
 
     public enum PurchaseFailureReason { PaymentDeclined, UserCancelled }
 
@@ -45,8 +45,8 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
         public bool availableToPurchase { get { return true; } }
-        public string receipt { get; internal set; }
-        public string transactionID { get; internal set; }
+        public string receipt { get; private set; }
+        public string transactionID { get; private set; }
     }
 
     public class ProductCollection
@@ -66,8 +66,6 @@ namespace UnityEngine.Purchasing
 
     public class PurchaseEventArgs
     {
-        internal PurchaseEventArgs(Product product) { purchasedProduct = product; }
-
         public Product purchasedProduct { get; private set; }
     }
 
@@ -137,15 +135,11 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    // The stand-in store itself. Every purchase fails as unpaid, unless a test has marked the product paid.
+    // The stand-in store itself. Every purchase fails as unpaid.
     public sealed class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions
     {
-        static readonly HashSet<string> paidProducts = new HashSet<string>();
-        static readonly Dictionary<string, Security.GooglePlayReceipt> issuedReceipts = new Dictionary<string, Security.GooglePlayReceipt>();
-
         readonly IStoreListener listener;
         readonly ProductCollection collection;
-        readonly HashSet<Product> pending = new HashSet<Product>();
 
         internal StandInStore(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
         {
@@ -153,39 +147,16 @@ namespace UnityEngine.Purchasing
             collection = new ProductCollection(definitions);
         }
 
-        // For tests only: purchases of this product id go through from now on.
-        public static void MarkPaid(string productId)
-        {
-            paidProducts.Add(productId);
-        }
-
-        internal static Security.GooglePlayReceipt FindIssuedReceipt(string receipt)
-        {
-            Security.GooglePlayReceipt r;
-            return receipt != null && issuedReceipts.TryGetValue(receipt, out r) ? r : null;
-        }
-
         public ProductCollection products { get { return collection; } }
 
         public void InitiatePurchase(Product product)
         {
-            if (product == null || !paidProducts.Contains(product.definition.id))
-            {
-                listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
-                return;
-            }
-            var transaction = Guid.NewGuid().ToString("N");
-            var receipt = "{\"Store\":\"StandInStore\",\"TransactionID\":\"" + transaction + "\",\"Payload\":\"\"}";
-            issuedReceipts[receipt] = new Security.GooglePlayReceipt(product.definition.storeSpecificId, transaction, DateTime.UtcNow, Security.GooglePurchaseState.Purchased);
-            product.transactionID = transaction;
-            product.receipt = receipt;
-            if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending)
-                pending.Add(product);
+            listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
         }
 
+        // No purchase goes through, so none is pending.
         public void ConfirmPendingPurchase(Product product)
         {
-            pending.Remove(product);
         }
 
         public T GetExtension<T>() where T : IStoreExtension

@@ -6,7 +6,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -21,12 +21,10 @@ namespace UnityEngine
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            w = Math.Max(0, width); h = Math.Max(0, height); format = textureFormat; pixels = new Color[w * h];
+            w = Math.Max(0, width); h = Math.Max(0, height); pixels = new Color[w * h];
         }
-        public TextureFormat format { get; }
         public override int width { get => w; set { } }
         public override int height { get => h; set { } }
-        public Color GetPixel(int x, int y) => pixels.Length == 0 ? Color.clear : pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = c; }
         public void Apply() { }
         public void ReadPixels(Rect source, int destX, int destY) { }
@@ -74,44 +72,29 @@ namespace UnityEngine
         T Get<T>(string n, T d) => props.TryGetValue(n, out var v) && v is T t ? t : d;
         public void SetFloat(string name, float value) => props[name] = value;
         public void SetFloat(int id, float value) => SetFloat(Shader.IdName(id), value);
-        public float GetFloat(string name) => Get(name, 0f);
         public void SetColor(string name, Color value) => props[name] = value;
         public void SetColor(int id, Color value) => SetColor(Shader.IdName(id), value);
         public Color GetColor(string name) => Get(name, name == "_Color" ? Color.white : new Color(0, 0, 0, 0));
-        public Color GetColor(int id) => GetColor(Shader.IdName(id));
-        public void SetVector(string name, Vector4 value) => props[name] = value;
-        public void SetVector(int id, Vector4 value) => SetVector(Shader.IdName(id), value);
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
-        public Vector4 GetVector(int id) => GetVector(Shader.IdName(id));
         internal override Object CloneAsset() { var c = (Material)base.CloneAsset(); c.props = new Dictionary<string, object>(props); return c; }
     }
 
     public sealed class MaterialPropertyBlock
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        public bool isEmpty => props.Count == 0;
-        public void Clear() => props.Clear();
         T Get<T>(string n, T d) => props.TryGetValue(n, out var v) && v is T t ? t : d;
         public void SetFloat(string name, float value) => props[name] = value;
         public void SetFloat(int id, float value) => SetFloat(Shader.IdName(id), value);
-        public float GetFloat(string name) => Get(name, 0f);
-        public float GetFloat(int id) => GetFloat(Shader.IdName(id));
         public void SetColor(string name, Color value) => props[name] = value;
         public void SetColor(int id, Color value) => SetColor(Shader.IdName(id), value);
-        public Color GetColor(string name) => Get(name, new Color(0, 0, 0, 0));
-        public Color GetColor(int id) => GetColor(Shader.IdName(id));
         public void SetVector(string name, Vector4 value) => props[name] = value;
         public void SetVector(int id, Vector4 value) => SetVector(Shader.IdName(id), value);
         public Vector4 GetVector(string name) => Get(name, Vector4.zero);
-        public Vector4 GetVector(int id) => GetVector(Shader.IdName(id));
         internal void CopyTo(MaterialPropertyBlock o) { o.props.Clear(); foreach (var kv in props) o.props[kv.Key] = kv.Value; }
     }
 
     public class TextAsset : Object
     {
         readonly byte[] data;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
         public string text
         {
@@ -121,8 +104,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(data, skip, data.Length - skip);
             }
         }
-        public byte[] bytes => (byte[])data.Clone();
-        public override string ToString() => text;
     }
 
     public sealed class AudioClip : Audio.AudioResource

@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutine scheduler and yield instructions (Coroutine, WaitForSeconds, WaitUntil, ...), run by EngineLoop.
+// Stand-in for Unity's coroutine scheduler and yield instructions (Coroutine, WaitForSeconds, WaitWhile, ...), run by EngineLoop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
-        internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float until;
@@ -35,33 +34,11 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => predicate();
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float end = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (end < 0) end = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < end) return true;
-                end = -1;
-                return false;
-            }
-        }
     }
 
     public class AsyncOperation : YieldInstruction
@@ -71,13 +48,7 @@ namespace UnityEngine
         public bool isDone => doneFlag;
         public float progress => progressValue;
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (doneFlag) value(this); else completedHandlers += value; }
-            remove { completedHandlers -= value; }
-        }
-        Action<AsyncOperation> completedHandlers;
-        internal void Finish() { progressValue = 1f; doneFlag = true; completedHandlers?.Invoke(this); }
+        internal void Finish() { progressValue = 1f; doneFlag = true; }
     }
 
     internal static class Coroutines
@@ -145,29 +116,4 @@ namespace UnityEngine
         }
     }
 
-    internal static class Invokes
-    {
-        class Entry { public MonoBehaviour target; public string method; public float at, rate; }
-        static readonly List<Entry> list = new List<Entry>();
-        internal static int Count => list.Count;
-        internal static void Add(MonoBehaviour b, string m, float delay, float rate)
-        {
-            if (World.FindMethod(b.GetType(), m, 0) == null) { Debug.LogError($"Trying to Invoke method: {b.GetType().Name}.{m} couldn't be called."); return; }
-            list.Add(new Entry { target = b, method = m, at = Time.time + delay, rate = rate });
-        }
-        internal static void Cancel(MonoBehaviour b, string m) => list.RemoveAll(e => e.target == (object)b && (m == null || e.method == m));
-        internal static bool Has(MonoBehaviour b, string m) => list.Any(e => e.target == (object)b && (m == null || e.method == m));
-        internal static void Clear() => list.Clear();
-        internal static void Run()
-        {
-            foreach (var e in list.ToArray())
-            {
-                if (!list.Contains(e)) continue;
-                if (!Object.Alive(e.target)) { list.Remove(e); continue; }
-                if (Time.time < e.at || !e.target.gameObject.activeInHierarchy) continue;
-                if (e.rate > 0) e.at += e.rate; else list.Remove(e);
-                World.Message(e.target, e.method);
-            }
-        }
-    }
 }

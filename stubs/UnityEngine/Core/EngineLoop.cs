@@ -40,13 +40,10 @@ namespace UnityStandIn
         /// <summary>Name of the scene that is open before any load.</summary>
         public static string FirstSceneName { get; set; } = "Main";
 
-        /// <summary>Length of one frame in seconds (unscaled).</summary>
-        public static float FrameTime { get => Time.frameStep; set => Time.frameStep = Time.udt = value; }
-
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested { get; internal set; }
 
-        public static bool IsIdle => Coroutines.running.Count == 0 && Invokes.Count == 0 && !SceneManager.Busy;
+        public static bool IsIdle => Coroutines.running.Count == 0 && !SceneManager.Busy;
 
         public static void Step()
         {
@@ -54,7 +51,6 @@ namespace UnityStandIn
             World.StartPending();
             World.RunFixed();
             World.RunUpdate(false);
-            Invokes.Run();
             Coroutines.Resume(false);
             World.RunUpdate(true);
             Coroutines.Resume(true);

@@ -40,7 +40,6 @@ namespace UnityEngine
 
         public GameObject gameObject => this;
         public Transform transform => tr;
-        public Scene scene => new Scene(tr.root.gameObject.sceneHandle);
         public bool activeSelf => self;
         public bool activeInHierarchy => self && !isAsset && !destroyed && (tr.parentT == null || tr.parentT.gameObject.activeInHierarchy);
         public void SetActive(bool value)
@@ -59,8 +58,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) =>
             Of(type).FirstOrDefault() ?? (blank && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract ? AddComponent(type) : null);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public Component GetComponent(string type) => comps.FirstOrDefault(c => c.GetType().Name == type && Alive(c));
-        public Component[] GetComponents(Type type) => Of(type).ToArray();
         public T[] GetComponents<T>() => Of(typeof(T)).Cast<T>().ToArray();
 
         internal IEnumerable<GameObject> Subtree(bool includeInactive)
@@ -82,7 +79,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null);
         public void SendMessage(string methodName, object value)
         {
             if (activeInHierarchy && !World.Send(this, methodName, value)) Debug.LogError($"SendMessage {methodName} has no receiver!");
@@ -91,7 +87,6 @@ namespace UnityEngine
         public static GameObject Find(string name) => World.FindGameObject(name);
         public static GameObject FindGameObjectWithTag(string tag) => World.Live().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => World.Live().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 
     public class Component : Object
@@ -105,18 +100,12 @@ namespace UnityEngine
         internal override string NameGet() => go != null ? go.name : base.NameGet();
         internal override void NameSet(string v) { if (go != null) go.name = v; else base.NameSet(v); }
         public bool CompareTag(string t) => go.tag == t;
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(string type) => go.GetComponent(type);
-        public Component[] GetComponents(Type type) => go.GetComponents(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => go.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public void SendMessage(string methodName) => go.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour: coroutines and Invoke driven by the stand-in frame loop (UnityStandIn.EngineLoop).
+// Stand-in for UnityEngine.MonoBehaviour: coroutines driven by the stand-in frame loop (UnityStandIn.EngineLoop).
 using System;
 using System.Collections;
 using UnityStandIn;
@@ -25,19 +25,9 @@ namespace UnityEngine
         {
             var m = World.FindMethod(GetType(), methodName, value == null ? 0 : 1);
             if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
-            var c = StartCoroutine((IEnumerator)m.Invoke(this, value == null ? null : new[] { value }));
-            if (c != null) c.method = methodName;
-            return c;
+            return StartCoroutine((IEnumerator)m.Invoke(this, value == null ? null : new[] { value }));
         }
-        public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.method == methodName);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
         public void StopCoroutine(IEnumerator routine) { if (routine != null) Coroutines.Stop(this, c => c.root == routine); }
         public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
-
-        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Invokes.Cancel(this, null);
-        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
-        public bool IsInvoking(string methodName) => Invokes.Has(this, methodName);
     }
 }

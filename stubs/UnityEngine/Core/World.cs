@@ -71,7 +71,7 @@ namespace UnityStandIn
                 return go.tr;
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (var t in new[] { rc.m_Type0, rc.m_Type1 })
                     if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
             creating = go;
             Component c;
@@ -239,7 +239,7 @@ namespace UnityStandIn
         static void Forget(Component c)
         {
             c.destroyed = true;
-            if (c is MonoBehaviour mb) { Coroutines.Stop(mb, x => true); Invokes.Cancel(mb, null); behaviours.Remove(mb); }
+            if (c is MonoBehaviour mb) { Coroutines.Stop(mb, x => true); behaviours.Remove(mb); }
         }
 
         internal static IEnumerable<Object> FindObjects(Type type)
@@ -387,7 +387,6 @@ namespace UnityStandIn
             behaviours.Clear();
             destroyQueue.Clear();
             Coroutines.running.Clear();
-            Invokes.Clear();
             fixedAccum = 0;
         }
     }

@@ -1,42 +1,9 @@
-// Stand-in for UnityEngine.AnimationCurve, Keyframe, Gradient and LayerMask: curves (Hermite between keys) and gradients
-// (linear between keys) really evaluate.
+// Stand-in for UnityEngine.Gradient and LayerMask: gradients (linear between keys) really evaluate.
 using System;
 using System.Linq;
 
 namespace UnityEngine
 {
-    [Serializable]
-    public struct Keyframe
-    {
-        public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
-    }
-
-    [Serializable]
-    public class AnimationCurve
-    {
-        [SerializeField] Keyframe[] m_Curve = new Keyframe[0];
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public Keyframe[] keys { get => (Keyframe[])m_Curve.Clone(); set => m_Curve = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray(); }
-        public int length => m_Curve.Length;
-        public float Evaluate(float time)
-        {
-            int n = m_Curve.Length;
-            if (n == 0) return 0;
-            if (time <= m_Curve[0].time) return m_Curve[0].value;
-            if (time >= m_Curve[n - 1].time) return m_Curve[n - 1].value;
-            int i = 0;
-            while (time > m_Curve[i + 1].time) i++;
-            var a = m_Curve[i]; var b = m_Curve[i + 1];
-            float dt = b.time - a.time;
-            if (dt <= 0) return b.value;
-            if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
-            float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
-            return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
-        }
-    }
-
     [Serializable]
     public struct GradientColorKey
     {
@@ -81,7 +48,5 @@ namespace UnityEngine
     {
         [SerializeField] int m_Mask;
         public int value { get => m_Mask; set => m_Mask = value; }
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
     }
 }

@@ -12,9 +12,7 @@ namespace UnityEngine
         public float y { get => my; set => my = value; }
         public float width { get => mw; set => mw = value; }
         public float height { get => mh; set => mh = value; }
-        public Vector2 position => new Vector2(mx, my);
         public Vector2 size => new Vector2(mw, mh);
-        public Vector2 center => new Vector2(mx + mw / 2f, my + mh / 2f);
         public float xMin => Math.Min(mx, mx + mw);
         public float yMin => Math.Min(my, my + mh);
         public float xMax => Math.Max(mx, mx + mw);
@@ -25,7 +23,6 @@ namespace UnityEngine
         public bool Equals(Rect o) => this == o;
         public override bool Equals(object o) => o is Rect r && this == r;
         public override int GetHashCode() => mx.GetHashCode() ^ (mw.GetHashCode() << 2) ^ (my.GetHashCode() >> 2) ^ (mh.GetHashCode() >> 1);
-        public override string ToString() => $"(x:{mx:F2}, y:{my:F2}, width:{mw:F2}, height:{mh:F2})";
     }
 
     [Serializable]
@@ -47,8 +44,6 @@ namespace UnityEngine
         public Vector3 min => c - e;
         public Vector3 max => c + e;
         public void Encapsulate(Vector3 p) { var lo = Vector3.Min(min, p); var hi = Vector3.Max(max, p); e = (hi - lo) * 0.5f; c = lo + e; }
-        public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
-        public override string ToString() => $"Center: {c}, Extents: {e}";
     }
 
     public struct Ray
@@ -58,7 +53,6 @@ namespace UnityEngine
         public Vector3 origin { get => o; set => o = value; }
         public Vector3 direction { get => d; set => d = value.normalized; }
         public Vector3 GetPoint(float distance) => o + d * distance;
-        public override string ToString() => $"Origin: {o}, Dir: {d}";
     }
 
     public struct Plane
@@ -67,8 +61,6 @@ namespace UnityEngine
         readonly float dist;
         public Plane(Vector3 inNormal, Vector3 inPoint) { n = inNormal.normalized; dist = -Vector3.Dot(n, inPoint); }
         public Plane(Vector3 inNormal, float d) { n = inNormal.normalized; dist = d; }
-        public Vector3 normal => n;
-        public float distance => dist;
         public bool Raycast(Ray ray, out float enter)
         {
             float vdot = Vector3.Dot(ray.direction, n), ndot = -Vector3.Dot(ray.origin, n) - dist;

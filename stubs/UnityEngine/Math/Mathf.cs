@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Mathf and UnityEngine.Random: real float maths and a seedable random source.
+// Stand-in for UnityEngine.Mathf and UnityEngine.Random: real float maths and a random source.
 using System;
 
 namespace UnityEngine
@@ -14,16 +14,11 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int v) => Math.Abs(v);
         public static float Min(float a, float b) => a < b ? a : b;
-        public static float Min(params float[] v) { if (v.Length == 0) return 0; float m = v[0]; foreach (var x in v) if (x < m) m = x; return m; }
         public static int Min(int a, int b) => a < b ? a : b;
-        public static int Min(params int[] v) { if (v.Length == 0) return 0; int m = v[0]; foreach (var x in v) if (x < m) m = x; return m; }
         public static float Max(float a, float b) => a > b ? a : b;
-        public static float Max(params float[] v) { if (v.Length == 0) return 0; float m = v[0]; foreach (var x in v) if (x > m) m = x; return m; }
         public static int Max(int a, int b) => a > b ? a : b;
-        public static int Max(params int[] v) { if (v.Length == 0) return 0; int m = v[0]; foreach (var x in v) if (x > m) m = x; return m; }
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Exp(float p) => (float)Math.Exp(p);
-        public static float Log(float f, float b) => (float)Math.Log(f, b);
         public static float Log(float f) => (float)Math.Log(f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Round(float f) => (float)Math.Round(f);
@@ -65,9 +60,6 @@ namespace UnityEngine
             if ((s.s0 | s.s1 | s.s2 | s.s3) == 0) s.s3 = 1;
             return s;
         }
-        static int seedValue;
-        public static void InitState(int seed) { seedValue = seed; st = Make(seed); }
-        public static int seed { get => seedValue; set => InitState(value); }
         static uint Next()
         {
             uint t = st.s0 ^ (st.s0 << 11);
@@ -83,14 +75,5 @@ namespace UnityEngine
             long span = (long)max - min;
             return span > 0 ? (int)(min + (long)(Next() % (ulong)span)) : (int)(min - (long)(Next() % (ulong)(-span)));
         }
-        public static Vector2 insideUnitCircle
-        {
-            get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }
-        }
-        public static Vector3 onUnitSphere
-        {
-            get { float z = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(1 - z * z); return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, z); }
-        }
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
     }
 }

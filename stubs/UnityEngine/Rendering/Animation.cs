@@ -35,10 +35,6 @@ namespace UnityEngine
             unchecked { int h = (int)2166136261; foreach (var c in name ?? "") h = (h ^ c) * 16777619; return h; }
         }
         public void Play(string stateName) => Play(StringToHash(stateName), -1, 0f);
-        public void Play(string stateName, int layer) => Play(StringToHash(stateName), layer, 0f);
-        public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
-        public void Play(int stateNameHash) => Play(stateNameHash, -1, 0f);
-        public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, 0f);
         public void Play(int stateNameHash, int layer, float normalizedTime) => current = new AnimatorStateInfo { hash = stateNameHash != 0 ? stateNameHash : current.hash, start = Time.time - normalizedTime };
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => current;
         public bool IsInTransition(int layerIndex) => false;

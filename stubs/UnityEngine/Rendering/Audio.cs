@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic, Linear }
 
     public class AudioBehaviour : Behaviour { }
 
@@ -22,7 +22,6 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode { get; set; }
         public bool isPlaying => startedAt >= 0 && clip != null && (loop || Time.unscaledTime - startedAt <= clip.length);
         public void Play() => startedAt = Time.unscaledTime;
-        public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() => startedAt = -1;
     }

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
+    public enum ParticleSystemSimulationSpace { Local }
 
     public sealed class ParticleSystem : Component
     {

@@ -56,7 +56,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => loaded.Count;
         public static Scene GetActiveScene() => new Scene(activeHandle);
         public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
-        public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(h => names[h] == name));
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.isLoaded) return false;
@@ -72,8 +71,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(h);
         }
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode, 1);
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode, 3);
         static AsyncOperation Queue(string name, LoadSceneMode mode, int frames)
@@ -82,7 +79,6 @@ namespace UnityEngine.SceneManagement
             pending.Add(new Pending { name = name, mode = mode, op = op, frames = frames });
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (!scene.isLoaded || loaded.Count < 2) return null;

@@ -41,7 +41,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Analytics
 {
-    public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled }
+    public enum AnalyticsResult { AnalyticsDisabled = 2 }
 
     public static class Analytics
     {

@@ -28,7 +28,6 @@ namespace UnityEngine
                             switch (p.Value.GetProperty("t").GetString())
                             {
                                 case "i": values[p.Name] = v.GetInt32(); break;
-                                case "f": values[p.Name] = v.GetSingle(); break;
                                 default: values[p.Name] = v.GetString(); break;
                             }
                         }
@@ -39,17 +38,13 @@ namespace UnityEngine
 
         static void Put(string key, object value) { Values[key] = value; Save(); }
         public static void SetInt(string key, int value) => Put(key, value);
-        public static void SetFloat(string key, float value) => Put(key, value);
         public static void SetString(string key, string value) => Put(key, value ?? "");
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             var f = FilePath;
@@ -63,7 +58,6 @@ namespace UnityEngine
                     {
                         w.WriteStartObject(kv.Key);
                         if (kv.Value is int i) { w.WriteString("t", "i"); w.WriteNumber("v", i); }
-                        else if (kv.Value is float fl) { w.WriteString("t", "f"); w.WriteNumber("v", fl); }
                         else { w.WriteString("t", "s"); w.WriteString("v", (string)kv.Value); }
                         w.WriteEndObject();
                     }

@@ -9,12 +9,6 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
-    public class ResourceRequest : AsyncOperation
-    {
-        internal Object result;
-        public Object asset => result;
-    }
-
     public static class Resources
     {
         static readonly Dictionary<(Type, string), Object> loaded = new Dictionary<(Type, string), Object>();
@@ -116,26 +110,7 @@ namespace UnityEngine
             return null;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            var parts = Split(path);
-            var dir = FindDir(parts, parts.Length);
-            if (dir == null || systemTypeInstance != null && !systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return new Object[0];
-            return Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".meta")).OrderBy(f => f)
-                .Select(f => Path.ChangeExtension(Path.GetRelativePath(EngineLoop.ResourcesPath, f), null).Replace('\\', '/'))
-                .Distinct().Select(p => Load(p, typeof(TextAsset))).Where(o => o != null).ToArray();
-        }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var r = new ResourceRequest { result = Load(path, type) };
-            r.Finish();
-            return r;
-        }
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
     }

@@ -2,8 +2,8 @@
 // kept; a root canvas spans the screen so that UI positions are screen positions; nothing is drawn.
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum TextAnchor { UpperLeft, MiddleLeft = 3, MiddleCenter, LowerLeft = 6, LowerCenter, LowerRight }
+    public enum TouchScreenKeyboardType { Default, NumberPad = 4 }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -22,6 +22,5 @@ namespace UnityEngine
     {
         float alpha = 1f;
         public void SetAlpha(float a) => alpha = a;
-        public float GetAlpha() => alpha;
     }
 }

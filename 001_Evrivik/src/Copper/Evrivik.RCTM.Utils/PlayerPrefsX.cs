@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Evrivik.RCTM.Utils
 {
 	/// <summary>
-	/// PlayerPrefs for bools and dates, and strings with a default.
+	/// PlayerPrefs for bools and dates, and strings (empty when none is stored).
 	/// </summary>
 	public static class PlayerPrefsX
 	{
@@ -19,9 +19,9 @@ namespace Evrivik.RCTM.Utils
 			PlayerPrefs.SetInt(key, value ? 1 : 0);
 		}
 
-		public static string GetString(string key, string defaultValue = "")
+		public static string GetString(string key)
 		{
-			return PlayerPrefs.GetString(key, defaultValue);
+			return PlayerPrefs.GetString(key, string.Empty);
 		}
 
 		public static void SetString(string key, string value)
@@ -34,14 +34,7 @@ namespace Evrivik.RCTM.Utils
 		/// </summary>
 		public static DateTime? GetDate(string key)
 		{
-			string value = PlayerPrefs.GetString(key, string.Empty);
-			DateTime result;
-			if (value.Length > 0
-				&& DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out result))
-			{
-				return result;
-			}
-			return null;
+			return PlayerPrefs.GetString(key, string.Empty).String2DateTime();
 		}
 
 		public static void SetDate(string key, DateTime value)

@@ -12,7 +12,7 @@ namespace Copper.Utils
 	/// </summary>
 	public class Pathfinder
 	{
-		/// <summary>Nodes expanded per frame by OptimizedAStar.</summary>
+		/// <summary>Nodes expanded per frame by OptimizedAStar (a number chosen here: the code gives none).</summary>
 		private const int NodesPerFrame = 200;
 
 		private class Step

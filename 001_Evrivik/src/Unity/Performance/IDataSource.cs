@@ -1,24 +1,16 @@
 namespace Unity.Performance
 {
     /// <summary>
-    /// Where the performance figures (frame time, frame count, memory) are read from.
+    /// Where the performance figures are read from (DefaultDataSource); the game reads none through the interface.
     /// </summary>
     public interface IDataSource
     {
-        float unscaledDeltaTimeSeconds { get; }
-        float realtimeSinceStartup { get; }
-        int frameCount { get; }
-        uint memoryAllocated { get; }
     }
 
     /// <summary>
-    /// Starts and stops a profiler capture to a file.
+    /// A profiler capture control (DefaultProfilerControl); the game calls none through the interface.
     /// </summary>
     public interface IProfilerControl
     {
-        bool supported { get; }
-        bool recording { get; }
-        void StartRecording(string filePath);
-        void StopRecording();
     }
 }

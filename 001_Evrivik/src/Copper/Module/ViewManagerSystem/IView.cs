@@ -12,7 +12,6 @@ namespace Copper.Module.ViewManagerSystem
 	/// </summary>
 	public interface IView
 	{
-		IComparable viewID { get; }
 		void SetViewID(IComparable viewID);
 		void UpdateView(object data);
 		void TransitionIn(ViewTransitionComplete onInComplete);

@@ -26,7 +26,6 @@ namespace Copper.Module.ViewManagerSystem
 		private readonly List<OpenView> openViews = new List<OpenView>();
 		private Canvas mainCanvas;
 		private int runningTransitions;
-		private bool greyedOut;
 
 		public static ViewManager Instance
 		{
@@ -214,9 +213,12 @@ namespace Copper.Module.ViewManagerSystem
 			return runningTransitions > 0;
 		}
 
+		/// <summary>
+		/// The game only ever lifts the grey-out (greyedOut false), and nothing here greys the views
+		/// out, so there is nothing to change.
+		/// </summary>
 		public void SetGreyoutState(bool greyedOut, bool animated)
 		{
-			this.greyedOut = greyedOut;
 		}
 
 		private void Close(OpenView open, Action onOutComplete, IComparable recreateID)

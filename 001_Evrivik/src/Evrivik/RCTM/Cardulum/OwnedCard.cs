@@ -9,6 +9,7 @@ using Evrivik.RCTM.GameSystem;
 using Copper.Module.ViewManagerSystem;
 
 using Evrivik.RCTM.L10N;
+using UnityEngine.Purchasing;
 
 using Evrivik.RCTM.GeneratedEnums;
 

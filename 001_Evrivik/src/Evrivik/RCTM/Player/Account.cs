@@ -80,7 +80,7 @@ namespace Evrivik.RCTM.Player
 
 		public int PlayerLevel { get { return playerLevel; } set { playerLevel = value; Save(); } }
 		/// <summary>XP earned inside the current level; it restarts from the rest at each level-up.</summary>
-		public int PlayerXP { get { return playerXP; } set { playerXP = value; Save(); } }
+		public int PlayerXP { get { return playerXP; } }
 		public bool VIP { get { return vip; } set { vip = value; Save(); } }
 		public DateTime? VipPopup { get { return vipPopup; } set { vipPopup = value; Save(); } }
 		public DateTime? VipCard { get { return vipCard; } set { vipCard = value; Save(); } }
@@ -114,10 +114,10 @@ namespace Evrivik.RCTM.Player
 		public string CurrentSeason { get { return currentSeason; } set { currentSeason = value; Save(); } }
 
 		/// <summary>
-		/// Set when a change of the simulation calls for a compensation gift; the account keeps no
+		/// Whether a change of the simulation calls for a compensation gift; the account keeps no
 		/// such change, so it stays false.
 		/// </summary>
-		public bool ShouldGiftPlayerForSimulationChange { get; set; }
+		public bool ShouldGiftPlayerForSimulationChange { get; }
 
 		/// <summary>
 		/// Reads the saved account. With no saved account, a new one (level 1) is made and written.

@@ -10,7 +10,6 @@ using Evrivik.RCTM.Debugging;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Data;
-using Evrivik.RCTM.DataManager;
 using Copper.Module.ViewManagerSystem;
 
 using UnityEngine;
@@ -78,7 +77,7 @@ namespace Evrivik.RCTM.SaveManager
                 }
                 catch
                 {
-                    Evrivik.RCTM.GameSystem.SystemManager.Instance.CloseGame(Localization.Instance.GetLocalizedString("error_not_enough_storage"), "SaveManager:StartSaveManager");
+                    ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_not_enough_storage"), "SaveManager:StartSaveManager");
                 }
             }
 
@@ -142,7 +141,7 @@ namespace Evrivik.RCTM.SaveManager
             // While visiting, only card inventory, wallet and gifting data may be saved;
             // everything else belongs to the friend's park.
             if (!isAllowedToSave || saveData.SAVE_PATH == null
-                || (Evrivik.RCTM.GameSystem.SystemManager.IsVisitingFriendPark() 
+                || (ParkManager.IsVisiting() 
                     && !(saveData is CardInventorySaveData) 
                     && !(saveData is WalletSaveData) 
                     && !(saveData is PlayerGiftingInfoSaveData)))
@@ -309,7 +308,7 @@ namespace Evrivik.RCTM.SaveManager
                         recoveryDialog.title = Localization.Instance.GetLocalizedString(GenericErrorTitle);
                         recoveryDialog.acceptButtonString = Localization.Instance.GetLocalizedString(GenericOk);
                         recoveryDialog.closeButtonEnabled = false;
-                        ViewManager.Instance.AddView(GeneratedEnums.ViewEnum.GameDialog, recoveryDialog);
+                        ViewManager.Instance.AddView((int)UI.UIViewKeys.ViewKeys.Confirmation, recoveryDialog);
                         
                         AnalyticsWrapper.SendCorruptedSaveEvent(saveData.SAVE_PATH, AnalyticsConstants.NoBackupEventValue);
                         return null;
@@ -323,7 +322,7 @@ namespace Evrivik.RCTM.SaveManager
                         recoveryDialog.title = Localization.Instance.GetLocalizedString(GenericErrorTitle);
                         recoveryDialog.acceptButtonString = Localization.Instance.GetLocalizedString(GenericOk);
                         recoveryDialog.closeButtonEnabled = false;
-                        ViewManager.Instance.AddView(GeneratedEnums.ViewEnum.GameDialog, recoveryDialog);
+                        ViewManager.Instance.AddView((int)UI.UIViewKeys.ViewKeys.Confirmation, recoveryDialog);
                         
                         AnalyticsWrapper.SendCorruptedSaveEvent(saveData.SAVE_PATH, AnalyticsConstants.BackupRecoveredEventValue);
                     }
@@ -333,7 +332,7 @@ namespace Evrivik.RCTM.SaveManager
                         recoveryDialog.title = Localization.Instance.GetLocalizedString(GenericErrorTitle);
                         recoveryDialog.acceptButtonString = Localization.Instance.GetLocalizedString(GenericOk);
                         recoveryDialog.closeButtonEnabled = false;
-                        ViewManager.Instance.AddView(GeneratedEnums.ViewEnum.GameDialog, recoveryDialog);
+                        ViewManager.Instance.AddView((int)UI.UIViewKeys.ViewKeys.Confirmation, recoveryDialog);
                         
 
                         AnalyticsWrapper.SendCorruptedSaveEvent(saveData.SAVE_PATH, AnalyticsConstants.BackupCorruptedEventValue);
@@ -452,7 +451,7 @@ namespace Evrivik.RCTM.SaveManager
             {
                 DebugTools.LogError(ex.Message);
                 // Any write failure is treated as out of storage and closes the game.
-                Evrivik.RCTM.GameSystem.SystemManager.Instance.CloseGame(Localization.Instance.GetLocalizedString("error_not_enough_storage"), "SaveManager:SaveJSON");
+                ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_not_enough_storage"), "SaveManager:SaveJSON");
             }
 
             return compressedJsonString;

@@ -10,6 +10,7 @@ namespace Evrivik.RCTM.Utils
 	{
 		private const float Ratio16x9 = 16f / 9f;
 		private const float Ratio5x3 = 5f / 3f;
+		// How far a ratio may be from an exact one and still count as it (chosen here).
 		private const float RatioTolerance = 0.01f;
 
 		public static float GetScreenRatio()

@@ -4,6 +4,7 @@ using Evrivik.RCTM.Social;
 using Evrivik.RCTM.L10N;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Player;
+using UnityEngine.Purchasing;
 using System;
 using PlayFab;
 using PlayFab.ClientModels;

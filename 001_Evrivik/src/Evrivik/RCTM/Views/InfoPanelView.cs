@@ -33,7 +33,7 @@ namespace Evrivik.RCTM.Views
         #endregion
 
         #region SerializeFields
-        [SerializeField] InfoPanelProps infoPanelSmall;
+        [SerializeField] InfoPanel infoPanelSmall;
         [SerializeField] InfoPanelCollectableEntities infoPanelLarge;
         [SerializeField] InfoPanelParkEntrance infoPanelParkEntrance;
         [SerializeField] InfoPanelProps infoPanelProps;

@@ -2,18 +2,47 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Evrivik.RCTM.InputManagement;
 using UnityEngine;
 using UnityEngine.UI;
+using Copper.App;
+using Copper.Audio;
+using Copper.Design;
 using Copper.Module.ViewManagerSystem;
+using Copper.Nav;
+using CopperScript.BYORT;
+using Evrivik.RCTM.BYORT;
+using Evrivik.RCTM.Level;
 using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.Career;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
+using Evrivik.RCTM.Enums;
+using Evrivik.RCTM.Foundation;
+using Evrivik.RCTM.General;
 using Evrivik.RCTM.Player;
+using Evrivik.RCTM.ScriptableObjects;
+using Evrivik.RCTM.Audio;
+using Evrivik.RCTM.PvP;
+using Evrivik.RCTM.Quests;
+using Evrivik.RCTM.ViewManagerSystem;
+using Evrivik.RCTM.Views.Cards.Interactions;
+using Evrivik.RCTM.Views.MessageBox;
+using Evrivik.RCTM.Quests.Background;
+using Evrivik.RCTM.Views.MessageBox.MessageBoxHandler;
+using Evrivik.RCTM.Views.Panels;
+using Evrivik.RCTM.PvP.PvPRanking;
+using Evrivik.RCTM.PvP.PvPRanking.UI;
 using DG.Tweening;
 using Object = UnityEngine.Object;
-using Evrivik.RCTM.Views;
+using Evrivik.RCTM.Views.Coasters;
+using Evrivik.RCTM.Views.Coasters.Customize;
+using Evrivik.RCTM.Views.HUD;
+using CarbonCore.Utils.Unity.Vibration;
 
+namespace Evrivik.RCTM.Views
+{
     public partial class ParkEntityDataButton : BaseView
     {
         /// <summary>
@@ -142,7 +171,7 @@ using Evrivik.RCTM.Views;
         /// </summary>
         private bool CanDestroy(bool isOpeningCard)
         {
-            return !inBuildMenu && !isOpeningCard && !reopenMallOnClose && !ViewManager.Instance.IsActiveView(ViewEnum.Hud_mall_mallPurchase);
+            return !inBuildMenu && !isOpeningCard && !reopenMallOnClose && !ViewManager.Instance.IsActiveView(ViewsID.Hud_mall_mallPurchase);
         }
 
         public void UI_MallPurchase()
@@ -524,35 +553,35 @@ using Evrivik.RCTM.Views;
                 switch (coasterPart)
                 {
                     case CoasterColorPartFilters.Track:
-                        iconSprite = brick.baseCoasterData.BaseSet.GetImage();
+                        iconSprite = brick.baseCoasterData.BaseSet.GetImage("Items/ItemImages/");
                         break;
                     case CoasterColorPartFilters.Train:
                         var trainMod = brick.GetCoasterTrainModifierData();
                         if (trainMod != null)
                         {
-                            iconSprite = trainMod.GetImage();
+                            iconSprite = trainMod.GetImage("Items/ItemImages/");
                         }
                         else
                         {
-                            iconSprite = brick.baseCoasterData.Train.GetImage();
+                            iconSprite = brick.baseCoasterData.Train.GetImage("Items/ItemImages/");
                         }
                         break;
                     case CoasterColorPartFilters.Station:
                         var stationMod = brick.GetCoasterStationModifierData();
                         if (stationMod != null)
                         {
-                            iconSprite = stationMod.GetImage();
+                            iconSprite = stationMod.GetImage("Items/ItemImages/");
                         }
                         else
                         {
-                            iconSprite = brick.baseCoasterData.Station.GetImage();
+                            iconSprite = brick.baseCoasterData.Station.GetImage("Items/ItemImages/");
                         }
                         break;
                 }
             }
             else
             {
-                iconSprite = entityData.parkEntityData.GetImage();
+                iconSprite = entityData.parkEntityData.GetImage("Items/ItemImages/");
             }
 
             // If no sprite is found, the previous icon and its colour stay as they were.
@@ -569,7 +598,7 @@ using Evrivik.RCTM.Views;
             // This assumes cardData is a BlueprintCoasterData. Any other type makes bpData null,
             // and the next line then throws.
             var bpData = (cardData as BlueprintCoasterData);
-            bool isCustomBYO = bpData.identificationName.Contains(string_Custom);
+            bool isCustomBYO = bpData.identificationName.Contains(Localization.string_Custom);
 
             var bpCoaster = bpData.CoasterSaveData;
             bool levelRequirementMet = true;
@@ -599,7 +628,7 @@ using Evrivik.RCTM.Views;
                     // factor of 60.
                     creationTime.text = string.Format(Localization.Instance.GetLocalizedString(MessageID.blueprint_creation_time), Localization.Instance.StringFormatSeconds(elapsedMinutes * 60));
 
-                    var bpCustomImg = (cardData as BlueprintCoasterData).CoasterBYO.GetImage();
+                    var bpCustomImg = (cardData as BlueprintCoasterData).CoasterBYO.GetImage("Items/ItemImages/");
 
                     parkEntityIcon.sprite = bpCustomImg;
                     parkEntityIcon.material = null;
@@ -607,7 +636,7 @@ using Evrivik.RCTM.Views;
                 }
                 else
                 {
-                    var img = entity.GetImage();
+                    var img = entity.GetImage("Items/ItemImages/");
                     if (parkEntityIcon)
                     {
                         if (img)
@@ -790,7 +819,7 @@ using Evrivik.RCTM.Views;
 
         public void InitializeCoasterBlueprintBigCard(BaseCardData entityData, ParkEntity parkEntity, BlueprintCoasterData bpData, bool inBuildMenu)
         {
-            bool isCustomBYO = bpData.identificationName.Contains(string_Custom);
+            bool isCustomBYO = bpData.identificationName.Contains(Localization.string_Custom);
 
             cardTypeText.text = EnumToStringConverter.GetStringValueForCoasterType(entityData.GetCoasterType());
             // This reads the bpCoasterData field rather than the bpData argument, so it relies on
@@ -835,7 +864,7 @@ using Evrivik.RCTM.Views;
 
             if (!isCustomBYO)
             {
-                var img = entity.GetImage();
+                var img = entity.GetImage("Items/ItemImages/");
                 if (parkEntityIcon)
                 {
                     if (img)
@@ -849,7 +878,7 @@ using Evrivik.RCTM.Views;
             }
             else
             {
-                var bpCustomImg = bpData.CoasterBYO.GetImage();
+                var bpCustomImg = bpData.CoasterBYO.GetImage("Items/ItemImages/");
 
                 parkEntityIcon.sprite = bpCustomImg;
                 parkEntityIcon.material = null;
@@ -922,7 +951,7 @@ using Evrivik.RCTM.Views;
                             var amountValue = ownedCard.amount;
                             if (cardAmountValue != null)
                             {
-                                amountValue = (int)cardAmountValue;
+                                amountValue = (float)cardAmountValue;
                             }
 
                             if (amountValue >= ownedCard.entityData.GetMaxStored())
@@ -995,3 +1024,4 @@ using Evrivik.RCTM.Views;
             }
         }
     }
+}

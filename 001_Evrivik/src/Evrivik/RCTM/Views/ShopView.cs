@@ -11,8 +11,6 @@ namespace Evrivik.RCTM.Views
 	/// </summary>
 	public class ShopView : BaseView
 	{
-		public const ViewEnum ViewId = ViewEnum.ShopView;
-
 		[SerializeField]
 		private GameObject shopButtonPrefab;
 		[SerializeField]

@@ -31,6 +31,7 @@ namespace Evrivik.RCTM.Views
 		}
 
 		private const string GiftItemIdPart = "Gift";
+		// Tries of the back end's consume call, as InAppPurchaseManager gives it.
 		private const int ConsumeGiftRetries = 3;
 
 		[SerializeField] private GiftFriendData giftTemplate;

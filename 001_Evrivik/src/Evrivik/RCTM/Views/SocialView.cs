@@ -1,5 +1,3 @@
-using Evrivik.RCTM.GeneratedEnums;
-
 namespace Evrivik.RCTM.Views
 {
 	/// <summary>
@@ -8,6 +6,5 @@ namespace Evrivik.RCTM.Views
 	/// </summary>
 	public class SocialView : BaseView
 	{
-		public const ViewEnum ViewId = ViewEnum.SocialView;
 	}
 }

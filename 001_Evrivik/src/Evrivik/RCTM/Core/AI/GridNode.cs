@@ -4,14 +4,13 @@ using UnityEngine;
 namespace Evrivik.RCTM.Core.AI
 {
 	/// <summary>
-	/// A square node of the park grid: its centre and size in world units (x and z on the ground),
+	/// A square node of the park grid: its centre in world units (x and z on the ground),
 	/// its index in the grid, and its neighbours by connection name ("North", "South", ...) with the
 	/// cost of the step to each.
 	/// </summary>
 	public class GridNode : Node
 	{
 		public Point position;
-		public Point dimension;
 		public Point index;
 
 		public readonly List<GridNode> neighbors = new List<GridNode>();
@@ -21,7 +20,6 @@ namespace Evrivik.RCTM.Core.AI
 		public GridNode(Point position, Point dimension, Point index)
 		{
 			this.position = position;
-			this.dimension = dimension;
 			this.index = index;
 		}
 
