@@ -712,7 +712,7 @@ public class  Shop
 		MainHUDView.ClearScreen();
 
 		ViewManager viewManager = ViewManager.Instance;
-		viewManager.UpdateView((ushort)ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+		viewManager.UpdateView(ViewEnum.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 		viewManager.RemoveView((ushort)ViewEnum.CurrencyHUDView);
 		viewManager.RemoveView((ushort)ViewEnum.FilterView);
 
@@ -1307,7 +1307,7 @@ public class  Shop
 			yield break;
 		}
 
-		MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>((ushort)ViewEnum.MainHUDView);
+		MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 
 		// Coins are also animated when the pack converted cards into coins.
 		Boolean displayCoins = shopPack.articleAmountCoins > 0 || (pack != null && pack.totalConvertedCoins != 0);

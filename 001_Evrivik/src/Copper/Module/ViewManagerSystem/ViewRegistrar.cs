@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Copper.Module.ViewManagerSystem
 {
 	/// <summary>
-	/// One registered view: its id (a ViewID constant), the prefab brought up for it, and how the
-	/// view manager treats it.
+	/// One registered view: its id (a ViewEnum value or a raw int id, as the callers name views),
+	/// the prefab brought up for it, and how the view manager treats it.
 	/// </summary>
 	[Serializable]
 	public class ViewRegistration
