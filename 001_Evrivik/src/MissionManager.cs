@@ -21,10 +21,6 @@ public class MissionManager
 	private const string MissionTableName = "MissionTable";
 	private const string MissionObjectiveRatioTableName = "MissionObjectiveRatio";
 
-	// View hashes, as MissionView uses them.
-	private const int MainHUDViewName = 1092875299;
-	private const int MissionViewName = -1243794895;
-
 	/// <summary>
 	/// While true, the reward ceremonies wait (a challenge ceremony is playing).
 	/// </summary>
@@ -270,7 +266,7 @@ public class MissionManager
 		}
 
 		UpdateMissions();
-		ViewManager.Instance.UpdateView(MissionViewName, new MissionView.MissionViewCommandObject { type = MissionView.MissionViewCommand.RefreshView });
+		ViewManager.Instance.UpdateView(ViewEnum.MissionView, new MissionView.MissionViewCommandObject { type = MissionView.MissionViewCommand.RefreshView });
 	}
 
 	/// <summary>
@@ -280,7 +276,7 @@ public class MissionManager
 	{
 		if (isLoaded && UpdateMissions())
 		{
-			ViewManager.Instance.UpdateView(MissionViewName, new MissionView.MissionViewCommandObject { type = MissionView.MissionViewCommand.RefreshView });
+			ViewManager.Instance.UpdateView(ViewEnum.MissionView, new MissionView.MissionViewCommandObject { type = MissionView.MissionViewCommand.RefreshView });
 		}
 	}
 
@@ -367,7 +363,7 @@ public class MissionManager
 			yield return null;
 		}
 
-		MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDViewName);
+		MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 		if (mainHUDView == null || CelebrationManager.celebrationFXManager == null)
 		{
 			yield break;
