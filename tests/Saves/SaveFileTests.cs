@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Utils;
 using UnityEngine;
@@ -20,6 +21,7 @@ namespace Game.Tests.Saves
             EngineLoop.Reset();
             EngineLoop.PersistentDataPath = Directory.CreateTempSubdirectory("saves-").FullName;
             SaveManager.isAllowedToSave = true;
+            SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;   // saves are dropped while visiting a friend
             SaveManager.StartSaveManager();
         }
 

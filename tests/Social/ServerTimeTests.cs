@@ -15,6 +15,7 @@ namespace Game.Tests.Social
         {
             EngineLoop.Reset();
             EngineLoop.PersistentDataPath = Directory.CreateTempSubdirectory("time-").FullName;
+            ConnectionManager.checkingDone = true;   // a check cut short by an earlier test's end would hold the clock back
         }
 
         static void LogIn()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
@@ -19,6 +20,10 @@ namespace Game.Tests.Start
             string dir = Path.Combine(Path.GetTempPath(), "park-start-" + Guid.NewGuid().ToString("N"));
             EngineLoop.Reset();
             EngineLoop.PersistentDataPath = dir;
+            // The game's process-wide state as a new process holds it.
+            SystemManager.Instance.CurrentGameStatus = GameStatus.ParkHub;
+            SaveManager.isAllowedToSave = true;
+            ConnectionManager.checkingDone = true;
 
             GameStart.Launch();
             GameStart.Run(3000);

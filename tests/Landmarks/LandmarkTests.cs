@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.GameSystem;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Player;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityStandIn;
+using Xunit;
+
+namespace Game.Tests.Landmarks
+{
+    // Landmarks as loaded from the player's landmark save. The casino's daily wheel: the first spin costs a heart, each
+    // later one more tickets (Casino table: 1 heart, then 10 tickets plus 5 a spin), and every slot pays once. The
+    // heliport: a card ordered by helicopter arrives when its trip time is up.
+    public class LandmarkTests : IDisposable
+    {
+        readonly string root = Path.Combine(Path.GetTempPath(), "tests4-casino-" + Guid.NewGuid().ToString("N"));
+
+        public LandmarkTests()
+        {
+            EngineLoop.Reset();
+            Directory.CreateDirectory(Path.Combine(root, "JSONFiles"));
+            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
+                File.Copy(f, Path.Combine(root, "JSONFiles", Path.GetFileName(f)));
+            string ticket = "{\"type\":" + (int)CasinoRewardEnum.Ticket + ",\"value\":5,\"weight\":";
+            File.WriteAllText(Path.Combine(root, "JSONFiles", "CasinoSlot.json"), "[" + ticket + "50}," + ticket + "30}," + ticket + "20}]");
+            EngineLoop.ResourcesPath = root;
+            EngineLoop.PersistentDataPath = Path.Combine(root, "save");
+            SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
+            SaveManager.StartSaveManager();
+            ParkDatabase.InitParkDatabase();
+            Shop.LoadShopPackDatabase();
+            LandmarkDatabase.InitializeDatabase();
+            Account.Instance.LoadAccount();
+            Wallet.Instance.Dispose();
+            Wallet.Instance.Load();
+        }
+
+        // Today's wheel as saved, with the given slots already spun, then the landmarks loaded.
+        static Casino LoadWheel(params bool[] used)
+        {
+            Load(new LandmarksSaveData
+            {
+                casinoSlotValues = new List<float> { 5, 5, 5 },
+                casinoSlotIdentificationNames = new List<string> { "", "", "" },
+                casinoSlotIsUsed = new List<bool>(used),
+            });
+            return LandmarksManager.Instance.Casino;
+        }
+
+        static void Load(LandmarksSaveData save)
+        {
+            save.ForceSave();
+            typeof(LandmarksManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            LandmarksManager.Instance.Load();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.RunFrames(2); // pending saves land in this test's folder
+            LandmarksManager.Instance.Dispose();
+            Wallet.Instance.Dispose();
+            EngineLoop.ResourcesPath = null;
+            EngineLoop.PersistentDataPath = null;
+            Directory.Delete(root, true);
+        }
+
+        // What the casino view does on a spin.
+        static bool Spin(Casino casino)
+        {
+            if (!casino.CanSpinWheel()) return false;
+            casino.BalanceRewardsWeight(casino.GetCasinoRandomReward(), true);
+            casino.RefreshSpinCost();
+            return true;
+        }
+
+        [Fact]
+        public void EachSpinCostsMoreAndPaysADifferentSlotUntilTheWheelIsDone()
+        {
+            Casino casino = LoadWheel(false, false, false);
+            Wallet.Instance.AddHeartCurrency(1, false);
+            Wallet.Instance.AddHardCurrency(20, false); // 10 at the start: 30 tickets
+            Assert.Equal(1, casino.SpinCost);
+
+            Assert.True(Spin(casino)); // 1 heart, wins 5 tickets
+            Assert.Equal(0, Wallet.Instance.HeartCurrency);
+            Assert.Equal(10, casino.SpinCost);
+            Assert.True(Spin(casino)); // 10 tickets, wins 5
+            Assert.Equal(15, casino.SpinCost);
+            Assert.True(Spin(casino)); // 15 tickets, wins 5
+
+            Assert.Equal(30UL + 15 - 25, Wallet.Instance.HardCurrency);
+            Assert.True(casino.IsWheelCompleted());
+            Assert.All(casino.CasinoSlotsInfo, slot => Assert.True(slot.isUsed));
+        }
+
+        [Fact]
+        public void ASpinIsKeptWhenTheGameStartsAgain()
+        {
+            Wallet.Instance.AddHeartCurrency(1, false);
+            Assert.True(Spin(LoadWheel(false, false, false)));
+            EngineLoop.RunFrames(2);
+
+            typeof(LandmarksManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            LandmarksManager.Instance.Load();
+
+            Assert.Equal(1, LandmarksManager.Instance.Casino.NumberSlotsUsed);
+            Assert.Equal(10, LandmarksManager.Instance.Casino.SpinCost);
+        }
+
+        [Theory]
+        [InlineData(false, false, 1)] // nothing spun today: a heart
+        [InlineData(true, false, 10)] // one spin done: the ticket cost
+        [InlineData(true, true, 15)] // two done: one increment more
+        public void ASavedWheelResumesAtTheCostOfItsNextSpin(bool first, bool second, int cost)
+        {
+            Assert.Equal(cost, LoadWheel(first, second, false).SpinCost);
+        }
+
+        [Fact]
+        public void ASpinIsRefusedWithoutEnoughTicketsAndCostsNothing()
+        {
+            Casino casino = LoadWheel(true, false, false);
+            Wallet.Instance.AddHeartCurrency(5, false);
+            Wallet.Instance.ConsumeHardCurrency(1); // 9 of the 10 tickets needed
+
+            Assert.False(Spin(casino));
+            Assert.Equal(9UL, Wallet.Instance.HardCurrency);
+            Assert.Equal(5, Wallet.Instance.HeartCurrency); // hearts pay the first spin only
+            Assert.Equal(1, casino.NumberSlotsUsed);
+        }
+
+        [Fact]
+        public void AHelicopterTripInProgressArrivesWhenItsTimeIsUp()
+        {
+            ConnectionManager.checkingDone = true; // a check cut short by an earlier test's end would hold the clock back
+            PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "heliport-phone", CreateAccount = true }, r => { }, e => { });
+            TimeManager clock = TimeManager.Instance;
+            for (int frame = 0; frame < 20 && clock.GetDateTime() == null; frame++) EngineLoop.Step();
+            DateTime now = clock.GetDateTime().Value;
+            Load(new LandmarksSaveData { heliportCardId = "card", heliportEndTime = JsonUtilityX.DateTime2String(now.AddMinutes(60)) });
+            Heliport heliport = LandmarksManager.Instance.Heliport;
+
+            Assert.Equal(Heliport.HeliportViewState.InProgress, heliport.CurrentState);
+            Assert.InRange(heliport.GetHelicopterEndsIn().Value.TotalMinutes, 59, 60);
+
+            clock.ForceDateTime(now.AddMinutes(61));
+            Assert.Null(heliport.GetHelicopterEndsIn());
+            Assert.Equal(Heliport.HeliportViewState.ReadyToClaim, heliport.CurrentState);
+        }
+    }
+}
