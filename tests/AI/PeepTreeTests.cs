@@ -21,9 +21,7 @@ namespace Game.Tests.AI
         {
             EngineLoop.Reset();
             // The shipped simulation tables are empty: the tests lay down the few rows the peeps read.
-            Directory.CreateDirectory(Path.Combine(root, "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(root);
             Table("NeedGauge", "[{\"satisfactionTresholdMin\":10,\"satisfactionTresholdMax\":30},{\"satisfactionTresholdMin\":30,\"satisfactionTresholdMax\":100}]");
             Table("NeedThreshold", "[{\"food\":40,\"hygiene\":40}]");
             Table("GeneralPeepStats", "[{\"walkingSpeed\":1,\"parkKnowledge\":1,\"maxStayingTime\":60}]");

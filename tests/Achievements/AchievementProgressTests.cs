@@ -19,9 +19,7 @@ namespace Game.Tests.Achievements
         public AchievementProgressTests()
         {
             EngineLoop.Reset();
-            Directory.CreateDirectory(Path.Combine(root, "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(root);
             File.WriteAllText(Path.Combine(root, "JSONFiles", "Achievement.json"), "["
                 + Row("Gather", AchievementGoalEnum.GatherCoins, 100) + ","
                 + Row("Peeps", AchievementGoalEnum.PeepCount, 50) + ","

@@ -25,9 +25,7 @@ namespace Game.Tests.Cards
         {
             EngineLoop.Reset();
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
-            Directory.CreateDirectory(Path.Combine(root, "Resources", "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "Resources", "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(Path.Combine(root, "Resources"));
             Table("Prop", "[{\"isIn\":true,\"identificationName\":\"Prop_Bench\",\"levelUnlock\":1,\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"}]");
             Table("CardPerRarity", "[{\"rarity\":\"Common\",\"levelAmount\":3,\"goldValue\":5,\"maxStored\":20}]");
             Table("CardCommonParameter", "[{\"level\":2,\"amountToMerge\":4,\"costToMerge\":100,\"xpGiven\":10},{\"level\":3,\"amountToMerge\":8,\"costToMerge\":300,\"xpGiven\":20}]");

@@ -18,9 +18,7 @@ namespace Game.Tests.Coaster
             EngineLoop.Reset();
             // The shipped coaster tables are empty: a wooden coaster aiming at length 100 +/- 10, a train per 100 of track, 3 at most;
             // a short track rates excitement 1, one on target 5, a long one 2 (intensity 10, 20, 30).
-            Directory.CreateDirectory(Path.Combine(root, "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(root);
             File.WriteAllText(Path.Combine(root, "JSONFiles", "CoasterLimitation.json"), "[{\"coasterType\":" + (int)CoasterTypeEnum.Wooden +
                 ",\"targetLength\":100,\"lengthThreshold\":10,\"maximumNumberTrains\":3,\"minDistanceBetweenTrains\":100}]");
             File.WriteAllText(Path.Combine(root, "JSONFiles", "SimulationEINValues.json"),

@@ -25,9 +25,7 @@ namespace Game.Tests.Landmarks
         public LandmarkTests()
         {
             EngineLoop.Reset();
-            Directory.CreateDirectory(Path.Combine(root, "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(root);
             string ticket = "{\"type\":" + (int)CasinoRewardEnum.Ticket + ",\"value\":5,\"weight\":";
             File.WriteAllText(Path.Combine(root, "JSONFiles", "CasinoSlot.json"), "[" + ticket + "50}," + ticket + "30}," + ticket + "20}]");
             EngineLoop.ResourcesPath = root;

@@ -21,9 +21,7 @@ namespace Game.Tests.MiniGames
         public MiniGameTests()
         {
             EngineLoop.Reset();
-            Directory.CreateDirectory(Path.Combine(root, "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(root);
             Table("MiniGameCost", "[{\"startCost\":10,\"increment\":3,\"maxCost\":50,\"currencyUsed\":" + (int)CurrencyTypeEnum.Ticket + "}]");
             Table("MiniGameRewards", "[{\"rewardType\":" + (int)CurrencyTypeEnum.Coin + ",\"rewardValue\":100,\"minLevel\":0},"
                 + "{\"rewardType\":" + (int)CurrencyTypeEnum.Ticket + ",\"rewardValue\":5,\"minLevel\":0},"

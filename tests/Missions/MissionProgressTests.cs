@@ -27,9 +27,7 @@ namespace Game.Tests.Missions
             EngineLoop.Reset();
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             ForgetMissionTables();
-            Directory.CreateDirectory(Path.Combine(root, "Resources", "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "Resources", "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(Path.Combine(root, "Resources"));
             Table("Prop", "[{\"isIn\":true,\"identificationName\":\"Prop_Bench\",\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"},"
                 + "{\"isIn\":true,\"identificationName\":\"Prop_Lamp\",\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"},"
                 + "{\"isIn\":true,\"identificationName\":\"Prop_Statue\",\"cardRarity\":\"Rare\",\"weight\":10,\"cardType\":\"Prop\"}]");

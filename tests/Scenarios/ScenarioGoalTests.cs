@@ -25,9 +25,7 @@ namespace Game.Tests.Scenarios
         public ScenarioGoalTests()
         {
             EngineLoop.Reset();
-            Directory.CreateDirectory(Path.Combine(root, "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(root);
             // Scenarios are listed in ScenarioType order; the free-rides one asks for 100, 300 then 500 gathered coins.
             string rows = "";
             for (int i = 0; i < FreeRides; i++) rows += Row((ScenarioManager.ScenarioType)i, "[]", "[]") + ",";

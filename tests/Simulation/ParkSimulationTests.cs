@@ -25,9 +25,7 @@ namespace Game.Tests.Simulation
         {
             EngineLoop.Reset();
             SystemManager.Instance.CurrentGameStatus = GameStatus.ParkHub;   // no expansions, medals or scenario in play
-            Directory.CreateDirectory(Path.Combine(root, "JSONFiles"));
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "JSONFiles")))
-                File.Copy(f, Path.Combine(root, "JSONFiles", Path.GetFileName(f)));
+            ShippedResources.CopyTo(root);
             Table("DefaultPrice", "[{\"rootValue\":2,\"startingPrice\":5,\"maxBasePrice\":500}]");
             Table("EntrancePriceBonus", "[{\"state\":2,\"parkPriceRatioTresholdMax\":-0.2,\"entrancePriceBonus\":1.5},"   // Cheap
                 + "{\"state\":3,\"parkPriceRatioTresholdMax\":0.2,\"entrancePriceBonus\":1},"                           // GoodValue
