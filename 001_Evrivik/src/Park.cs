@@ -396,6 +396,8 @@ public class Park : MonoBehaviour, Evrivik.RCTM.Events.IEventObserver
     /// </summary>
     public void Dispose()
     {
+        // Peeps stop at once; their objects go with the spawner at the end of the frame.
+        PeepSpawner.PeepsActivate(false);
         Destroy(peepSpawnerGO);
         peepSpawnerGO = null;
         parkEntities = null;

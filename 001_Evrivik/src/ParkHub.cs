@@ -1,6 +1,7 @@
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM;
 using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Sound;
@@ -37,6 +38,8 @@ public class ParkHub : MonoBehaviour
         PlayerLevel.LoadPlayerLevelDatabase();
 
         Wallet.Instance.Load();
+
+        CardDatabase.InitializeDatabase();
 
         SeasonalManager.Instance.Initialize();
 

@@ -365,7 +365,10 @@ public class ParkManager : IEventObserver
 
 		if (!visitRelatedContextChange)
 		{
-			LandmarksIconMarkerManager.Instance.Dispose();
+			if (LandmarksIconMarkerManager.IsActive())
+			{
+				LandmarksIconMarkerManager.Instance.Dispose();
+			}
 			CardInventory.Instance.Dispose();
 		}
 

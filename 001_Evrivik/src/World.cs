@@ -942,6 +942,12 @@ public class World
     /// </summary>
     public void Dispose()
     {
+        // A save still queued is written while the blocks are there.
+        if (needLateSave)
+        {
+            needLateSave = false;
+            SaveData<World, WorldSaveData>.CreateSaveDataObject(this).Save();
+        }
         worldBlocks = null;
         worldGround = null;
 

@@ -8,7 +8,7 @@ namespace UnityStandIn
 {
     public static class EngineLoop
     {
-        static string persistent, resources;
+        static string persistent, resources, version;
 
         /// <summary>Application.persistentDataPath: the value set here, else UNITY_PERSISTENT_DATA_PATH, else LocalApplicationData/park-game.</summary>
         public static string PersistentDataPath
@@ -34,8 +34,17 @@ namespace UnityStandIn
             set { resources = value; Resources.Forget(); }
         }
 
-        /// <summary>Application.version: the player build's version (Unity takes it from the build settings).</summary>
-        public static string Version { get; set; } = "1.0";
+        /// <summary>Application.version, the player build's version (Unity takes it from the build settings): the value set
+        /// here, else UNITY_APPLICATION_VERSION, else 1.27 (update 27).</summary>
+        public static string Version
+        {
+            get
+            {
+                var v = version ?? Environment.GetEnvironmentVariable("UNITY_APPLICATION_VERSION");
+                return string.IsNullOrEmpty(v) ? "1.27" : v;
+            }
+            set => version = value;
+        }
 
         /// <summary>Name of the scene that is open before any load.</summary>
         public static string FirstSceneName { get; set; } = "Main";

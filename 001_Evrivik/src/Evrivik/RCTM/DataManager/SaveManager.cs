@@ -474,15 +474,16 @@ namespace Evrivik.RCTM.DataManager {
 				savePath = Path.Combine(subfolder, savePath);
 			}
 			
-			string json = GetJsonFileAsString(savePath, true, friendlyLoad, saveData.IsShared);
-			// Null means no save exists or the file is empty, so callers must handle null.
-			if(json.Length == 0) {
-				return null;
-			}
+			string json;
 			try {
+				json = GetJsonFileAsString(savePath, true, friendlyLoad, saveData.IsShared);
+				// Null means no save exists or the file is empty, so callers must handle null.
+				if(json.Length == 0) {
+					return null;
+				}
 				JsonUtility.FromJsonOverwrite(json, saveData);
 			} catch(Exception) {
-				//If JSON cannot be serialized, it means that the file has become corrupted somehow.
+				//If the file cannot be read or its JSON cannot be serialized, it has become corrupted somehow.
 				DebugTools.LogError("SaveManager: Exception reading json for " + savePath + "; possibly it's corrupted! Will try to find backup now.");
 				
 				//Try to get content from current backup if available... 
@@ -730,13 +731,13 @@ namespace Evrivik.RCTM.DataManager {
 
 				BinaryFormatter bf = new BinaryFormatter();
 				bf.Binder = new StringOnlySaveBinder();
-				FileStream saveFileStream = File.Open(saveFilePath, FileMode.Open);
 				string returnJson = string.Empty;
 				// A zero-length file yields an empty string instead of a deserialization
 				// exception.
-				if(saveFileStream.Length > 0)
-					returnJson = (string) bf.Deserialize(saveFileStream).ToString();
-				saveFileStream.Close();
+				using(FileStream saveFileStream = File.Open(saveFilePath, FileMode.Open)) {
+					if(saveFileStream.Length > 0)
+						returnJson = (string) bf.Deserialize(saveFileStream).ToString();
+				}
 
 				// Callers pass false when they need the stored compressed string as it is, as the
 				// checksum and cloud code do.

@@ -74,9 +74,9 @@ namespace Evrivik.RCTM.Social
         public void Save()
         {
             SimulationManager simulationManager = SimulationManager.Instance;
-            // Saving before simulation, account, wallet and mini-game data are loaded would write
-            // defaults over real progress, so the game is closed instead.
-            if (!simulationManager.isLoaded || !Account.Instance.isLoaded ||
+            // Saving before simulation (read only in the main park), account, wallet and mini-game
+            // data are loaded would write defaults over real progress, so the game is closed instead.
+            if ((SystemManager.IsPlayingMainPark() && !simulationManager.isLoaded) || !Account.Instance.isLoaded ||
                 !Wallet.Instance.isLoaded || !MiniGamesManager.Instance.IsSaveLoaded())
             {
                 SystemManager.Instance.CloseGame(Localization.Instance.GetLocalizedString("error_save_before_load"),

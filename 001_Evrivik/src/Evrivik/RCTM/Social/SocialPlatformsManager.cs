@@ -318,11 +318,11 @@ namespace Evrivik.RCTM.Social
 			
 			if(IsFacebookConnected()) {
 				StartPlayfabFriendsRetrieval();
-				
-				packChance = GameDataManager.GetInstanceFromDatabase<FriendPackChancesData>("FriendPackChances", GameStatus.MainPark);
-				// One chance per visit slot, five in total.
-				this.visitCardChances = new int[5] { packChance.chanceVisit1, packChance.chanceVisit2, packChance.chanceVisit3, packChance.chanceVisit4, packChance.chanceVisit5 };
 			}
+
+			packChance = GameDataManager.GetInstanceFromDatabase<FriendPackChancesData>("FriendPackChances", GameStatus.MainPark);
+			// One chance per visit slot, five in total.
+			this.visitCardChances = new int[5] { packChance.chanceVisit1, packChance.chanceVisit2, packChance.chanceVisit3, packChance.chanceVisit4, packChance.chanceVisit5 };
 			
 			// While a connection change is in progress (canManageFacebookConnection false), the
 			// save is reported loaded without checking the server again.
