@@ -26,6 +26,7 @@ namespace Game.Tests.Hub
             SimulationManager.Instance.Dispose();
             Account.Instance.LoadAccount();
             Wallet.Instance.Dispose();
+            SocialPlatformsManager.Instance.PlayerBasicInfo = new PlayerBasicInfo();
         }
 
         [Fact]
