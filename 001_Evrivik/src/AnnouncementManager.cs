@@ -83,7 +83,8 @@ public class AnnouncementManager : IEventObserver
 		EventSystem.Register(this, eventsToListen);
 		if (SystemManager.IsPlayingMainPark())
 		{
-			SocialInventoryManager.Instance.GetUserInventory(OnSuccessAction);
+			// The gift view reads each item's contents from the catalog, so it is fetched first.
+			SocialInventoryManager.Instance.GetCatalog(() => SocialInventoryManager.Instance.GetUserInventory(OnSuccessAction));
 		}
 
 		DeltaDNAHelper.RequestEngagement(DeltaDNAHelper.EngagementType.ParkLaunch);

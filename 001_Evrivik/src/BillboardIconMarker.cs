@@ -205,8 +205,9 @@ public class BillboardIconMarker : LandmarkIconMarker
     {
         if (RewardVideosManager.Instance.CanPlayVideos())
         {
-            // Blocks the screen and frees memory before the ad loads.
-            ViewManager.Instance.AddView((System.IComparable)Evrivik.RCTM.GeneratedEnums.ViewEnum.ScreenBlockerView, null);
+            // Blocks the screen with the loading circle, which every video callback removes, and
+            // frees memory before the ad loads.
+            ViewManager.Instance.AddView((System.IComparable)Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingCircle, null);
             MemoryCleaner.CleanMemory();
             RewardVideosManager.Instance.ShowBillboardVideo();
         }

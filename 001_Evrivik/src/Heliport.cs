@@ -197,7 +197,7 @@ public class Heliport : IEventObserver
             {"helicopterCardRarity", cardData.cardRarity.ToString()},
             {"helicopterCardType", cardData.cardType.ToString()},
             {"helicopterCardLevel", cardData.GetLevel()},
-            {"helicopterCardAmount", cardData.ownedCard.amount},
+            {"helicopterCardAmount", cardData.ownedCard != null ? cardData.ownedCard.amount : 0},
             {"helicopterHeartsWallet", heartCurrency}
         }, false);
     }

@@ -167,13 +167,12 @@ public abstract class InfoPanel : MonoBehaviour
             type = ColorSelectionViewCommand.InitializeView,
             parkEntity = this.currentParkEntity
         };
-        // The colour view gets the entity as it opens, and only then are the HUD, score and info
-        // views removed.
+        // The colour view gets the entity as it opens, and only then are the score and info views
+        // removed; the main HUD stays, switched to info only by the colour view.
         viewManager.AddView(ViewEnum.ColorSelectionHUDView, colorSelectionViewCommandObject);
 
         viewManager.RemoveView(ViewEnum.ScoreView);
         viewManager.RemoveView(ViewEnum.ParkEntityInfoView);
-        viewManager.RemoveView(ViewEnum.MainHUDView);
     }
 
     public virtual void MiniGameButtonPressed()

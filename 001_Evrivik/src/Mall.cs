@@ -146,13 +146,11 @@ public class Mall
 			// Stored end times are compared with the current time converted to local time, because
 			// both deadlines are local calendar boundaries.
 			if (dayEndsInTime == null || (dayEndsInTime.Value < cDate.Value.ToLocalTime ())) {
-				GenerateDay ();
-				needSave = true;
+				needSave |= GenerateDay ();
 			}
 
 			if (weekEndsInTime == null || (weekEndsInTime.Value < cDate.Value.ToLocalTime ())) {
-				GenerateWeek ();
-				needSave = true;
+				needSave |= GenerateWeek ();
 			}
 
 			// Saves and plays the sound only when a day or week rollover actually regenerated
@@ -204,7 +202,9 @@ public class Mall
 
 	public bool GenerateWeek ()
 	{
-		weekEndsInTime = DoubleReward.GetDoubleRewardWeekendEnding ();
+		// Forced like the day's ending, so a value buffered just before the week ended cannot set
+		// the new deadline in the past.
+		weekEndsInTime = DoubleReward.GetDoubleRewardWeekendEnding (true);
 		if (weekEndsInTime != null) {
 			Generate (4);
 			return true;

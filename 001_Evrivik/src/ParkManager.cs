@@ -155,6 +155,7 @@ public class ParkManager : IEventObserver
 		PeepsThoughtsDisplayManager.Instance.LoadLevelRequirementsFromCards();
 		ParkDatabase.InitParkDatabase();
 		LandmarkDatabase.InitializeDatabase();
+		DoubleReward.LoadDatabase();
 		MiniGamesDatabase.InitializeDatabase();
 		CoasterDatabase.InitializeDatabase();
 		CardPack.LoadCardPackDatabase();

@@ -139,6 +139,8 @@ namespace Evrivik.RCTM.Events {
         }
         private void DispatchNextEvent() {
             this.processingEvents = true;
+            // A handler that throws must not leave the flag set, or every later event only queues.
+            try {
             while (this.gameEvents.Count > 0) {
                 GameEventData ge = gameEvents.Dequeue();
                 // Routing goes by the enum type, not its value: every value of one enum reaches
@@ -162,7 +164,9 @@ namespace Evrivik.RCTM.Events {
                     }
                 }
             }
-            this.processingEvents = false;
+            } finally {
+                this.processingEvents = false;
+            }
         }
 
         private struct GameEventData {

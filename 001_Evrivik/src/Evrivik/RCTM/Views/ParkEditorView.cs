@@ -406,8 +406,7 @@ namespace Evrivik.RCTM.Views
 			ViewManager viewManager = ViewManager.Instance;
 			MainHUDView hudView = viewManager.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__MainHUDView);
 			hudView.ViewLostFocus();
-			// The colour selection HUD is removed while this view is open. TransitionOut adds it
-			// back.
+			// The colour selection HUD is removed while this view is open.
 			viewManager.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__ColorSelectionHUDView);
 
 
@@ -440,7 +439,6 @@ namespace Evrivik.RCTM.Views
 				MainHUDView hudView = viewManager.GetStayAliveView<MainHUDView>(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__MainHUDView);
 				hudView.ViewGainedFocus();
 			}
-			viewManager.AddView(Evrivik.RCTM.GeneratedEnums.ViewEnum.View__ColorSelectionHUDView);
 
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
 			base.TransitionOut(onOutComplete);

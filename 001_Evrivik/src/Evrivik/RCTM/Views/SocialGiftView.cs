@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
 using PlayFab.ClientModels;
@@ -31,6 +32,9 @@ namespace Evrivik.RCTM.Views
 		}
 
 		private const string GiftItemIdPart = "Gift";
+		// The item AnnouncementManager lists for the back end's custom gift (CustomGift), which is no
+		// inventory item: its cards are granted and it is used up through CustomGift.
+		private const string CustomGiftItemId = "Gift_Admin_Cards";
 		// Tries of the back end's consume call, as InAppPurchaseManager gives it.
 		private const int ConsumeGiftRetries = 3;
 
@@ -85,7 +89,10 @@ namespace Evrivik.RCTM.Views
 		private void ClaimGift(GiftFriendData gift)
 		{
 			gift.EnableButton(false);
-			SocialInventoryManager.Instance.ConsumeGift(gift.ItemInstance.ItemInstanceId, ConsumeGiftRetries);
+			if (gift.giftCardPack != CustomGiftItemId)
+			{
+				SocialInventoryManager.Instance.ConsumeGift(gift.ItemInstance.ItemInstanceId, ConsumeGiftRetries);
+			}
 
 			bool ceremony = false;
 			if (gift.giftCoinAmount > 0) { gift.StartCoinCeremony(gift.giftCoinAmount); ceremony = true; }
@@ -122,9 +129,28 @@ namespace Evrivik.RCTM.Views
 			{
 				CardPack.CreateCardPack(pack).OpenPack(false);
 			}
+			else if (gift.giftCardPack == CustomGiftItemId)
+			{
+				GiveCustomGift();
+			}
 
 			Destroy(gift.gameObject);
 			view.CloseWhenEmpty();
+		}
+
+		/// <summary>
+		/// Grants the custom gift's cards as one pack, then consumes it so it is not given again.
+		/// </summary>
+		private static void GiveCustomGift()
+		{
+			CardPack pack = new CardPack();
+			pack.identificationName = CustomGiftItemId;
+			foreach (CustomGiftItem item in CustomGift.Instance.Items)
+			{
+				pack.AddCard(CardDatabase.GetCardByIdentificationName(item.cardId), item.cardAmount);
+			}
+			pack.OpenPack(false);
+			CustomGift.Instance.Consume();
 		}
 
 		private void CloseWhenEmpty()
