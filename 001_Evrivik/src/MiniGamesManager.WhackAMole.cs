@@ -229,8 +229,8 @@ public class MoleObject : MonoBehaviour
         const int MiniGamesPopUpView = -975915441;
         if (Copper.Module.ViewManagerSystem.ViewManager.Instance.IsActiveView(MiniGamesPopUpView))
         {
-            // The score is sent only while the popup view is active; otherwise the tap still plays
-            // feedback but the score goes nowhere.
+            // The score is sent only while the mini-game's view is open; otherwise the tap still
+            // plays feedback but the score goes nowhere.
             Copper.Module.ViewManagerSystem.ViewManager.Instance.UpdateView(MiniGamesPopUpView, score);
         }
 

@@ -54,7 +54,6 @@ public class ScenarioResearchView : BaseView
 
     public void UI_CloseView()
     {
-        // Removes the DailyEventGoals view id, not this class's own type.
         ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.DailyEventGoals, null, false);
     }
 }

@@ -18,6 +18,7 @@ namespace Copper.Module.ViewManagerSystem
 			public GameObject gameObject;
 			public IView view;
 			public bool closing;
+			public int transitions;
 		}
 
 		private static ViewManager instance;
@@ -109,17 +110,15 @@ namespace Copper.Module.ViewManagerSystem
 			open = new OpenView { key = key, registration = registration, gameObject = viewObject, view = view };
 			openViews.Add(open);
 			view.SetViewID(viewID);
-			if (data != null)
-			{
-				view.UpdateView(data);
-			}
 			if (previous != null)
 			{
 				previous.view.ViewLostFocus();
 			}
 
+			// The views set themselves up in TransitionIn and take their data after it.
 			bool done = false;
 			runningTransitions++;
+			open.transitions++;
 			view.TransitionIn(delegate
 			{
 				if (done)
@@ -128,7 +127,12 @@ namespace Copper.Module.ViewManagerSystem
 				}
 				done = true;
 				runningTransitions--;
+				open.transitions--;
 			});
+			if (data != null)
+			{
+				view.UpdateView(data);
+			}
 			return view;
 		}
 
@@ -155,6 +159,7 @@ namespace Copper.Module.ViewManagerSystem
 		/// </summary>
 		public void RemoveAllViews(bool removeStayAlive = true)
 		{
+			Forget();
 			foreach (OpenView open in openViews.ToArray())
 			{
 				if (!open.closing && (removeStayAlive || !open.registration.stayAlive))
@@ -183,18 +188,19 @@ namespace Copper.Module.ViewManagerSystem
 
 		public T GetActiveView<T>(IComparable viewID) where T : class
 		{
-			OpenView open = Find(Key(viewID));
+			OpenView open = Find(Key(viewID), true);
 			return open != null ? open.view as T : null;
 		}
 
 		public T GetStayAliveView<T>(IComparable viewID) where T : class
 		{
-			OpenView open = Find(Key(viewID));
+			OpenView open = Find(Key(viewID), true);
 			return open != null && open.registration.stayAlive ? open.view as T : null;
 		}
 
 		public bool IsOverlayOpen()
 		{
+			Forget();
 			foreach (OpenView open in openViews)
 			{
 				if (!open.closing && open.registration.overlay)
@@ -227,6 +233,7 @@ namespace Copper.Module.ViewManagerSystem
 			open.closing = true;
 			bool done = false;
 			runningTransitions++;
+			open.transitions++;
 			open.view.TransitionOut(delegate
 			{
 				if (done)
@@ -235,7 +242,8 @@ namespace Copper.Module.ViewManagerSystem
 				}
 				done = true;
 				runningTransitions--;
-				openViews.Remove(open);
+				open.transitions--;
+				// The view stays reachable (GetActiveView, GetStayAliveView) until its object is gone.
 				open.view.DestroyView();
 				Object.Destroy(open.gameObject);
 				if (hadFocus)
@@ -257,24 +265,54 @@ namespace Copper.Module.ViewManagerSystem
 			});
 		}
 
-		private OpenView Find(object key)
+		/// <summary>
+		/// The open view under key; a closing view (one whose object is not gone yet) only when
+		/// withClosing is set and no open one is there.
+		/// </summary>
+		private OpenView Find(object key, bool withClosing = false)
 		{
+			Forget();
 			if (key == null)
 			{
 				return null;
 			}
+			OpenView closing = null;
 			for (int i = openViews.Count - 1; i >= 0; i--)
 			{
-				if (!openViews[i].closing && openViews[i].key.Equals(key))
+				if (openViews[i].key.Equals(key))
 				{
-					return openViews[i];
+					if (!openViews[i].closing)
+					{
+						return openViews[i];
+					}
+					if (closing == null)
+					{
+						closing = openViews[i];
+					}
 				}
 			}
-			return null;
+			return withClosing ? closing : null;
+		}
+
+		/// <summary>
+		/// A view whose object is gone (destroyed after it closed, or with its canvas) is no longer
+		/// open, and a transition it had not ended no longer runs.
+		/// </summary>
+		private void Forget()
+		{
+			for (int i = openViews.Count - 1; i >= 0; i--)
+			{
+				if (openViews[i].gameObject == null)
+				{
+					runningTransitions -= openViews[i].transitions;
+					openViews.RemoveAt(i);
+				}
+			}
 		}
 
 		private OpenView Top()
 		{
+			Forget();
 			for (int i = openViews.Count - 1; i >= 0; i--)
 			{
 				if (!openViews[i].closing)

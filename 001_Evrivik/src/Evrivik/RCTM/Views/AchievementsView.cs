@@ -124,8 +124,6 @@ namespace Evrivik.RCTM.Views
 
 		public void UI_CloseView()
 		{
-			// This removes the view registered as ViewsManager.IafView, not this view's own
-			// viewID.
 			ViewManager.Instance.RemoveView(ViewEnum.IafView);
 
 			ViewManager viewManager = ViewManager.Instance;

@@ -60,7 +60,7 @@ namespace Evrivik.RCTM.Views
         #region Overrides
         public override void TransitionIn(ViewTransitionComplete onInComplete)
         {
-            // The hub view is removed from the view manager first, and the main HUD is added so it
+            // The ParkHub view (not this one) is removed first, and the main HUD is added so it
             // shows over the hub.
             ViewManager.Instance.RemoveView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.ParkHub);
             ViewManager.Instance.AddView((int)Evrivik.RCTM.GeneratedEnums.ViewEnum.INT_MainHUD);
