@@ -267,6 +267,7 @@ namespace Evrivik.RCTM.GeneratedEnums
 		OSV_MainNavBar,
 		OSV_SecNavBar_Coaster,
 		CoasterThemeSelection,
+		FriendRequestDialogView,
 		// The views whose ids the game's own constants give (MissionView, TutorialView.6, ParkHubManager, ...).
 		GameDialog = 759887295,
 		MainHUDView = 1092875299,
@@ -276,6 +277,7 @@ namespace Evrivik.RCTM.GeneratedEnums
 		MissionView = -1243794895,
 		CoasterBuildingView = 1587015844,
 		NewRankPopupView = -468509435,
+		AddFriendCodeDialogView = 531718713,
 		// Other names the callers give the views above (new views go above this line).
 		CHRISTY_MESSAGE_POPUP = ChristyMessagePopupView,
 		COASTER_BUILDING = CoasterBuildingView,
@@ -340,6 +342,7 @@ namespace Evrivik.RCTM.GeneratedEnums
 		ThoughtBubbles = ThoughtBubblesView,
 		TUTORIAL_UI_VIEW = TutorialView,
 		TUTORIAL_VIEW = TutorialView,
-		UIFeedback = UIFeedbackView
+		UIFeedback = UIFeedbackView,
+		SettingsView = SettingsViewKey
 	}
 }
