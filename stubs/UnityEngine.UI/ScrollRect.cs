@@ -12,9 +12,19 @@ namespace UnityEngine.UI
         public bool vertical { get; set; } = true;
         public RectTransform viewport { get; set; }
 
+        // A blank placeholder's scroll view holds its scrollbar (a blank placeholder too), as the prefab would.
         public Scrollbar horizontalScrollbar
         {
-            get => hBar;
+            get
+            {
+                if (hBar == null && gameObject != null && gameObject.blank)
+                {
+                    var g = new GameObject("Scrollbar Horizontal", gameObject.isAsset) { blank = true };
+                    g.transform.SetParent(transform, false);
+                    horizontalScrollbar = g.AddComponent<Scrollbar>();
+                }
+                return hBar;
+            }
             set
             {
                 if (hBar != null) hBar.owner = null;

@@ -31,6 +31,11 @@ namespace Game.Tests.Cards
             // The pack's rarity multipliers are kept from the first pack drawn in the session.
             typeof(CardPack).GetField("rarityMultipliersWithoutLevelScaling", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ShippedResources.CopyTo(Path.Combine(root, "Resources"));
+            // The packs draw from these props only: the other card tables are laid down empty.
+            foreach (string table in new[] { "Ride", "Resto", "Shop", "LoveBirdShop", "GiftTreeProp", "Bathroom", "JanitorBooth", "Entertainer", "CollectorBooth", "InfoBooth",
+                "Maintenance", "SecurityGuardBooth", "PhotoBooth", "BYOCoaster", "BlueprintCoaster", "CoasterBaseSet", "CoasterChainAndBreak", "CoasterStation", "CoasterTrain",
+                "CoasterSpecialInsert", "CoasterStationModifier", "CoasterTrainModifier", "Color", "Skin" })
+                Table(table, "[]");
             Table("Prop", "[" + Card("Prop_Bench", "Common", 10) + "," + Card("Prop_Lamp", "Common", 5) + "," + Card("Prop_Statue", "Rare", 10) + ","
                 + Card("Prop_Zero", "Common", 0) + "," + Card("Prop_Locked", "Common", 10, levelUnlock: 5) + "," + Card("Prop_Out", "Common", 10, isIn: false) + "]");
             Table("CardPerRarity", "[{\"rarity\":\"Common\",\"levelAmount\":3,\"maxStored\":50},{\"rarity\":\"Rare\",\"levelAmount\":3,\"maxStored\":50}]");

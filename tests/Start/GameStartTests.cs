@@ -11,45 +11,48 @@ using Xunit;
 
 namespace Game.Tests.Start
 {
-    // The start-up flow, started as the start program does: a new player, then a second start in the same folder.
+    // The start program: a new player enters the main park, then a second start in the same folder loads the player and
+    // the park.
     public class GameStartTests
     {
         [Fact]
-        public void NewPlayerGetsAFreshSaveAndASecondStartLoadsIt()
+        public void NewPlayerEntersTheParkAndASecondStartLoadsIt()
         {
             string dir = Path.Combine(Path.GetTempPath(), "park-start-" + Guid.NewGuid().ToString("N"));
+            List<ParkStartingResources> table = GameDataManager.GetListFromDatabase<ParkStartingResources>("GameStartResources", true, GameStatus.MainPark);
+
+            string first = StartProgram(dir);
+            Assert.Contains("scene " + SystemManager.SCENE_MAIN_PARK + ", park entered: True", first);
+            Assert.EndsWith("coins: " + table[0].softCurrency, first);
+            foreach (string save in new[] { "Account.gd", "Wallet.gd", "Mission.gd", "Park.gd" })
+                Assert.True(File.Exists(Path.Combine(dir, "SaveFolder", save)), save);
+
+            // Coins laid down in the player's save between the two starts: the second start loads that save.
             EngineLoop.Reset();
             EngineLoop.PersistentDataPath = dir;
-            // The game's process-wide state as a new process holds it.
-            SystemManager.Instance.CurrentGameStatus = GameStatus.ParkHub;
+            SaveManager.StartSaveManager();
             SaveManager.isAllowedToSave = true;
-            ConnectionManager.checkingDone = true;
-
-            GameStart.Launch();
-            GameStart.Run(3000);
-
-            Assert.Equal(SystemManager.SCENE_MAIN_PARK, GameStart.ReachedScene);
-            foreach (string save in new[] { "Account.gd", "Wallet.gd", "Mission.gd" })
-                Assert.True(File.Exists(Path.Combine(dir, "SaveFolder", save)), save);
-            Assert.Equal(1, Account.Instance.PlayerLevel);
-            List<ParkStartingResources> table = GameDataManager.GetListFromDatabase<ParkStartingResources>("GameStartResources", true, GameStatus.MainPark);
-            Assert.Equal((ulong)table[0].softCurrency, Wallet.Instance.SoftCurrency);
-            Assert.Equal((ulong)table[0].hardCurrency, Wallet.Instance.HardCurrency);
-
-            Wallet.Instance.AddSoftCurrency(5);
+            Wallet.Instance.Dispose();
+            Wallet.Instance.Load();
+            Wallet.Instance.AddSoftCurrency(5, false);
             EngineLoop.RunFrames(2);
+            string second = StartProgram(dir);
+            Assert.Contains("scene " + SystemManager.SCENE_MAIN_PARK + ", park entered: True", second);
+            Assert.EndsWith("coins: " + (table[0].softCurrency + 5), second);
+            Assert.Single(Directory.GetFiles(Path.Combine(dir, "backend", "players")));
+        }
+
+        // The start program, in a process of its own (a new process's state), for the player of that folder.
+        static string StartProgram(string dir)
+        {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll") + " 3000") { RedirectStandardOutput = true };
             start.Environment["UNITY_PERSISTENT_DATA_PATH"] = dir;
-            using (Process second = Process.Start(start))
+            using (Process process = Process.Start(start))
             {
-                string output = second.StandardOutput.ReadToEnd();
-                second.WaitForExit();
-                Assert.Contains("at the load of the scene " + SystemManager.SCENE_MAIN_PARK, output);
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output.Trim();
             }
-
-            Wallet.Instance.Load();
-            Assert.Equal((ulong)table[0].softCurrency + 5, Wallet.Instance.SoftCurrency);
-            Assert.Single(Directory.GetFiles(Path.Combine(dir, "backend", "players")));
         }
     }
 }

@@ -104,6 +104,7 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(data, skip, data.Length - skip);
             }
         }
+        public override string ToString() => text;
     }
 
     public sealed class AudioClip : Audio.AudioResource

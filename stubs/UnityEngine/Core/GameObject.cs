@@ -6,6 +6,9 @@ using System.Linq;
 using UnityEngine.SceneManagement;
 using UnityStandIn;
 
+// The UI stand-in fills its own components of blank placeholders.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("UnityEngine.UI")]
+
 namespace UnityEngine
 {
     public sealed class GameObject : Object
@@ -68,7 +71,8 @@ namespace UnityEngine
                 foreach (var g in c.gameObject.Subtree(includeInactive)) yield return g;
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => Subtree(includeInactive).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
+        // The object it is called on is searched even when inactive.
+        public T GetComponentInChildren<T>(bool includeInactive) => new[] { this }.Concat(tr.children.SelectMany(c => c.gameObject.Subtree(includeInactive))).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Subtree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        internal Action updateFn, lateFn;
+        internal Action updateFn, lateFn, fixedFn;
         internal bool fnResolved;
 
         public Coroutine StartCoroutine(IEnumerator routine)

@@ -160,7 +160,8 @@ namespace UnityStandIn
                 {
                     fixedAccum -= step;
                     foreach (var b in behaviours.ToArray())
-                        if (b.started && Object.Alive(b) && b.isActiveAndEnabled) Message(b, "FixedUpdate");
+                        if (Resolve(b).fixedFn != null && b.started && Object.Alive(b) && b.isActiveAndEnabled)
+                            try { b.fixedFn(); } catch (Exception e) { Debug.LogException(e); }
                 }
             }
             finally { Time.dt = dt; }
@@ -175,18 +176,20 @@ namespace UnityStandIn
         {
             foreach (var b in behaviours.ToArray())
             {
-                if (!b.started || !Object.Alive(b) || !b.isActiveAndEnabled) continue;
-                var f = late ? b.lateFn : b.updateFn;
-                if (!b.fnResolved)
-                {
-                    b.fnResolved = true;
-                    b.updateFn = Fn(b, "Update");
-                    b.lateFn = Fn(b, "LateUpdate");
-                    f = late ? b.lateFn : b.updateFn;
-                }
-                if (f == null) continue;
+                var f = late ? Resolve(b).lateFn : Resolve(b).updateFn;
+                if (f == null || !b.started || !Object.Alive(b) || !b.isActiveAndEnabled) continue;
                 try { f(); } catch (Exception e) { Debug.LogException(e); }
             }
+        }
+
+        static MonoBehaviour Resolve(MonoBehaviour b)
+        {
+            if (b.fnResolved) return b;
+            b.fnResolved = true;
+            b.updateFn = Fn(b, "Update");
+            b.lateFn = Fn(b, "LateUpdate");
+            b.fixedFn = Fn(b, "FixedUpdate");
+            return b;
         }
 
         static Action Fn(MonoBehaviour b, string name)

@@ -22,6 +22,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
+        public void Invoke() { foreach (UnityAction d in listeners.ToArray()) d(); }
     }
 
     [Serializable]

@@ -102,7 +102,9 @@ namespace UnityEngine.SceneManagement
                 }
                 var s = CreateScene(p.name);
                 if (p.mode == LoadSceneMode.Single) SetActiveScene(s);
-                sceneLoaded?.Invoke(s, p.mode);
+                // An exception in a handler is logged and the others still run, as the engine does.
+                foreach (var h in sceneLoaded?.GetInvocationList() ?? new Delegate[0])
+                    try { ((UnityEngine.Events.UnityAction<Scene, LoadSceneMode>)h)(s, p.mode); } catch (Exception e) { Debug.LogException(e); }
                 p.op.Finish();
             }
         }

@@ -18,6 +18,9 @@ namespace UnityEngine
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
+        // Set while Resources reads a data file: a string where an engine object is due is its Resources path.
+        internal static Func<Type, string, object> AssetPath;
+
         static bool IsEngine(Type t) => t.Assembly == typeof(Object).Assembly;
 
         static FieldInfo[] Fields(Type type)
@@ -155,7 +158,7 @@ namespace UnityEngine
                     if (type == typeof(char)) return (char)e.GetInt32();
                     return Convert.ChangeType(e.TryGetInt64(out var l) ? l : (long)e.GetDouble(), type, CultureInfo.InvariantCulture);
                 }
-                if (typeof(Object).IsAssignableFrom(type)) return existing;
+                if (typeof(Object).IsAssignableFrom(type)) return AssetPath != null && e.ValueKind == JsonValueKind.String ? AssetPath(type, e.GetString()) : existing;
                 var elem = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
                 if (elem != null)
                 {

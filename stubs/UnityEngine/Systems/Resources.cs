@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Resources: TextAssets read from the game's Resources folder on disk; art that isn't there
-// (sprites, textures, sounds, materials, prefabs) loads as a blank placeholder of the asked type.
+// Stand-in for UnityEngine.Resources: TextAssets read from the game's Resources folder on disk; prefabs and
+// ScriptableObjects read from their data files (<path>.json, see Prefab); art that isn't there (sprites, textures,
+// sounds, materials, prefabs) loads as a blank placeholder of the asked type.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,7 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<(Type, string), Object> loaded = new Dictionary<(Type, string), Object>();
-        internal static void Forget() => loaded.Clear();
+        internal static void Forget() { loaded.Clear(); prefabs.Clear(); }
 
         static string FindDir(string[] parts, int count)
         {
@@ -44,7 +45,9 @@ namespace UnityEngine
             if (loaded.TryGetValue(key, out var o) && Object.Alive(o)) return o;
             var file = FindFile(path);
             var name = Path.GetFileName(path);
-            if (file != null && (type.IsAssignableFrom(typeof(TextAsset)) || typeof(TextAsset).IsAssignableFrom(type)))
+            var prefab = file != null && (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) ? Prefab(file, name) : null;
+            if (prefab != null) o = type == typeof(Object) || type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
+            else if (file != null && (type.IsAssignableFrom(typeof(TextAsset)) || typeof(TextAsset).IsAssignableFrom(type)))
                 o = new TextAsset(File.ReadAllBytes(file)) { name = name };
             else if (type == typeof(TextAsset) || typeof(TextAsset).IsAssignableFrom(type)) return null;
             else o = Placeholder(type, name, file);
@@ -64,7 +67,7 @@ namespace UnityEngine
             {
                 var so = ScriptableObject.CreateInstance(type);
                 so.name = name;
-                if (file != null && file.EndsWith(".json")) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+                if (file != null && file.EndsWith(".json")) Fill(so, null, File.ReadAllText(file));
                 return so;
             }
             if (!type.IsAbstract && typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
@@ -74,6 +77,61 @@ namespace UnityEngine
                 return x;
             }
             return null;
+        }
+
+        // A prefab's data file: a JSON object keyed by the class names of the components it holds, each mapped to the
+        // component's serialized fields, and "children" mapping child names to objects of the same shape. Fields that
+        // name engine objects hold their Resources paths. A file of any other shape is no prefab (null).
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+        static GameObject Prefab(string file, string name)
+        {
+            if (prefabs.TryGetValue(file, out var g)) return g;
+            if (!file.EndsWith(".json")) return null;
+            System.Text.Json.JsonDocument doc;
+            try { doc = System.Text.Json.JsonDocument.Parse(File.ReadAllText(file)); } catch (System.Text.Json.JsonException) { return null; }
+            using (doc)
+            {
+                var root = doc.RootElement;
+                if (root.ValueKind != System.Text.Json.JsonValueKind.Object || !root.EnumerateObject().Any() || !root.EnumerateObject().All(p => p.Name == "children" || ComponentType(p.Name) != null)) return null;
+                g = prefabs[file] = new GameObject(name, true);
+                Build(root, g);
+                return g;
+            }
+        }
+
+        static void Build(System.Text.Json.JsonElement e, GameObject g)
+        {
+            foreach (var p in e.EnumerateObject())
+                if (p.Name != "children") Fill(g.GetComponent(ComponentType(p.Name)) ?? g.AddComponent(ComponentType(p.Name)), g.transform, p.Value.GetRawText());
+                else foreach (var ch in p.Value.EnumerateObject())
+                {
+                    var c = new GameObject(ch.Name, true);
+                    c.transform.SetParent(g.transform, false);
+                    Build(ch.Value, c);
+                }
+        }
+
+        static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
+        static Type ComponentType(string name)
+        {
+            if (componentTypes.TryGetValue(name, out var t)) return t;
+            t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException x) { return x.Types.Where(y => y != null); } })
+                .FirstOrDefault(y => (y.Name == name || y.FullName == name) && typeof(Component).IsAssignableFrom(y) && !y.IsAbstract);
+            return componentTypes[name] = t;
+        }
+
+        // Fills a loaded object from its data: what the engine's deserializer leaves where the data says nothing (strings
+        // empty, lists empty, serializable classes made, references empty), then the data's fields, paths loaded.
+        static void Fill(object o, Transform at, string json)
+        {
+            if (o is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Placeholder(typeof(Material), r.name, null);
+            for (var t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (World.Serialized(f) && f.GetValue(o) == null && !typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(o, BlankValue(f.FieldType, f.Name, at));
+            var was = JsonUtility.AssetPath;
+            JsonUtility.AssetPath = (type, path) => string.IsNullOrEmpty(path) ? null : Load(path, type);
+            try { JsonUtility.FromJsonOverwrite(json, o); }
+            finally { JsonUtility.AssetPath = was; }
         }
 
         // What a prefab that isn't here holds: what the engine's deserializer leaves in a component (serializable classes
@@ -99,7 +157,8 @@ namespace UnityEngine
             if (type == typeof(string)) return "";
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
-            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            if (typeof(Component).IsAssignableFrom(type) && type.IsAbstract) return null;
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 var g = new GameObject(name, parent.gameObject.isAsset) { blank = true };
                 g.transform.SetParent(parent, false);
