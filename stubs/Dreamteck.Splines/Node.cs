@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Dreamteck.Splines
 {
     /// <summary>
-    /// An object that stands for points of splines. Moving it does not move the points: the game writes the
-    /// points itself. It also keeps how far the track is banked at it (TwistAngle, in degrees).
+    /// An object that stands for points of splines: each frame that it has moved, its connected points are moved
+    /// onto it (their handles with them). It also keeps how far the track is banked at it (TwistAngle, in degrees).
     /// </summary>
     public class Node : MonoBehaviour
     {
@@ -19,12 +19,31 @@ namespace Dreamteck.Splines
         }
 
         readonly List<Connection> connections = new List<Connection>();
+        Vector3 lastPosition;
 
         public float TwistAngle;
 
         public void AddConnection(SplineComputer computer, int pointIndex)
         {
             connections.Add(new Connection { computer = computer, pointIndex = pointIndex });
+            lastPosition = transform.position;
+        }
+
+        void LateUpdate()
+        {
+            Vector3 position = transform.position;
+            if (position == lastPosition) return;
+            lastPosition = position;
+            foreach (Connection c in connections)
+            {
+                if (c.computer == null || c.pointIndex < 0 || c.pointIndex >= c.computer.pointCount) continue;
+                SplinePoint point = c.computer.GetPoint(c.pointIndex);
+                Vector3 delta = position - point.position;
+                point.position += delta;
+                point.tangent += delta;
+                point.tangent2 += delta;
+                c.computer.SetPoint(c.pointIndex, point);
+            }
         }
 
         public void ClearConnections()

@@ -27,6 +27,7 @@ namespace Game.Tests.Cards
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             ShippedResources.CopyTo(Path.Combine(root, "Resources"));
             Table("Prop", "[{\"isIn\":true,\"identificationName\":\"Prop_Bench\",\"levelUnlock\":1,\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"}]");
+            Table("BYOCoaster", "[]");   // no coaster cards, which every player is given
             Table("CardPerRarity", "[{\"rarity\":\"Common\",\"levelAmount\":3,\"goldValue\":5,\"maxStored\":20}]");
             Table("CardCommonParameter", "[{\"level\":2,\"amountToMerge\":4,\"costToMerge\":100,\"xpGiven\":10},{\"level\":3,\"amountToMerge\":8,\"costToMerge\":300,\"xpGiven\":20}]");
             EngineLoop.ResourcesPath = Path.Combine(root, "Resources");

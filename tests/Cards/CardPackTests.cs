@@ -31,6 +31,7 @@ namespace Game.Tests.Cards
             // The pack's rarity multipliers are kept from the first pack drawn in the session.
             typeof(CardPack).GetField("rarityMultipliersWithoutLevelScaling", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ShippedResources.CopyTo(Path.Combine(root, "Resources"));
+            Table("BYOCoaster", "[]");   // no coaster cards, which every player is given
             Table("Prop", "[" + Card("Prop_Bench", "Common", 10) + "," + Card("Prop_Lamp", "Common", 5) + "," + Card("Prop_Statue", "Rare", 10) + ","
                 + Card("Prop_Zero", "Common", 0) + "," + Card("Prop_Locked", "Common", 10, levelUnlock: 5) + "," + Card("Prop_Out", "Common", 10, isIn: false) + "]");
             Table("CardPerRarity", "[{\"rarity\":\"Common\",\"levelAmount\":3,\"maxStored\":50},{\"rarity\":\"Rare\",\"levelAmount\":3,\"maxStored\":50}]");

@@ -78,6 +78,9 @@ namespace Game.Tests.Data
         [Fact]
         public void EmptyTableGivesAnEmptyListAndNoInstance()
         {
+            Directory.CreateDirectory(Path.Combine(folder, "Resources", "JSONFiles"));
+            File.WriteAllText(Path.Combine(folder, "Resources", "JSONFiles", "CoasterLimitation.json"), "[]");
+            EngineLoop.ResourcesPath = Path.Combine(folder, "Resources");
             Assert.Empty(GameDataManager.GetListFromDatabase<CoasterLimitationData>("CoasterLimitation"));
             Assert.Null(GameDataManager.GetInstanceFromDatabase<CoasterLimitationData>("CoasterLimitation"));
         }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using Evrivik.RCTM.AI;
 using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
@@ -35,7 +36,9 @@ namespace Game.Tests.Simulation
             Table("AdjustmentValues", "[{},{},{},{}]");   // presim weights, all 0: one row per building kind, bonus, ride type
             Table("BonusValues", "[{},{},{},{},{},{},{}]");
             Table("InitialValue", "[{},{}]");
+            Table("BYOCoaster", "[]");   // no coasters: their stats are not computed here
             EngineLoop.ResourcesPath = root;
+            CardDatabase.InitializeDatabase();
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SaveManager.StartSaveManager();
             DefaultProfilesDistribution.Initialize();

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Dreamteck.Splines;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.GameSystem;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Sound;
+using Evrivik.RCTM.Views;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Game.Tests.Coaster
+{
+    // A coaster of the shipped cards test-run on a closed track (J17), then the week's challenge (J20) that the run meets claimed.
+    public class CoasterTestRunTests : IDisposable
+    {
+        readonly string folder = Directory.CreateTempSubdirectory("tests-coaster-run-").FullName;
+        readonly GameStatus gameStatus = SystemManager.Instance.CurrentGameStatus;
+
+        public CoasterTestRunTests()
+        {
+            EngineLoop.Reset();
+            SystemManager.Instance.CurrentGameStatus = GameStatus.ParkHub;   // no expansions, scenario or friend visit in play
+            EngineLoop.PersistentDataPath = folder;
+            ConnectionManager.checkingDone = true;
+            MainHUDView.triggerOpenPackCeremonyLock = MainHUDView.ceremonyLock = false;   // no reward ceremony under way
+            SaveManager.StartSaveManager();
+            Account.Instance.LoadAccount();
+            Wallet.Instance.Dispose();
+            Wallet.Instance.Load();
+            PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "tests-coaster", CreateAccount = true }, r => { }, e => { });
+            TimeManager.Instance.ForceRequestDateTime();
+            for (int frame = 0; frame < 20 && TimeManager.Instance.GetDateTime() == null; frame++) EngineLoop.Step();
+            CardDatabase.InitializeDatabase();
+            CoasterDatabase.InitializeDatabase();
+            BaseCoasterData.ComputeAllCoasterStats();
+            ChallengeManager.Instance.Dispose();
+            SoundManager.Instance.Initialize();
+        }
+
+        public void Dispose()
+        {
+            ChallengeManager.Instance.Dispose();
+            ParkManager.SetPark(null);
+            SystemManager.Instance.CurrentGameStatus = gameStatus;
+            EngineLoop.PersistentDataPath = null;
+            Directory.Delete(folder, true);
+        }
+
+        // A placed coaster of the card, its track (the Coaster/TrackComputer prefab) closed through the points.
+        static ParkEntity Coaster(string card, params Vector3[] points)
+        {
+            var entity = ParkEntity.LoadAbstractParkEntity(new ParkEntitySaveData { isOpen = true, identificationName = card }, CardDatabase.GetCardByIdentificationName(card), null);
+            entity.gameObject = new GameObject(card);
+            entity.visualComponentsParent = new GameObject("Visuals");
+            entity.visualComponentsParent.transform.SetParent(entity.gameObject.transform, false);
+            var spline = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Coaster/TrackComputer"), entity.visualComponentsParent.transform).GetComponent<SplineComputer>();
+            spline.SetPoints(points.Concat(new[] { points[0] }).Select(p => new SplinePoint(p)).ToArray());
+            spline.Close();
+            entity.SplineComp = spline;
+            return entity;
+        }
+
+        // The test run's train, as the editor's run test makes it: its sweep rates the track and checks the challenge.
+        static CoasterBrick TestRun(ParkEntity coaster)
+        {
+            var brick = coaster.construction.GetBrick<CoasterBrick>();
+            // The train prefab's content (Coaster/CoasterTrains/<train>): a train whose wagon follows the track.
+            var train = new GameObject("Train").AddComponent<Train>();
+            train.wagons = new[] { new GameObject("Wagon", typeof(SplineFollower)) };
+            train.SetComputer(coaster.SplineComp);
+            train.SetTrainParameters(brick.baseCoasterData.coasterType);
+            CoasterLoader.CreateTrainOnTrackLoaded(new CoasterEditor.LoadCoasterTrainParam { coaster = coaster, coasterBrick = brick, splineComp = coaster.SplineComp }, train.gameObject);
+            return brick;
+        }
+
+        static Vector3[] Oval(float length) => new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(20, 0, 0), new Vector3(30, 0, 0),
+            new Vector3(30 + length, 0, 0), new Vector3(40 + length, 0, 20), new Vector3(30 + length, 0, 40), new Vector3(-10, 0, 40), new Vector3(-20, 0, 20) };
+
+        [Fact]
+        public void TestRunRatesTheTrackByItsLayout()
+        {
+            CoasterBrick shortTrack = TestRun(Coaster("Wooden_BYO", Oval(10)));
+            CoasterBrick longTrack = TestRun(Coaster("Wooden_BYO", Oval(150)));
+
+            Assert.True(shortTrack.Excitement > 0 && shortTrack.Intensity > 0 && shortTrack.Nausea > 0);
+            Assert.NotEqual((shortTrack.Excitement, shortTrack.Intensity, shortTrack.Nausea), (longTrack.Excitement, longTrack.Intensity, longTrack.Nausea));
+        }
+
+        [Fact]
+        public void ChallengeMetByATestRunIsClaimedOnce()
+        {
+            ChallengeManager.Instance.Initialize();
+            EngineLoop.RunFrames(3);
+            // The park object as the scene wires it: its entrance and cinemascope animator set before it wakes.
+            var go = new GameObject("Park");
+            go.SetActive(false);
+            var park = go.AddComponent<Park>();
+            typeof(Park).GetField("parkEntrance", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(park, go.AddComponent<ParkEntrance>());
+            typeof(Park).GetField("cinemascopeAnimator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(park, new GameObject("Cinemascope").AddComponent<Animator>());
+            go.SetActive(true);
+            park.InitialzeParkStatisticsCalculator();
+            ParkManager.SetPark(park);
+            ParkEntity coaster = Coaster("Wooden_BYO", Oval(60));
+            park.AddEntityFromSavedData(coaster);
+            TestRun(coaster);
+            Assert.Equal(ChallengeManager.ChallengeState.Resolved, ChallengeManager.Instance.CurrentChallengeState);
+            ulong tickets = Wallet.Instance.HardCurrency;
+            var widget = new GameObject("ChallengeWidget").AddComponent<ChallengeWidget>();
+
+            widget.UI_ClaimButton();
+            EngineLoop.RunFrames(5);
+            widget.UI_ClaimButton();
+            EngineLoop.RunFrames(5);
+
+            Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);   // the first challenge's tickets
+            Assert.Equal(ChallengeManager.ChallengeState.Claimed, ChallengeManager.Instance.CurrentChallengeState);
+        }
+    }
+}
