@@ -70,12 +70,13 @@ namespace Game.Tests.Data
         [Fact]
         public void WelcomePackOpensToItsTotalOfCards()
         {
+            int owned = Owned();   // the coaster cards that every player is given
             var pack = new CardPack();
             pack.Generate(CardPack.GetCardPackOfPackId("CardPack_Welcome"));
             pack.OpenPack(true);
 
             Assert.Equal(CardPack.GetCardPackOfPackId("CardPack_Welcome").total, pack.GetTotalCards());
-            Assert.Equal(pack.GetTotalCards(), Owned());
+            Assert.Equal(owned + pack.GetTotalCards(), Owned());
         }
 
         [Theory]
@@ -88,6 +89,7 @@ namespace Game.Tests.Data
             Wallet.Instance.AddHardCurrency(100);
             ShopPack shopPack = Shop.GetShopPackOfId(id);
             ulong currency = Wallet.Instance.GetCurrencyOfType(shopPack.priceType);
+            int owned = Owned();
             var button = new GameObject("button").AddComponent<ShopButton>();
             button.shopPack = shopPack;
 
@@ -95,7 +97,7 @@ namespace Game.Tests.Data
             EngineLoop.RunFrames(30);
 
             Assert.Equal(currency - (ulong)shopPack.price, Wallet.Instance.GetCurrencyOfType(shopPack.priceType));
-            Assert.Equal(CardPack.GetCardPackOfPackId(shopPack.articlePack).total, Owned());
+            Assert.Equal(owned + CardPack.GetCardPackOfPackId(shopPack.articlePack).total, Owned());
         }
     }
 }

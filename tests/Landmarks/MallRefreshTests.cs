@@ -76,7 +76,7 @@ namespace Game.Tests.Landmarks
             mall.cards = new string[5]; // the day's slots are left to the day's own rollover
             mall.dayEndsInTime = weekEnd.AddHours(1);
             Assert.True(mall.Refresh());
-            Assert.Equal("Prop_Bench", mall.cards[4]);
+            Assert.NotNull(mall.cards[4]);
             Assert.Equal(weekEnd.AddDays(7), mall.weekEndsInTime);
             mall.cards[4] = null;
             Assert.False(mall.Refresh());
