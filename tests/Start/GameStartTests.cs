@@ -27,7 +27,9 @@ namespace Game.Tests.Start
             foreach (string save in new[] { "Account.gd", "Wallet.gd", "Mission.gd", "Park.gd" })
                 Assert.True(File.Exists(Path.Combine(dir, "SaveFolder", save)), save);
 
-            // Coins laid down in the player's save between the two starts: the second start loads that save.
+            // Coins laid down in the player's save between the two starts, its checksum recorded as the game records it
+            // after each save (a local save that doesn't hash to it is not trusted, and the server's is loaded): the
+            // second start loads that save.
             EngineLoop.Reset();
             EngineLoop.PersistentDataPath = dir;
             SaveManager.StartSaveManager();
@@ -36,6 +38,7 @@ namespace Game.Tests.Start
             Wallet.Instance.Load();
             Wallet.Instance.AddSoftCurrency(5, false);
             EngineLoop.RunFrames(2);
+            SocialPlatformsManager.Instance.OnPlayerChecksumChanged(SaveManager.CalculateSaveGameChecksum());
             string second = StartProgram(dir);
             Assert.Contains("scene " + SystemManager.SCENE_MAIN_PARK + ", park entered: True", second);
             Assert.EndsWith("coins: " + (table[0].softCurrency + 5), second);
