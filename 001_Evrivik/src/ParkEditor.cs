@@ -2792,7 +2792,7 @@ public class ParkEditor : IEventObserver
         if (isGoingBackToNormal) {
             EventSystem.Dispatch(GameStateEvent.NormalGameState, isNewCoaster);
             if (shouldReopenMiniGamePopup && !TutorialManager.Instance.IsInSequence) {
-                viewManager.AddView(ViewEnum.MiniGameView, null);
+                viewManager.AddView(ViewEnum.MiniGamesPopupView, null);
             }
         }
         shouldReopenMiniGamePopup = false;
@@ -2850,7 +2850,7 @@ public class ParkEditor : IEventObserver
         if (isGoingBackToNormal) {
             EventSystem.Dispatch(GameStateEvent.NormalGameState);
             if (shouldReopenMiniGamePopup) {
-                vm.AddView(ViewEnum.MiniGameView, null);
+                vm.AddView(ViewEnum.MiniGamesPopupView, null);
             }
         }
         shouldReopenMiniGamePopup = false;
