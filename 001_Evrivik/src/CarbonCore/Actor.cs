@@ -178,7 +178,7 @@ namespace Evrivik.RCTM.AI
 
 		public PeepSatisfactionState GetStatisfactionState()
 		{
-			int tier = SimulationParameters.GetPeepOverallSatisfactionIndex(GetSatisfaction());
+			int tier = SimulationParameters.GetPeepOverallSatisfactionIndex(GetSatisfaction() / 100f);
 			return (PeepSatisfactionState)Mathf.Clamp(tier, (int)PeepSatisfactionState.VeryUnhappy, (int)PeepSatisfactionState.VeryHappy);
 		}
 

@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.AI.Peeps;
+using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Game.Tests.Simulation
+{
+    // The park's running screens on the shipped data, in a park entered as the start program enters it (in a test
+    // process of its own, as a park's entry leaves the game's process-wide state behind it).
+    public class RunningScreensTests
+    {
+        [Fact]
+        public void GuestsAndStaffWalkBubblesPayAndOpenTheGuestAndTheFinanceButtonOpensTheHeatmaps()
+        {
+            const string test = nameof(GuestsAndStaffWalkBubblesPayAndOpenTheGuestAndTheFinanceButtonOpensTheHeatmaps);
+            if (Environment.GetEnvironmentVariable("RUNNING_SCREENS_TEST") != test)
+            {
+                var start = new ProcessStartInfo("dotnet", $"test \"{typeof(RunningScreensTests).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
+                start.Environment["RUNNING_SCREENS_TEST"] = test;
+                using (Process process = Process.Start(start))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
+                }
+                return;
+            }
+            EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "running-screens-" + Guid.NewGuid().ToString("N"));
+            try { Run(); }
+            finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
+        }
+
+        static Vector3 Ground(int i, int j) => new Vector3((i - 32) * 10 + 5, 0, (j - 32) * 10 + 5);
+
+        static void Run()
+        {
+            GameStart.Launch();
+            for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
+            ViewManager views = ViewManager.Instance;
+            Assert.True(views.IsActiveView(ViewEnum.ParkEntitiesIconMarkersView) && views.IsActiveView(ViewEnum.ThoughtBubblesView));
+
+            // A path up from the entrance and, beside it, a ride, a restaurant, a janitor and an entertainer, dragged from
+            // their cards as the build menu drags them.
+            World world = ParkManager.currentParkManager.GetWorld();
+            int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
+            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
+            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
+            for (int j = y + 1; j <= y + 10; j++) { editor.addedPaths.Add(world[x, j]); world.SetBlockTileType(Ground(x, j), ParkConstants.TileTextureType.Path); }
+            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+            Wallet.Instance.AddSoftCurrency(5000);
+            ParkEntity ride = Build("Flat_MerryGoRound", x + 1, y + 1), janitor = Build("Utilities_Janitor", x + 1, y + 4);
+            Build("Resto_Burger", x - 2, y + 1);
+            ParkEntity entertainer = Build("Utilities_Entertainer_Panda", x - 1, y + 4);
+            Assert.True(views.IsActiveView(ViewEnum.ParkEntitiesIconMarkersView) && views.IsActiveView(ViewEnum.ThoughtBubblesView));
+            StaffPeepComponent[] staff = { janitor.construction.GetBrick<StaffBrick>().staff, entertainer.construction.GetBrick<StaffBrick>().staff };
+            Vector3[] staffStart = staff.Select(s => s.transform.position).ToArray();
+
+            // Guests come (ParkTablesTests follows them through the park), thought bubbles show, the staff walk.
+            bool thought = false;
+            for (int frame = 0; frame < 6000; frame++)
+            {
+                EngineLoop.Step();
+                thought |= frame % 30 == 0 && UnityEngine.Object.FindObjectOfType<PeepThoughtBubbleComponent>() != null;
+            }
+            Assert.True(thought);
+            Assert.All(Enumerable.Range(0, 2), i => Assert.NotEqual(staffStart[i], staff[i].transform.position));
+
+            // The ride's collect bubble pays its cash on a tap.
+            ParkEntityIconMarker marker = ParkEntitiesIconMarkerManager.Instance.GetIconMarker(ride);
+            Assert.Contains(marker.currentMarker, new[] { ParkEntityIconMarker.Marker.Collect, ParkEntityIconMarker.Marker.CollectFull });
+            ulong coins = Wallet.Instance.SoftCurrency;
+            ulong cash = (ulong)ride.construction.GetBrick<CollectableBrick>().Cash;
+            marker.UI_IconMarkerButtonPressed();
+            Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
+
+            // A collector booth beside the buildings offers to collect them all, and pays on a tap.
+            ParkEntity booth = Build("Utilities_Collector", x + 1, y + 7);
+            ParkEntityIconMarker boothMarker = ParkEntitiesIconMarkerManager.Instance.GetIconMarker(booth);
+            for (int frame = 0; frame < 3000 && boothMarker.currentMarker != ParkEntityIconMarker.Marker.CollectAll; frame++) EngineLoop.Step();
+            coins = Wallet.Instance.SoftCurrency;
+            boothMarker.UI_IconMarkerButtonPressed();
+            Assert.True(Wallet.Instance.SoftCurrency > coins);
+
+            // A guest's thought bubble opens the guest's view.
+            PeepThoughtBubbleComponent bubble = null;
+            for (int frame = 0; frame < 6000 && (bubble = UnityEngine.Object.FindObjectOfType<PeepThoughtBubbleComponent>()) == null; frame++) EngineLoop.Step();
+            bubble.OnIconTapped();
+            Assert.True(views.IsActiveView(ViewEnum.PeepView));
+
+            // The finance button opens the heatmaps over the icon markers (their text markers show the values), the
+            // thought bubbles closed; closing the heatmaps brings the bubbles back.
+            UnityEngine.Object.FindObjectOfType<MainHudBottomIcons>().UI_FinanceButton();
+            EngineLoop.RunFrames(30);
+            Assert.True(views.IsActiveView(ViewEnum.HeatmapsView) && views.IsActiveView(ViewEnum.ParkEntitiesIconMarkersView));
+            Assert.False(views.IsActiveView(ViewEnum.ThoughtBubblesView));
+            views.GetActiveView<HeatmapsView>(ViewEnum.HeatmapsView).UI_CloseButton();
+            EngineLoop.RunFrames(30);
+            Assert.True(views.IsActiveView(ViewEnum.ThoughtBubblesView) && !views.IsActiveView(ViewEnum.HeatmapsView));
+        }
+
+        // Dragged from its card to the tile (i, j), then confirmed.
+        static ParkEntity Build(string id, int i, int j)
+        {
+            var card = (BaseParkEntityData)CardDatabase.GetCardByIdentificationName(id);
+            CardInventory.Instance.AddCard(new OwnedCard(card, 1));
+            Vector3 screen = Camera.main.WorldToScreenPoint(Ground(i, j));
+            EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
+            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, new DragBuildingNewParkEntityCommandStruct { parkEntityData = card, pos = new Vector2(screen.x, screen.y) });
+            EngineLoop.RunFrames(10);
+            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
+            EngineLoop.RunFrames(10);
+            return ParkManager.currentPark.GetParkEntities().Last(e => e.parkEntityData == card);
+        }
+    }
+}
