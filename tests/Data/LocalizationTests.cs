@@ -14,6 +14,7 @@ namespace Game.Tests.Data
         public LocalizationTests()
         {
             EngineLoop.Reset();
+            EngineLoop.PersistentDataPath = System.IO.Directory.CreateTempSubdirectory("loc-").FullName;   // a new player's prefs
             typeof(Localization).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             loc = Localization.Instance;
             loc.Initialize();

@@ -27,6 +27,7 @@ namespace Game.Tests.Data
         {
             EngineLoop.Reset();
             EngineLoop.PersistentDataPath = dir;
+            MainHUDView.triggerOpenPackCeremonyLock = false;
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             typeof(CardPack).GetField("rarityMultipliersWithoutLevelScaling", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             SaveManager.StartSaveManager();
