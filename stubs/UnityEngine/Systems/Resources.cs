@@ -80,8 +80,9 @@ namespace UnityEngine
         }
 
         // A prefab's data file: a JSON object keyed by the class names of the components it holds, each mapped to the
-        // component's serialized fields, and "children" mapping child names to objects of the same shape. Fields that
-        // name engine objects hold their Resources paths. A file of any other shape is no prefab (null).
+        // component's serialized fields (its Transform's: "localPosition"), and "children" mapping child names to objects
+        // of the same shape. Fields that name engine objects hold their Resources paths. A file of any other shape is no
+        // prefab (null).
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static GameObject Prefab(string file, string name)
         {
@@ -102,7 +103,8 @@ namespace UnityEngine
         static void Build(System.Text.Json.JsonElement e, GameObject g)
         {
             foreach (var p in e.EnumerateObject())
-                if (p.Name != "children") Fill(g.GetComponent(ComponentType(p.Name)) ?? g.AddComponent(ComponentType(p.Name)), g.transform, p.Value.GetRawText());
+                if (p.Name == "Transform") { if (p.Value.TryGetProperty("localPosition", out var at)) g.transform.localPosition = JsonUtility.FromJson<Vector3>(at.GetRawText()); }
+                else if (p.Name != "children") Fill(g.GetComponent(ComponentType(p.Name)) ?? g.AddComponent(ComponentType(p.Name)), g.transform, p.Value.GetRawText());
                 else foreach (var ch in p.Value.EnumerateObject())
                 {
                     var c = new GameObject(ch.Name, true);
@@ -162,6 +164,8 @@ namespace UnityEngine
             {
                 var g = new GameObject(name, parent.gameObject.isAsset) { blank = true };
                 g.transform.SetParent(parent, false);
+                // A Transform field's object is made with a RectTransform, so it stays the same object when asked for one.
+                if (type == typeof(Transform)) g.AddComponent<RectTransform>();
                 return type == typeof(GameObject) ? (object)g : g.GetComponent(type);
             }
             if (typeof(Object).IsAssignableFrom(type)) return Placeholder(type, name, null);

@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Game.Tests.Coaster
+{
+    // The coaster builder driven from the park as a user drives it (J16, J17, J18): a new player enters the park, places
+    // a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
+    // test-runs it, adds an insert, test-runs it again and leaves. A park's entry leaves the game's process-wide state
+    // behind it, so the test runs in a test process of its own (a new process's state).
+    public class CoasterEditorTests
+    {
+        [Fact]
+        public void ACoasterIsBuiltTestRunAndLeft()
+        {
+            if (Environment.GetEnvironmentVariable("COASTER_EDITOR_TEST") == "1")
+            {
+                try { BuildTestRunAndLeave(); }
+                finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
+                return;
+            }
+            var start = new ProcessStartInfo("dotnet", $"test \"{typeof(CoasterEditorTests).Assembly.Location}\" --filter FullyQualifiedName~{nameof(ACoasterIsBuiltTestRunAndLeft)}") { RedirectStandardOutput = true };
+            start.Environment["COASTER_EDITOR_TEST"] = "1";
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
+            }
+        }
+
+        // A serialized field, read (or set) as the prefab or object holds it.
+        static object Field(object target, string field, object value = null)
+        {
+            FieldInfo f = null;
+            for (Type t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (value != null) f.SetValue(target, value);
+            return f.GetValue(target);
+        }
+
+        // A touch as the input monitor hands it on.
+        static void Touch(string handler, params Vector3[] screen) => ((Delegate)typeof(InputSystem).GetField(handler, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(screen.Select(p => (object)new Vector2(p.x, p.y)).ToArray());
+
+        // One touch on the move widget of the track's end, dragged over the ground through the points, 5 m a frame.
+        static void DragTrackEnd(ParkEntity coaster, params Vector3[] through)
+        {
+            Touch("OnScreenInput", ((Component)Field(UnityEngine.Object.FindObjectOfType<CoasterNodeWidgets>(), "moveWidget")).transform.position);
+            Vector3 at = coaster.SplineComp.GetPoint(coaster.SplineComp.pointCount - 1).position;
+            foreach (Vector3 to in through)
+                while (at != to)
+                {
+                    Vector3 next = Vector3.MoveTowards(at, to, 5);
+                    Touch("OnDrag", Camera.main.WorldToScreenPoint(at), Camera.main.WorldToScreenPoint(next));
+                    EngineLoop.RunFrames(1);
+                    at = next;
+                }
+            Touch("OnSingleTouchEnded", Camera.main.WorldToScreenPoint(at));
+            EngineLoop.RunFrames(3);
+        }
+
+        static void BuildTestRunAndLeave()
+        {
+            EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "coaster-editor-" + Guid.NewGuid().ToString("N"));
+            GameStart.Launch();
+            for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
+            Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
+            // The prefabs' content that their blank placeholders can't hold: the info panel view's small panel and the
+            // large panel's layout (fields of abstract types), its panels hidden, and the list card's cost part reading
+            // the card it is on.
+            var infoPanel = Resources.Load<GameObject>("InfoPanelView").GetComponent<InfoPanelView>();
+            Field(infoPanel, "infoPanelSmall", Resources.Load<InfoPanelProps>("InfoPanelSmall"));
+            var large = (InfoPanelCollectableEntities)Field(infoPanel, "infoPanelLarge");
+            Field(large, "panelLayoutGroup", large.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
+            foreach (string panel in new[] { "infoPanelSmall", "infoPanelLarge", "infoPanelParkEntrance", "infoPanelProps" }) ((Component)Field(infoPanel, panel)).gameObject.SetActive(false);
+            var cardPrefab = (Component)Field(Resources.Load<GameObject>("SpecialInsertSelectionView").GetComponent<SpecialInsertSelectionView>(), "buildMenuCardUIPrefab");
+            Field(cardPrefab.GetComponent<CardCostUI>(), "cardUI", cardPrefab.GetComponent<CardUI>());
+
+            // The coaster card dragged from the build menu beside the entrance and confirmed.
+            World world = ParkManager.currentParkManager.GetWorld();
+            var card = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
+            Vector3 screen = Camera.main.WorldToScreenPoint(new Vector3((world.EntranceBlock.index.x - 30) * 10 + 5, 0, (world.EntranceBlock.index.y - 22) * 10 + 5));
+            EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
+            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, new DragBuildingNewParkEntityCommandStruct { parkEntityData = card, pos = new Vector2(screen.x, screen.y) });
+            EngineLoop.RunFrames(10);
+            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
+            EngineLoop.RunFrames(10);
+            ParkEntity coaster = ParkManager.currentPark.GetParkEntities().Single(e => e.parkEntityData == card);
+
+            // Tapped, then customize and builder from its info panel.
+            Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.gameObject.transform.position));
+            EngineLoop.RunFrames(5);
+            ((InfoPanelCollectableEntities)Field(ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "infoPanelLarge")).UI_CoasterCustomizeButton();
+            EngineLoop.RunFrames(5);
+            ViewManager.Instance.GetActiveView<CoasterCustomizeView>(ViewEnum.CoasterCustomizeView).UI_CoasterBuilderButton();
+            EngineLoop.RunFrames(10);
+            var builder = ViewManager.Instance.GetActiveView<CoasterBuildingView>(ViewEnum.CoasterBuildingView);
+            Assert.Equal(40, coaster.SplineComp.CalculateLength(), 1);   // the station's track
+
+            // The track's end dragged on, round a rectangle and back onto the station's start: the track closes.
+            Vector3 first = coaster.SplineComp.GetPoint(0).position;
+            DragTrackEnd(coaster, first + new Vector3(0, 0, 70), first + new Vector3(40, 0, 70), first + new Vector3(40, 0, -40), first + new Vector3(0, 0, -40), first + new Vector3(0, 0, -3));
+            Assert.True(coaster.SplineComp.isClosed);
+            float length = coaster.SplineComp.CalculateLength();
+            Assert.InRange(length, 250, 400);
+
+            var brick = coaster.construction.GetBrick<CoasterBrick>();
+            builder.UI_RunTest();
+            EngineLoop.RunFrames(30);
+            var firstRun = (brick.Excitement, brick.Intensity, brick.Nausea);
+            Assert.True(brick.Excitement > 0 && brick.Intensity > 0 && brick.Nausea > 0);
+
+            // Back to the editor, a node of the far side tapped and the insert's card taken: the track and its ratings change.
+            builder.UI_EINResultsEditButton();
+            EngineLoop.RunFrames(10);
+            Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.SplineComp.GetPoints().OrderBy(p => (p.position - first - new Vector3(40, 0, 10)).sqrMagnitude).First().position));
+            EngineLoop.RunFrames(3);
+            builder.UI_specialInsert();
+            EngineLoop.RunFrames(3);
+            ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(ViewEnum.SpecialInsertSelectionView).GetComponentsInChildren<BuildMenuCardUI>(true).Single(c => c.entity != null).BuildEntity();
+            EngineLoop.RunFrames(10);
+            Assert.True(coaster.SplineComp.CalculateLength() > length);
+            builder.UI_RunTest();
+            EngineLoop.RunFrames(30);
+            Assert.NotEqual(firstRun, (brick.Excitement, brick.Intensity, brick.Nausea));
+
+            builder.UI_EINResultsValidateButton();
+            EngineLoop.RunFrames(10);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.CoasterBuildingView));
+            Assert.Equal(global::ParkEditor.ParkState.RegularMode, global::ParkEditor.GetCurrentParkState());
+            Assert.True(coaster.IsOpen);
+        }
+    }
+}
