@@ -1,0 +1,181 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+using EventSystem = Evrivik.RCTM.Events.EventSystem;
+
+namespace Game.Tests.Simulation
+{
+    // Prices set from the info panel's price buttons and slider, for a ride, two shops of one kind at once and the park's
+    // entrance, in a park entered as the start program enters it (in a test process of its own, as a park's entry leaves
+    // the game's process-wide state behind it).
+    public class PriceTuningTests
+    {
+        [Fact]
+        public void PricesOfARideTwoShopsAndTheEntranceAreSetWithinTheirRangeAndTheSimulationReadsThem()
+        {
+            const string test = nameof(PricesOfARideTwoShopsAndTheEntranceAreSetWithinTheirRangeAndTheSimulationReadsThem);
+            if (Environment.GetEnvironmentVariable("PRICE_TUNING_TEST") != test)
+            {
+                var start = new ProcessStartInfo("dotnet", $"test \"{typeof(PriceTuningTests).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
+                start.Environment["PRICE_TUNING_TEST"] = test;
+                using (Process process = Process.Start(start))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
+                }
+                return;
+            }
+            EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "price-tuning-" + Guid.NewGuid().ToString("N"));
+            try { Run(); }
+            finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
+        }
+
+        static object Field(object target, string field, object value = null)
+        {
+            FieldInfo f = null;
+            for (Type t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (value != null) f.SetValue(target, value);
+            return f.GetValue(target);
+        }
+
+        static Vector3 Ground(int i, int j) => new Vector3((i - 32) * 10 + 5, 0, (j - 32) * 10 + 5);
+
+        static void Run()
+        {
+            GameStart.Launch();
+            for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
+            Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
+            CloseTheTutorial();
+            // The info panel view's small panel (a field of an abstract type) that its blank placeholder can't hold, its
+            // panels and their price panels hidden until one is shown.
+            var infoPanel = Resources.Load<GameObject>("InfoPanelView").GetComponent<InfoPanelView>();
+            Field(infoPanel, "infoPanelSmall", Resources.Load<InfoPanelProps>("InfoPanelSmall"));
+            foreach (string panel in new[] { "infoPanelSmall", "infoPanelLarge", "infoPanelParkEntrance", "infoPanelProps" }) ((Component)Field(infoPanel, panel)).gameObject.SetActive(false);
+            foreach (string panel in new[] { "infoPanelLarge", "infoPanelParkEntrance" }) ((Image)Field(Field(infoPanel, panel), "priceTuningPanel")).gameObject.SetActive(false);
+
+            // A path up from the entrance; beside it a ride and two shops of one kind, dragged from their cards.
+            World world = ParkManager.currentParkManager.GetWorld();
+            int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
+            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
+            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
+            for (int j = y + 1; j <= y + 10; j++) { editor.addedPaths.Add(world[x, j]); world.SetBlockTileType(Ground(x, j), ParkConstants.TileTextureType.Path); }
+            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+            Wallet.Instance.AddSoftCurrency(5000);
+            ParkEntity ride = Build("Flat_MerryGoRound", x + 1, y + 1), shop = Build("Shop_Balloons", x - 2, y + 1), other = Build("Shop_Balloons", x - 2, y + 4);
+            EngineLoop.RunFrames(30);
+
+            // The ride tapped: its price goes up two and down one from the buttons, then stops at three times its default.
+            var large = (InfoPanelCollectableEntities)Open(ride);
+            var brick = ride.construction.GetBrick<CollectableBrick>();
+            int price = brick.CurrentPrice, max = 3 * brick.GetDefaultPrice();
+            Assert.True(price > 0 && price < max);
+            large.UI_PriceTuningButtonPressed();
+            large.UI_PriceTuningPlusButtonPressed();
+            large.UI_PriceTuningPlusButtonPressed();
+            large.UI_PriceTuningMinusButtonPressed();
+            Assert.Equal(price, brick.CurrentPrice);
+            large.UI_PriceTuningButtonPressed();
+            Assert.Equal(price + 1, brick.CurrentPrice);
+            var basic = ride.construction.GetBrick<BasicBrick>();
+            Assert.Equal(basic.PeepsPerHourPresimulation * (price + 1), basic.CashFlowPresimulation, 3);
+            large.UI_PriceTuningButtonPressed();
+            for (int k = 0; k < 3 * max; k++) large.UI_PriceTuningPlusButtonPressed();
+            large.UI_PriceTuningButtonPressed();
+            Assert.Equal(max, brick.CurrentPrice);
+
+            // A shop tapped, "apply to all" checked, the slider moved to its middle: both shops, and one placed after, take the price.
+            large = (InfoPanelCollectableEntities)Open(shop);
+            var shopBrick = shop.construction.GetBrick<CollectableBrick>();
+            int shopMax = 3 * shopBrick.GetDefaultPrice();
+            large.UI_PriceTuningCheckBoxPressed();
+            large.UI_PriceTuningButtonPressed();
+            ((Slider)Field(large, "priceSlider")).normalizedValue = 0.5f;
+            large.UI_OnPriceSliderValueChanged();
+            large.UI_PriceTuningButtonPressed();
+            Assert.Equal(Mathf.RoundToInt(0.5f * shopMax), shopBrick.CurrentPrice);
+            Assert.Equal(shopBrick.CurrentPrice, other.construction.GetBrick<CollectableBrick>().CurrentPrice);
+            Assert.Equal(shopBrick.CurrentPrice, Build("Shop_Balloons", x - 2, y + 7).construction.GetBrick<CollectableBrick>().CurrentPrice);   // and one placed after
+
+            // The entrance's ticket booth tapped: its price goes down one from the button, then up to the slider's top, three
+            // times its default, where the plus button stops; the simulation reads it as too expensive.
+            ParkEntrance entrance = ParkManager.currentPark.GetParkEntrance();
+            int entrancePrice = entrance.GetCurrentPrice();
+            CloseTheTutorial();
+            Tap(Ground(32, -3));
+            var entrancePanel = (InfoPanelParkEntrance)Field(ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "infoPanelParkEntrance");
+            Assert.True(entrancePanel.gameObject.activeSelf);
+            entrancePanel.UI_PriceTuningButtonPressed();
+            entrancePanel.UI_PriceTuningMinusButtonPressed();
+            entrancePanel.UI_PriceTuningButtonPressed();
+            Assert.Equal(entrancePrice - 1, entrance.GetCurrentPrice());
+            int entranceMax = Mathf.FloorToInt(3 * Evrivik.RCTM.AI.SimulationManager.Instance.ParkEntranceDefaultPrice);
+            entrancePanel.UI_PriceTuningButtonPressed();
+            ((Slider)Field(entrancePanel, "priceSlider")).normalizedValue = 1;
+            entrancePanel.UI_OnPriceSliderValueChanged();
+            entrancePanel.UI_PriceTuningPlusButtonPressed();
+            entrancePanel.UI_PriceTuningButtonPressed();
+            Assert.Equal(entranceMax, entrance.GetCurrentPrice());
+            Assert.Equal(EntrancePriceBonusTypeEnum.TooExpensive, entrance.GetPriceBonusRatioStatus());
+
+            // The park's save holds the prices.
+            EngineLoop.RunFrames(5);
+            ParkSaveData saved = SaveData<Park, ParkSaveData>.LoadSaveData(false, null);
+            Assert.Equal(entranceMax, saved.parkEntranceSaveData.currentPrice);
+            Assert.Equal(max, saved.currentPrice[saved.identificationName.IndexOf("Flat_MerryGoRound")]);
+            Assert.Equal(new[] { shopBrick.CurrentPrice, shopBrick.CurrentPrice, shopBrick.CurrentPrice }, saved.identificationName.Select((id, i) => (id, i)).Where(e => e.id == "Shop_Balloons").Select(e => saved.currentPrice[e.i]));
+        }
+
+        // The tutorial's panels closed by taps on the ground, as a new player closes them.
+        static void CloseTheTutorial()
+        {
+            for (int k = 0; k < 20 && TutorialManager.Instance.IsInSequence; k++) { EngineLoop.RunFrames(90); Tap(Ground(20, 50)); }
+            Assert.False(TutorialManager.Instance.IsInSequence);
+        }
+
+        static void Tap(Vector3 at)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(at);
+            ((Delegate)typeof(InputSystem).GetField("OnTap", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(new Vector2(screen.x, screen.y));
+            EngineLoop.RunFrames(5);
+        }
+
+        static InfoPanel Open(ParkEntity entity)
+        {
+            Tap(entity.gameObject.transform.position);
+            var view = ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
+            Assert.NotNull(view);
+            return (InfoPanel)Field(view, "currentActiveInfoPanel");
+        }
+
+        // Dragged from its card to the tile (i, j), then confirmed.
+        static ParkEntity Build(string id, int i, int j)
+        {
+            var card = (BaseParkEntityData)CardDatabase.GetCardByIdentificationName(id);
+            CardInventory.Instance.AddCard(new OwnedCard(card, 1));
+            Vector3 screen = Camera.main.WorldToScreenPoint(Ground(i, j));
+            EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
+            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, new DragBuildingNewParkEntityCommandStruct { parkEntityData = card, pos = new Vector2(screen.x, screen.y) });
+            EngineLoop.RunFrames(10);
+            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
+            EngineLoop.RunFrames(10);
+            return ParkManager.currentPark.GetParkEntities().Last(e => e.parkEntityData == card);
+        }
+    }
+}
