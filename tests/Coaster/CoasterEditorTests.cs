@@ -26,20 +26,7 @@ namespace Game.Tests.Coaster
         [Fact]
         public void ACoasterIsBuiltTestRunAndLeft()
         {
-            if (Environment.GetEnvironmentVariable("COASTER_EDITOR_TEST") == "1")
-            {
-                try { BuildTestRunAndLeave(); }
-                finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
-                return;
-            }
-            var start = new ProcessStartInfo("dotnet", $"test \"{typeof(CoasterEditorTests).Assembly.Location}\" --filter FullyQualifiedName~{nameof(ACoasterIsBuiltTestRunAndLeft)}") { RedirectStandardOutput = true };
-            start.Environment["COASTER_EDITOR_TEST"] = "1";
-            using (Process process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
-            }
+            OwnProcess.Run(nameof(ACoasterIsBuiltTestRunAndLeft), BuildTestRunAndLeave);
         }
 
         // A serialized field, read (or set) as the prefab or object holds it.
@@ -73,7 +60,6 @@ namespace Game.Tests.Coaster
 
         static void BuildTestRunAndLeave()
         {
-            EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "coaster-editor-" + Guid.NewGuid().ToString("N"));
             GameStart.Launch();
             for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
             Assert.True(ParkManager.currentPark.IsCurrentlyInPark);

@@ -18,37 +18,17 @@ using Xunit;
 namespace Game.Tests.Data
 {
     // The park's shipped tables: a new player, started as the start program starts, enters the main park, builds each
-    // kind of building from the build menu, guests come, ride, eat and leave, and a plot is bought. A park's entry
-    // leaves the game's process-wide state behind it, so each runs in a test process of its own (a new process's state).
+    // kind of building from the build menu, guests come, ride, eat and leave, and a plot is bought.
     public class ParkTablesTests
     {
         [Fact]
-        public void EachKindIsBuiltFromTheBuildMenuAndGuestsRideEatAndLeave() => InAProcessOfItsOwn(nameof(EachKindIsBuiltFromTheBuildMenuAndGuestsRideEatAndLeave), BuildAndVisit);
+        public void EachKindIsBuiltFromTheBuildMenuAndGuestsRideEatAndLeave() => OwnProcess.Run(nameof(EachKindIsBuiltFromTheBuildMenuAndGuestsRideEatAndLeave), BuildAndVisit);
 
         [Fact]
-        public void APlotIsBoughtFromItsMarker() => InAProcessOfItsOwn(nameof(APlotIsBoughtFromItsMarker), BuyAPlot);
-
-        static void InAProcessOfItsOwn(string test, Action scenario)
-        {
-            if (Environment.GetEnvironmentVariable("PARK_TABLES_TEST") == test)
-            {
-                try { scenario(); }
-                finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
-                return;
-            }
-            var start = new ProcessStartInfo("dotnet", $"test \"{typeof(ParkTablesTests).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
-            start.Environment["PARK_TABLES_TEST"] = test;
-            using (Process process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
-            }
-        }
+        public void APlotIsBoughtFromItsMarker() => OwnProcess.Run(nameof(APlotIsBoughtFromItsMarker), BuyAPlot);
 
         static void EnterThePark()
         {
-            EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "park-tables-" + Guid.NewGuid().ToString("N"));
             GameStart.Launch();
             for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
             Assert.True(ParkManager.currentPark.IsCurrentlyInPark);

@@ -29,22 +29,7 @@ namespace Game.Tests.Simulation
         [Fact]
         public void PricesOfARideTwoShopsAndTheEntranceAreSetWithinTheirRangeAndTheSimulationReadsThem()
         {
-            const string test = nameof(PricesOfARideTwoShopsAndTheEntranceAreSetWithinTheirRangeAndTheSimulationReadsThem);
-            if (Environment.GetEnvironmentVariable("PRICE_TUNING_TEST") != test)
-            {
-                var start = new ProcessStartInfo("dotnet", $"test \"{typeof(PriceTuningTests).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
-                start.Environment["PRICE_TUNING_TEST"] = test;
-                using (Process process = Process.Start(start))
-                {
-                    string output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                    Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
-                }
-                return;
-            }
-            EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "price-tuning-" + Guid.NewGuid().ToString("N"));
-            try { Run(); }
-            finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
+            OwnProcess.Run(nameof(PricesOfARideTwoShopsAndTheEntranceAreSetWithinTheirRangeAndTheSimulationReadsThem), Run);
         }
 
         static object Field(object target, string field, object value = null)

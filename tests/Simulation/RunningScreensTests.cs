@@ -24,22 +24,7 @@ namespace Game.Tests.Simulation
         [Fact]
         public void GuestsAndStaffWalkBubblesPayAndOpenTheGuestAndTheFinanceButtonOpensTheHeatmaps()
         {
-            const string test = nameof(GuestsAndStaffWalkBubblesPayAndOpenTheGuestAndTheFinanceButtonOpensTheHeatmaps);
-            if (Environment.GetEnvironmentVariable("RUNNING_SCREENS_TEST") != test)
-            {
-                var start = new ProcessStartInfo("dotnet", $"test \"{typeof(RunningScreensTests).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
-                start.Environment["RUNNING_SCREENS_TEST"] = test;
-                using (Process process = Process.Start(start))
-                {
-                    string output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                    Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
-                }
-                return;
-            }
-            EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "running-screens-" + Guid.NewGuid().ToString("N"));
-            try { Run(); }
-            finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
+            OwnProcess.Run(nameof(GuestsAndStaffWalkBubblesPayAndOpenTheGuestAndTheFinanceButtonOpensTheHeatmaps), Run);
         }
 
         static Vector3 Ground(int i, int j) => new Vector3((i - 32) * 10 + 5, 0, (j - 32) * 10 + 5);

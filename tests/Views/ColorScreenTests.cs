@@ -29,21 +29,7 @@ namespace Game.Tests.Views
         [Fact]
         public void TheColourScreenOpensFromTheEditorAndTheInfoPanelClosesAndTheParkTakesTapsAfter()
         {
-            if (Environment.GetEnvironmentVariable("COLOR_SCREEN_TEST") == null)
-            {
-                var start = new ProcessStartInfo("dotnet", $"test \"{typeof(ColorScreenTests).Assembly.Location}\" --filter FullyQualifiedName~{nameof(ColorScreenTests)}") { RedirectStandardOutput = true };
-                start.Environment["COLOR_SCREEN_TEST"] = "1";
-                using (Process process = Process.Start(start))
-                {
-                    string output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                    Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
-                }
-                return;
-            }
-            EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "color-screen-" + Guid.NewGuid().ToString("N"));
-            try { Run(); }
-            finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
+            OwnProcess.Run(nameof(TheColourScreenOpensFromTheEditorAndTheInfoPanelClosesAndTheParkTakesTapsAfter), Run);
         }
 
         static void Run()
