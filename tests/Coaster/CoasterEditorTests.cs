@@ -14,6 +14,7 @@ using Evrivik.RCTM.Views;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Coaster
 {
@@ -26,16 +27,7 @@ namespace Game.Tests.Coaster
         [Fact]
         public void ACoasterIsBuiltTestRunAndLeft()
         {
-            OwnProcess.Run(nameof(ACoasterIsBuiltTestRunAndLeft), BuildTestRunAndLeave);
-        }
-
-        // A serialized field, read (or set) as the prefab or object holds it.
-        static object Field(object target, string field, object value = null)
-        {
-            FieldInfo f = null;
-            for (Type t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (value != null) f.SetValue(target, value);
-            return f.GetValue(target);
+            InThePark.Run(nameof(ACoasterIsBuiltTestRunAndLeft), BuildTestRunAndLeave);
         }
 
         // A touch as the input monitor hands it on.
@@ -60,9 +52,6 @@ namespace Game.Tests.Coaster
 
         static void BuildTestRunAndLeave()
         {
-            GameStart.Launch();
-            for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
-            Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
             // The prefabs' content that their blank placeholders can't hold: the info panel view's small panel and the
             // large panel's layout (fields of abstract types), its panels hidden, and the list card's cost part reading
             // the card it is on.

@@ -14,6 +14,7 @@ using Evrivik.RCTM.Player;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Data
 {
@@ -22,23 +23,13 @@ namespace Game.Tests.Data
     public class ParkTablesTests
     {
         [Fact]
-        public void EachKindIsBuiltFromTheBuildMenuAndGuestsRideEatAndLeave() => OwnProcess.Run(nameof(EachKindIsBuiltFromTheBuildMenuAndGuestsRideEatAndLeave), BuildAndVisit);
+        public void EachKindIsBuiltFromTheBuildMenuAndGuestsRideEatAndLeave() => InThePark.Run(nameof(EachKindIsBuiltFromTheBuildMenuAndGuestsRideEatAndLeave), BuildAndVisit);
 
         [Fact]
-        public void APlotIsBoughtFromItsMarker() => OwnProcess.Run(nameof(APlotIsBoughtFromItsMarker), BuyAPlot);
-
-        static void EnterThePark()
-        {
-            GameStart.Launch();
-            for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
-            Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
-        }
-
-        static Vector3 Ground(int i, int j) => new Vector3((i - 32) * 10 + 5, 0, (j - 32) * 10 + 5);
+        public void APlotIsBoughtFromItsMarker() => InThePark.Run(nameof(APlotIsBoughtFromItsMarker), BuyAPlot);
 
         static void BuildAndVisit()
         {
-            EnterThePark();
             World world = ParkManager.currentParkManager.GetWorld();
             int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
             // A path up from the entrance, painted as the terraform tool paints it, then the tool closed.
@@ -87,7 +78,6 @@ namespace Game.Tests.Data
 
         static void BuyAPlot()
         {
-            EnterThePark();
             ParkExpansion plot = ParkManager.currentParkManager.GetParkExpansions()[0];
             ulong coins = Wallet.Instance.SoftCurrency;
 

@@ -18,6 +18,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 using EventSystem = Evrivik.RCTM.Events.EventSystem;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Simulation
 {
@@ -29,24 +30,11 @@ namespace Game.Tests.Simulation
         [Fact]
         public void PricesOfARideTwoShopsAndTheEntranceAreSetWithinTheirRangeAndTheSimulationReadsThem()
         {
-            OwnProcess.Run(nameof(PricesOfARideTwoShopsAndTheEntranceAreSetWithinTheirRangeAndTheSimulationReadsThem), Run);
+            InThePark.Run(nameof(PricesOfARideTwoShopsAndTheEntranceAreSetWithinTheirRangeAndTheSimulationReadsThem), Run);
         }
-
-        static object Field(object target, string field, object value = null)
-        {
-            FieldInfo f = null;
-            for (Type t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (value != null) f.SetValue(target, value);
-            return f.GetValue(target);
-        }
-
-        static Vector3 Ground(int i, int j) => new Vector3((i - 32) * 10 + 5, 0, (j - 32) * 10 + 5);
 
         static void Run()
         {
-            GameStart.Launch();
-            for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
-            Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
             CloseTheTutorial();
             // The info panel view's small panel (a field of an abstract type) that its blank placeholder can't hold, its
             // panels and their price panels hidden until one is shown.
@@ -147,20 +135,6 @@ namespace Game.Tests.Simulation
             var view = ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
             Assert.NotNull(view);
             return (InfoPanel)Field(view, "currentActiveInfoPanel");
-        }
-
-        // Dragged from its card to the tile (i, j), then confirmed.
-        static ParkEntity Build(string id, int i, int j)
-        {
-            var card = (BaseParkEntityData)CardDatabase.GetCardByIdentificationName(id);
-            CardInventory.Instance.AddCard(new OwnedCard(card, 1));
-            Vector3 screen = Camera.main.WorldToScreenPoint(Ground(i, j));
-            EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
-            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, new DragBuildingNewParkEntityCommandStruct { parkEntityData = card, pos = new Vector2(screen.x, screen.y) });
-            EngineLoop.RunFrames(10);
-            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
-            EngineLoop.RunFrames(10);
-            return ParkManager.currentPark.GetParkEntities().Last(e => e.parkEntityData == card);
         }
     }
 }

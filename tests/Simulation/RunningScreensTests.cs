@@ -14,6 +14,7 @@ using Evrivik.RCTM.Player;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Simulation
 {
@@ -24,15 +25,11 @@ namespace Game.Tests.Simulation
         [Fact]
         public void GuestsAndStaffWalkBubblesPayAndOpenTheGuestAndTheFinanceButtonOpensTheHeatmaps()
         {
-            OwnProcess.Run(nameof(GuestsAndStaffWalkBubblesPayAndOpenTheGuestAndTheFinanceButtonOpensTheHeatmaps), Run);
+            InThePark.Run(nameof(GuestsAndStaffWalkBubblesPayAndOpenTheGuestAndTheFinanceButtonOpensTheHeatmaps), Run);
         }
-
-        static Vector3 Ground(int i, int j) => new Vector3((i - 32) * 10 + 5, 0, (j - 32) * 10 + 5);
 
         static void Run()
         {
-            GameStart.Launch();
-            for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
             ViewManager views = ViewManager.Instance;
             Assert.True(views.IsActiveView(ViewEnum.ParkEntitiesIconMarkersView) && views.IsActiveView(ViewEnum.ThoughtBubblesView));
 
@@ -93,20 +90,6 @@ namespace Game.Tests.Simulation
             views.GetActiveView<HeatmapsView>(ViewEnum.HeatmapsView).UI_CloseButton();
             EngineLoop.RunFrames(30);
             Assert.True(views.IsActiveView(ViewEnum.ThoughtBubblesView) && !views.IsActiveView(ViewEnum.HeatmapsView));
-        }
-
-        // Dragged from its card to the tile (i, j), then confirmed.
-        static ParkEntity Build(string id, int i, int j)
-        {
-            var card = (BaseParkEntityData)CardDatabase.GetCardByIdentificationName(id);
-            CardInventory.Instance.AddCard(new OwnedCard(card, 1));
-            Vector3 screen = Camera.main.WorldToScreenPoint(Ground(i, j));
-            EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
-            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, new DragBuildingNewParkEntityCommandStruct { parkEntityData = card, pos = new Vector2(screen.x, screen.y) });
-            EngineLoop.RunFrames(10);
-            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
-            EngineLoop.RunFrames(10);
-            return ParkManager.currentPark.GetParkEntities().Last(e => e.parkEntityData == card);
         }
     }
 }

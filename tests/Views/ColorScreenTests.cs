@@ -16,6 +16,7 @@ using UnityEngine;
 using UnityStandIn;
 using Xunit;
 using EventSystem = Evrivik.RCTM.Events.EventSystem;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Views
 {
@@ -29,13 +30,11 @@ namespace Game.Tests.Views
         [Fact]
         public void TheColourScreenOpensFromTheEditorAndTheInfoPanelClosesAndTheParkTakesTapsAfter()
         {
-            OwnProcess.Run(nameof(TheColourScreenOpensFromTheEditorAndTheInfoPanelClosesAndTheParkTakesTapsAfter), Run);
+            InThePark.Run(nameof(TheColourScreenOpensFromTheEditorAndTheInfoPanelClosesAndTheParkTakesTapsAfter), Run);
         }
 
         static void Run()
         {
-            GameStart.Launch();
-            for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
             SupplyPrefabParts();
             ViewManager views = ViewManager.Instance;
 

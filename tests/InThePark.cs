@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.ParkEditor;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    // A new player's park, entered as the start program enters it. A park's entry leaves the game's process-wide state
+    // behind it, so a test that enters a park runs in a test process of its own (a new process's state), with a data
+    // folder of its own.
+    static class InThePark
+    {
+        const string Variable = "PARK_TEST_IN_OWN_PROCESS";
+
+        public static void Run(string test, Action scenario)
+        {
+            if (Environment.GetEnvironmentVariable(Variable) == test)
+            {
+                EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "park-test-" + Guid.NewGuid().ToString("N"));
+                try
+                {
+                    GameStart.Launch();
+                    for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
+                    Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
+                    scenario();
+                }
+                finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
+                return;
+            }
+            var start = new ProcessStartInfo("dotnet", $"test \"{typeof(InThePark).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
+            start.Environment[Variable] = test;
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
+            }
+        }
+
+        // The ground tile (i, j) of the park's 64 x 64 world.
+        public static Vector3 Ground(int i, int j) => new Vector3((i - 32) * 10 + 5, 0, (j - 32) * 10 + 5);
+
+        // Dragged from its card to the tile (i, j), then confirmed.
+        public static ParkEntity Build(string id, int i, int j)
+        {
+            var card = (BaseParkEntityData)CardDatabase.GetCardByIdentificationName(id);
+            CardInventory.Instance.AddCard(new OwnedCard(card, 1));
+            Vector3 screen = Camera.main.WorldToScreenPoint(Ground(i, j));
+            EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
+            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, new DragBuildingNewParkEntityCommandStruct { parkEntityData = card, pos = new Vector2(screen.x, screen.y) });
+            EngineLoop.RunFrames(10);
+            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
+            EngineLoop.RunFrames(10);
+            return ParkManager.currentPark.GetParkEntities().Last(e => e.parkEntityData == card);
+        }
+
+        // A serialized field, read (or set) as the prefab or object holds it.
+        public static object Field(object target, string field, object value = null)
+        {
+            FieldInfo f = null;
+            for (Type t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (value != null) f.SetValue(target, value);
+            return f.GetValue(target);
+        }
+    }
+}
