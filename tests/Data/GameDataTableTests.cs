@@ -44,8 +44,8 @@ namespace Game.Tests.Data
         {
             List<PlayerLevelData> levels = GameDataManager.GetListFromDatabase<PlayerLevelData>("PlayerLevel");
 
-            Assert.Equal(new[] { 1, 2, 3 }, levels.ConvertAll(l => l.playerLevel));
-            Assert.Equal(new[] { 0, 100, 250 }, levels.ConvertAll(l => l.xpNeeded));
+            Assert.Equal(new[] { 1, 2, 3 }, levels.GetRange(0, 3).ConvertAll(l => l.playerLevel));
+            Assert.Equal(new[] { 0, 100, 250 }, levels.GetRange(0, 3).ConvertAll(l => l.xpNeeded));
             Assert.Equal(1000, GameDataManager.GetInstanceFromDatabase<ParkStartingResources>("GameStartResources").softCurrency);
         }
 

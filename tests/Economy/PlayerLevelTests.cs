@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests.Economy
 {
     // Player level and XP: the PlayerLevel table holds the total XP that reaches each level
-    // (1: 0, 2: 100, 3: 250), so level 1 spans 100 XP and level 2 spans 150; level 3 is the last.
+    // (1: 0, 2: 100, 3: 250, ... 30: 23200), so level 1 spans 100 XP and level 2 spans 150; level 30 is the last.
     public class PlayerLevelTests : IEventObserver, IDisposable
     {
         readonly List<object> levelUps = new List<object>();
@@ -55,7 +55,7 @@ namespace Game.Tests.Economy
         [InlineData(99, 1, 99)]
         [InlineData(100, 2, 0)]
         [InlineData(260, 3, 10)]
-        [InlineData(1000, 3, 750)]
+        [InlineData(30000, 30, 6800)]
         public void XpCarriesOverLevelByLevelUpToTheLastLevel(int xp, int level, int xpLeft)
         {
             Assert.Equal(level > 1, Account.Instance.WillPlayerLevelUp(xp));
