@@ -126,10 +126,7 @@ namespace UnityEngine
         // empty, lists empty, serializable classes made, references empty), then the data's fields, paths loaded.
         static void Fill(object o, Transform at, string json)
         {
-            if (o is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Placeholder(typeof(Material), r.name, null);
-            for (var t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (World.Serialized(f) && f.GetValue(o) == null && !typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(o, BlankValue(f.FieldType, f.Name, at));
+            FillFields(o, at, false);
             var was = JsonUtility.AssetPath;
             JsonUtility.AssetPath = (type, path) => string.IsNullOrEmpty(path) ? null : Load(path, type);
             try { JsonUtility.FromJsonOverwrite(json, o); }
@@ -143,15 +140,20 @@ namespace UnityEngine
         {
             if (fillDepth > 2) return;
             fillDepth++;
-            try
-            {
-                if (c is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Placeholder(typeof(Material), c.name, null);
-                for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && f.GetValue(c) == null)
-                            f.SetValue(c, BlankValue(f.FieldType, f.Name, c.transform));
-            }
+            try { FillFields(c, c.transform, true); }
             finally { fillDepth--; }
+        }
+
+        // The serialized fields that hold nothing, as the deserializer leaves them; references to other objects as blank
+        // placeholders, or left empty where a data file gives them.
+        static void FillFields(object o, Transform at, bool references)
+        {
+            if (o is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Placeholder(typeof(Material), r.name, null);
+            for (var t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && f.GetValue(o) == null
+                        && (references || !typeof(Object).IsAssignableFrom(f.FieldType)))
+                        f.SetValue(o, BlankValue(f.FieldType, f.Name, at));
         }
 
         static object BlankValue(Type type, string name, Transform parent)
