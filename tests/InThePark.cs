@@ -8,6 +8,7 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Views;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -61,6 +62,17 @@ namespace Game.Tests
             EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
             EngineLoop.RunFrames(10);
             return ParkManager.currentPark.GetParkEntities().Last(e => e.parkEntityData == card);
+        }
+
+        // The info panel view's prefab content that its blank placeholder can't hold: its small panel (a field of an
+        // abstract type), and its panels hidden until one is shown.
+        public static InfoPanelView InfoPanelPrefab()
+        {
+            var infoPanel = Resources.Load<GameObject>("InfoPanelView").GetComponent<InfoPanelView>();
+            Field(infoPanel, "infoPanelSmall", Resources.Load<InfoPanelProps>("InfoPanelSmall"));
+            foreach (string panel in new[] { "infoPanelSmall", "infoPanelLarge", "infoPanelParkEntrance", "infoPanelProps" })
+                ((Component)Field(infoPanel, panel)).gameObject.SetActive(false);
+            return infoPanel;
         }
 
         // A serialized field, read (or set) as the prefab or object holds it.

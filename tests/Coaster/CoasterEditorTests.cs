@@ -52,14 +52,10 @@ namespace Game.Tests.Coaster
 
         static void BuildTestRunAndLeave()
         {
-            // The prefabs' content that their blank placeholders can't hold: the info panel view's small panel and the
-            // large panel's layout (fields of abstract types), its panels hidden, and the list card's cost part reading
-            // the card it is on.
-            var infoPanel = Resources.Load<GameObject>("InfoPanelView").GetComponent<InfoPanelView>();
-            Field(infoPanel, "infoPanelSmall", Resources.Load<InfoPanelProps>("InfoPanelSmall"));
-            var large = (InfoPanelCollectableEntities)Field(infoPanel, "infoPanelLarge");
+            // The prefabs' content that their blank placeholders can't hold: the info panel view's, the large panel's
+            // layout (a field of an abstract type), and the list card's cost part reading the card it is on.
+            var large = (InfoPanelCollectableEntities)Field(InfoPanelPrefab(), "infoPanelLarge");
             Field(large, "panelLayoutGroup", large.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
-            foreach (string panel in new[] { "infoPanelSmall", "infoPanelLarge", "infoPanelParkEntrance", "infoPanelProps" }) ((Component)Field(infoPanel, panel)).gameObject.SetActive(false);
             var cardPrefab = (Component)Field(Resources.Load<GameObject>("SpecialInsertSelectionView").GetComponent<SpecialInsertSelectionView>(), "buildMenuCardUIPrefab");
             Field(cardPrefab.GetComponent<CardCostUI>(), "cardUI", cardPrefab.GetComponent<CardUI>());
 

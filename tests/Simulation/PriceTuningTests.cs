@@ -36,11 +36,8 @@ namespace Game.Tests.Simulation
         static void Run()
         {
             CloseTheTutorial();
-            // The info panel view's small panel (a field of an abstract type) that its blank placeholder can't hold, its
-            // panels and their price panels hidden until one is shown.
-            var infoPanel = Resources.Load<GameObject>("InfoPanelView").GetComponent<InfoPanelView>();
-            Field(infoPanel, "infoPanelSmall", Resources.Load<InfoPanelProps>("InfoPanelSmall"));
-            foreach (string panel in new[] { "infoPanelSmall", "infoPanelLarge", "infoPanelParkEntrance", "infoPanelProps" }) ((Component)Field(infoPanel, panel)).gameObject.SetActive(false);
+            // The info panel view's prefab content, and its panels' price panels hidden until one is shown.
+            InfoPanelView infoPanel = InfoPanelPrefab();
             foreach (string panel in new[] { "infoPanelLarge", "infoPanelParkEntrance" }) ((Image)Field(Field(infoPanel, panel), "priceTuningPanel")).gameObject.SetActive(false);
 
             // A path up from the entrance; beside it a ride and two shops of one kind, dragged from their cards.

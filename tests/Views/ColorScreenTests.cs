@@ -83,10 +83,7 @@ namespace Game.Tests.Views
         // buttons, and the colour card's cost part pointing at its own card.
         static void SupplyPrefabParts()
         {
-            var infoPanel = Resources.Load<GameObject>("InfoPanelView").GetComponent<InfoPanelView>();
-            typeof(InfoPanelView).GetField("infoPanelSmall", Fields).SetValue(infoPanel, Resources.Load<GameObject>("Views/InfoPanelSmall").GetComponent<InfoPanelProps>());
-            foreach (string panel in new[] { "infoPanelSmall", "infoPanelLarge", "infoPanelParkEntrance", "infoPanelProps" })
-                ((InfoPanel)typeof(InfoPanelView).GetField(panel, Fields).GetValue(infoPanel)).gameObject.SetActive(false);
+            InfoPanelPrefab();
             var colours = Resources.Load<GameObject>("ColorSelectionHUDView").GetComponent<ColorSelectionHUDView>();
             typeof(ColorSelectionHUDView).GetField("categoryButtons", Fields).SetValue(colours,
                 Enumerable.Range(0, 3).Select(i => Resources.Load<GameObject>("Views/ColorPartButton" + i).GetComponent<ColorPartButton>()).ToArray());
