@@ -80,9 +80,10 @@ namespace UnityEngine
         }
 
         // A prefab's data file: a JSON object keyed by the class names of the components it holds, each mapped to the
-        // component's serialized fields (its Transform's: "localPosition"), and "children" mapping child names to objects
-        // of the same shape. Fields that name engine objects hold their Resources paths. A file of any other shape is no
-        // prefab (null).
+        // component's serialized fields (its Transform's: "localPosition"), "children" mapping child names to objects
+        // of the same shape, and "active": false for an object saved inactive. Fields that name engine objects hold their
+        // Resources paths, or "#" for the prefab itself and "#Child/Grandchild" for one of its own objects (a copy's
+        // own object once instantiated). A file of any other shape is no prefab (null).
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static GameObject Prefab(string file, string name)
         {
@@ -93,24 +94,46 @@ namespace UnityEngine
             using (doc)
             {
                 var root = doc.RootElement;
-                if (root.ValueKind != System.Text.Json.JsonValueKind.Object || !root.EnumerateObject().Any() || !root.EnumerateObject().All(p => p.Name == "children" || ComponentType(p.Name) != null)) return null;
+                if (root.ValueKind != System.Text.Json.JsonValueKind.Object || !root.EnumerateObject().Any() || !root.EnumerateObject().All(p => p.Name == "children" || p.Name == "active" || ComponentType(p.Name) != null)) return null;
                 g = prefabs[file] = new GameObject(name, true);
-                Build(root, g);
+                // The objects and components first, then their fields, which may name any of them.
+                var fills = new List<Action>();
+                Build(root, g, fills);
+                var was = ownRoot;
+                ownRoot = g;
+                try { foreach (var fill in fills) fill(); }
+                finally { ownRoot = was; }
                 return g;
             }
         }
 
-        static void Build(System.Text.Json.JsonElement e, GameObject g)
+        static void Build(System.Text.Json.JsonElement e, GameObject g, List<Action> fills)
         {
             foreach (var p in e.EnumerateObject())
                 if (p.Name == "Transform") { if (p.Value.TryGetProperty("localPosition", out var at)) g.transform.localPosition = JsonUtility.FromJson<Vector3>(at.GetRawText()); }
-                else if (p.Name != "children") Fill(g.GetComponent(ComponentType(p.Name)) ?? g.AddComponent(ComponentType(p.Name)), g.transform, p.Value.GetRawText());
+                else if (p.Name == "active") g.SetActive(p.Value.GetBoolean());
+                else if (p.Name != "children")
+                {
+                    var component = g.GetComponent(ComponentType(p.Name)) ?? g.AddComponent(ComponentType(p.Name));
+                    var json = p.Value.GetRawText();
+                    fills.Add(() => Fill(component, g.transform, json));
+                }
                 else foreach (var ch in p.Value.EnumerateObject())
                 {
                     var c = new GameObject(ch.Name, true);
                     c.transform.SetParent(g.transform, false);
-                    Build(ch.Value, c);
+                    Build(ch.Value, c, fills);
                 }
+        }
+
+        // The prefab being read, whose own objects its fields name as "#" and "#Child/Grandchild".
+        static GameObject ownRoot;
+        static object Own(string path, Type type)
+        {
+            var t = ownRoot.transform;
+            foreach (var part in Split(path)) t = t?.Find(part);
+            if (t == null) throw new ArgumentException($"{ownRoot.name} has no object #{path}");
+            return type == typeof(GameObject) ? (object)t.gameObject : t.gameObject.GetComponent(type);
         }
 
         static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
@@ -128,7 +151,7 @@ namespace UnityEngine
         {
             FillFields(o, at, false);
             var was = JsonUtility.AssetPath;
-            JsonUtility.AssetPath = (type, path) => string.IsNullOrEmpty(path) ? null : Load(path, type);
+            JsonUtility.AssetPath = (type, path) => string.IsNullOrEmpty(path) ? null : path.StartsWith("#") && ownRoot != null ? Own(path.Substring(1), type) : Load(path, type);
             try { JsonUtility.FromJsonOverwrite(json, o); }
             finally { JsonUtility.AssetPath = was; }
         }
