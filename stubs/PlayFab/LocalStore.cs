@@ -22,6 +22,8 @@ namespace PlayFab
         public Dictionary<string, StoredRecord> UserData = new Dictionary<string, StoredRecord>();
         public Dictionary<string, StoredRecord> PublisherData = new Dictionary<string, StoredRecord>();
         public Dictionary<string, int> Statistics = new Dictionary<string, int>();
+        /// <summary>The name of the Facebook user last linked or logged in with (Facebook's side of the token).</summary>
+        public string FacebookName;
         public List<ItemInstance> Inventory = new List<ItemInstance>();
     }
 
@@ -46,9 +48,17 @@ namespace PlayFab
         private static readonly Regex IdPattern = new Regex("^[0-9A-F]{16}$");
         private static readonly Random random = new Random();
 
+        /// <summary>
+        /// persistentDataPath/backend, or the folder that PLAYFAB_BACKEND_PATH names: two players of this machine
+        /// (two data folders) share one back end through it.
+        /// </summary>
         internal static string Folder
         {
-            get { return Path.Combine(UnityEngine.Application.persistentDataPath, "backend"); }
+            get
+            {
+                string folder = Environment.GetEnvironmentVariable("PLAYFAB_BACKEND_PATH");
+                return string.IsNullOrEmpty(folder) ? Path.Combine(UnityEngine.Application.persistentDataPath, "backend") : folder;
+            }
         }
 
         private static string PlayersFolder { get { return Path.Combine(Folder, "players"); } }

@@ -33,9 +33,16 @@ namespace PlayFab
             Login("IOSDeviceId", request.DeviceId, request.CreateAccount, resultCallback, errorCallback);
         }
 
+        /// <summary>The player linked to the Facebook user of the token (see FacebookUser).</summary>
         public static void LoginWithFacebook(LoginWithFacebookRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            NotSignedIn(errorCallback, "Facebook");
+            string[] user = SPFacebook.UserOfToken(request.AccessToken);
+            if (user == null)
+            {
+                NotSignedIn(errorCallback, "Facebook");
+                return;
+            }
+            Login("Facebook", user[0], request.CreateAccount, resultCallback, errorCallback);
         }
 
         public static void LoginWithGoogleAccount(LoginWithGoogleAccountRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
@@ -63,9 +70,19 @@ namespace PlayFab
             Link("IOSDeviceId", request.DeviceId, request.ForceLink, new LinkIOSDeviceIDResult(), resultCallback, errorCallback);
         }
 
+        /// <summary>
+        /// Links the Facebook user of the token to the session's player. The token is what the Facebook stand-in hands
+        /// out, its signed-in user's id: Facebook's side of it is that stand-in (SPFacebook.UserOfToken), nothing checks it.
+        /// </summary>
         public static void LinkFacebookAccount(LinkFacebookAccountRequest request, Action<LinkFacebookAccountResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            NotSignedIn(errorCallback, "Facebook");
+            string[] user = SPFacebook.UserOfToken(request.AccessToken);
+            if (user == null)
+            {
+                NotSignedIn(errorCallback, "Facebook");
+                return;
+            }
+            Link("Facebook", user[0], request.ForceLink, new LinkFacebookAccountResult(), resultCallback, errorCallback, user[1]);
         }
 
         public static void LinkGoogleAccount(LinkGoogleAccountRequest request, Action<LinkGoogleAccountResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
@@ -78,9 +95,24 @@ namespace PlayFab
             NotSignedIn(errorCallback, "Game Center");
         }
 
+        /// <summary>Drops the session player's Facebook link (none is no error).</summary>
         public static void UnlinkFacebookAccount(UnlinkFacebookAccountRequest request, Action<UnlinkFacebookAccountResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            NotSignedIn(errorCallback, "Facebook");
+            StoredPlayer player;
+            if (!Session(errorCallback, out player))
+            {
+                return;
+            }
+            var logins = LocalStore.LoadLogins();
+            foreach (var pair in new List<KeyValuePair<string, string>>(logins))
+            {
+                if (pair.Value == player.PlayFabId && pair.Key.StartsWith("Facebook:", StringComparison.Ordinal))
+                {
+                    logins.Remove(pair.Key);
+                }
+            }
+            LocalStore.SaveLogins(logins);
+            Answer(resultCallback, new UnlinkFacebookAccountResult());
         }
 
         public static void UnlinkGoogleAccount(UnlinkGoogleAccountRequest request, Action<UnlinkGoogleAccountResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
@@ -155,10 +187,12 @@ namespace PlayFab
 
         /// <summary>
         /// Links the id to the session's player. An id of another player, or a second id of the
-        /// same kind, is refused unless the request forces the link, which moves it.
+        /// same kind, is refused unless the request forces the link, which moves it. An account (Facebook) is
+        /// refused with the account codes, a device id with the device codes; a Facebook link keeps the user's name.
         /// </summary>
-        private static void Link<TResult>(string kind, string id, bool? forceLink, TResult result, Action<TResult> resultCallback, Action<PlayFabError> errorCallback)
+        private static void Link<TResult>(string kind, string id, bool? forceLink, TResult result, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, string facebookName = null)
         {
+            bool isAccount = kind == "Facebook";
             StoredPlayer player;
             if (!Session(errorCallback, out player))
             {
@@ -174,7 +208,7 @@ namespace PlayFab
             string owner = LinkedPlayer(logins, kind, id);
             if (owner != null && owner != player.PlayFabId && forceLink != true)
             {
-                Fail(errorCallback, PlayFabErrorCode.LinkedDeviceAlreadyClaimed, "This " + kind + " belongs to another player.");
+                Fail(errorCallback, isAccount ? PlayFabErrorCode.LinkedAccountAlreadyClaimed : PlayFabErrorCode.LinkedDeviceAlreadyClaimed, "This " + kind + " belongs to another player.");
                 return;
             }
             foreach (var pair in new List<KeyValuePair<string, string>>(logins))
@@ -183,7 +217,7 @@ namespace PlayFab
                 {
                     if (forceLink != true)
                     {
-                        Fail(errorCallback, PlayFabErrorCode.DeviceAlreadyLinked, "This player already has another " + kind + ".");
+                        Fail(errorCallback, isAccount ? PlayFabErrorCode.AccountAlreadyLinked : PlayFabErrorCode.DeviceAlreadyLinked, "This player already has another " + kind + ".");
                         return;
                     }
                     logins.Remove(pair.Key);
@@ -191,6 +225,11 @@ namespace PlayFab
             }
             logins[key] = player.PlayFabId;
             LocalStore.SaveLogins(logins);
+            if (facebookName != null)
+            {
+                player.FacebookName = facebookName;
+                LocalStore.SavePlayer(player);
+            }
             Answer(resultCallback, result);
         }
 
@@ -209,14 +248,27 @@ namespace PlayFab
 
         #region Account, profile, friends
 
-        /// <summary>No Facebook or Game Center account can be linked here, so their infos stay null.</summary>
+        /// <summary>The player's Facebook link, if any; no Game Center account can be linked here, so its info stays null.</summary>
         public static void GetAccountInfo(GetAccountInfoRequest request, Action<GetAccountInfoResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
             StoredPlayer player;
             if (FindPlayer(request.PlayFabId, errorCallback, out player))
             {
-                Answer(resultCallback, new GetAccountInfoResult { AccountInfo = new UserAccountInfo() });
+                Answer(resultCallback, new GetAccountInfoResult { AccountInfo = new UserAccountInfo { FacebookInfo = FacebookInfo(LocalStore.LoadLogins(), player) } });
             }
+        }
+
+        /// <summary>The Facebook user linked to the player; null when none is.</summary>
+        private static UserFacebookInfo FacebookInfo(Dictionary<string, string> logins, StoredPlayer player)
+        {
+            foreach (var pair in logins)
+            {
+                if (pair.Value == player.PlayFabId && pair.Key.StartsWith("Facebook:", StringComparison.Ordinal))
+                {
+                    return new UserFacebookInfo { FacebookId = pair.Key.Substring("Facebook:".Length), FullName = player.FacebookName };
+                }
+            }
+            return null;
         }
 
         /// <summary>The total spent is 0: no purchase is ever validated as paid here.</summary>
@@ -231,16 +283,31 @@ namespace PlayFab
         }
 
         /// <summary>
-        /// The back end's friends come from Facebook (never signed in here) or from AddFriend, which
-        /// the game never calls (its friend codes keep their own lists), so the list is empty.
+        /// The back end's friends come from Facebook or from AddFriend, which the game never calls (its friend codes
+        /// keep their own lists). A player with a Facebook link asking for Facebook friends gets every other player
+        /// with one: the Facebook users of this machine are each other's friends.
         /// </summary>
         public static void GetFriendsList(GetFriendsListRequest request, Action<GetFriendsListResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
             StoredPlayer player;
-            if (Session(errorCallback, out player))
+            if (!Session(errorCallback, out player))
             {
-                Answer(resultCallback, new GetFriendsListResult { Friends = new List<FriendInfo>() });
+                return;
             }
+            var friends = new List<FriendInfo>();
+            var logins = LocalStore.LoadLogins();
+            if (request.IncludeFacebookFriends == true && FacebookInfo(logins, player) != null)
+            {
+                foreach (StoredPlayer other in LocalStore.AllPlayers())
+                {
+                    UserFacebookInfo info = other.PlayFabId != player.PlayFabId ? FacebookInfo(logins, other) : null;
+                    if (info != null)
+                    {
+                        friends.Add(new FriendInfo { FriendPlayFabId = other.PlayFabId, FacebookInfo = info });
+                    }
+                }
+            }
+            Answer(resultCallback, new GetFriendsListResult { Friends = friends });
         }
 
         public static void WritePlayerEvent(WriteClientPlayerEventRequest request, Action<WriteEventResponse> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
