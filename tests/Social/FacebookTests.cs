@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.AI;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
@@ -10,6 +11,7 @@ using Evrivik.RCTM.Views;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
@@ -100,6 +102,88 @@ namespace Game.Tests.Social
             }
             Assert.Equal(SPFacebook.Instance.UserId, LinkedFacebookId());
             Assert.Equal(SPFacebook.Instance.userInfo.FirstName, Social.GetPlayerName());
+        }
+
+        // A player past the leaderboards' unlock level (the statistics of a lower level are dropped).
+        static void ReachLeaderboardLevel()
+        {
+            while (Account.Instance.PlayerLevel < LeaderboardsManager.UnlockLeaderboardLevel)
+                Account.Instance.AddXP(PlayerLevel.GetXpNeeded(Account.Instance.PlayerLevel));
+        }
+
+        // A building of the player's park, beside its entrance (its placing cost adds to the park value).
+        static void BuildBesideTheEntrance(string id)
+        {
+            var entrance = ParkManager.currentParkManager.GetWorld().EntranceBlock.index;
+            Wallet.Instance.AddSoftCurrency(5000);
+            InThePark.Build(id, entrance.x + 1, entrance.y + 2);
+            EngineLoop.RunFrames(60);
+        }
+
+        // The game's save to the back end (as its periodic save), finished.
+        static void Upload()
+        {
+            bool uploaded = false;
+            Social.DoServerSave(() => uploaded = true);
+            Until(() => uploaded);
+        }
+
+        // The first player: a park worth 1 500 (a drop tower), connected from the popup and uploaded.
+        static void FirstPlayer()
+        {
+            ReachLeaderboardLevel();
+            BuildBesideTheEntrance("Flat_DropTower");
+            ConnectFromThePopup();
+            Upload();
+        }
+
+        // The second player: a park worth 3 000 (a food court), connected from the settings view and uploaded.
+        static void SecondPlayer()
+        {
+            ReachLeaderboardLevel();
+            BuildBesideTheEntrance("Resto_Foodgod_Foodcourt");
+            var topBar = new GameObject("TopBar");
+            topBar.SetActive(false);
+            topBar.AddComponent<MainHudTopUIBars>().UI_OpenSettings();
+            ViewManager.Instance.GetActiveView<SettingsView>(ViewEnum.SettingsViewKey).UI_FacebookToggle(true);
+            Until(() => Social.IsFacebookConnected() && Social.CanManageFacebookConnection && !ViewManager.Instance.IsActiveView(ViewEnum.SocialBlocker));
+            Upload();
+        }
+
+        // The rows that the social view lists under the filter, once its list has come: (rank, name).
+        static (string rank, string name)[] Listed(SocialViewFilters filter, int count)
+        {
+            var social = ViewManager.Instance.GetActiveView<SocialView>(ViewEnum.SocialView) ?? (SocialView)ViewManager.Instance.AddView(ViewEnum.SocialView);
+            social.UI_SelectFilter((int)filter);
+            Func<SocialFriendData[]> rows = () => social.transform.Find("listContainer").GetComponentsInChildren<SocialFriendData>();
+            Until(() => rows().Length == count, 300);
+            return rows().Select(r => (((Text)InThePark.Field(r, "rankText")).text, ((Text)InThePark.Field(r, "nameText")).text)).ToArray();
+        }
+
+        // J56: two players of this machine connect Facebook (one from the popup, one from the settings); both park
+        // values reach the statistics, and the social view's global leaderboard lists both, the larger park first;
+        // its Facebook friends filter lists the other player.
+        [Fact]
+        public void TwoFacebookPlayersAreRankedOnTheLeaderboard() =>
+            Starts(nameof(TwoFacebookPlayersAreRankedOnTheLeaderboard), Rank, ("a", "first"), ("b", "second"));
+
+        static void Rank(string step)
+        {
+            if (step == "first")
+            {
+                FirstPlayer();
+                return;
+            }
+            SecondPlayer();
+            var stats = new System.Collections.Generic.List<StatisticValue>();
+            PlayFabClientAPI.GetPlayerStatistics(new GetPlayerStatisticsRequest(), r => stats = r.Statistics, e => { });
+            EngineLoop.RunFrames(2);
+            Assert.Equal(3, stats.Single(s => s.StatisticName == LeaderboardsManager.ParkValueStatistic).Value);   // park value / 1000
+
+            string friend = Social.GetFriendsList().Single().Name;
+            Assert.NotEqual(Social.GetPlayerName(), friend);
+            Assert.Equal(new[] { ("1", Social.GetPlayerName()), ("2", friend) }, Listed(SocialViewFilters.GlobalLeaderboard, 2));
+            Assert.Equal(new[] { friend }, Listed(SocialViewFilters.FacebookFriends, 1).Select(r => r.name));
         }
     }
 }
