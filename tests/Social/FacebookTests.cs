@@ -4,6 +4,10 @@ using System.IO;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.AI;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GameSystem;
+using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
@@ -128,10 +132,18 @@ namespace Game.Tests.Social
             Until(() => uploaded);
         }
 
-        // The first player: a park worth 1 500 (a drop tower), connected from the popup and uploaded.
+        // The first player: a park worth 1 500 (a drop tower) and a path painted from the entrance (a world to visit),
+        // connected from the popup and uploaded.
         static void FirstPlayer()
         {
             ReachLeaderboardLevel();
+            World world = ParkManager.currentParkManager.GetWorld();
+            var entrance = world.EntranceBlock.index;
+            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
+            ParkManager.currentParkManager.GetCurrentParkEditor().addedPaths.Add(world[entrance.x, entrance.y + 1]);
+            world.SetBlockTileType(InThePark.Ground(entrance.x, entrance.y + 1), ParkConstants.TileTextureType.Path);
+            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);   // as the terraform view's close
+            EventSystem.Dispatch(TerraformEditorEvent.WorldChanged);
             BuildBesideTheEntrance("Flat_DropTower");
             ConnectFromThePopup();
             Upload();
@@ -184,6 +196,26 @@ namespace Game.Tests.Social
             Assert.NotEqual(Social.GetPlayerName(), friend);
             Assert.Equal(new[] { ("1", Social.GetPlayerName()), ("2", friend) }, Listed(SocialViewFilters.GlobalLeaderboard, 2));
             Assert.Equal(new[] { friend }, Listed(SocialViewFilters.FacebookFriends, 1).Select(r => r.name));
+        }
+
+        // J53: the second player visits the park of a Facebook friend, the first player, taken from the friends list.
+        [Fact]
+        public void AFacebookFriendsParkIsVisited() =>
+            Starts(nameof(AFacebookFriendsParkIsVisited), Visit, ("a", "first"), ("b", "second"));
+
+        static void Visit(string step)
+        {
+            if (step == "first")
+            {
+                FirstPlayer();
+                return;
+            }
+            SecondPlayer();
+            string friend = Social.GetFriendsList().Single().PlayfabInfo.FriendPlayFabId;
+            Assert.True(SystemManager.Instance.RequestFriendParkVisit(friend, SocialViewFilters.FacebookFriends));
+            Until(() => SystemManager.IsVisitingFriendPark() && ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark);
+            Assert.Contains("Flat_DropTower", ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName));
+            Assert.DoesNotContain("Resto_Foodgod_Foodcourt", ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName));
         }
     }
 }
