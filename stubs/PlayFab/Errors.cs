@@ -15,7 +15,7 @@ namespace PlayFab
         NotLoggedIn,
         /// <summary>No player matches the id or login, and the call may not create one.</summary>
         AccountNotFound,
-        /// <summary>The sign-in service (Facebook, Google, Game Center) is not connected here.</summary>
+        /// <summary>Not signed in to the service: Google and Game Center never are here; Facebook when the token is of no signed-in user.</summary>
         NotSignedIn,
         InvalidParams,
         ItemNotFound,

@@ -44,7 +44,7 @@ public class UM_Camera : Singleton<UM_Camera>
 
 public static class UM_ShareUtility
 {
-    /// <summary>Nobody is signed in to Facebook here, so nothing is shared.</summary>
+    /// <summary>Nothing is posted from this machine: the share does nothing.</summary>
     public static void FacebookShare(string caption, Texture2D image)
     {
     }

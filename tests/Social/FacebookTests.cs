@@ -76,6 +76,15 @@ namespace Game.Tests.Social
             Until(() => Social.IsFacebookConnected() && Social.CanManageFacebookConnection && !ViewManager.Instance.IsActiveView(ViewEnum.SocialBlocker));
         }
 
+        // The settings view, opened from the main HUD's top bar.
+        static SettingsView OpenSettings()
+        {
+            var topBar = new GameObject("TopBar");
+            topBar.SetActive(false);
+            topBar.AddComponent<MainHudTopUIBars>().UI_OpenSettings();
+            return ViewManager.Instance.GetActiveView<SettingsView>(ViewEnum.SettingsViewKey);
+        }
+
         // The Facebook user linked to the session's player, as the back end answers it.
         static string LinkedFacebookId()
         {
@@ -86,10 +95,10 @@ namespace Game.Tests.Social
         }
 
         // J02: the player connects Facebook from the connect popup; the account is linked, and the next start signs
-        // in with Facebook and finds the same player.
+        // in with Facebook and finds the same player, who then disconnects from the settings.
         [Fact]
-        public void FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStart() =>
-            Starts(nameof(FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStart), Link, ("a", "connect"), ("a", "next start"));
+        public void FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStartUntilDisconnected() =>
+            Starts(nameof(FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStartUntilDisconnected), Link, ("a", "connect"), ("a", "next start"));
 
         static void Link(string step)
         {
@@ -106,6 +115,13 @@ namespace Game.Tests.Social
             }
             Assert.Equal(SPFacebook.Instance.UserId, LinkedFacebookId());
             Assert.Equal(SPFacebook.Instance.userInfo.FirstName, Social.GetPlayerName());
+            if (step == "connect") return;
+
+            // Turned off in the settings, and confirmed: the account is unlinked.
+            OpenSettings().UI_FacebookToggle(false);
+            ViewManager.Instance.GetActiveView<GameDialogView>(ViewEnum.CommonDialog).AcceptDialog();
+            Until(() => !Social.IsFacebookConnected() && Social.CanManageFacebookConnection);
+            Assert.Null(LinkedFacebookId());
         }
 
         // A player past the leaderboards' unlock level (the statistics of a lower level are dropped).
@@ -154,10 +170,7 @@ namespace Game.Tests.Social
         {
             ReachLeaderboardLevel();
             BuildBesideTheEntrance("Resto_Foodgod_Foodcourt");
-            var topBar = new GameObject("TopBar");
-            topBar.SetActive(false);
-            topBar.AddComponent<MainHudTopUIBars>().UI_OpenSettings();
-            ViewManager.Instance.GetActiveView<SettingsView>(ViewEnum.SettingsViewKey).UI_FacebookToggle(true);
+            OpenSettings().UI_FacebookToggle(true);
             Until(() => Social.IsFacebookConnected() && Social.CanManageFacebookConnection && !ViewManager.Instance.IsActiveView(ViewEnum.SocialBlocker));
             Upload();
         }
