@@ -59,8 +59,15 @@ namespace Game.Tests.Simulation
             Assert.True(thought);
             Assert.All(Enumerable.Range(0, 2), i => Assert.NotEqual(staffStart[i], staff[i].transform.position));
 
-            // The ride's collect bubble pays its cash on a tap.
+            // The ride's income is in the scale of the simulation's own comment: a guest stays 60 seconds in a ride, so a
+            // place in it serves 60 guests an hour, and the ride no more than 60 an hour for each guest in the park.
+            var basic = ride.construction.GetBrick<BasicBrick>();
+            Assert.Equal(60 * basic.LoadPresimulation, basic.PeepsPerHourPresimulation, 2);
+            Assert.InRange(basic.PeepsPerHourPresimulation, 1, 60 * Evrivik.RCTM.AI.SimulationManager.Instance.GetPeepsInThePark());
+
+            // The ride's collect bubble, once its cash passes the collect mark, pays its cash on a tap.
             ParkEntityIconMarker marker = ParkEntitiesIconMarkerManager.Instance.GetIconMarker(ride);
+            for (int frame = 0; frame < 6000 && marker.currentMarker == ParkEntityIconMarker.Marker.None; frame++) EngineLoop.Step();
             Assert.Contains(marker.currentMarker, new[] { ParkEntityIconMarker.Marker.Collect, ParkEntityIconMarker.Marker.CollectFull });
             ulong coins = Wallet.Instance.SoftCurrency;
             ulong cash = (ulong)ride.construction.GetBrick<CollectableBrick>().Cash;
@@ -80,6 +87,12 @@ namespace Game.Tests.Simulation
             for (int frame = 0; frame < 6000 && (bubble = UnityEngine.Object.FindObjectOfType<PeepThoughtBubbleComponent>()) == null; frame++) EngineLoop.Step();
             bubble.OnIconTapped();
             Assert.True(views.IsActiveView(ViewEnum.PeepView));
+            // The thought and the guest's age and favourite food are shown in words, not as text ids.
+            var peepView = views.GetActiveView<Evrivik.RCTM.Views.PeepView>(ViewEnum.PeepView);
+            Assert.Contains(((UnityEngine.UI.Text)Field(peepView, "ageValueText")).text, new[] { "Kid", "Teen", "Adult" });
+            Assert.DoesNotContain("__", ((UnityEngine.UI.Text)Field(peepView, "favoriteFoodValueText")).text);
+            string thoughtText = ((UnityEngine.UI.Text)Field(bubble, "messageTxt")).text;
+            Assert.True(thoughtText.Length > 0 && !thoughtText.Contains("__") && !thoughtText.Contains("{"), thoughtText);
 
             // The finance button opens the heatmaps over the icon markers (their text markers show the values), the
             // thought bubbles closed; closing the heatmaps brings the bubbles back.
