@@ -1,0 +1,42 @@
+using System.Collections;
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+using static Game.Tests.InThePark;
+
+namespace Game.Tests.Store
+{
+    // The offer wall, reached from the shop's tickets (in a park entered as the start program enters it, in a test process
+    // of its own): its pack is listed free, and a tap on it goes to the offer wall, not to a purchase.
+    public class OfferWallTests
+    {
+        [Fact]
+        public void TheTicketsListTheOfferWallFreeAndItsTapOpensNoPurchase()
+        {
+            InThePark.Run(nameof(TheTicketsListTheOfferWallFreeAndItsTapOpensNoPurchase), Run);
+        }
+
+        static void Run()
+        {
+            ViewManager views = ViewManager.Instance;
+            views.GetActiveView<MainHUDView>(ViewEnum.MainHUDView).UI_OpenShopTicket();
+            EngineLoop.RunFrames(10);
+            ShopButton wall = views.GetActiveView<ShopView>(ViewEnum.ShopView).shopContainers.Single(c => c.shopPack.identificationtName == "Offer_Wall").shopButton;
+            Assert.True(wall.gameObject.activeSelf);
+            Assert.Equal("Free tickets", ((Text)Field(wall, "nameLabel")).text);
+
+            int open = ((IList)Field(views, "openViews")).Count;
+            ulong tickets = Wallet.Instance.HardCurrency;
+            wall.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(10);
+
+            Assert.Equal(open, ((IList)Field(views, "openViews")).Count);   // no purchase confirmation
+            Assert.Equal(tickets, Wallet.Instance.HardCurrency);
+        }
+    }
+}
