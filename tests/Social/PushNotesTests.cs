@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.L10N;
 using localnotifications.evrivik.com.localnotificationsmanager;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -21,6 +22,9 @@ namespace Game.Tests.Social
             ConnectionManager.checkingDone = true;
             typeof(NotificationsManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             LocalNotifications.Scheduled.Clear();
+            typeof(Localization).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Localization.Instance.Initialize();   // the player's language, English here
+            for (int i = 0; i < 10 && Localization.Instance.isLoadingLanguage; i++) EngineLoop.Step();
         }
 
         [Fact]
@@ -37,6 +41,8 @@ namespace Game.Tests.Social
             DateTime due = DateTime.UnixEpoch.AddMilliseconds(note.triggerAtMillis);
             Assert.InRange(due, TimeManager.Instance.GetDateTime().Value.AddDays(1).AddSeconds(-5), DateTime.UtcNow.AddDays(1));
             Assert.Equal((int)NotificationsManager.NotificationType.Park, note.type);
+            Assert.True(Localization.Instance.GetLocalizedString("pushnotes__d1", true, out string text));   // the note's text, not its id
+            Assert.Equal(text, note.text);
         }
     }
 }
