@@ -68,8 +68,9 @@ namespace Game.Tests.Data
                 }
             }
             var tables = new Dictionary<string, string[]> { ["PB_Strings"] = new[] { "stringID" }, ["TutorialSequence"] = new[] { "text" }, ["MissionTable"] = new[] { "locId" },
-                ["ShopPack"] = new[] { "displayName" }, ["ShopCategory"] = new[] { "displayName" }, ["BuildMenuFilter"] = new[] { "displayName" }, ["Achievement"] = new[] { "titleLoc" },
-                ["ScenarioTable"] = new[] { "locNameID", "locDescID" } };
+                ["ScenarioObjectiveLoc"] = new[] { "locId" }, ["ShopPack"] = new[] { "displayName" }, ["ShopCategory"] = new[] { "displayName" }, ["BuildMenuFilter"] = new[] { "displayName" },
+                ["AchievementFilter"] = new[] { "displayName" }, ["Achievement"] = new[] { "titleLoc", "objectiveLoc" }, ["ScenarioTable"] = new[] { "locNameID", "locDescID", "locExtendedDescID" },
+                ["ScenarioResearch"] = new[] { "title" }, ["PictureFrame"] = new[] { "locid", "lockLocid" }, ["Hammer_Gameplay"] = new[] { "loc" }, ["TipList"] = new[] { "tip" }, ["ShopBanner"] = new[] { "titleLocId" } };
             foreach (string file in Directory.GetFiles(Path.Combine(root, "001_Evrivik", "Resources", "JSONFiles"), "*.json"))
             {
                 string[] keys = tables.GetValueOrDefault(Path.GetFileNameWithoutExtension(file), Array.Empty<string>()).Concat(new[] { "locNameId", "locDescId" }).ToArray();
