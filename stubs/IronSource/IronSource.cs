@@ -1,4 +1,4 @@
-// Stand-in for the IronSource ads SDK (rewarded videos, offer wall): no ad is ever available; each request is answered "unavailable" or "failed" through the IronSourceEvents callbacks on the next frame.
+// Stand-in for the IronSource ads SDK (rewarded videos, offer wall): no ad is ever available, and the offer wall opens with no offer on it and closes; each answer comes through the IronSourceEvents callbacks on the next frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -32,7 +32,7 @@ public class IronSource
     public void init(string appKey)
     {
         IronSourceEvents.Post(() => IronSourceEvents.RaiseRewardedVideoAvailability(false));
-        IronSourceEvents.Post(() => IronSourceEvents.RaiseOfferwallAvailable(false));
+        IronSourceEvents.Post(() => IronSourceEvents.RaiseOfferwallAvailable(true));
     }
 
     public void validateIntegration() { }
@@ -46,9 +46,11 @@ public class IronSource
         IronSourceEvents.Post(() => IronSourceEvents.RaiseRewardedVideoShowFailed(noFill));
     }
 
+    // The offer wall opens with no offer on it, and the player closes it: no credits come of it.
     public void showOfferwall(string placementName)
     {
-        IronSourceEvents.Post(() => IronSourceEvents.RaiseOfferwallShowFailed(noFill));
+        IronSourceEvents.Post(IronSourceEvents.RaiseOfferwallOpened);
+        IronSourceEvents.Post(IronSourceEvents.RaiseOfferwallClosed);
     }
 
     public void getOfferwallCredits()
@@ -108,9 +110,14 @@ public class IronSourceEvents : MonoBehaviour
         if (onOfferwallAvailableEvent != null) onOfferwallAvailableEvent(available);
     }
 
-    internal static void RaiseOfferwallShowFailed(IronSourceError error)
+    internal static void RaiseOfferwallOpened()
     {
-        if (onOfferwallShowFailedEvent != null) onOfferwallShowFailedEvent(error);
+        if (onOfferwallOpenedEvent != null) onOfferwallOpenedEvent();
+    }
+
+    internal static void RaiseOfferwallClosed()
+    {
+        if (onOfferwallClosedEvent != null) onOfferwallClosedEvent();
     }
 
     internal static void RaiseGetOfferwallCreditsFailed(IronSourceError error)

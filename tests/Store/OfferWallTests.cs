@@ -1,8 +1,12 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
+using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -12,9 +16,12 @@ using static Game.Tests.InThePark;
 namespace Game.Tests.Store
 {
     // The offer wall, reached from the shop's tickets (in a park entered as the start program enters it, in a test process
-    // of its own): its pack is listed free, and a tap on it goes to the offer wall, not to a purchase.
-    public class OfferWallTests
+    // of its own): its pack is listed free, and a tap on it opens the offer wall (empty here), not a purchase.
+    public class OfferWallTests : IEventObserver
     {
+        static readonly List<UIEvent> heard = new List<UIEvent>();
+        public void HandleEvent(IComparable gameEvent, object data) => heard.Add((UIEvent)gameEvent);
+
         [Fact]
         public void TheTicketsListTheOfferWallFreeAndItsTapOpensNoPurchase()
         {
@@ -32,9 +39,13 @@ namespace Game.Tests.Store
 
             int open = ((IList)Field(views, "openViews")).Count;
             ulong tickets = Wallet.Instance.HardCurrency;
+            EventSystem.Register(new OfferWallTests(), typeof(UIEvent));
             wall.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrames(10);
 
+            // The offer wall was entered and left again.
+            Assert.Contains(UIEvent.VideoAdPlacementEntered, heard);
+            Assert.Equal(UIEvent.VideoAdPlacementExited, heard.Last());
             Assert.Equal(open, ((IList)Field(views, "openViews")).Count);   // no purchase confirmation
             Assert.Equal(tickets, Wallet.Instance.HardCurrency);
         }
