@@ -1,4 +1,5 @@
 using Evrivik.RCTM.L10N;
+using Evrivik.RCTM.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -69,15 +70,15 @@ public class CoinsCollectedUIFeedback : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs in LateUpdate so it reads the camera after this frame's movement; it needs a camera
-    /// tagged MainCamera.
+    /// Runs in LateUpdate so it reads the camera after this frame's movement; it follows the park's
+    /// camera, which a mini-game hides (Camera.main is null then).
     /// </summary>
     protected void LateUpdate()
     {
         Vector3? anchorCacheObject = anchorPosition;
         if (anchorCacheObject != null)
         {
-            gameObject.transform.position = Camera.main.WorldToScreenPoint(anchorPosition.Value);
+            gameObject.transform.position = CameraUtils.MainCamera.WorldToScreenPoint(anchorPosition.Value);
         }
     }
 }

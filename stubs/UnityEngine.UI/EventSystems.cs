@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine.EventSystems: the event system (current, raycasts that hit nothing since nothing is drawn), event data and handler interfaces.
+// Stand-in for UnityEngine.EventSystems: the event system (current, raycasts that hit the graphics of the canvases under the
+// pointer, topmost first), event data and handler interfaces.
 using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -22,8 +25,29 @@ namespace UnityEngine.EventSystems
 
         void OnDisable() => enabledSystems.Remove(this);
 
-        // Nothing is drawn, so no graphic is ever under the pointer.
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
+        // The raycast targets of the canvases whose rects hold the pointer, the last drawn (the later in the hierarchy) first.
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            raycastResults.AddRange(FindObjectsOfType<Graphic>()
+                .Where(g => g.raycastTarget && g.isActiveAndEnabled && g.GetComponentInParent<Canvas>() != null
+                    && RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position))
+                .OrderByDescending(g => DrawOrder(g.transform), Comparer<int[]>.Create(Compare))
+                .Select(g => new RaycastResult { gameObject = g.gameObject }));
+        }
+
+        static int[] DrawOrder(Transform t)
+        {
+            var path = new List<int>();
+            for (; t != null; t = t.parent) path.Insert(0, t.GetSiblingIndex());
+            return path.ToArray();
+        }
+
+        static int Compare(int[] a, int[] b)
+        {
+            for (int i = 0; i < a.Length && i < b.Length; i++) if (a[i] != b[i]) return a[i].CompareTo(b[i]);
+            return a.Length.CompareTo(b.Length);
+        }
     }
 
     public abstract class AbstractEventData

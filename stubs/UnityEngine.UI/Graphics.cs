@@ -8,7 +8,8 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public Material material { get; set; }
-        public bool raycastTarget { get; set; } = true;
+        [SerializeField] bool m_RaycastTarget = true;   // a prefab data file's "m_RaycastTarget": false
+        public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
 
         public CanvasRenderer canvasRenderer

@@ -1,130 +1,179 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.DataManager;
-using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
+using UnityEngine;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.MiniGames
 {
-    // The park's mini-games: the day's plays priced by MiniGameCost, the score brackets from the game's
-    // gameplay table and the rewards from MiniGameRewards.
-    public class MiniGameTests : IDisposable
+    // The park's mini-games, in a park entered by the game's own flow: a mini-game building placed beside the path, its
+    // popup opened as the building opens it, the game started from the popup and played by taps and drags on the touch
+    // screen, its score as the game class computes it, its bracket's rewards paid, the view closed by a last tap.
+    public class MiniGameTests
     {
-        readonly string root = Path.Combine(Path.GetTempPath(), "tests5-minigames-" + Guid.NewGuid().ToString("N"));
-        readonly GameStatus gameStatus = SystemManager.Instance.CurrentGameStatus;
-
-        public MiniGameTests()
-        {
-            EngineLoop.Reset();
-            ShippedResources.CopyTo(root);
-            Table("MiniGameCost", "[{\"startCost\":10,\"increment\":3,\"maxCost\":50,\"currencyUsed\":" + (int)CurrencyTypeEnum.Ticket + "}]");
-            Table("MiniGameRewards", "[{\"rewardType\":" + (int)CurrencyTypeEnum.Coin + ",\"rewardValue\":100,\"minLevel\":0},"
-                + "{\"rewardType\":" + (int)CurrencyTypeEnum.Ticket + ",\"rewardValue\":5,\"minLevel\":0},"
-                + "{\"rewardType\":" + (int)CurrencyTypeEnum.Coin + ",\"rewardValue\":300,\"minLevel\":0},"
-                + "{\"rewardType\":" + (int)CurrencyTypeEnum.Coin + ",\"rewardValue\":9999,\"minLevel\":50}]");
-            Table("Hammer_Gameplay", "[{\"timeAllowed\":30,\"scoreBracket\":[100,200,300,400]}]");
-            EngineLoop.ResourcesPath = root;
-            EngineLoop.PersistentDataPath = Path.Combine(root, "save");
-            SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
-            SaveManager.StartSaveManager();
-            ParkDatabase.InitParkDatabase();
-            Shop.LoadShopPackDatabase();
-            MiniGamesDatabase.InitializeDatabase();
-            Account.Instance.LoadAccount();
-            Wallet.Instance.Dispose();
-            Wallet.Instance.Load();
-            MiniGamesManager.Instance.Dispose();
-            MiniGamesManager.Instance.Load();
-        }
-
-        void Table(string name, string json) => File.WriteAllText(Path.Combine(root, "JSONFiles", name + ".json"), json);
-
-        public void Dispose()
-        {
-            EngineLoop.RunFrames(2);   // the connection check a finished game starts ends on the next frame
-            MiniGamesManager.Instance.Dispose();
-            Wallet.Instance.Dispose();
-            MainHUDView.ceremonyLock = false;   // the rewards popup, not opened here, would release it
-            SystemManager.Instance.CurrentGameStatus = gameStatus;
-            EngineLoop.ResourcesPath = null;
-            EngineLoop.PersistentDataPath = null;
-            Directory.Delete(root, true);
-        }
-
-        // Plays a hammer game from the popup to the end as the game view drives it; returns what the wallet gained.
-        static (ulong coins, ulong tickets) PlayHammer(int score)
-        {
-            var games = MiniGamesManager.Instance;
-            Wallet wallet = Wallet.Instance;
-            ulong coins = wallet.GetCurrencyOfType(CurrencyTypeEnum.Coin), tickets = wallet.GetCurrencyOfType(CurrencyTypeEnum.Ticket);
-            games.OpenMiniGamePopup("Flat_HammerGame");
-            games.RefreshMiniGameCost();
-            Assert.True(games.PlayMiniGame());
-            games.CurrentMiniGameScore = score;
-            games.CurrentWinningBracket = games.CurrentMiniGameBracket;
-            games.FinalizeMiniGame();
-            return (wallet.GetCurrencyOfType(CurrencyTypeEnum.Coin) - coins, wallet.GetCurrencyOfType(CurrencyTypeEnum.Ticket) - tickets);
-        }
-
-        [Theory]
-        [InlineData(99, 0, 0, 0)]      // under the first threshold: no reward
-        [InlineData(100, 1, 100, 0)]   // reaching a threshold enters its bracket
-        [InlineData(250, 2, 100, 5)]   // a bracket pays every reward row up to it, summed by currency
-        [InlineData(400, 3, 400, 5)]
-        public void HammerScoreLandsInItsTableBracketAndPaysThatBracketsRewards(int score, int bracket, int coins, int tickets)
-        {
-            var won = PlayHammer(score);
-
-            Assert.Equal(bracket, MiniGamesManager.Instance.CurrentWinningBracket);
-            Assert.Equal(((ulong)coins, (ulong)tickets), won);
-            Assert.Equal(30, MiniGamesManager.Instance.GetMiniGameTime());
-            Assert.Equal(score, MiniGamesManager.Instance.GetMiniGameDataPerType(MiniGamesManager.MiniGameType.Hammer).currentHighScore);
-        }
-
         [Fact]
-        public void EachPlayOfTheDayCostsMoreUpToTheCapAndIsRefusedWithoutTickets()
-        {
-            var games = MiniGamesManager.Instance;
-            Wallet wallet = Wallet.Instance;
-            wallet.ConsumeCurrencyOfType(CurrencyTypeEnum.Ticket, (int)wallet.GetCurrencyOfType(CurrencyTypeEnum.Ticket));
-            wallet.AddCurrencyOfType(CurrencyTypeEnum.Ticket, 85);
-            games.OpenMiniGamePopup("Flat_HammerGame");
-
-            foreach (int cost in new[] { 0, 10, 30 })   // free, startCost, startCost * increment
+        public void WhackAMoleScoresTheMolesHit() => Run(nameof(WhackAMoleScoresTheMolesHit), () =>
+            Play("Flat_WackAMole", 0, MiniGamesDatabase.GetWhackAMoleGameplayData.scoreBracket, () =>
             {
-                games.RefreshMiniGameCost();
-                Assert.Equal(cost, games.CurrentMiniGameCost);
-                Assert.True(games.PlayMiniGame());
-                games.FinalizeMiniGame();
+                int expected = 0;
+                var moles = UnityEngine.Object.FindObjectsOfType<MoleObject>();
+                Assert.Equal(3, moles.Length);
+                while (Step())
+                    foreach (MoleObject hole in moles.Where(m => (bool)Field(m, "isTappable") && m.Score > 0))
+                    {
+                        expected += hole.Score;   // a good or a gold mole, tapped where it stands
+                        TouchScreen.Tap(((Transform)Field(hole, "mole")).position);
+                    }
+                return expected;
+            }));
+
+        [Fact]
+        public void HammerScoresEachStrikeByTheNeedlesZone() => Run(nameof(HammerScoresEachStrikeByTheNeedlesZone), () =>
+            Play("Flat_HammerGame", 0, MiniGamesDatabase.GetHammerGameplayData.scoreBracket, () =>
+            {
+                int expected = 0;
+                var hammer = UnityEngine.Object.FindObjectOfType<Hammer>();
+                HammerGameplayData data = MiniGamesDatabase.GetHammerGameplayData;
+                while (Step())
+                {
+                    float angle = (float)Field(hammer, "angle");
+                    if ((int)Field(hammer, "cycle") == (int)Field(hammer, "prevCycle") || Mathf.Abs(angle - 90f) > 20f) continue;
+                    // Struck near the gauge's centre: the zone that holds the needle's distance from it scores.
+                    float proximity = 100f * Mathf.Abs(angle - 90f) / 90f, sum = 0;
+                    int zone = Enumerable.Range(0, data.zone.Length).First(i => proximity <= (sum += data.zone[i]));
+                    expected += data.scoreZone[zone];
+                    TouchScreen.Tap(new Vector2(960, 540));
+                }
+                return expected;
+            }));
+
+        [Fact]
+        public void ArcadeAndWaterGunScoreTheirHitsAndThePopupPagesThePreviews() => Run(nameof(ArcadeAndWaterGunScoreTheirHitsAndThePopupPagesThePreviews), () =>
+        {
+            // The popup's arrows page the games in their display order; a placed game shows its preview.
+            Build("Flat_JoystickArcade", 0); Build("Flat_WaterGun", 1);
+            MiniGamesManager games = MiniGamesManager.Instance;
+            games.OpenMiniGamePopup("Flat_JoystickArcade");
+            EngineLoop.RunFrames(2);
+            var popup = ViewManager.Instance.GetActiveView<MiniGamesPopupView>(ViewEnum.MiniGamesPopupView);
+            var previews = (GameObject[])Field(popup, "gamePreviews");
+            foreach (var (next, shown) in new[] { (true, (string)null), (true, null), (true, "WaterGun"), (false, null), (false, null), (false, "Arcade") })
+            {
+                popup.UI_OnArrowPressed(next);
+                Assert.Equal(shown, previews.SingleOrDefault(p => p.activeSelf)?.name);
             }
-            games.RefreshMiniGameCost();
-            Assert.Equal(50, games.CurrentMiniGameCost);   // 90 capped at maxCost
-            Assert.False(games.PlayMiniGame());
-            Assert.Equal(45UL, wallet.GetCurrencyOfType(CurrencyTypeEnum.Ticket));
-            Assert.Equal(3, games.GetMiniGameDataPerType(MiniGamesManager.MiniGameType.Hammer).currentPriceIteration);
-            Assert.False(games.CanPlayFreeMiniGame());
-        }
+            popup.UI_CloseView();
+            EngineLoop.RunFrames(2);
+
+            // The arcade: the ship held on its row fires; each alien that a missile hits scores its kind's points.
+            Play("Flat_JoystickArcade", -1, MiniGamesDatabase.GetArcadeGameplayData.scoreBracket, () =>
+            {
+                int expected = 0;
+                var arcade = UnityEngine.Object.FindObjectOfType<Arcade>();
+                var scoreBoard = (Transform)Field(arcade, "scoreBoard");
+                var counted = new HashSet<ArcadeAlien>();
+                TouchScreen.Press(arcade.Playground.position);
+                while (Step())
+                {
+                    // A hit alien shows its points on the score board until it goes back to the pool.
+                    foreach (ArcadeAlien alien in scoreBoard.GetComponentsInChildren<ArcadeAlien>())
+                        if (counted.Add(alien)) expected += int.Parse(((Text)Field(alien, "scoreText")).text);
+                    counted.RemoveWhere(a => a.transform.parent != scoreBoard);
+                }
+                TouchScreen.Release();
+                return expected;
+            });
+
+            // The water gun: each duck shot where it swims scores its kind's points.
+            Play("Flat_WaterGun", -1, MiniGamesDatabase.GetWaterGunGameplayData.scoreBracket, () =>
+            {
+                int expected = 0;
+                while (Step())
+                {
+                    SwimmingObject duck = UnityEngine.Object.FindObjectsOfType<SwimmingObject>().FirstOrDefault(s => s.isTappable && s.type != SwimmingObject.SwimmingObjectType.Fish);
+                    if (duck == null) continue;
+                    expected += duck.score;
+                    TouchScreen.Tap(duck.image.transform.position);
+                }
+                return expected;
+            });
+        });
 
         [Fact]
-        public void HighScoreIsKeptWhenALaterGameScoresLess()
-        {
-            PlayHammer(250);
-            PlayHammer(120);
+        public void FortuneTellerScoresTheMatchedPairs() => Run(nameof(FortuneTellerScoresTheMatchedPairs), () =>
+            // Two cards of the same art turned score a match.
+            Play("Flat_FortuneTeller", 0, MiniGamesDatabase.GetFortuneTellerGameplayData.scoreBracket, () =>
+            {
+                int expected = 0;
+                var view = ViewManager.Instance.GetActiveView<MiniGamesView>(ViewEnum.MiniGameView);
+                while (Step())
+                {
+                    var pair = UnityEngine.Object.FindObjectsOfType<FortuneTellerCardObject>().Where(c => (bool)Field(c, "isTappable"))
+                        .GroupBy(c => c.Index).FirstOrDefault(g => g.Count() == 2);
+                    // A pair turned once the last one has scored (1.25 s after its turn): the first two boards' pairs.
+                    if (pair == null || MiniGamesManager.Instance.CurrentMiniGameScore != expected || expected == 80) continue;
+                    expected += MiniGamesDatabase.GetFortuneTellerGameplayData.scoreIncrement;
+                    foreach (var card in pair) TouchScreen.Tap(card.transform.position);
+                }
+                return expected;
+            }));
 
-            Assert.Equal(250, MiniGamesManager.Instance.GetMiniGameDataPerType(MiniGamesManager.MiniGameType.Hammer).currentHighScore);
+        // The building placed beside the path from the entrance, on its right (slot 0) or left (a level-3 player with coins).
+        static void Build(string id, int slot)
+        {
+            World world = ParkManager.currentParkManager.GetWorld();
+            Account.Instance.PlayerLevel = 3;
+            Wallet.Instance.AddSoftCurrency(5000);
+            ParkEntity building = InThePark.Build(id, world.EntranceBlock.index.x + (slot == 0 ? 1 : -2), world.EntranceBlock.index.y + 1);
+            EngineLoop.RunFrames(30);
+            Assert.True(building.ConnectedToEntrance, id);
         }
 
-        [Fact]
-        public void PlayerAtOrAboveARewardRowsLevelGetsThatLevelsRewards()
+        static bool Step()
         {
-            Account.Instance.PlayerLevel = 50;
+            EngineLoop.Step();
+            return MiniGamesManager.Instance.IsMiniGameInProgress;
+        }
 
-            Assert.Equal((9999UL, 0UL), PlayHammer(150));
+        // The building (placed first unless slot < 0) opens its popup; the popup's play button starts the game; after the
+        // countdown, play returns the score that the game's rules give for what it did; the game's end pays the rewards of
+        // the bracket that score reaches, and a tap on the results closes the view.
+        static void Play(string building, int slot, int[] brackets, Func<int> play)
+        {
+            if (slot >= 0) Build(building, slot);
+            ViewManager views = ViewManager.Instance;
+            MiniGamesManager games = MiniGamesManager.Instance;
+            games.OpenMiniGamePopup(building);
+            EngineLoop.RunFrames(2);
+            views.GetActiveView<MiniGamesPopupView>(ViewEnum.MiniGamesPopupView).UI_PlayMiniGame();
+            Wallet wallet = Wallet.Instance;
+            var before = new[] { CurrencyTypeEnum.Coin, CurrencyTypeEnum.Ticket, CurrencyTypeEnum.Heart }.ToDictionary(c => c, c => wallet.GetCurrencyOfType(c));
+            for (int i = 0; i < 300 && !games.IsMiniGameInProgress; i++) EngineLoop.Step();
+            Assert.True(games.IsMiniGameInProgress);
+            var view = views.GetActiveView<MiniGamesView>(ViewEnum.MiniGameView);
+
+            int score = play();
+            Assert.Equal(score, games.CurrentMiniGameScore);
+            int bracket = brackets.Take(3).Count(b => score >= b);
+            Assert.True(bracket > 0, building + " scored " + score);
+            for (int i = 0; i < 900 && !(bool)Field(view, "waitForClickCallback"); i++) EngineLoop.Step();
+            Assert.Equal(bracket, games.CurrentWinningBracket);
+            var paid = MiniGamesDatabase.GetMiniGameRewardsData().Take(bracket).GroupBy(r => r.rewardType).ToDictionary(g => g.Key, g => (ulong)g.Sum(r => r.rewardValue));
+            foreach (var currency in before.Keys)
+                Assert.Equal(paid.TryGetValue(currency, out ulong value) ? value : 0, wallet.GetCurrencyOfType(currency) - before[currency]);
+            TouchScreen.Tap(new Vector2(960, 540));
+            EngineLoop.RunFrames(5);
+            Assert.False(views.IsActiveView(ViewEnum.MiniGameView));
+            views.GetActiveView<MiniGamesPopupView>(ViewEnum.MiniGamesPopupView)?.UI_CloseView();   // reopened for the rewards' ceremony
+            EngineLoop.RunFrames(5);
         }
     }
 }

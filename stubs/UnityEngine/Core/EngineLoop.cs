@@ -64,6 +64,7 @@ namespace UnityStandIn
             World.RunUpdate(true);
             Coroutines.Resume(true);
             World.ProcessDestroys();
+            Input.EndFrame();
             Time.Advance();
         }
 
@@ -77,6 +78,7 @@ namespace UnityStandIn
             Time.Reset();
             PlayerPrefs.Forget();
             Resources.Forget();
+            Input.touches.Clear();
             QuitRequested = false;
         }
     }

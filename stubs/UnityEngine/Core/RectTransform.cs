@@ -6,7 +6,8 @@ namespace UnityEngine
     {
         public enum Axis { Horizontal, Vertical }
 
-        Vector2 amin = new Vector2(0.5f, 0.5f), amax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), size = new Vector2(100, 100), ap;
+        Vector2 amin = new Vector2(0.5f, 0.5f), amax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), ap;
+        [SerializeField] Vector2 m_SizeDelta = new Vector2(100, 100);   // a prefab data file's "RectTransform": {"m_SizeDelta": ...}
         float z;
 
         Rect ParentRect => parentT is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
@@ -26,31 +27,31 @@ namespace UnityEngine
         internal override void CopyFrom(Transform o)
         {
             base.CopyFrom(o);
-            if (o is RectTransform r) { amin = r.amin; amax = r.amax; piv = r.piv; size = r.size; ap = r.ap; z = r.z; }
+            if (o is RectTransform r) { amin = r.amin; amax = r.amax; piv = r.piv; m_SizeDelta = r.m_SizeDelta; ap = r.ap; z = r.z; }
         }
 
         public Vector2 anchorMin { get => amin; set => amin = value; }
         public Vector2 anchorMax { get => amax; set => amax = value; }
         public Vector2 pivot { get => piv; set => piv = value; }
-        public Vector2 sizeDelta { get => size; set => size = value; }
+        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 anchoredPosition { get => ap; set => ap = value; }
         public Vector3 anchoredPosition3D { get => new Vector3(ap.x, ap.y, z); set { ap = value; z = value.z; } }
         public Vector2 offsetMin
         {
-            get => ap - Vector2.Scale(size, piv);
-            set { var d = value - offsetMin; size -= d; ap += Vector2.Scale(d, Vector2.one - piv); }
+            get => ap - Vector2.Scale(m_SizeDelta, piv);
+            set { var d = value - offsetMin; m_SizeDelta -= d; ap += Vector2.Scale(d, Vector2.one - piv); }
         }
         public Vector2 offsetMax
         {
-            get => ap + Vector2.Scale(size, Vector2.one - piv);
-            set { var d = value - offsetMax; size += d; ap += Vector2.Scale(d, piv); }
+            get => ap + Vector2.Scale(m_SizeDelta, Vector2.one - piv);
+            set { var d = value - offsetMax; m_SizeDelta += d; ap += Vector2.Scale(d, piv); }
         }
         public Rect rect
         {
             get
             {
                 var p = ParentRect.size;
-                var s = new Vector2(p.x * (amax.x - amin.x) + size.x, p.y * (amax.y - amin.y) + size.y);
+                var s = new Vector2(p.x * (amax.x - amin.x) + m_SizeDelta.x, p.y * (amax.y - amin.y) + m_SizeDelta.y);
                 return new Rect(-piv.x * s.x, -piv.y * s.y, s.x, s.y);
             }
         }
@@ -58,7 +59,7 @@ namespace UnityEngine
         {
             int i = (int)axis;
             var p = ParentRect.size;
-            var s = size;
+            var s = m_SizeDelta;
             s[i] = value - p[i] * (amax[i] - amin[i]);
             sizeDelta = s;
         }

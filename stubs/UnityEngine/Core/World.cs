@@ -162,6 +162,7 @@ namespace UnityStandIn
                     foreach (var b in behaviours.ToArray())
                         if (Resolve(b).fixedFn != null && b.started && Object.Alive(b) && b.isActiveAndEnabled)
                             try { b.fixedFn(); } catch (Exception e) { Debug.LogException(e); }
+                    Collider2D.Step();
                 }
             }
             finally { Time.dt = dt; }
