@@ -257,6 +257,11 @@ namespace Evrivik.RCTM.Views
             {
                 Initialize();
             }
+            // Opened inside the ParkEntered dispatch (ParkEditor), the HUD missed that event.
+            else if (ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark)
+            {
+                HandleEvent(GameStateEvent.ParkEntered, null);
+            }
         }
 
         private void OnEnable()
