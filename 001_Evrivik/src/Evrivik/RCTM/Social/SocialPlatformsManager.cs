@@ -309,6 +309,11 @@ namespace Evrivik.RCTM.Social
 
 		public void ParkExited()
 		{
+			// The checksum of what was saved last is recorded before its coroutine stops.
+			if (hasChangedSinceLastChecksumSet) {
+				OnPlayerChecksumChanged(SaveManager.CalculateSaveGameChecksum());
+				hasChangedSinceLastChecksumSet = false;
+			}
 			StopCoroutines();
 		}
 
