@@ -380,7 +380,7 @@ namespace Evrivik.RCTM.Database
 		/// <summary>
 		/// A card of the rarity, drawn by weight. seasonal: -1 any card, 0 only cards of no season,
 		/// otherwise only cards of the current season. Cards already in generatedPack are left out.
-		/// With tryUseExisting, owned cards are drawn first when there are any.
+		/// With tryUseExisting, owned cards of a weight above 0 are drawn first when there are any.
 		/// </summary>
 		public static BaseCardData GetWeightedRandomCardOfRarity(CardRarityEnum rarity, CardPack pack = null, CardPack generatedPack = null, int seasonal = -1, bool tryUseExisting = false, bool checkLevelUnlock = true)
 		{
@@ -405,7 +405,7 @@ namespace Evrivik.RCTM.Database
 
 			if (tryUseExisting)
 			{
-				List<BaseCardData> owned = candidates.FindAll(card => card.ownedCard != null);
+				List<BaseCardData> owned = candidates.FindAll(card => card.ownedCard != null && card.GetWeight(pack) > 0);
 				if (owned.Count > 0)
 				{
 					candidates = owned;
