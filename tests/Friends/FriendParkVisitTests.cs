@@ -1,27 +1,60 @@
+using System.Collections.Generic;
 using System.Linq;
+using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
+using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
+using Evrivik.RCTM.Social.FriendCode;
 using Evrivik.RCTM.Views;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 using static Game.Tests.InThePark;
 
 namespace Game.Tests.Friends
 {
-    // A friend's park visited by friend code (no Facebook): the friend's uploaded park loads, gifts are placed on its
-    // buildings, the camera is bounded to it, the gifts are collected from their markers, and the HUD's return
-    // brings the player back to their own park.
+    // A friend's park visited by friend code (no Facebook), from the friend's entry in the social view: the friend's
+    // uploaded park loads, gifts are placed on its buildings, the camera is bounded to it, the gifts are collected
+    // from their markers (the card pack's sends the friend a gift, which the friend's inventory then holds), and the
+    // HUD's return brings the player back to their own park.
     public class FriendParkVisitTests
     {
         [Fact]
         public void AFriendsParkIsVisitedAndItsGiftsCollected() => InThePark.Run(nameof(AFriendsParkIsVisitedAndItsGiftsCollected), Visit);
+
+        // A back-end player signed in on this device: the friend by the device's own login, the player by another.
+        static string LogIn(string device)
+        {
+            if (device == null) PlayFabClientAPI.LoginWithAndroidDeviceID(new LoginWithAndroidDeviceIDRequest { AndroidDeviceId = SocialPlatformsManager.Instance.GetDeviceID() }, r => SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId = r.PlayFabId, e => { });
+            else PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = device, CreateAccount = true }, r => SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId = r.PlayFabId, e => { });
+            GameStart.Run(2);
+            return SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId;
+        }
+
+        static SocialView OpenSocialView()
+        {
+            ViewManager.Instance.RemoveView(ViewEnum.SocialView);
+            var view = (SocialView)ViewManager.Instance.AddView(ViewEnum.SocialView);
+            GameStart.Run(4);
+            return view;
+        }
+
+        static SocialFriendData[] Entries(SocialView view, SocialViewFilters filter)
+        {
+            view.UI_SelectFilter((int)filter);
+            return view.transform.Find("listContainer").GetComponentsInChildren<SocialFriendData>();
+        }
+
+        static void Until(System.Func<bool> done) { for (int f = 0; f < 3000 && !done(); f += 30) GameStart.Run(30); }
+
+        static bool InPark(bool visiting) => SystemManager.IsVisitingFriendPark() == visiting && ParkManager.currentPark?.IsCurrentlyInPark == true;
 
         static void Visit()
         {
@@ -40,24 +73,53 @@ namespace Game.Tests.Friends
             SocialPlatformsManager.Instance.DoServerSave(() => uploaded = true);
             for (int f = 0; f < 600 && !uploaded; f++) EngineLoop.Step();
 
-            // The player, another back-end player on this device, has a third building in their own park.
-            PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player-phone", CreateAccount = true }, r => SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId = r.PlayFabId, e => { });
+            // The player, another back-end player on this device, sends the friend a request by code from the social
+            // view; the friend accepts it from theirs. The player has a third building in their own park.
+            LogIn("player-phone");
             Build("Shop_Balloons", x - 1, y + 2);
-            Assert.True(SystemManager.Instance.RequestFriendParkVisit(friend, SocialViewFilters.FriendCodeFriends));
-            for (int f = 0; f < 3000 && !(SystemManager.IsVisitingFriendPark() && ParkManager.currentPark.IsCurrentlyInPark); f += 30) GameStart.Run(30);
+            OpenSocialView().UI_AddFriendByCodeButton();
+            var dialog = ViewManager.Instance.GetActiveView<AddFriendCodeDialogView>(ViewEnum.AddFriendCodeDialogView);
+            ((Text)Field(dialog, "inputText")).text = PlayfabIDTools.PlayfabIDWithDashes(friend);   // typed by the player
+            dialog.UI_SendFriendRequestButtonTapped();
+            GameStart.Run(4);
+            LogIn(null);
+            Entries(OpenSocialView(), SocialViewFilters.FriendRequests)[0].SocialFriendButton.onClick.Invoke();
+            ViewManager.Instance.GetActiveView<FriendRequestDialogView>(ViewEnum.FriendRequestDialogView).OnAcceptButton();
+            GameStart.Run(4);
+
+            // The player taps the friend's entry.
+            LogIn("player-phone");
+            Entries(OpenSocialView(), SocialViewFilters.FriendCodeFriends).Single().SocialFriendButton.onClick.Invoke();
+            Until(() => InPark(true));
 
             Assert.Equal(new[] { "Flat_MerryGoRound", "Resto_Burger" }, ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName).OrderBy(n => n));
             Assert.Equal(ParkManager.currentParkManager.GetWorld().GetWorldBounds(), Field(Object.FindObjectOfType<ParkCamera>(), "bb2d"));
+            // The card pack is among the gifts by chance (half the time on a first visit): the player leaves and
+            // visits again until it is.
+            for (int visit = 0; visit < 20 && Field(VisitingGiftManager.Instance, "cardGiver") == null; visit++)
+            {
+                Object.FindObjectOfType<FriendsHUDView>().ReturnToPark();
+                Until(() => InPark(false));
+                Entries(OpenSocialView(), SocialViewFilters.FriendCodeFriends).Single().SocialFriendButton.onClick.Invoke();
+                Until(() => InPark(true));
+            }
             var gifts = ParkManager.currentPark.GetParkEntities().Select(ParkEntitiesIconMarkerManager.Instance.GetIconMarker).Where(m => m.currentMarker == ParkEntityIconMarker.Marker.Gift).ToList();
             Assert.Equal(2, gifts.Count);
             ulong coins = Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency;
-            gifts.ForEach(m => m.UI_IconMarkerButtonPressed());   // one may be the card pack; the other is currency
+            gifts.ForEach(m => m.UI_IconMarkerButtonPressed());   // one is the card pack, the other currency
             Assert.True(Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency > coins);
 
             Object.FindObjectOfType<FriendsHUDView>().ReturnToPark();
-            for (int f = 0; f < 3000 && !(SystemManager.IsPlayingMainPark() && ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); f += 30) GameStart.Run(30);
-            Assert.True(SystemManager.IsPlayingMainPark() && ParkManager.currentPark.IsCurrentlyInPark);
+            Until(() => InPark(false));
+            Assert.True(SystemManager.IsPlayingMainPark());
             Assert.Equal(3, ParkManager.currentPark.GetParkEntities().Count);
+
+            // The friend finds the gift in their inventory.
+            LogIn(null);
+            List<ItemInstance> inventory = null;
+            SocialInventoryManager.Instance.GetUserInventory(items => inventory = items);
+            GameStart.Run(2);
+            Assert.Contains(inventory, item => item.ItemId == "GiftCardPack");
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.MemoryManagement;
@@ -145,7 +146,7 @@ namespace Evrivik.RCTM.Views
 				case SocialViewFilters.FacebookFriends:
 					foreach (FriendInfo friend in SocialPlatformsManager.Instance.GetFriendsList())
 					{
-						AddEntry(false, 0).SetFriendBasicInfo(friend.Name, friend.Level.ToString(), friend.VIP, Localization.Instance.StringFormatParkValue((long)friend.ParkValue));
+						AddEntry(false, 0, friend.PlayfabInfo.FriendPlayFabId).SetFriendBasicInfo(friend.Name, friend.Level.ToString(), friend.VIP, Localization.Instance.StringFormatParkValue((long)friend.ParkValue));
 					}
 					break;
 
@@ -153,14 +154,14 @@ namespace Evrivik.RCTM.Views
 				case SocialViewFilters.LocalLeaderboard:
 					foreach (LeaderboardPlayerInfo player in LeaderboardsManager.Instance.GetLeaderboardPlayersInfo())
 					{
-						AddEntry(true, player.Rank).SetFriendBasicInfo(player.Name, player.Level.ToString(), player.VIP, Localization.Instance.StringFormatParkValue((long)player.ParkValue));
+						AddEntry(true, player.Rank, player.PlayfabID).SetFriendBasicInfo(player.Name, player.Level.ToString(), player.VIP, Localization.Instance.StringFormatParkValue((long)player.ParkValue));
 					}
 					break;
 
 				case SocialViewFilters.FriendCodeFriends:
 					foreach (string friendId in FriendCodeSystem.FriendCodeFriends)
 					{
-						AddEntry(false, 0).SetFriendName(PlayfabIDTools.PlayfabIDWithDashes(friendId));
+						AddEntry(false, 0, friendId).SetFriendName(PlayfabIDTools.PlayfabIDWithDashes(friendId));
 					}
 					break;
 
@@ -191,11 +192,18 @@ namespace Evrivik.RCTM.Views
 			}
 		}
 
-		private SocialFriendData AddEntry(bool isLeaderboard, int rank)
+		/// <summary>
+		/// Tapping a player's entry visits that player's park.
+		/// </summary>
+		private SocialFriendData AddEntry(bool isLeaderboard, int rank, string visitedPlayfabId = null)
 		{
 			SocialFriendData entry = Instantiate(socialFriendDataPrefab, listContainer, false);
 			entry.SetFilter(currentFilter);
 			entry.SetIsLeaderboardData(isLeaderboard, rank);
+			if (visitedPlayfabId != null)
+			{
+				entry.SocialFriendButton.onClick.AddListener(() => SystemManager.Instance.RequestFriendParkVisit(visitedPlayfabId, entry.Filter));
+			}
 			entries.Add(entry);
 			return entry;
 		}
