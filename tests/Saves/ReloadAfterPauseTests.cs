@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Player;
@@ -26,14 +25,13 @@ namespace Game.Tests.Saves
             Wallet.Instance.AddSoftCurrency(5);
             ulong coins = Wallet.Instance.SoftCurrency;
             GameStart.Run(30);
-            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddSeconds(-301));   // paused 301 s ago
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddSeconds(-301));   // the pause taken 301 s before the resume
             Pause(true);
             GameStart.Run(1);
             Pause(false);
             for (int f = 0; f < 300 && ParkManager.currentPark?.IsCurrentlyInPark == true; f++) GameStart.Run(1);
             Assert.False(ParkManager.currentPark?.IsCurrentlyInPark == true);
             for (int f = 0; f < 3000 && ParkManager.currentPark?.IsCurrentlyInPark != true; f += 30) GameStart.Run(30);
-            Console.WriteLine("coins " + Wallet.Instance.SoftCurrency);
             Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
             Assert.Equal(coins, Wallet.Instance.SoftCurrency);
         }
