@@ -114,7 +114,7 @@ public class GameWarningMessageView : BaseView
 			}
 		}
 		// Clears the shared coroutine and last warning so the next banner starts fresh.
-		ViewManager.Instance.RemoveView(-1367863870);
+		ViewManager.Instance.RemoveView(viewID);
 		closeMessageCoroutine = null;
 		lastWarning = null;
 	}

@@ -793,6 +793,7 @@ public class ShopButton : MonoBehaviour
 				}
 				else
 				{
+					dialog.viewId = -1099132989;
 					ViewManager.Instance.AddView(-1099132989, dialog);
 				}
 			}
