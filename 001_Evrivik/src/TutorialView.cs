@@ -427,6 +427,9 @@ public partial class TutorialView : BaseView, IEventObserver
 			terraformTutoHandMovement = TerraformingTutoHandMovementType2();
 			StartCoroutine(terraformTutoHandMovement);
 		}
+
+		// The step is then shown once nothing holds it back (WaitAndStart clears startStepCoroutine).
+		yield return WaitAndStart();
 	}
 
 	private void FallBack()
