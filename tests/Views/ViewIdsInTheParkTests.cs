@@ -114,6 +114,16 @@ namespace Game.Tests.Views
         {
             TapThroughTheFirstSequence(tutorial => Assert.True(((RectTransform)Field(tutorial, "panel")).gameObject.activeInHierarchy));
             Assert.True(TutorialManager.IsSequence1Completed());
+
+            // The next sequence stays through the shop's opening (which clears the screen's passing views), and is skipped.
+            Wallet.Instance.GotoShopView(ShopCategoryEnum.CardsPack);
+            var next = Views.GetActiveView<TutorialView>(ViewEnum.TutorialView);
+            Assert.Equal(1002, TutorialManager.Instance.currentTuto?.sequence);
+            next.SkipButtonClick();
+            Views.GetActiveView<GameDialogView>(ViewEnum.GENERIC__SKIP_TITLE).AcceptDialog();
+            EngineLoop.RunFrames(5);
+            Assert.True(TutorialManager.Instance.IsSequenceCompleted(1002));
+            Assert.False(Views.IsActiveView(ViewEnum.GENERIC__SKIP_TITLE));
         });
 
         [Fact]

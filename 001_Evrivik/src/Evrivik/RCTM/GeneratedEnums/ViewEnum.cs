@@ -221,6 +221,7 @@ namespace Evrivik.RCTM.GeneratedEnums
 		VisitGiftingMarkerView,
 		EditModeHUD,
 		UI_MAIN_HUD,
+		TUTORIAL_UI_VIEW,
 		// The views whose ids the game's own code gives (its constants, or the raw ids that the same flow opens,
 		// updates or closes the view under).
 		GameDialog = 759887295,
@@ -361,7 +362,6 @@ namespace Evrivik.RCTM.GeneratedEnums
 		ThoughtBubbles = ThoughtBubblesView,
 		FairLandmarkTradeView = TradingFairTradePopupView,
 		TradingFair = TradingFairView,
-		TUTORIAL_UI_VIEW = TutorialView,
 		TUTORIAL_VIEW = TutorialView,
 		UIFeedback = UIFeedbackView,
 		VipMonthlySubscriptionView = VIPMonthlySubscription,
