@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Views
 {
@@ -25,23 +26,11 @@ namespace Game.Tests.Views
 
         public void Dispose() => typeof(ViewManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
-        // The popup prefab as the editor wires it: a title text, a content holder, the popup frame and its 80-high header.
+        // The popup's prefab as the game ships it (the blank placeholder holding the popup view).
         static GameObject PopupPrefab()
         {
-            var prefab = new GameObject("EmptyPopup", typeof(RectTransform));
-            var view = prefab.AddComponent<EmptyPopupView>();
-            object Child(string name, Type type)
-            {
-                var child = new GameObject(name, typeof(RectTransform));
-                child.transform.SetParent(prefab.transform, false);
-                return type == typeof(Text) ? child.AddComponent<Text>() : (object)child.GetComponent<RectTransform>();
-            }
-            var header = (RectTransform)Child("Header", typeof(RectTransform));
-            header.SetHeight(80f);
-            foreach (var (field, value) in new[] { ("title", Child("Title", typeof(Text))), ("contentParentTransform", Child("Content", typeof(RectTransform))),
-                                                   ("popupRectTransform", prefab.GetComponent<RectTransform>()), ("headerRectTransform", header) })
-                typeof(EmptyPopupView).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, value);
-            prefab.SetActive(false);
+            var prefab = Resources.Load<GameObject>("EmptyPopupView");
+            prefab.GetComponent<EmptyPopupView>();
             return prefab;
         }
 
@@ -60,11 +49,12 @@ namespace Game.Tests.Views
 
             Assert.True(ViewManager.Instance.IsActiveView(PopupId));
             Assert.True(ViewManager.Instance.IsOverlayOpen());
-            Assert.Equal("Hello", popup.GetComponentInChildren<Text>().text);
-            Assert.Equal("Content", content.parent.name);
-            Assert.Same(popup.transform, content.parent.parent);
-            Assert.Equal(280f, popup.GetComponent<RectTransform>().GetHeight()); // content 200 under the 80 header
-            Assert.Equal(300f, popup.GetComponent<RectTransform>().GetWidth());
+            Assert.Equal("Hello", ((Text)Field(popup, "title")).text);
+            Assert.Same(Field(popup, "contentParentTransform"), content.parent);
+            Assert.True(content.IsChildOf(popup.transform));
+            var frame = (RectTransform)Field(popup, "popupRectTransform");
+            Assert.Equal(200f + ((RectTransform)Field(popup, "headerRectTransform")).GetHeight(), frame.GetHeight()); // the content under the header
+            Assert.Equal(300f, frame.GetWidth());
 
             popup.UI_ClosePopup();
             EngineLoop.Step();
@@ -91,7 +81,7 @@ namespace Game.Tests.Views
             var again = ViewManager.Instance.AddView(PopupId, new EmptyPopupView.EmptyPopupViewContents { contentTransform = content, popupTitle = "Again" });
 
             Assert.Same(first, again);
-            Assert.Equal("Again", ((EmptyPopupView)again).GetComponentInChildren<Text>().text);
+            Assert.Equal("Again", ((Text)Field(again, "title")).text);
         }
 
         [Fact]
