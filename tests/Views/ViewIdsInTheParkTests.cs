@@ -33,7 +33,7 @@ namespace Game.Tests.Views
             wallet.GotoShopView(ShopCategoryEnum.Coins);
             var shop = Views.GetActiveView<ShopView>(ViewEnum.ShopView);
 
-            // The coin pack for 10 tickets: the confirmation shows its cost, the shop gets its focus back.
+            // The coin pack for 10 tickets: the confirmation shows its cost and currency.
             Buy(shop, "Coins_Pack_1", dialog =>
             {
                 Assert.Equal("10", ((Text)Field(dialog, "Cost")).text);
