@@ -1,0 +1,106 @@
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+using EventSystem = Evrivik.RCTM.Events.EventSystem;
+using static Game.Tests.InThePark;
+
+namespace Game.Tests.Views
+{
+    // Screens that the HUD's buttons open, in a park entered by the game's own flow, with their shipped content.
+    public class HudScreensTests
+    {
+        // The statistics screen's question mark shows its tooltip bubble.
+        [Fact]
+        public void TheHeatmapTooltipShows() => InThePark.Run(nameof(TheHeatmapTooltipShows), () =>
+        {
+            Object.FindObjectOfType<MainHudBottomIcons>().UI_FinanceButton();
+            EngineLoop.RunFrames(5);
+            var heatmaps = ViewManager.Instance.GetActiveView<HeatmapsView>(ViewEnum.HeatmapsView);
+            StatTooltip tooltip = heatmaps.GetComponentsInChildren<StatTooltip>(true).Single();
+            var bubble = (GameObject)Field(tooltip, "bubble");
+            Assert.False(bubble.activeSelf);
+
+            heatmaps.UI_ShowHeatmapTooltip(tooltip);
+            EngineLoop.RunFrames(2);
+            Assert.True(bubble.activeSelf);
+            Assert.NotEqual("", ((Text)Field(tooltip, "tooltipName")).text);
+        });
+
+        // The rate popup (as the level-up flow opens it): a star tapped, then the rating sent.
+        [Fact]
+        public void AStarIsTappedInTheRatePopup() => InThePark.Run(nameof(AStarIsTappedInTheRatePopup), () =>
+        {
+            ViewManager.Instance.AddView(ViewEnum.ModalRateTheApp);
+            EngineLoop.RunFrames(3);
+            var rate = ViewManager.Instance.GetActiveView<RateTheAppPopupView>(ViewEnum.ModalRateTheApp);
+            var stars = (Image[])Field(rate, "stars");
+            Assert.Equal(5, stars.Length);
+
+            rate.UI_SelectStar(4);
+            Assert.Equal(new[] { false, false, false, false, true }, stars.Select(s => s.gameObject.activeSelf));
+            rate.UI_OnRateClicked();
+            EngineLoop.RunFrames(3);
+            Assert.True(PlayerNotificationPopupManager.Instance.HasDismissedRatePopup);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ModalRateTheApp));
+        });
+
+        // Edit mode starts in the normal tap mode: a first tap on a bench picks it up instead of storing it.
+        [Fact]
+        public void EditModePicksABuildingUpOnTheFirstTap() => InThePark.Run(nameof(EditModePicksABuildingUpOnTheFirstTap), () =>
+        {
+            World world = ParkManager.currentParkManager.GetWorld();
+            ParkEntity bench = Build("Prop_Bench", world.EntranceBlock.index.x + 1, world.EntranceBlock.index.y + 2);
+            Object.FindObjectOfType<MainHudBottomIcons>().UI_GoToParkEditorMode();
+            EngineLoop.RunFrames(10);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.EditModeHUDView));
+            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
+            Assert.False(editor.isFastTapOn);
+
+            Vector3 screen = Camera.main.WorldToScreenPoint(bench.gameObject.transform.position);
+            Input(editor, "OnTapHandler", new Vector2(screen.x, screen.y));
+            EngineLoop.RunFrames(3);
+            Assert.Contains(bench, ParkManager.currentPark.GetParkEntities());
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ParkEditorView));
+        });
+
+        // The terraform screen's fence menu: a second fence is chosen and drawn.
+        [Fact]
+        public void ASecondFenceIsChosenFromTheFenceMenuAndDrawn() => InThePark.Run(nameof(ASecondFenceIsChosenFromTheFenceMenuAndDrawn), () =>
+        {
+            Account.Instance.PlayerLevel = 7;   // fences open at level 7
+            Object.FindObjectOfType<MainHudBottomIcons>().UI_TerraformButton();
+            EngineLoop.RunFrames(10);
+            var terraform = ViewManager.Instance.GetActiveView<TerraformToolSelectionView>(ViewEnum.TerraformToolSelectionView);
+            var menu = (FenceMenu)Field(terraform, "fenceMenu");
+            terraform.UI_OpenMenu(menu);
+            TerraformFenceButton[] fences = menu.GetComponentsInChildren<TerraformFenceButton>();
+            TerraformFenceButton second = fences.First(f => f.FenceButtonID != TerraformToolSelectionView.selectedFenceTypeID);
+
+            terraform.UI_FenceTypeSelected(second);
+            Assert.Equal(second.FenceButtonID, TerraformToolSelectionView.selectedFenceTypeID);
+            Assert.False(menu.FenceMenuOpened);
+
+            // Drawn along two grass tiles beside the entrance by a press and a drag.
+            World world = ParkManager.currentParkManager.GetWorld();
+            int x = world.EntranceBlock.index.x + 3, y = world.EntranceBlock.index.y + 3;
+            Vector3 from = Camera.main.WorldToScreenPoint(Ground(x, y)), to = Camera.main.WorldToScreenPoint(Ground(x, y + 1));
+            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
+            Input(editor, "OnScreenInputHandler", new Vector2(from.x, from.y));
+            Input(editor, "OnDragHandler", new Vector2(from.x, from.y), new Vector2(to.x, to.y));
+            Assert.Equal(second.FenceButtonID, world[x, y].GetFenceID());
+            Assert.Equal(second.FenceButtonID, world[x, y + 1].GetFenceID());
+        });
+
+        static void Input(object editor, string handler, params object[] positions) =>
+            typeof(global::ParkEditor).GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(editor, positions);
+    }
+}
