@@ -1,89 +1,42 @@
-using System;
-using System.IO;
-using System.Reflection;
-using Evrivik.RCTM.Achievements;
-using Evrivik.RCTM.AI;
+using System.Linq;
 using Evrivik.RCTM.AI.Peeps;
-using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
-using Evrivik.RCTM.Player;
+using Evrivik.RCTM.ParkEditor;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Hub
 {
-    // Leaving the main park for the hub (MainHudBottomIcons' hub button): the park's systems are disposed, the park
-    // cleaned, and the hub's scene loads.
-    public class LeaveParkTests : IDisposable
+    // Leaving the start's park for the hub (the HUD's hub button): the park's systems are disposed, its guests stop,
+    // the world saved just before leaving is written, and the hub's scene loads without the park's landmark markers.
+    public class LeaveParkTests
     {
-        readonly string root = Directory.CreateTempSubdirectory("leave-").FullName;
-        readonly World world;
-
-        public LeaveParkTests()
-        {
-            EngineLoop.Reset();
-            ShippedResources.CopyTo(root);
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "PeepGeneration.json"), "[{}]");   // the peep spawner's settings
-            EngineLoop.ResourcesPath = root;
-            EngineLoop.PersistentDataPath = Path.Combine(root, "save");
-            SystemManager.Instance.CurrentGameStatus = GameStatus.ParkHub;   // the park wakes without its seasonal scene
-            SaveManager.isAllowedToSave = true;
-            SaveManager.StartSaveManager();
-            LandmarkDatabase.InitializeDatabase();
-            Account.Instance.LoadAccount();
-            Account.Instance.PlayerLevel = 10;   // past every landmark's unlock level
-            ParkManager.currentParkManager = null;
-            typeof(ParkManager).GetMethod("CreateParkManager", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            var go = new GameObject("Park");
-            go.SetActive(false);
-            var park = go.AddComponent<Park>();
-            typeof(Park).GetField("parkEntrance", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(park, go.AddComponent<ParkEntrance>());
-            typeof(Park).GetField("cinemascopeAnimator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(park, new GameObject("Cinemascope").AddComponent<Animator>());
-            go.SetActive(true);
-            SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
-            AchievementManager.Instance.Load();
-            LandmarksManager.Instance.Load();
-            world = ParkManager.currentParkManager.GetWorld();
-            world.InitializeParkTilesAndProps();
-            world.LoadWorld();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.ResourcesPath = null;
-            EngineLoop.PersistentDataPath = null;
-        }
-
         [Fact]
-        public void LeavingReachesTheHubWithoutBuildingTheLandmarkMarkers()
+        public void LeavingForTheHubStopsTheParkAndWritesItsWorld() => InThePark.Run(nameof(LeavingForTheHubStopsTheParkAndWritesItsWorld), () =>
         {
-            ParkManager.currentParkManager.GoToParkHub();
+            for (int f = 0; f < 3000 && Object.FindObjectsOfType<GuestPeepComponent>().Length == 0; f += 30) GameStart.Run(30);
+            GuestPeepComponent[] guests = Object.FindObjectsOfType<GuestPeepComponent>();
+            Assert.NotEmpty(guests);
+            // A path painted beside the entrance, then the terraform screen closed (the world is saved).
+            World world = ParkManager.currentParkManager.GetWorld();
+            int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y + 1;
+            string saved = SaveData<World, WorldSaveData>.LoadSaveData()?.worldBlockInfo;   // none yet in a new park
+            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
+            ParkManager.currentParkManager.GetCurrentParkEditor().addedPaths.Add(world[x, y]);
+            world.SetBlockTileType(Ground(x, y), ParkConstants.TileTextureType.Path);
+            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+            EventSystem.Dispatch(TerraformEditorEvent.WorldChanged);
 
+            ParkHubViewTests.ToTheHub();
             Assert.Equal(GameStatus.ParkHub, SystemManager.Instance.CurrentGameStatus);
             Assert.False(LandmarksIconMarkerManager.IsActive());
-        }
-
-        [Fact]
-        public void WorldSaveQueuedWhenLeavingIsWritten()
-        {
-            world.SaveWorld();
-            ParkManager.currentParkManager.GoToParkHub();
-            EngineLoop.RunFrames(2);
-
-            Assert.NotNull(SaveData<World, WorldSaveData>.LoadSaveData());
-        }
-
-        [Fact]
-        public void PeepsStopWhenTheParkIsCleaned()
-        {
-            var peep = new GameObject("peep", typeof(GuestPeepComponent));
-            peep.transform.SetParent(GameObject.Find("peepContainer").transform, false);
-
-            ParkManager.currentParkManager.GoToParkHub();
-
-            Assert.False(peep.GetComponent<GuestPeepComponent>().isActiveAndEnabled);
-        }
+            Assert.All(guests, guest => Assert.False(guest != null && guest.isActiveAndEnabled));
+            Assert.NotEqual(saved, SaveData<World, WorldSaveData>.LoadSaveData().worldBlockInfo);
+        });
     }
 }
