@@ -40,6 +40,7 @@ namespace Game.Tests.Landmarks
             mall.UI_Purchase(slot);
             EngineLoop.RunFrames(10);
             Assert.True((card.ownedCard?.amount ?? 0) > owned);
+            Assert.False(landmark.hasPurchase[slot]);   // the slot redrawn with its card now owned, its price pulsed
         });
 
         [Fact]
