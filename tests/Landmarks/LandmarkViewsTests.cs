@@ -15,8 +15,8 @@ using static Game.Tests.InThePark;
 namespace Game.Tests.Landmarks
 {
     // The landmarks' screens in a park entered by the game's own flow, with the screens' shipped content: the mall's
-    // slots show the day's cards and one is bought; the casino's wheel is built, a spin pays its slot and gives the
-    // spin button back.
+    // slots show the day's cards and one is bought; the casino's wheel is built, a spin pays its slot (a card slot's pack
+    // skipped and closed) and gives the spin button back.
     public class LandmarkViewsTests
     {
         [Fact]
@@ -65,6 +65,15 @@ namespace Game.Tests.Landmarks
             Assert.Equal(coins + (won.rewardType == CasinoRewardEnum.Coins ? (ulong)won.value : 0), Wallet.Instance.SoftCurrency);
             Assert.Equal(tickets + (won.rewardType == CasinoRewardEnum.Ticket ? (ulong)won.value : 0), Wallet.Instance.HardCurrency);
             Assert.Equal(hearts + (won.rewardType == CasinoRewardEnum.Heart ? (int)won.value : 0), Wallet.Instance.HeartCurrency);
+            CardOpening pack = Object.FindObjectOfType<CardOpening>();   // a card or pack slot: its pack, skipped and closed
+            Assert.Equal(won.rewardType >= CasinoRewardEnum.Card, pack != null);
+            if (pack != null)
+            {
+                pack.UI_Skip();
+                EngineLoop.RunFrames(60);
+                pack.UI_Close();
+                EngineLoop.RunFrames(60);
+            }
             Assert.True(spin.interactable);
         });
 
