@@ -64,15 +64,22 @@ namespace Game.Tests
             return ParkManager.currentPark.GetParkEntities().Last(e => e.parkEntityData == card);
         }
 
-        // The info panel view's prefab content that its blank placeholder can't hold: its small panel (a field of an
-        // abstract type), and its panels hidden until one is shown.
-        public static InfoPanelView InfoPanelPrefab()
+        // The tutorial's panels closed by taps on the ground, as a new player closes them.
+        public static void CloseTheTutorial()
         {
-            var infoPanel = Resources.Load<GameObject>("InfoPanelView").GetComponent<InfoPanelView>();
-            Field(infoPanel, "infoPanelSmall", Resources.Load<InfoPanelProps>("InfoPanelSmall"));
-            foreach (string panel in new[] { "infoPanelSmall", "infoPanelLarge", "infoPanelParkEntrance", "infoPanelProps" })
-                ((Component)Field(infoPanel, panel)).gameObject.SetActive(false);
-            return infoPanel;
+            for (int k = 0; k < 20 && TutorialManager.Instance.IsInSequence; k++) { EngineLoop.RunFrames(90); Tap(Ground(20, 50)); }
+            Assert.False(TutorialManager.Instance.IsInSequence);
+        }
+
+        // A touch as the input monitor hands it on (OnTap, OnDrag, ...), at screen points.
+        public static void Touch(string handler, params object[] args) => ((Delegate)typeof(InputSystem).GetField(handler, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
+
+        // A tap on the park at a world point.
+        public static void Tap(Vector3 at)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(at);
+            Touch("OnTap", new Vector2(screen.x, screen.y));
+            EngineLoop.RunFrames(5);
         }
 
         // A serialized field, read (or set) as the prefab or object holds it.

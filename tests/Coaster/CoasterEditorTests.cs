@@ -52,13 +52,6 @@ namespace Game.Tests.Coaster
 
         static void BuildTestRunAndLeave()
         {
-            // The prefabs' content that their blank placeholders can't hold: the info panel view's, the large panel's
-            // layout (a field of an abstract type), and the list card's cost part reading the card it is on.
-            var large = (InfoPanelCollectableEntities)Field(InfoPanelPrefab(), "infoPanelLarge");
-            Field(large, "panelLayoutGroup", large.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
-            var cardPrefab = (Component)Field(Resources.Load<GameObject>("SpecialInsertSelectionView").GetComponent<SpecialInsertSelectionView>(), "buildMenuCardUIPrefab");
-            Field(cardPrefab.GetComponent<CardCostUI>(), "cardUI", cardPrefab.GetComponent<CardUI>());
-
             // The coaster card dragged from the build menu beside the entrance and confirmed.
             World world = ParkManager.currentParkManager.GetWorld();
             var card = CardDatabase.GetCardByIdentificationName("Wooden_BYO");

@@ -36,9 +36,6 @@ namespace Game.Tests.Simulation
         static void Run()
         {
             CloseTheTutorial();
-            // The info panel view's prefab content, and its panels' price panels hidden until one is shown.
-            InfoPanelView infoPanel = InfoPanelPrefab();
-            foreach (string panel in new[] { "infoPanelLarge", "infoPanelParkEntrance" }) ((Image)Field(Field(infoPanel, panel), "priceTuningPanel")).gameObject.SetActive(false);
 
             // A path up from the entrance; beside it a ride and two shops of one kind, dragged from their cards.
             World world = ParkManager.currentParkManager.GetWorld();
@@ -110,20 +107,6 @@ namespace Game.Tests.Simulation
             Assert.Equal(entranceMax, saved.parkEntranceSaveData.currentPrice);
             Assert.Equal(max, saved.currentPrice[saved.identificationName.IndexOf("Flat_MerryGoRound")]);
             Assert.Equal(new[] { shopBrick.CurrentPrice, shopBrick.CurrentPrice, shopBrick.CurrentPrice }, saved.identificationName.Select((id, i) => (id, i)).Where(e => e.id == "Shop_Balloons").Select(e => saved.currentPrice[e.i]));
-        }
-
-        // The tutorial's panels closed by taps on the ground, as a new player closes them.
-        static void CloseTheTutorial()
-        {
-            for (int k = 0; k < 20 && TutorialManager.Instance.IsInSequence; k++) { EngineLoop.RunFrames(90); Tap(Ground(20, 50)); }
-            Assert.False(TutorialManager.Instance.IsInSequence);
-        }
-
-        static void Tap(Vector3 at)
-        {
-            Vector3 screen = Camera.main.WorldToScreenPoint(at);
-            ((Delegate)typeof(InputSystem).GetField("OnTap", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(new Vector2(screen.x, screen.y));
-            EngineLoop.RunFrames(5);
         }
 
         static InfoPanel Open(ParkEntity entity)

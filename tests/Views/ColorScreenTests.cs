@@ -35,7 +35,6 @@ namespace Game.Tests.Views
 
         static void Run()
         {
-            SupplyPrefabParts();
             ViewManager views = ViewManager.Instance;
 
             // A bench dragged from its card beside the entrance and confirmed.
@@ -56,18 +55,31 @@ namespace Game.Tests.Views
             views.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ColorSelectionButton();
             CancelTheColourScreenAndTap(bench);
 
-            // From the info panel that the tap opened.
+            // From the info panel that the tap opened, with a red card owned: the red card dragged up recolours the bench.
+            CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Color_Red"), 1));
             views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView).UI_ColorSelectionButton();
-            CancelTheColourScreenAndTap(bench);
+            CancelTheColourScreenAndTap(bench, "Color_Red");
         }
 
-        static void CancelTheColourScreenAndTap(ParkEntity bench)
+        static void CancelTheColourScreenAndTap(ParkEntity bench, string colour = null)
         {
             ViewManager views = ViewManager.Instance;
             EngineLoop.RunFrames(3);
             var colours = views.GetActiveView<ColorSelectionHUDView>(ViewEnum.ColorSelectionHUDView);
             Assert.NotNull(colours);
             Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));
+            if (colour != null)
+            {
+                BuildMenuCardUI card = colours.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == colour);
+                Vector2 at = new Vector2(card.transform.position.x, card.transform.position.y);
+                Touch("OnScreenInputOnUI", card.gameObject, at);
+                Touch("OnUiDrag", at, at + new Vector2(0, 200));
+                var component = (ParkEntityComponent)Field(colours, "currentParkEntityComponent");
+                var part = (EntityColorParts)Field(colours, "currentSelectedPart");
+                var filter = (CoasterColorPartFilters)Field(colours, "currentFilter");
+                Assert.Equal(colour, component.GetCustomColorId(part, filter));
+                Assert.False(component.IsDefaultColor(part, filter));
+            }
             colours.UI_CancelButton();
             EngineLoop.RunFrames(3);
             Assert.False(views.IsActiveView(ViewEnum.ColorSelectionHUDView));
@@ -76,19 +88,6 @@ namespace Game.Tests.Views
             typeof(global::ParkEditor).GetMethod("OnTapHandler", Fields).Invoke(ParkManager.currentParkManager.GetCurrentParkEditor(), new object[] { new Vector2(screen.x, screen.y) });
             EngineLoop.RunFrames(3);
             Assert.True(views.IsActiveView(ViewEnum.InfoPanelView));
-        }
-
-        // What the screens' prefabs hold and the blank placeholders don't: the info panel's small panel (its field
-        // names the abstract panel type) and its panels hidden until one is shown, the colour screen's three part
-        // buttons, and the colour card's cost part pointing at its own card.
-        static void SupplyPrefabParts()
-        {
-            InfoPanelPrefab();
-            var colours = Resources.Load<GameObject>("ColorSelectionHUDView").GetComponent<ColorSelectionHUDView>();
-            typeof(ColorSelectionHUDView).GetField("categoryButtons", Fields).SetValue(colours,
-                Enumerable.Range(0, 3).Select(i => Resources.Load<GameObject>("Views/ColorPartButton" + i).GetComponent<ColorPartButton>()).ToArray());
-            var colourCard = (BuildMenuCardUI)typeof(ColorSelectionHUDView).GetField("buildMenuCardUIPrefab", Fields).GetValue(colours);
-            typeof(CardCostUI).GetField("cardUI", Fields).SetValue(colourCard.GetComponent<CardCostUI>(), colourCard);
         }
     }
 }

@@ -1,0 +1,53 @@
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+using static Game.Tests.InThePark;
+
+namespace Game.Tests.Cards
+{
+    // The screens that show cards, in a new player's park entered as the start program enters it, on the shipped
+    // prefabs (each test in a process of its own, as a park's entry leaves the game's process-wide state behind it).
+    public class CardScreensTests
+    {
+        // J09, J32: the build menu opened from the HUD's build button lists its cards with their costs; the bench's card,
+        // held and dragged up onto the park, places a bench that the confirm button builds.
+        [Fact]
+        public void ACardDraggedFromTheBuildMenuIsPlaced() => InThePark.Run(nameof(ACardDraggedFromTheBuildMenuIsPlaced), () =>
+        {
+            CloseTheTutorial();
+            Wallet.Instance.AddSoftCurrency(5000);
+            CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Resto_Burger"), 1));
+            ((MainHudBottomIcons)Field(ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_BuildButton();
+            EngineLoop.RunFrames(60);
+            var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
+            menu.GetComponentsInChildren<CategoryButton>().Single(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
+            EngineLoop.RunFrames(60);
+            var cards = menu.GetComponentsInChildren<BuildMenuCardUI>();
+            Assert.True(cards.Length > 1, "cards: " + cards.Length);
+            Assert.All(cards, c => Assert.NotNull(c.entity));
+            var second = cards[1];
+            Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.StringFormatGameCurrency(second.GetPlacingCost()), ((Text)Field(second.GetComponent<CardCostUI>(), "cost")).text);
+
+            // The first card held and dragged up onto the park, then confirmed.
+            BuildMenuCardUI first = cards[0];
+            int before = ParkManager.currentPark.GetParkEntities().Count;
+            Vector3 screen = Camera.main.WorldToScreenPoint(Ground(30, 40));
+            Touch("OnScreenInputOnUI", first.gameObject, new Vector2(first.transform.position.x, first.transform.position.y));
+            Touch("OnUiDrag", new Vector2(first.transform.position.x, first.transform.position.y), new Vector2(screen.x, screen.y));
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(before + 1, ParkManager.currentPark.GetParkEntities().Count);
+            Assert.Equal(first.entity, ParkManager.currentPark.GetParkEntities().Last().parkEntityData);
+        });
+    }
+}
