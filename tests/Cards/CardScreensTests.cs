@@ -2,6 +2,8 @@ using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.UI;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
@@ -11,6 +13,8 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 using static Game.Tests.InThePark;
+using EventSystem = Evrivik.RCTM.Events.EventSystem;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests.Cards
 {
@@ -48,6 +52,26 @@ namespace Game.Tests.Cards
             EngineLoop.RunFrames(10);
             Assert.Equal(before + 1, ParkManager.currentPark.GetParkEntities().Count);
             Assert.Equal(first.entity, ParkManager.currentPark.GetParkEntities().Last().parkEntityData);
+        });
+
+        // J30: a pack given to the player opens in its ceremony; tapped through, the recap shows each of its cards, and
+        // the ceremony closes.
+        [Fact]
+        public void APackOpensWithItsCardsShown() => InThePark.Run(nameof(APackOpensWithItsCardsShown), () =>
+        {
+            var pack = new CardPack();
+            pack.Generate(CardPack.GetCardPackOfPackId("CardPack_01"));
+            EventSystem.Dispatch(UIEvent.OpenPackPressed, new object[] { pack, false });
+            CardOpening ceremony = null;
+            for (int k = 0; k < 60 && (ceremony = Object.FindObjectOfType<CardOpening>()) == null; k++) EngineLoop.RunFrames(5);
+            for (int k = 0; k < 200 && !((Button)Field(ceremony, "okButton")).gameObject.activeSelf; k++) { ceremony.OpenPackCeremonyClickCallback(); EngineLoop.RunFrames(10); }
+            var shown = ceremony.GetComponentsInChildren<OpeningCardUI>().Select(c => c.entity.identificationName).ToList();
+            Assert.NotEmpty(shown);
+            Assert.Equal(Enumerable.Range(0, pack.GetCardsCount()).Select(i => pack.GetCardsAt(i).entityData.identificationName).OrderBy(n => n), shown.OrderBy(n => n));
+            ceremony.UI_Close();
+            EngineLoop.RunFrames(60);
+            Assert.Null(Object.FindObjectOfType<CardOpening>());
+            Assert.False(CardInventory.ceremonyLock);
         });
     }
 }
