@@ -2,6 +2,7 @@ using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.GeneratedEnums;
@@ -30,12 +31,7 @@ namespace Game.Tests.Cards
             CloseTheTutorial();
             Wallet.Instance.AddSoftCurrency(5000);
             CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Resto_Burger"), 1));
-            ((MainHudBottomIcons)Field(ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_BuildButton();
-            EngineLoop.RunFrames(60);
-            var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
-            menu.GetComponentsInChildren<CategoryButton>().Single(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
-            EngineLoop.RunFrames(60);
-            var cards = menu.GetComponentsInChildren<BuildMenuCardUI>();
+            var cards = OpenServices();
             Assert.True(cards.Length > 1, "cards: " + cards.Length);
             Assert.All(cards, c => Assert.NotNull(c.entity));
             var second = cards[1];
@@ -53,6 +49,17 @@ namespace Game.Tests.Cards
             Assert.Equal(before + 1, ParkManager.currentPark.GetParkEntities().Count);
             Assert.Equal(first.entity, ParkManager.currentPark.GetParkEntities().Last().parkEntityData);
         });
+
+        // The build menu opened from the HUD's build button, its services' cards shown.
+        static BuildMenuCardUI[] OpenServices()
+        {
+            ((MainHudBottomIcons)Field(ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_BuildButton();
+            EngineLoop.RunFrames(60);
+            var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
+            menu.GetComponentsInChildren<CategoryButton>().Single(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
+            EngineLoop.RunFrames(60);
+            return menu.GetComponentsInChildren<BuildMenuCardUI>();
+        }
 
         // J30: a pack given to the player opens in its ceremony; tapped through, the recap shows each of its cards, and
         // the ceremony closes.
@@ -72,6 +79,31 @@ namespace Game.Tests.Cards
             EngineLoop.RunFrames(60);
             Assert.Null(Object.FindObjectOfType<CardOpening>());
             Assert.False(CardInventory.ceremonyLock);
+        });
+
+        // J31: the big card opened from the build menu's card upgrades it in its ceremony; the inventory is saved with the
+        // new level, as a restart reads it, and the ceremony closes.
+        [Fact]
+        public void AnUpgradeIsSavedAndSurvivesARestart() => InThePark.Run(nameof(AnUpgradeIsSavedAndSurvivesARestart), () =>
+        {
+            CloseTheTutorial();
+            Wallet.Instance.AddSoftCurrency(5000);
+            var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
+            CardInventory.Instance.AddCard(new OwnedCard(burger, 3));
+            BuildMenuCardUI card = OpenServices().Single(c => c.entity == burger);
+            card.UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_UpgradeButtonClick();
+            EngineLoop.RunFrames(10);
+            var ceremony = Object.FindObjectOfType<CardUpgrade>();
+            for (int k = 0; k < 100 && !ceremony.okButton.gameObject.activeSelf; k++) { ceremony.UI_Skip(); EngineLoop.RunFrames(10); }
+            ceremony.UI_Close();
+            EngineLoop.RunFrames(30);
+            Assert.Null(Object.FindObjectOfType<CardUpgrade>());
+            Assert.False(CardInventory.ceremonyLock);
+            CardInventorySaveData saved = SaveData<CardInventory, CardInventorySaveData>.LoadSaveData(false, null);
+            int i = saved.parkIDs.IndexOf("Resto_Burger");
+            Assert.Equal((2, 1), (saved.levels[i], saved.amounts[i]));
         });
     }
 }
