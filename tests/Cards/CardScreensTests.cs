@@ -5,6 +5,7 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.UI;
+using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
@@ -104,6 +105,35 @@ namespace Game.Tests.Cards
             CardInventorySaveData saved = SaveData<CardInventory, CardInventorySaveData>.LoadSaveData(false, null);
             int i = saved.parkIDs.IndexOf("Resto_Burger");
             Assert.Equal((2, 1), (saved.levels[i], saved.amounts[i]));
+        });
+
+        // J40: at the trading fair (level 2), ten commons of a card are traded from its big card's trade button for the
+        // rare of the fair's draw that the popup shows, for two hearts.
+        [Fact]
+        public void ATradeAtTheTradingFairGoesThrough() => InThePark.Run(nameof(ATradeAtTheTradingFairGoesThrough), () =>
+        {
+            CloseTheTutorial();
+            Account.Instance.AddXP(100);   // level 2, where the fair opens
+            EngineLoop.RunFrames(30);
+            var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
+            CardInventory.Instance.AddCard(new OwnedCard(burger, 12));
+            Wallet.Instance.AddHeartCurrency(5);
+            int hearts = Wallet.Instance.HeartCurrency, rares = CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount);
+            EventSystem.Dispatch(GameStateEvent.TradingFairLandmarkState, null);
+            ViewManager.Instance.AddView((int)ViewEnum.TradingFair, null);
+            EngineLoop.RunFrames(60);
+            var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
+            menu.GetComponentsInChildren<CategoryButton>().Single(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
+            EngineLoop.RunFrames(60);
+            menu.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity == burger).UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_TradeButtonClick();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<TradingFairTradePopupView>(ViewEnum.TradingFairTradePopupView).UI_TradeCard();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(2, burger.ownedCard.amount);
+            Assert.Equal(hearts - 2, Wallet.Instance.HeartCurrency);
+            Assert.Equal(rares + 1, CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount));
         });
     }
 }
