@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
@@ -105,6 +106,22 @@ namespace Game.Tests.Coaster
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.CoasterBuildingView));
             Assert.Equal(global::ParkEditor.ParkState.RegularMode, global::ParkEditor.GetCurrentParkState());
             Assert.True(coaster.IsOpen);
+
+            // J19: its blueprints from the customise view: the list shows the coaster's blueprint cards, and the first one applied
+            // replaces the track.
+            Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.gameObject.transform.position));
+            EngineLoop.RunFrames(5);
+            ((InfoPanelCollectableEntities)Field(ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "infoPanelLarge")).UI_CoasterCustomizeButton();
+            EngineLoop.RunFrames(5);
+            ViewManager.Instance.GetActiveView<CoasterCustomizeView>(ViewEnum.CoasterCustomizeView).UI_GoToBlueprintView();
+            EngineLoop.RunFrames(60);
+            var blueprints = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView).GetComponentsInChildren<BuildMenuCardUI>();
+            Assert.NotEmpty(blueprints);
+            Assert.All(blueprints, b => Assert.True(b.entity is BlueprintCoasterData));
+            float before = coaster.SplineComp.CalculateLength();
+            blueprints[0].UI_ApplyBlueprint();
+            EngineLoop.RunFrames(60);
+            Assert.NotEqual(before, coaster.SplineComp.CalculateLength(), 0);   // the blueprint's track in place of the one built
         }
     }
 }
