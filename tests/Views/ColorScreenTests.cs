@@ -20,9 +20,11 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Views
 {
-    // The colour screen, in a park entered by the game's own flow: it opens for a placed bench from the park editor's
-    // colour button and from the info panel's, closes by its cancel button, and the park takes a tap on the bench after
-    // it. A park's entry leaves the game's process-wide state behind it, so the test runs in a process of its own.
+    // A placed bench's colour screen and info panel, in a park entered by the game's own flow (J14, J12, J10): the colour
+    // screen opens from the park editor's colour button and from the info panel's, recolours the bench with an owned
+    // card, closes by its cancel button, and the park takes a tap on the bench after it; the info panel's path button
+    // paves under the bench, its move button moves it, and its back button closes it. A park's entry leaves the game's
+    // process-wide state behind it, so the test runs in a process of its own.
     public class ColorScreenTests
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -59,6 +61,29 @@ namespace Game.Tests.Views
             CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Color_Red"), 1));
             views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView).UI_ColorSelectionButton();
             CancelTheColourScreenAndTap(bench, "Color_Red");
+
+            // J12: the props panel's path button paves under the bench.
+            var panel = views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
+            var props = (InfoPanelProps)Field(panel, "infoPanelProps");
+            Assert.True(props.gameObject.activeSelf);
+            bool paved = bench.hasPathTextureBase;
+            props.UI_OnPathToggleButtonPressed();
+            EngineLoop.RunFrames(3);
+            Assert.NotEqual(paved, bench.hasPathTextureBase);
+
+            // J10: its move button takes the bench into the park editor, whose cancel button ends the move.
+            panel.UI_MoveButtonPressed();
+            EngineLoop.RunFrames(3);
+            Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));
+            views.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_CancelButton();
+            EngineLoop.RunFrames(5);
+            Assert.Equal(global::ParkEditor.ParkState.RegularMode, global::ParkEditor.GetCurrentParkState());
+
+            // Tapped again, the panel opens and its back button closes it.
+            Tap(bench.gameObject.transform.position);
+            views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView).OnBackButtonPressedCallBack();
+            EngineLoop.RunFrames(3);
+            Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));
         }
 
         static void CancelTheColourScreenAndTap(ParkEntity bench, string colour = null)
