@@ -101,6 +101,12 @@ namespace Game.Tests.Simulation
             Assert.Equal(entranceMax, entrance.GetCurrentPrice());
             Assert.Equal(EntrancePriceBonusTypeEnum.TooExpensive, entrance.GetPriceBonusRatioStatus());
 
+            // J28: at the level that unlocks it, the panel's fireworks button opens the fireworks show.
+            Account.Instance.AddXP(PlayerLevel.GetPreviousXpNeeded(MarketingCampaignsManager.Instance.GetLevelToUnlockHeartCurrency));
+            entrancePanel.UI_StartFireworkShow();
+            EngineLoop.RunFrames(5);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.FireworkShowView));
+
             // The park's save holds the prices.
             EngineLoop.RunFrames(5);
             ParkSaveData saved = SaveData<Park, ParkSaveData>.LoadSaveData(false, null);
