@@ -51,10 +51,10 @@ namespace Game.Tests.Cards
             Assert.Equal(first.entity, ParkManager.currentPark.GetParkEntities().Last().parkEntityData);
         });
 
-        // The build menu opened from the HUD's build button, its services' cards shown.
-        static BuildMenuCardUI[] OpenServices()
+        // The build menu opened from the HUD's build button (or by a landmark), its services' cards shown.
+        static BuildMenuCardUI[] OpenServices(System.Action open = null)
         {
-            ((MainHudBottomIcons)Field(ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_BuildButton();
+            (open ?? ((MainHudBottomIcons)Field(ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_BuildButton)();
             EngineLoop.RunFrames(60);
             var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
             menu.GetComponentsInChildren<CategoryButton>().Single(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
@@ -119,13 +119,8 @@ namespace Game.Tests.Cards
             CardInventory.Instance.AddCard(new OwnedCard(burger, 12));
             Wallet.Instance.AddHeartCurrency(5);
             int hearts = Wallet.Instance.HeartCurrency, rares = CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount);
-            EventSystem.Dispatch(GameStateEvent.TradingFairLandmarkState, null);
-            ViewManager.Instance.AddView((int)ViewEnum.TradingFair, null);
-            EngineLoop.RunFrames(60);
-            var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
-            menu.GetComponentsInChildren<CategoryButton>().Single(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
-            EngineLoop.RunFrames(60);
-            menu.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity == burger).UI_ButtonTapped();
+            OpenServices(() => { EventSystem.Dispatch(GameStateEvent.TradingFairLandmarkState, null); ViewManager.Instance.AddView((int)ViewEnum.TradingFair, null); })
+                .Single(c => c.entity == burger).UI_ButtonTapped();
             EngineLoop.RunFrames(10);
             ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_TradeButtonClick();
             EngineLoop.RunFrames(10);
@@ -134,6 +129,24 @@ namespace Game.Tests.Cards
             Assert.Equal(2, burger.ownedCard.amount);
             Assert.Equal(hearts - 2, Wallet.Instance.HeartCurrency);
             Assert.Equal(rares + 1, CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount));
+        });
+
+        // J39: at the heliport, an owned card's big card sends the helicopter to fetch copies of it, for its hearts.
+        [Fact]
+        public void TheHelicopterIsSentForACard() => InThePark.Run(nameof(TheHelicopterIsSentForACard), () =>
+        {
+            CloseTheTutorial();
+            Wallet.Instance.AddHeartCurrency(20);
+            var iceCream = CardDatabase.GetCardByIdentificationName("Resto_IceCream");
+            CardInventory.Instance.AddCard(new OwnedCard(iceCream, 1));
+            OpenServices(() => { EventSystem.Dispatch(GameStateEvent.HeliportLandmarkState); ViewManager.Instance.AddView(ViewEnum.HelicopterView, null); EngineLoop.RunFrames(30); })
+                .Single(c => c.entity == iceCream).UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            int hearts = Wallet.Instance.HeartCurrency;
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_HeliportButtonClick();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(Heliport.HeliportViewState.InProgress, LandmarksManager.Instance.Heliport.CurrentState);
+            Assert.True(Wallet.Instance.HeartCurrency < hearts);
         });
     }
 }
