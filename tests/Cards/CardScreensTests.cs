@@ -24,8 +24,9 @@ namespace Game.Tests.Cards
     // prefabs (each test in a process of its own, as a park's entry leaves the game's process-wide state behind it).
     public class CardScreensTests
     {
-        // J09, J32: the build menu opened from the HUD's build button lists its cards with their costs; the bench's card,
-        // held and dragged up onto the park, places a bench that the confirm button builds.
+        // J09, J32: the build menu opened from the HUD's build button lists its cards with their costs; a card held and
+        // dragged up onto the park places its building, which the confirm button builds and its big card's magnifying
+        // glass locates.
         [Fact]
         public void ACardDraggedFromTheBuildMenuIsPlaced() => InThePark.Run(nameof(ACardDraggedFromTheBuildMenuIsPlaced), () =>
         {
@@ -48,7 +49,19 @@ namespace Game.Tests.Cards
             ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
             EngineLoop.RunFrames(10);
             Assert.Equal(before + 1, ParkManager.currentPark.GetParkEntities().Count);
-            Assert.Equal(first.entity, ParkManager.currentPark.GetParkEntities().Last().parkEntityData);
+            ParkEntity placed = ParkManager.currentPark.GetParkEntities().Last();
+            Assert.Equal(first.entity, placed.parkEntityData);
+
+            // Its big card's magnifying glass locates it: the info panel opens on it, with the locator's arrows.
+            OpenServices().Single(c => c.entity == first.entity).UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_MagnifyingGlassClick();
+            EngineLoop.RunFrames(30);
+            var panel = ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
+            Assert.Equal(placed, Field(Field(panel, "currentActiveInfoPanel"), "currentParkEntity"));
+            panel.UI_LocatorArrowPressed(true);
+            EngineLoop.RunFrames(10);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.InfoPanelView));
         });
 
         // The build menu opened from the HUD's build button (or by a landmark), its services' cards shown.
@@ -57,7 +70,7 @@ namespace Game.Tests.Cards
             (open ?? ((MainHudBottomIcons)Field(ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_BuildButton)();
             EngineLoop.RunFrames(60);
             var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
-            menu.GetComponentsInChildren<CategoryButton>().Single(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
+            menu.GetComponentsInChildren<CategoryButton>().First(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
             EngineLoop.RunFrames(60);
             return menu.GetComponentsInChildren<BuildMenuCardUI>();
         }
