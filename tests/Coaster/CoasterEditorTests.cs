@@ -19,9 +19,9 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Coaster
 {
-    // The coaster builder driven from the park as a user drives it (J16, J17, J18): a new player enters the park, places
-    // a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
-    // test-runs it, adds an insert, test-runs it again and leaves. A park's entry leaves the game's process-wide state
+    // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19): a new player enters the park,
+    // places a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
+    // test-runs it, adds an insert, test-runs it again, puts a modifier on its train, leaves, and applies a blueprint. A park's entry leaves the game's process-wide state
     // behind it, so the test runs in a test process of its own (a new process's state).
     public class CoasterEditorTests
     {
@@ -100,6 +100,16 @@ namespace Game.Tests.Coaster
             builder.UI_RunTest();
             EngineLoop.RunFrames(30);
             Assert.NotEqual(firstRun, (brick.Excitement, brick.Intensity, brick.Nausea));
+
+            // The train modifiers' list checks the coaster's train card; the modifier's card tapped puts it on the train.
+            builder.UI_TrainModifier();
+            EngineLoop.RunFrames(3);
+            var trains = ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(ViewEnum.SpecialInsertSelectionView).GetComponentsInChildren<BuildMenuCardUI>()
+                .Where(c => c.entity is CoasterTrainData || c.entity is CoasterTrainModifierData).ToList();
+            Assert.Equal(new[] { true, false }, trains.Select(c => ((Component)Field(c, "greenCheckmark")).gameObject.activeSelf));
+            trains[1].BuildEntity();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(trains[1].entity, Field(brick, "coasterTrainModifierData"));
 
             builder.UI_EINResultsValidateButton();
             EngineLoop.RunFrames(10);
