@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
@@ -18,9 +19,9 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Coaster
 {
-    // The coaster builder driven from the park as a user drives it (J16, J17, J18): a new player enters the park, places
-    // a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
-    // test-runs it, adds an insert, test-runs it again and leaves. A park's entry leaves the game's process-wide state
+    // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19): a new player enters the park,
+    // places a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
+    // test-runs it, adds an insert, test-runs it again, puts a modifier on its train, leaves, and applies a blueprint. A park's entry leaves the game's process-wide state
     // behind it, so the test runs in a test process of its own (a new process's state).
     public class CoasterEditorTests
     {
@@ -52,13 +53,6 @@ namespace Game.Tests.Coaster
 
         static void BuildTestRunAndLeave()
         {
-            // The prefabs' content that their blank placeholders can't hold: the info panel view's, the large panel's
-            // layout (a field of an abstract type), and the list card's cost part reading the card it is on.
-            var large = (InfoPanelCollectableEntities)Field(InfoPanelPrefab(), "infoPanelLarge");
-            Field(large, "panelLayoutGroup", large.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
-            var cardPrefab = (Component)Field(Resources.Load<GameObject>("SpecialInsertSelectionView").GetComponent<SpecialInsertSelectionView>(), "buildMenuCardUIPrefab");
-            Field(cardPrefab.GetComponent<CardCostUI>(), "cardUI", cardPrefab.GetComponent<CardUI>());
-
             // The coaster card dragged from the build menu beside the entrance and confirmed.
             World world = ParkManager.currentParkManager.GetWorld();
             var card = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
@@ -107,11 +101,37 @@ namespace Game.Tests.Coaster
             EngineLoop.RunFrames(30);
             Assert.NotEqual(firstRun, (brick.Excitement, brick.Intensity, brick.Nausea));
 
+            // The train modifiers' list checks the coaster's train card; the modifier's card tapped puts it on the train.
+            builder.UI_TrainModifier();
+            EngineLoop.RunFrames(3);
+            var trains = ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(ViewEnum.SpecialInsertSelectionView).GetComponentsInChildren<BuildMenuCardUI>()
+                .Where(c => c.entity is CoasterTrainData || c.entity is CoasterTrainModifierData).ToList();
+            Assert.Equal(new[] { true, false }, trains.Select(c => ((Component)Field(c, "greenCheckmark")).gameObject.activeSelf));
+            trains[1].BuildEntity();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(trains[1].entity, Field(brick, "coasterTrainModifierData"));
+
             builder.UI_EINResultsValidateButton();
             EngineLoop.RunFrames(10);
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.CoasterBuildingView));
             Assert.Equal(global::ParkEditor.ParkState.RegularMode, global::ParkEditor.GetCurrentParkState());
             Assert.True(coaster.IsOpen);
+
+            // J19: its blueprints from the customise view: the list shows the coaster's blueprint cards, and the first one applied
+            // replaces the track.
+            Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.gameObject.transform.position));
+            EngineLoop.RunFrames(5);
+            ((InfoPanelCollectableEntities)Field(ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "infoPanelLarge")).UI_CoasterCustomizeButton();
+            EngineLoop.RunFrames(5);
+            ViewManager.Instance.GetActiveView<CoasterCustomizeView>(ViewEnum.CoasterCustomizeView).UI_GoToBlueprintView();
+            EngineLoop.RunFrames(60);
+            var blueprints = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView).GetComponentsInChildren<BuildMenuCardUI>();
+            Assert.NotEmpty(blueprints);
+            Assert.All(blueprints, b => Assert.True(b.entity is BlueprintCoasterData));
+            float before = coaster.SplineComp.CalculateLength();
+            blueprints[0].UI_ApplyBlueprint();
+            EngineLoop.RunFrames(60);
+            Assert.NotEqual(before, coaster.SplineComp.CalculateLength(), 0);   // the blueprint's track in place of the one built
         }
     }
 }

@@ -20,9 +20,11 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Views
 {
-    // The colour screen, in a park entered by the game's own flow: it opens for a placed bench from the park editor's
-    // colour button and from the info panel's, closes by its cancel button, and the park takes a tap on the bench after
-    // it. A park's entry leaves the game's process-wide state behind it, so the test runs in a process of its own.
+    // A placed bench's colour screen and info panel, in a park entered by the game's own flow (J14, J12, J10): the colour
+    // screen opens from the park editor's colour button and from the info panel's, recolours the bench with an owned
+    // card, closes by its cancel button, and the park takes a tap on the bench after it; the info panel's path button
+    // paves under the bench, its move button moves it, and its back button closes it. A park's entry leaves the game's
+    // process-wide state behind it, so the test runs in a process of its own.
     public class ColorScreenTests
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -35,7 +37,6 @@ namespace Game.Tests.Views
 
         static void Run()
         {
-            SupplyPrefabParts();
             ViewManager views = ViewManager.Instance;
 
             // A bench dragged from its card beside the entrance and confirmed.
@@ -56,18 +57,54 @@ namespace Game.Tests.Views
             views.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ColorSelectionButton();
             CancelTheColourScreenAndTap(bench);
 
-            // From the info panel that the tap opened.
+            // From the info panel that the tap opened, with a red card owned: the red card dragged up recolours the bench.
+            CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Color_Red"), 1));
             views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView).UI_ColorSelectionButton();
-            CancelTheColourScreenAndTap(bench);
+            CancelTheColourScreenAndTap(bench, "Color_Red");
+
+            // J12: the props panel's path button paves under the bench.
+            var panel = views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
+            var props = (InfoPanelProps)Field(panel, "infoPanelProps");
+            Assert.True(props.gameObject.activeSelf);
+            bool paved = bench.hasPathTextureBase;
+            props.UI_OnPathToggleButtonPressed();
+            EngineLoop.RunFrames(3);
+            Assert.NotEqual(paved, bench.hasPathTextureBase);
+
+            // J10: its move button takes the bench into the park editor, whose cancel button ends the move.
+            panel.UI_MoveButtonPressed();
+            EngineLoop.RunFrames(3);
+            Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));
+            views.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_CancelButton();
+            EngineLoop.RunFrames(5);
+            Assert.Equal(global::ParkEditor.ParkState.RegularMode, global::ParkEditor.GetCurrentParkState());
+
+            // Tapped again, the panel opens and its back button closes it.
+            Tap(bench.gameObject.transform.position);
+            views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView).OnBackButtonPressedCallBack();
+            EngineLoop.RunFrames(3);
+            Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));
         }
 
-        static void CancelTheColourScreenAndTap(ParkEntity bench)
+        static void CancelTheColourScreenAndTap(ParkEntity bench, string colour = null)
         {
             ViewManager views = ViewManager.Instance;
             EngineLoop.RunFrames(3);
             var colours = views.GetActiveView<ColorSelectionHUDView>(ViewEnum.ColorSelectionHUDView);
             Assert.NotNull(colours);
             Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));
+            if (colour != null)
+            {
+                BuildMenuCardUI card = colours.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == colour);
+                Vector2 at = new Vector2(card.transform.position.x, card.transform.position.y);
+                Touch("OnScreenInputOnUI", card.gameObject, at);
+                Touch("OnUiDrag", at, at + new Vector2(0, 200));
+                var component = (ParkEntityComponent)Field(colours, "currentParkEntityComponent");
+                var part = (EntityColorParts)Field(colours, "currentSelectedPart");
+                var filter = (CoasterColorPartFilters)Field(colours, "currentFilter");
+                Assert.Equal(colour, component.GetCustomColorId(part, filter));
+                Assert.False(component.IsDefaultColor(part, filter));
+            }
             colours.UI_CancelButton();
             EngineLoop.RunFrames(3);
             Assert.False(views.IsActiveView(ViewEnum.ColorSelectionHUDView));
@@ -76,19 +113,6 @@ namespace Game.Tests.Views
             typeof(global::ParkEditor).GetMethod("OnTapHandler", Fields).Invoke(ParkManager.currentParkManager.GetCurrentParkEditor(), new object[] { new Vector2(screen.x, screen.y) });
             EngineLoop.RunFrames(3);
             Assert.True(views.IsActiveView(ViewEnum.InfoPanelView));
-        }
-
-        // What the screens' prefabs hold and the blank placeholders don't: the info panel's small panel (its field
-        // names the abstract panel type) and its panels hidden until one is shown, the colour screen's three part
-        // buttons, and the colour card's cost part pointing at its own card.
-        static void SupplyPrefabParts()
-        {
-            InfoPanelPrefab();
-            var colours = Resources.Load<GameObject>("ColorSelectionHUDView").GetComponent<ColorSelectionHUDView>();
-            typeof(ColorSelectionHUDView).GetField("categoryButtons", Fields).SetValue(colours,
-                Enumerable.Range(0, 3).Select(i => Resources.Load<GameObject>("Views/ColorPartButton" + i).GetComponent<ColorPartButton>()).ToArray());
-            var colourCard = (BuildMenuCardUI)typeof(ColorSelectionHUDView).GetField("buildMenuCardUIPrefab", Fields).GetValue(colours);
-            typeof(CardCostUI).GetField("cardUI", Fields).SetValue(colourCard.GetComponent<CardCostUI>(), colourCard);
         }
     }
 }

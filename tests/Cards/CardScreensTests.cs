@@ -1,0 +1,165 @@
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.UI;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+using static Game.Tests.InThePark;
+using EventSystem = Evrivik.RCTM.Events.EventSystem;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests.Cards
+{
+    // The screens that show cards, in a new player's park entered as the start program enters it, on the shipped
+    // prefabs (each test in a process of its own, as a park's entry leaves the game's process-wide state behind it).
+    public class CardScreensTests
+    {
+        // J09, J32: the build menu opened from the HUD's build button lists its cards with their costs; a card held and
+        // dragged up onto the park places its building, which the confirm button builds and its big card's magnifying
+        // glass locates.
+        [Fact]
+        public void ACardDraggedFromTheBuildMenuIsPlaced() => InThePark.Run(nameof(ACardDraggedFromTheBuildMenuIsPlaced), () =>
+        {
+            CloseTheTutorial();
+            Wallet.Instance.AddSoftCurrency(5000);
+            CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Resto_Burger"), 1));
+            var cards = OpenServices();
+            Assert.True(cards.Length > 1, "cards: " + cards.Length);
+            Assert.All(cards, c => Assert.NotNull(c.entity));
+            var second = cards[1];
+            Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.StringFormatGameCurrency(second.GetPlacingCost()), ((Text)Field(second.GetComponent<CardCostUI>(), "cost")).text);
+
+            // The first card held and dragged up onto the park, then confirmed.
+            BuildMenuCardUI first = cards[0];
+            int before = ParkManager.currentPark.GetParkEntities().Count;
+            Vector3 screen = Camera.main.WorldToScreenPoint(Ground(30, 40));
+            Touch("OnScreenInputOnUI", first.gameObject, new Vector2(first.transform.position.x, first.transform.position.y));
+            Touch("OnUiDrag", new Vector2(first.transform.position.x, first.transform.position.y), new Vector2(screen.x, screen.y));
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(before + 1, ParkManager.currentPark.GetParkEntities().Count);
+            ParkEntity placed = ParkManager.currentPark.GetParkEntities().Last();
+            Assert.Equal(first.entity, placed.parkEntityData);
+
+            // Its big card's magnifying glass locates it: the info panel opens on it, with the locator's arrows.
+            OpenServices().Single(c => c.entity == first.entity).UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_MagnifyingGlassClick();
+            EngineLoop.RunFrames(30);
+            var panel = ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
+            Assert.Equal(placed, Field(Field(panel, "currentActiveInfoPanel"), "currentParkEntity"));
+            panel.UI_LocatorArrowPressed(true);
+            EngineLoop.RunFrames(10);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.InfoPanelView));
+        });
+
+        // The build menu opened from the HUD's build button (or by a landmark), its services' cards shown.
+        static BuildMenuCardUI[] OpenServices(System.Action open = null)
+        {
+            (open ?? ((MainHudBottomIcons)Field(ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_BuildButton)();
+            EngineLoop.RunFrames(60);
+            var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
+            menu.GetComponentsInChildren<CategoryButton>().First(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
+            EngineLoop.RunFrames(60);
+            return menu.GetComponentsInChildren<BuildMenuCardUI>();
+        }
+
+        // J30: a pack given to the player opens in its ceremony; tapped through, the recap shows each of its cards, and
+        // the ceremony closes.
+        [Fact]
+        public void APackOpensWithItsCardsShown() => InThePark.Run(nameof(APackOpensWithItsCardsShown), () =>
+        {
+            var pack = new CardPack();
+            pack.Generate(CardPack.GetCardPackOfPackId("CardPack_01"));
+            EventSystem.Dispatch(UIEvent.OpenPackPressed, new object[] { pack, false });
+            CardOpening ceremony = null;
+            for (int k = 0; k < 60 && (ceremony = Object.FindObjectOfType<CardOpening>()) == null; k++) EngineLoop.RunFrames(5);
+            for (int k = 0; k < 200 && !((Button)Field(ceremony, "okButton")).gameObject.activeSelf; k++) { ceremony.OpenPackCeremonyClickCallback(); EngineLoop.RunFrames(10); }
+            var shown = ceremony.GetComponentsInChildren<OpeningCardUI>().Select(c => c.entity.identificationName).ToList();
+            Assert.NotEmpty(shown);
+            Assert.Equal(Enumerable.Range(0, pack.GetCardsCount()).Select(i => pack.GetCardsAt(i).entityData.identificationName).OrderBy(n => n), shown.OrderBy(n => n));
+            ceremony.UI_Close();
+            EngineLoop.RunFrames(60);
+            Assert.Null(Object.FindObjectOfType<CardOpening>());
+            Assert.False(CardInventory.ceremonyLock);
+        });
+
+        // J31: the big card opened from the build menu's card upgrades it in its ceremony; the inventory is saved with the
+        // new level, as a restart reads it, and the ceremony closes.
+        [Fact]
+        public void AnUpgradeIsSavedAndSurvivesARestart() => InThePark.Run(nameof(AnUpgradeIsSavedAndSurvivesARestart), () =>
+        {
+            CloseTheTutorial();
+            Wallet.Instance.AddSoftCurrency(5000);
+            var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
+            CardInventory.Instance.AddCard(new OwnedCard(burger, 3));
+            BuildMenuCardUI card = OpenServices().Single(c => c.entity == burger);
+            card.UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_UpgradeButtonClick();
+            EngineLoop.RunFrames(10);
+            var ceremony = Object.FindObjectOfType<CardUpgrade>();
+            for (int k = 0; k < 100 && !ceremony.okButton.gameObject.activeSelf; k++) { ceremony.UI_Skip(); EngineLoop.RunFrames(10); }
+            ceremony.UI_Close();
+            EngineLoop.RunFrames(30);
+            Assert.Null(Object.FindObjectOfType<CardUpgrade>());
+            Assert.False(CardInventory.ceremonyLock);
+            CardInventorySaveData saved = SaveData<CardInventory, CardInventorySaveData>.LoadSaveData(false, null);
+            int i = saved.parkIDs.IndexOf("Resto_Burger");
+            Assert.Equal((2, 1), (saved.levels[i], saved.amounts[i]));
+        });
+
+        // J40: at the trading fair (level 2), ten commons of a card are traded from its big card's trade button for the
+        // rare of the fair's draw that the popup shows, for two hearts.
+        [Fact]
+        public void ATradeAtTheTradingFairGoesThrough() => InThePark.Run(nameof(ATradeAtTheTradingFairGoesThrough), () =>
+        {
+            CloseTheTutorial();
+            Account.Instance.AddXP(100);   // level 2, where the fair opens
+            EngineLoop.RunFrames(30);
+            var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
+            CardInventory.Instance.AddCard(new OwnedCard(burger, 12));
+            Wallet.Instance.AddHeartCurrency(5);
+            int hearts = Wallet.Instance.HeartCurrency, rares = CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount);
+            OpenServices(() => { EventSystem.Dispatch(GameStateEvent.TradingFairLandmarkState, null); ViewManager.Instance.AddView((int)ViewEnum.TradingFair, null); })
+                .Single(c => c.entity == burger).UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_TradeButtonClick();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<TradingFairTradePopupView>(ViewEnum.TradingFairTradePopupView).UI_TradeCard();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(2, burger.ownedCard.amount);
+            Assert.Equal(hearts - 2, Wallet.Instance.HeartCurrency);
+            Assert.Equal(rares + 1, CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount));
+        });
+
+        // J39: at the heliport, an owned card's big card sends the helicopter to fetch copies of it, for its hearts.
+        [Fact]
+        public void TheHelicopterIsSentForACard() => InThePark.Run(nameof(TheHelicopterIsSentForACard), () =>
+        {
+            CloseTheTutorial();
+            Wallet.Instance.AddHeartCurrency(20);
+            var iceCream = CardDatabase.GetCardByIdentificationName("Resto_IceCream");
+            CardInventory.Instance.AddCard(new OwnedCard(iceCream, 1));
+            OpenServices(() => { EventSystem.Dispatch(GameStateEvent.HeliportLandmarkState); ViewManager.Instance.AddView(ViewEnum.HelicopterView, null); EngineLoop.RunFrames(30); })
+                .Single(c => c.entity == iceCream).UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            int hearts = Wallet.Instance.HeartCurrency;
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_HeliportButtonClick();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(Heliport.HeliportViewState.InProgress, LandmarksManager.Instance.Heliport.CurrentState);
+            Assert.True(Wallet.Instance.HeartCurrency < hearts);
+        });
+    }
+}
