@@ -6,11 +6,14 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         float horizontalPosition;
-        Scrollbar hBar;
+        // Serialized, so that a prefab's data file names them and a copy keeps its own.
+        [SerializeField] RectTransform m_Viewport;
+        [SerializeField] Scrollbar m_HorizontalScrollbar;
+        Scrollbar hBar { get { if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.owner = this; return m_HorizontalScrollbar; } set => m_HorizontalScrollbar = value; }
 
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public RectTransform viewport { get; set; }
+        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
 
         // A blank placeholder's scroll view holds its scrollbar (a blank placeholder too), as the prefab would.
         public Scrollbar horizontalScrollbar
