@@ -257,6 +257,12 @@ namespace Evrivik.RCTM.Views
             {
                 Initialize();
             }
+            // The park's editor makes this HUD from its own ParkEntered handler, and a listener
+            // registered during an event first hears the next one, so the entry is taken here.
+            else if (notInPark && ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark)
+            {
+                HandleEvent(GameStateEvent.ParkEntered, null);
+            }
         }
 
         private void OnEnable()
