@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
+using UnityStandIn;
+using Xunit;
+
+namespace Game.Tests.Economy
+{
+    // A paid marketing campaign in the start program's park: the HUD's campaign button (shown from level 2 on) opens
+    // the campaigns, the paid one takes its tickets and starts, and the button's clock ends it when its time is up.
+    public class MarketingCampaignTests
+    {
+        [Fact]
+        public void APaidCampaignStartsFromTheHudsButtonAndEndsWhenItsTimeIsUp()
+        {
+            InThePark.Run(nameof(APaidCampaignStartsFromTheHudsButtonAndEndsWhenItsTimeIsUp), () =>
+            {
+                var errors = new StringWriter();
+                Console.SetError(errors);
+                Account.Instance.AddXP(PlayerLevel.GetXpNeeded(0));
+                EngineLoop.RunFrames(30);
+                ViewManager.Instance.GetActiveView<LevelUpView>(ViewEnum.LevelUpView).CloseButtonUi();
+                EventSystem.Dispatch(GameStateEvent.NormalGameState);
+                EngineLoop.RunFrames(30);
+                Wallet.Instance.AddHardCurrency(10);
+                ulong tickets = Wallet.Instance.HardCurrency;
+
+                var hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
+                var button = hud.GetComponentInChildren<MarketingCampaignButton>();
+                Assert.NotNull(button);
+                button.UI_OpenMarketingCampaigns();
+                EngineLoop.RunFrames(10);
+                var view = ViewManager.Instance.GetActiveView<MarketingCampaignsView>(ViewEnum.MarketingCampaignsView);
+                Assert.NotNull(view);
+                view.UI_PaidCampaign();
+                EngineLoop.RunFrames(10);
+                Assert.Equal(MarketingCampaignState.Paid, MarketingCampaignsManager.Instance.CurrentMarketingState);
+                Assert.Equal(tickets - 10, Wallet.Instance.HardCurrency);
+                Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.MarketingCampaignsView));
+
+                DateTime now = TimeManager.Instance.GetDateTime().Value;
+                TimeManager.Instance.ForceDateTime(now.AddMinutes(119));
+                EngineLoop.RunFrames(60);
+                Assert.Equal(MarketingCampaignState.Paid, MarketingCampaignsManager.Instance.CurrentMarketingState);
+                TimeManager.Instance.ForceDateTime(now.AddMinutes(121));
+                EngineLoop.RunFrames(60);
+                Assert.Equal(MarketingCampaignState.None, MarketingCampaignsManager.Instance.CurrentMarketingState);
+                Assert.DoesNotContain("[Unity exception]", errors.ToString());
+            });
+        }
+    }
+}
