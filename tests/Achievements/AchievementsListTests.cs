@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Achievements;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
+using UnityStandIn;
+using Xunit;
+
+namespace Game.Tests.Achievements
+{
+    // The achievements list in the start program's park: the HUD's achievements button (shown from level 5 on) opens it
+    // with a row per first-tier achievement; the row of an achievement reached is claimed (its tickets paid, the row
+    // claimable no more), and the list closes by its button back to the HUD.
+    public class AchievementsListTests
+    {
+        [Fact]
+        public void TheHudsButtonOpensTheListWhoseRowOfAReachedAchievementIsClaimedAndItCloses()
+        {
+            InThePark.Run(nameof(TheHudsButtonOpensTheListWhoseRowOfAReachedAchievementIsClaimedAndItCloses), () =>
+            {
+                var errors = new StringWriter();
+                Console.SetError(errors);
+                Account.Instance.AddXP(PlayerLevel.GetPreviousXpNeeded(5));
+                EngineLoop.RunFrames(30);
+                ViewManager.Instance.GetActiveView<LevelUpView>(ViewEnum.LevelUpView).CloseButtonUi();
+                EventSystem.Dispatch(GameStateEvent.NormalGameState);
+                EngineLoop.RunFrames(30);
+                Assert.Equal(5, Account.Instance.PlayerLevel);
+
+                var hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
+                hud.GetComponentInChildren<AchievementButtonHud>().UI_OpenAchievements();
+                EngineLoop.RunFrames(10);
+                var list = ViewManager.Instance.GetActiveView<AchievementsView>(ViewEnum.AchievementsView);
+                Assert.NotNull(list);
+                AchievementInfoData[] rows = list.GetComponentsInChildren<AchievementInfoData>(true);
+                Assert.Equal(AchievementDatabase.AchievementsDatabase.Count(a => a.isIn && a.tierNumber <= 1 && a.visible), rows.Length);
+
+                EventSystem.Dispatch(AchievementEvents.AchievementGoal, new object[] { AchievementGoalEnum.GatherCoins, 1000 });
+                EngineLoop.RunFrames(5);
+                AchievementInfoData row = rows.Single(r => r.AssetName == "GatherCoins1");
+                Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("GatherCoins1").State);
+                ulong tickets = Wallet.Instance.HardCurrency;
+                row.OnClaimAchievement();
+                EngineLoop.RunFrames(60);
+                Assert.Equal(AchievementState.Closed, AchievementManager.Instance.GetAchievementProgress("GatherCoins1").State);
+                Assert.Equal(tickets + (ulong)AchievementDatabase.GetAchievementData("GatherCoins1").ticketReward, Wallet.Instance.HardCurrency);
+
+                list.UI_CloseView();
+                EngineLoop.RunFrames(10);
+                Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.AchievementsView));
+                Assert.DoesNotContain("[Unity exception]", errors.ToString());
+            });
+        }
+    }
+}
