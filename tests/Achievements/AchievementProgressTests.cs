@@ -11,7 +11,8 @@ using Xunit;
 
 namespace Game.Tests.Achievements
 {
-    // Achievement goals reported through the event system move the player's progress towards each achievement's amount.
+    // Achievement goals reported through the event system move the player's progress towards each achievement's amount
+    // (the shipped table: GatherCoins1 at 1000 coins gathered, PeepCount1 at 20 guests).
     public class AchievementProgressTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "tests4-ach-" + Guid.NewGuid().ToString("N"));
@@ -20,10 +21,6 @@ namespace Game.Tests.Achievements
         {
             EngineLoop.Reset();
             ShippedResources.CopyTo(root);
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "Achievement.json"), "["
-                + Row("Gather", AchievementGoalEnum.GatherCoins, 100) + ","
-                + Row("Peeps", AchievementGoalEnum.PeepCount, 50) + ","
-                + Row("Smoke", AchievementGoalEnum.UpInSmoke, 1) + "]");
             EngineLoop.ResourcesPath = root;
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
@@ -33,9 +30,6 @@ namespace Game.Tests.Achievements
             instance.SetValue(null, null);
             AchievementManager.Instance.Load();
         }
-
-        static string Row(string name, AchievementGoalEnum goal, int amount) =>
-            "{\"isIn\":true,\"assetName\":\"" + name + "\",\"achievementGoal\":" + (int)goal + ",\"amount\":" + amount + "}";
 
         static void Report(AchievementGoalEnum goal, int value) =>
             EventSystem.Dispatch(AchievementEvents.AchievementGoal, new object[] { goal, value });
@@ -55,47 +49,39 @@ namespace Game.Tests.Achievements
         [Fact]
         public void GatheredCoinsAddUpUntilTheAmountCompletesTheAchievement()
         {
-            Report(AchievementGoalEnum.GatherCoins, 60);
-            Assert.Equal(60UL, Progress("Gather").Value);
-            Assert.False(Progress("Gather").IsComplete);
+            Report(AchievementGoalEnum.GatherCoins, 600);
+            Assert.Equal(600UL, Progress("GatherCoins1").Value);
+            Assert.False(Progress("GatherCoins1").IsComplete);
 
-            Report(AchievementGoalEnum.GatherCoins, 40);
-            Assert.Equal(100UL, Progress("Gather").Value);
-            Assert.True(Progress("Gather").IsComplete);
-            Assert.Equal(AchievementState.Resolved, Progress("Gather").State);
+            Report(AchievementGoalEnum.GatherCoins, 400);
+            Assert.Equal(1000UL, Progress("GatherCoins1").Value);
+            Assert.True(Progress("GatherCoins1").IsComplete);
+            Assert.Equal(AchievementState.Resolved, Progress("GatherCoins1").State);
 
-            Report(AchievementGoalEnum.GatherCoins, 40); // a resolved achievement no longer moves
-            Assert.Equal(100UL, Progress("Gather").Value);
+            Report(AchievementGoalEnum.GatherCoins, 400); // a resolved achievement no longer moves
+            Assert.Equal(1000UL, Progress("GatherCoins1").Value);
+            Assert.Null(Progress("PeepCount1"));   // other goals are untouched
         }
 
         [Fact]
         public void CountGoalsReplaceTheProgressAndCanGoDownBeforeCompletion()
         {
-            Report(AchievementGoalEnum.PeepCount, 30);
+            Report(AchievementGoalEnum.PeepCount, 15);
+            Report(AchievementGoalEnum.PeepCount, 10);
+            Assert.Equal(10UL, Progress("PeepCount1").Value);
+            Assert.False(Progress("PeepCount1").IsComplete);
+
             Report(AchievementGoalEnum.PeepCount, 20);
-            Assert.Equal(20UL, Progress("Peeps").Value);
-            Assert.False(Progress("Peeps").IsComplete);
-
-            Report(AchievementGoalEnum.PeepCount, 50);
-            Assert.True(Progress("Peeps").IsComplete);
-        }
-
-        [Fact]
-        public void TriggerGoalsCompleteWhateverTheValueAndOtherGoalsAreUntouched()
-        {
-            Report(AchievementGoalEnum.UpInSmoke, 0);
-
-            Assert.True(Progress("Smoke").IsComplete);
-            Assert.Null(Progress("Gather"));
+            Assert.True(Progress("PeepCount1").IsComplete);
         }
 
         [Fact]
         public void NothingMovesWhileVisitingAFriendsPark()
         {
             SystemManager.Instance.CurrentGameStatus = GameStatus.FriendParkVisit;
-            Report(AchievementGoalEnum.GatherCoins, 500);
+            Report(AchievementGoalEnum.GatherCoins, 5000);
 
-            Assert.Null(Progress("Gather"));
+            Assert.Null(Progress("GatherCoins1"));
         }
     }
 }

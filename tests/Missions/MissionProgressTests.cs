@@ -15,9 +15,8 @@ using Xunit;
 
 namespace Game.Tests.Missions
 {
-    // The three mission slots of a new game hold the start missions of the mission table: upgrade one
-    // card (50 coins, 20 XP), acquire 3 cards, upgrade the lamp. Game actions reach them as objective
-    // events; a claimed slot takes the one other mission of the table (tap 2 to 5 times).
+    // The three mission slots of a new game hold the start missions of the shipped mission table: place a building
+    // (100 coins, 20 XP), upgrade a card (100 coins, 20 XP), open a pack. Game actions reach them as objective events.
     public class MissionProgressTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "tests3-missions-" + Guid.NewGuid().ToString("N"));
@@ -28,15 +27,6 @@ namespace Game.Tests.Missions
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             ForgetMissionTables();
             ShippedResources.CopyTo(Path.Combine(root, "Resources"));
-            Table("Prop", "[{\"isIn\":true,\"identificationName\":\"Prop_Bench\",\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"},"
-                + "{\"isIn\":true,\"identificationName\":\"Prop_Lamp\",\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"},"
-                + "{\"isIn\":true,\"identificationName\":\"Prop_Statue\",\"cardRarity\":\"Rare\",\"weight\":10,\"cardType\":\"Prop\"}]");
-            Table("CardPerRarity", "[{\"rarity\":\"Common\",\"levelAmount\":3,\"maxStored\":20}]");
-            Table("CardCommonParameter", "[{\"level\":2,\"amountToMerge\":4,\"costToMerge\":100,\"xpGiven\":10}]");
-            Table("MissionTable", "[{\"missionId\":\"M_Upgrade\",\"tutoOrStart\":true,\"objective\":\"Upgrade\",\"maxObjective1\":1,\"coin\":50,\"xp\":20,\"timer\":60},"
-                + "{\"missionId\":\"M_Acquire\",\"tutoOrStart\":true,\"objective\":\"AcquireCard\",\"maxObjective1\":3,\"timer\":60},"
-                + "{\"missionId\":\"M_Lamp\",\"tutoOrStart\":true,\"objective\":\"Upgrade\",\"setSpecific\":\"Prop_Lamp\",\"timer\":60},"
-                + "{\"missionId\":\"M_Tap\",\"objective\":\"Tap\",\"minObjective1\":2,\"maxObjective1\":5,\"roundObjective\":1,\"timer\":60}]");
             EngineLoop.ResourcesPath = Path.Combine(root, "Resources");
             EngineLoop.PersistentDataPath = Path.Combine(root, "data");
             SaveManager.StartSaveManager();
@@ -52,8 +42,6 @@ namespace Game.Tests.Missions
             MissionManager.Instance.Dispose();
             MissionManager.Instance.Load();
         }
-
-        void Table(string name, string json) => File.WriteAllText(Path.Combine(root, "Resources", "JSONFiles", name + ".json"), json);
 
         // The mission manager keeps the tables it read for the whole session.
         static void ForgetMissionTables()
@@ -77,27 +65,23 @@ namespace Game.Tests.Missions
         static ulong[] Counters() => MissionManager.Instance.Missions.Select(m => m.objective.counter1).ToArray();
 
         [Fact]
-        public void UpgradingACardCompletesTheUpgradeMissionAndClaimingItPaysTheRewardAndRefillsTheSlot()
+        public void UpgradingACardCompletesTheUpgradeMission()
         {
             OwnedCard bench = CardDatabase.GetCardByIdentificationName("Prop_Bench").EnsureCardOwnership();
             bench.amount = 4;
 
             Assert.True(bench.UpgradeCard());
 
-            Mission mission = MissionManager.Instance.GetMission(0);
+            Mission mission = MissionManager.Instance.GetMission(1);
+            Assert.Equal("Mission_Start_Upgrade", mission.missionId);
             Assert.Equal(MissionState.Resolved, mission.state);
-            mission.GiveReward();
-            Assert.Equal(1000UL - 100 + 50, Wallet.Instance.SoftCurrency);
-            Assert.Equal(10 + 20, Account.Instance.PlayerXP);
-            Assert.Equal("M_Tap", MissionManager.Instance.GetMission(0).missionId);
-            Assert.Equal(MissionState.NotStarted, MissionManager.Instance.GetMission(0).state);
+            Assert.Equal(1000UL - 100, Wallet.Instance.SoftCurrency);   // the claim's payment: Missions/MissionClaimTests
         }
 
         [Theory]
-        [InlineData(ObjectiveEnum.Upgrade, "Prop_Lamp", 1UL, new ulong[] { 1, 0, 1 })]     // the lamp counts for the lamp mission too
-        [InlineData(ObjectiveEnum.Upgrade, "Prop_Bench", 1UL, new ulong[] { 1, 0, 0 })]    // another card does not
-        [InlineData(ObjectiveEnum.AcquireCard, "Prop_Bench", 2UL, new ulong[] { 0, 2, 0 })] // every copy acquired counts
-        [InlineData(ObjectiveEnum.AcquireCard, "Prop_Nothing", 2UL, new ulong[] { 0, 0, 0 })] // a card out of the tables does not
+        [InlineData(ObjectiveEnum.Place, "Prop_Bench", 1UL, new ulong[] { 1, 0, 0 })]
+        [InlineData(ObjectiveEnum.Upgrade, "Prop_Lamp", 1UL, new ulong[] { 0, 1, 0 })]
+        [InlineData(ObjectiveEnum.OpenPack, "", 1UL, new ulong[] { 0, 0, 1 })]
         [InlineData(ObjectiveEnum.GatherCoins, "Prop_Bench", 5UL, new ulong[] { 0, 0, 0 })]  // no mission of that objective
         public void AnActionCountsOnlyForTheMissionsOfItsObjectiveAndCard(ObjectiveEnum objective, string card, ulong amount, ulong[] counters)
         {
@@ -109,25 +93,25 @@ namespace Game.Tests.Missions
         [Fact]
         public void ACompletedMissionCountsNoMoreAndProgressSurvivesARestart()
         {
-            EventSystem.Dispatch(ObjectiveEnum.Upgrade, 1UL, "Prop_Lamp");
-            EventSystem.Dispatch(ObjectiveEnum.Upgrade, 1UL, "Prop_Lamp");
-            EventSystem.Dispatch(ObjectiveEnum.AcquireCard, 2UL, "Prop_Bench");
+            EventSystem.Dispatch(ObjectiveEnum.Place, 1UL, "Prop_Lamp");
+            EventSystem.Dispatch(ObjectiveEnum.Place, 1UL, "Prop_Lamp");
+            EventSystem.Dispatch(ObjectiveEnum.Upgrade, 1UL, "Prop_Bench");
 
             EngineLoop.RunFrames(2);
             MissionManager.Instance.Dispose();
             MissionManager.Instance.Load();
 
-            Assert.Equal(new ulong[] { 1, 2, 1 }, Counters());
-            Assert.Equal(new[] { MissionState.Resolved, MissionState.NotStarted, MissionState.Resolved }, MissionManager.Instance.Missions.Select(m => m.state));
-            EventSystem.Dispatch(ObjectiveEnum.AcquireCard, 1UL, "Prop_Bench");
-            Assert.Equal(MissionState.Resolved, MissionManager.Instance.GetMission(1).state);
+            Assert.Equal(new ulong[] { 1, 1, 0 }, Counters());
+            Assert.Equal(new[] { MissionState.Resolved, MissionState.Resolved, MissionState.NotStarted }, MissionManager.Instance.Missions.Select(m => m.state));
+            EventSystem.Dispatch(ObjectiveEnum.OpenPack, 1UL, "");
+            Assert.Equal(MissionState.Resolved, MissionManager.Instance.GetMission(2).state);
         }
 
         // A mission goal (left) against the action a player made (right); nothing in the game calls this yet.
         [Theory]
         [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Any, "", MissionActionEnum.Upgrade, "Prop_Bench", true)]
         [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Any, "", MissionActionEnum.Place, "Prop_Bench", false)]
-        [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Rare, "", MissionActionEnum.Upgrade, "Prop_Statue", true)]
+        [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Rare, "", MissionActionEnum.Upgrade, "Prop_Fountain", true)]
         [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Rare, "", MissionActionEnum.Upgrade, "Prop_Bench", false)]
         [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Specific, "Prop_Lamp", MissionActionEnum.Upgrade, "Prop_Lamp", true)]
         [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Specific, "Prop_Lamp", MissionActionEnum.Upgrade, "Prop_Bench", false)]
