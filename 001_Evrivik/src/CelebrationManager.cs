@@ -2,6 +2,7 @@ using System.Collections;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Player;
 
 /// <summary>
 /// Shared state of the celebrations: the FX manager that GameInit hands over, whether the game is
@@ -33,7 +34,7 @@ public static class CelebrationManager
 		}
 
 		levelUpCeremonyOngoing = true;
-		ViewManager.Instance.AddView(ViewEnum.LevelUpView);
+		ViewManager.Instance.AddView(ViewEnum.LevelUpView, Account.Instance.PlayerLevel);
 		CoroutineRunner.RunCoroutine(WaitForLevelUpViewClosed());
 	}
 

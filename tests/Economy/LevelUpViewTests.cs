@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
@@ -11,8 +13,8 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Economy
 {
-    // A level-up in the start program's park: the XP of a level added, the level-up view shows the new level and its
-    // unlocked cards' slots without an exception, and closes by its button.
+    // A level-up in the start program's park: the XP of a level added, the level-up view shows the new level and the
+    // cards it unlocks without an exception, and closes by its button.
     public class LevelUpViewTests
     {
         [Fact]
@@ -28,7 +30,11 @@ namespace Game.Tests.Economy
                 var view = ViewManager.Instance.GetActiveView<LevelUpView>(ViewEnum.LevelUpView);
                 Assert.NotNull(view);
                 Assert.Equal("2", ((Text)Field(view, "levelText")).text);
-                Assert.Equal(4, ((LevelBubble)Field(view, "levelBubbleView")).img.Length);
+                // The bubble's slots show the cards that the new level unlocks, the first in its first slot.
+                LevelBubble bubble = (LevelBubble)Field(view, "levelBubbleView");
+                BaseCardData first = CardDatabase.AllCardDatabase.First(c => c.levelUnlock == 2 && c.seasonal == FilterEnum.None);
+                Assert.Same(first.GetImage(), bubble.img[0].Icon.sprite);
+                Assert.True(bubble.img[0].Icon.IsActive());
                 Assert.DoesNotContain("[Unity exception]", errors.ToString());
 
                 view.CloseButtonUi();
