@@ -257,8 +257,9 @@ namespace Evrivik.RCTM.Views
             {
                 Initialize();
             }
-            // Opened inside the ParkEntered dispatch (ParkEditor), the HUD missed that event.
-            else if (ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark)
+            // The park's editor makes this HUD from its own ParkEntered handler, and a listener
+            // registered during an event first hears the next one, so the entry is taken here.
+            else if (notInPark && ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark)
             {
                 HandleEvent(GameStateEvent.ParkEntered, null);
             }
