@@ -109,6 +109,11 @@ namespace Game.Tests.MiniGames
 
         [Fact]
         public void FortuneTellerScoresTheMatchedPairs() => Run(nameof(FortuneTellerScoresTheMatchedPairs), () =>
+        {
+            // The new player's tutorial first closed by taps, as a player closes it: the opening of its next step shuts off
+            // all input dispatch for a frame, so a card's tap made under it is lost.
+            for (int k = 0; k < 20 && (k == 0 || TutorialManager.Instance.IsInSequence); k++) { EngineLoop.RunFrames(90); TouchScreen.Tap(new Vector2(960, 540)); }
+            Assert.False(TutorialManager.Instance.IsInSequence);
             // Two cards of the same art turned score a match.
             Play("Flat_FortuneTeller", 0, MiniGamesDatabase.GetFortuneTellerGameplayData.scoreBracket, () =>
             {
@@ -118,13 +123,14 @@ namespace Game.Tests.MiniGames
                 {
                     var pair = UnityEngine.Object.FindObjectsOfType<FortuneTellerCardObject>().Where(c => (bool)Field(c, "isTappable"))
                         .GroupBy(c => c.Index).FirstOrDefault(g => g.Count() == 2);
-                    // A pair turned once the last one has scored (1.25 s after its turn): the first two boards' pairs.
-                    if (pair == null || MiniGamesManager.Instance.CurrentMiniGameScore != expected || expected == 80) continue;
+                    // A pair turned once the last one has scored (1.25 s after its turn): two boards' pairs and the third's first.
+                    if (pair == null || MiniGamesManager.Instance.CurrentMiniGameScore != expected || expected == 100) continue;
                     expected += MiniGamesDatabase.GetFortuneTellerGameplayData.scoreIncrement;
                     foreach (var card in pair) TouchScreen.Tap(card.transform.position);
                 }
                 return expected;
-            }));
+            });
+        });
 
         // The building placed beside the path from the entrance, on its right (slot 0) or left (a level-3 player with coins).
         static void Build(string id, int slot)
