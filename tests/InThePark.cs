@@ -3,10 +3,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Player;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Views;
 using UnityEngine;
@@ -62,6 +65,17 @@ namespace Game.Tests
             EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
             EngineLoop.RunFrames(10);
             return ParkManager.currentPark.GetParkEntities().Last(e => e.parkEntityData == card);
+        }
+
+        // XP that takes the player up a level or more: the level-up view closed, and the HUD back in the normal game,
+        // where it shows what the new level unlocks.
+        public static void LevelUp(int xp)
+        {
+            Account.Instance.AddXP(xp);
+            EngineLoop.RunFrames(30);
+            ViewManager.Instance.GetActiveView<LevelUpView>(ViewEnum.LevelUpView).CloseButtonUi();
+            EventSystem.Dispatch(GameStateEvent.NormalGameState);
+            EngineLoop.RunFrames(30);
         }
 
         // The tutorial's panels closed by taps on the ground, as a new player closes them.

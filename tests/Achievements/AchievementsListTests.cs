@@ -10,6 +10,7 @@ using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
 using UnityStandIn;
 using Xunit;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Achievements
 {
@@ -25,11 +26,7 @@ namespace Game.Tests.Achievements
             {
                 var errors = new StringWriter();
                 Console.SetError(errors);
-                Account.Instance.AddXP(PlayerLevel.GetPreviousXpNeeded(5));
-                EngineLoop.RunFrames(30);
-                ViewManager.Instance.GetActiveView<LevelUpView>(ViewEnum.LevelUpView).CloseButtonUi();
-                EventSystem.Dispatch(GameStateEvent.NormalGameState);
-                EngineLoop.RunFrames(30);
+                LevelUp(PlayerLevel.GetPreviousXpNeeded(5));
                 Assert.Equal(5, Account.Instance.PlayerLevel);
 
                 var hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);

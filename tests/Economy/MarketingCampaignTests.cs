@@ -9,6 +9,7 @@ using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
 using UnityStandIn;
 using Xunit;
+using static Game.Tests.InThePark;
 
 namespace Game.Tests.Economy
 {
@@ -23,11 +24,7 @@ namespace Game.Tests.Economy
             {
                 var errors = new StringWriter();
                 Console.SetError(errors);
-                Account.Instance.AddXP(PlayerLevel.GetXpNeeded(0));
-                EngineLoop.RunFrames(30);
-                ViewManager.Instance.GetActiveView<LevelUpView>(ViewEnum.LevelUpView).CloseButtonUi();
-                EventSystem.Dispatch(GameStateEvent.NormalGameState);
-                EngineLoop.RunFrames(30);
+                LevelUp(PlayerLevel.GetXpNeeded(0));
                 Wallet.Instance.AddHardCurrency(10);
                 ulong tickets = Wallet.Instance.HardCurrency;
 

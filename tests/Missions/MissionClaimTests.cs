@@ -26,11 +26,7 @@ namespace Game.Tests.Missions
                 Build("Prop_Bench", 20, 50);
                 Mission mission = MissionManager.Instance.GetMission(0);
                 Assert.Equal(MissionState.Resolved, mission.state);
-                Account.Instance.AddXP(PlayerLevel.GetXpNeeded(0));
-                EngineLoop.RunFrames(30);
-                ViewManager.Instance.GetActiveView<LevelUpView>(ViewEnum.LevelUpView).CloseButtonUi();
-                EventSystem.Dispatch(GameStateEvent.NormalGameState);
-                EngineLoop.RunFrames(30);
+                LevelUp(PlayerLevel.GetXpNeeded(0));
 
                 MissionButton.Instance.OpenCloseBubble();
                 EngineLoop.RunFrames(30);
