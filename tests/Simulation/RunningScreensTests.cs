@@ -49,15 +49,18 @@ namespace Game.Tests.Simulation
             StaffPeepComponent[] staff = { janitor.construction.GetBrick<StaffBrick>().staff, entertainer.construction.GetBrick<StaffBrick>().staff };
             Vector3[] staffStart = staff.Select(s => s.transform.position).ToArray();
 
-            // Guests come (ParkTablesTests follows them through the park), thought bubbles show, the staff walk.
+            // Guests come (ParkTablesTests follows them through the park), thought bubbles show, the staff walk (from the
+            // entrance, to which their walks also lead back).
             bool thought = false;
+            bool[] walked = new bool[2];
             for (int frame = 0; frame < 6000; frame++)
             {
                 EngineLoop.Step();
                 thought |= frame % 30 == 0 && UnityEngine.Object.FindObjectOfType<PeepThoughtBubbleComponent>() != null;
+                for (int i = 0; i < 2; i++) walked[i] |= staff[i].transform.position != staffStart[i];
             }
             Assert.True(thought);
-            Assert.All(Enumerable.Range(0, 2), i => Assert.NotEqual(staffStart[i], staff[i].transform.position));
+            Assert.All(walked, Assert.True);
 
             // The ride's income is in the scale of the simulation's own comment: a guest stays 60 seconds in a ride, so a
             // place in it serves 60 guests an hour, and the ride no more than 60 an hour for each guest in the park.
@@ -65,9 +68,10 @@ namespace Game.Tests.Simulation
             Assert.Equal(60 * basic.LoadPresimulation, basic.PeepsPerHourPresimulation, 2);
             Assert.InRange(basic.PeepsPerHourPresimulation, 1, 60 * Evrivik.RCTM.AI.SimulationManager.Instance.GetPeepsInThePark());
 
-            // The ride's collect bubble, once its cash passes the collect mark, pays its cash on a tap.
+            // The ride's collect bubble, once its cash passes the collect mark, pays its cash on a tap. The cash comes in on
+            // the game's clock (real time), so the wait is in seconds, as a player's.
             ParkEntityIconMarker marker = ParkEntitiesIconMarkerManager.Instance.GetIconMarker(ride);
-            for (int frame = 0; frame < 6000 && marker.currentMarker == ParkEntityIconMarker.Marker.None; frame++) EngineLoop.Step();
+            for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 120 && marker.currentMarker == ParkEntityIconMarker.Marker.None;) EngineLoop.Step();
             Assert.Contains(marker.currentMarker, new[] { ParkEntityIconMarker.Marker.Collect, ParkEntityIconMarker.Marker.CollectFull });
             ulong coins = Wallet.Instance.SoftCurrency;
             ulong cash = (ulong)ride.construction.GetBrick<CollectableBrick>().Cash;
