@@ -20,8 +20,6 @@ namespace Game.Tests.Achievements
         public AchievementProgressTests()
         {
             EngineLoop.Reset();
-            ShippedResources.CopyTo(root);
-            EngineLoop.ResourcesPath = root;
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             SaveManager.StartSaveManager();
@@ -41,7 +39,6 @@ namespace Game.Tests.Achievements
             EngineLoop.RunFrames(2);
             AchievementManager.Instance.Dispose();
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }

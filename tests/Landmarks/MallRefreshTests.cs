@@ -23,14 +23,6 @@ namespace Game.Tests.Landmarks
         public MallRefreshTests()
         {
             EngineLoop.Reset();
-            ShippedResources.CopyTo(root);
-            void Table(string name, string json) => File.WriteAllText(Path.Combine(root, "JSONFiles", name + ".json"), json);
-            Table("Prop", "[{\"isIn\":true,\"identificationName\":\"Prop_Bench\",\"levelUnlock\":1,\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"}]");
-            Table("CardPerRarity", "[{\"rarity\":\"Common\",\"levelAmount\":3,\"maxStored\":50}]");
-            Table("MallCost", "[{\"rarity\":\"Common\",\"coins\":10,\"coinsIncrement\":5}]");
-            Table("MallDropChance", "[{\"cardSlot\":0},{\"cardSlot\":1},{\"cardSlot\":2},{\"cardSlot\":3},{\"cardSlot\":4,\"cost\":\"Coin\",\"commonPercentage\":1}]");
-            Table("DoubleXPParameters", "[{\"isActive\":true,\"startingDay\":5,\"startingHour\":18,\"endingDay\":0,\"endingHour\":23}]");
-            EngineLoop.ResourcesPath = root;
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             SaveManager.StartSaveManager();
@@ -53,7 +45,6 @@ namespace Game.Tests.Landmarks
             EngineLoop.RunFrames(2);
             LandmarksManager.Instance.Dispose();
             DoubleReward.doubleXPParameters = null;
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }

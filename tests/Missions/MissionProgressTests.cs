@@ -26,8 +26,6 @@ namespace Game.Tests.Missions
             EngineLoop.Reset();
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             ForgetMissionTables();
-            ShippedResources.CopyTo(Path.Combine(root, "Resources"));
-            EngineLoop.ResourcesPath = Path.Combine(root, "Resources");
             EngineLoop.PersistentDataPath = Path.Combine(root, "data");
             SaveManager.StartSaveManager();
             ParkDatabase.InitParkDatabase();
@@ -57,7 +55,6 @@ namespace Game.Tests.Missions
             ForgetMissionTables();
             CardInventory.Instance.Dispose();
             CardDatabase.Dispose();
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }

@@ -35,10 +35,6 @@ namespace Game.Tests.Social
             EngineLoop.Reset();
             typeof(ViewManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             AnnouncementManager.Instance.Dispose();
-            ShippedResources.CopyTo(root);
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "Prop.json"), "[{\"isIn\":true,\"identificationName\":\"Prop_Lamp\",\"levelUnlock\":1,\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"}]");
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "CardPerRarity.json"), "[{\"rarity\":\"Common\",\"levelAmount\":3,\"maxStored\":50}]");
-            EngineLoop.ResourcesPath = root;
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             SaveManager.StartSaveManager();
@@ -65,7 +61,6 @@ namespace Game.Tests.Social
         {
             CustomGift.Instance.Dispose();
             AnnouncementManager.Instance.Dispose();
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }
