@@ -15,31 +15,18 @@ namespace Game.Tests.AI
     // A peep's behaviour tree (PeepTrees) deciding, tick by tick, whether to leave, find a destination or wander.
     public class PeepTreeTests : IDisposable
     {
-        readonly string root = Path.Combine(Path.GetTempPath(), "tests2-ai-" + Guid.NewGuid().ToString("N"));
-
         public PeepTreeTests()
         {
             EngineLoop.Reset();
-            // The shipped simulation tables are empty: the tests lay down the few rows the peeps read.
-            ShippedResources.CopyTo(root);
-            Table("NeedGauge", "[{\"satisfactionTresholdMin\":10,\"satisfactionTresholdMax\":30},{\"satisfactionTresholdMin\":30,\"satisfactionTresholdMax\":100}]");
-            Table("NeedThreshold", "[{\"food\":40,\"hygiene\":40}]");
-            Table("GeneralPeepStats", "[{\"walkingSpeed\":1,\"parkKnowledge\":1,\"maxStayingTime\":60}]");
-            foreach (string t in new[] { "ParkEntranceParameters", "ParkValue", "PeepSatisfactionWeightData" }) Table(t, "[{}]");
-            EngineLoop.ResourcesPath = root;
             DefaultProfilesDistribution.Initialize();
             SimulationParameters.Initialize();
             ParkManager.currentParkManager = null;
             typeof(ParkManager).GetMethod("CreateParkManager", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
 
-        void Table(string name, string json) => File.WriteAllText(Path.Combine(root, "JSONFiles", name + ".json"), json);
-
         public void Dispose()
         {
-            EngineLoop.ResourcesPath = null;
             ParkManager.currentParkManager = null;
-            Directory.Delete(root, true);
         }
 
         // Two blocks into the park from the entrance.

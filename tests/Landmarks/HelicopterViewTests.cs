@@ -21,8 +21,8 @@ using Xunit;
 namespace Game.Tests.Landmarks
 {
     // The heliport's view: a helicopter sent for a card the player doesn't own yet (hearts paid) comes back
-    // with the copies its rarity gives (Helicopter row: 3 commons, 60 minutes, a 30-minute skip for 2
-    // tickets), claimed from the view once the trip is over, sped up or on time.
+    // with the copies its rarity gives (shipped Helicopter row: 10 commons for 2 hearts, 60 minutes, a 30-minute skip
+    // for 10 tickets), claimed from the view once the trip is over, sped up or on time.
     public class HelicopterViewTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "tests-heliview-" + Guid.NewGuid().ToString("N"));
@@ -33,11 +33,6 @@ namespace Game.Tests.Landmarks
             typeof(ViewManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(LandmarksManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             MainHUDView.ceremonyLock = false;
-            ShippedResources.CopyTo(root);
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "Prop.json"), "[{\"isIn\":true,\"identificationName\":\"Prop_Bench\",\"levelUnlock\":1,\"cardRarity\":\"Common\",\"weight\":10,\"cardType\":\"Prop\"}]");
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "CardPerRarity.json"), "[{\"rarity\":\"Common\",\"levelAmount\":3,\"maxStored\":50}]");
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "Helicopter.json"), "[{\"unlockLevel\":1,\"amountOfCommon\":3,\"costCommon\":5,\"fetchTime\":60,\"costToSkip\":2,\"timeSkipped\":30}]");
-            EngineLoop.ResourcesPath = root;
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             SaveManager.StartSaveManager();
@@ -68,7 +63,6 @@ namespace Game.Tests.Landmarks
             LandmarksManager.Instance.Dispose();
             Wallet.Instance.Dispose();
             MainHUDView.ceremonyLock = false; // the pack ceremony that would lift it is not played here
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }
@@ -81,7 +75,7 @@ namespace Game.Tests.Landmarks
             var view = (HelicopterView)ViewManager.Instance.AddView(ViewEnum.HelicopterView);
             Heliport heliport = LandmarksManager.Instance.Heliport;
             BaseCardData bench = CardDatabase.GetCardByIdentificationName("Prop_Bench");
-            Wallet.Instance.AddHeartCurrency(5, false);
+            Wallet.Instance.AddHeartCurrency(2, false);
 
             Assert.True(heliport.SendHelicopter(bench));
             Assert.Equal(0, Wallet.Instance.HeartCurrency);
@@ -89,7 +83,7 @@ namespace Game.Tests.Landmarks
             if (speedUp)
             {
                 view.UI_SpeedUp();
-                Assert.Equal(10UL - 2, Wallet.Instance.HardCurrency);
+                Assert.Equal(0UL, Wallet.Instance.HardCurrency); // the new player's 10 tickets
             }
             TimeManager.Instance.ForceDateTime(sent.AddMinutes(speedUp ? 29 : 59));
             EngineLoop.RunFrames(70);
@@ -100,7 +94,7 @@ namespace Game.Tests.Landmarks
             EngineLoop.RunFrames(70);
             view.UI_ClaimCard();
             EngineLoop.RunFrames(2);
-            Assert.Equal(3, bench.ownedCard.amount);
+            Assert.Equal(10, bench.ownedCard.amount);
             Assert.Equal("", heliport.CardIdentificationName);
         }
     }
