@@ -10,7 +10,7 @@ namespace Game.Tests.Coaster
     // A finished coaster track rated against its type's targets (CoasterLimitation) and band values (SimulationEINValues), as
     // shipped: a wooden coaster aims at length 250 +/- 50 and runs a train per 150 of track, 2 at most; the length band adds
     // excitement 1 under, 3 on and 2 over the target. (A test run rating the track: Coaster/CoasterTestRunTests.)
-    public class TrackRatingTests : IDisposable
+    public class TrackRatingTests
     {
         readonly CoasterBrick coaster;
 
@@ -21,7 +21,6 @@ namespace Game.Tests.Coaster
             coaster = new CoasterBrick(new ParkEntityConstruction(), null, new BaseCoasterData { coasterType = CoasterTypeEnum.Wooden });
         }
 
-        public void Dispose() { }
 
         static Train.TrackLayoutParameters Track(float length, bool completed = true) => new Train.TrackLayoutParameters { completed = completed, length = length };
 
