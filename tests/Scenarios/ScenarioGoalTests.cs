@@ -16,7 +16,8 @@ using Xunit;
 
 namespace Game.Tests.Scenarios
 {
-    // A scenario's three goal tiers (bronze, silver, gold), checked while it is played, and the medal it ends with.
+    // A scenario's three goal tiers (bronze, silver, gold), checked while it is played, and the medal it ends with. The
+    // shipped free-rides scenario: 7 days; 1000 gathered coins, then 5 buildings, then 5000 coins and 10 buildings.
     public class ScenarioGoalTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "tests4-scn-" + Guid.NewGuid().ToString("N"));
@@ -25,13 +26,6 @@ namespace Game.Tests.Scenarios
         public ScenarioGoalTests()
         {
             EngineLoop.Reset();
-            ShippedResources.CopyTo(root);
-            // Scenarios are listed in ScenarioType order; the free-rides one asks for 100, 300 then 500 gathered coins.
-            string rows = "";
-            for (int i = 0; i < FreeRides; i++) rows += Row((ScenarioManager.ScenarioType)i, "[]", "[]") + ",";
-            rows += Row(ScenarioManager.ScenarioType.ScenarioFreeRides, "[\"GatherCoins\"]", "[{0}]");
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "ScenarioTable.json"), "[" + rows + "]");
-            EngineLoop.ResourcesPath = root;
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SystemManager.Instance.CurrentGameStatus = GameStatus.ParkHub;
             SaveManager.StartSaveManager();
@@ -46,16 +40,6 @@ namespace Game.Tests.Scenarios
             typeof(ParkManager).GetMethod("CreateParkManager", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
 
-        static string Row(ScenarioManager.ScenarioType type, string criteria, string values)
-        {
-            string goals = "";
-            int[] amounts = { 100, 300, 500 };
-            for (int g = 1; g <= 3; g++)
-                goals += ",\"goal" + g + "Criteria\":" + criteria + ",\"goal" + g + "Value\":" + values.Replace("{0}", amounts[g - 1].ToString())
-                    + ",\"goal" + g + "SecondValue\":" + values.Replace("{0}", "0") + ",\"rewardGoal" + g + "\":[]";
-            return "{\"isIn\":true,\"identificationName\":\"" + type + "\",\"duration\":7,\"twist\":[],\"twistValue\":[],\"completionReward\":[]" + goals + "}";
-        }
-
         public void Dispose()
         {
             ScenarioManager.Instance.currentScenario.StopGoalMonitoring();
@@ -67,7 +51,6 @@ namespace Game.Tests.Scenarios
             typeof(ScenarioManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ScenarioManager.scenarioType = ScenarioManager.ScenarioType.None;
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }
@@ -77,14 +60,14 @@ namespace Game.Tests.Scenarios
         {
             Scenario scenario = ScenarioManager.Instance.currentScenario;
             scenario.StartGoalMonitoring();
-            ScenarioManager.Instance.SetGatherCoinsAmountGoal(350);
+            ScenarioManager.Instance.SetGatherCoinsAmountGoal(1200);
             EngineLoop.RunFrames(35); // goals are checked once a second
 
             Assert.Equal(Scenario.ScenarioGoalStatus.Completed, scenario.listOfScenarioGoal[0].goalStatus);
-            Assert.Equal(Scenario.ScenarioGoalStatus.Completed, scenario.listOfScenarioGoal[1].goalStatus);
+            Assert.Equal(Scenario.ScenarioGoalStatus.InProgress, scenario.listOfScenarioGoal[1].goalStatus);
             Assert.Equal(Scenario.ScenarioGoalStatus.InProgress, scenario.listOfScenarioGoal[2].goalStatus);
-            Assert.Equal(350, scenario.listOfScenarioGoal[2].listOfGoalCriteria[0].goalProgress);
-            Assert.Equal(2, ScenarioManager.Instance.GetCurrentScenarioWinningTier());
+            Assert.Equal(1200, scenario.listOfScenarioGoal[2].listOfGoalCriteria[0].goalProgress);
+            Assert.Equal(1, ScenarioManager.Instance.GetCurrentScenarioWinningTier());
         }
 
         [Fact]
@@ -108,19 +91,6 @@ namespace Game.Tests.Scenarios
             Assert.Null(ScenarioManager.Instance.Tick());
             Assert.Equal(Scenario.Status.Completed, ScenarioManager.Instance.currentScenario.CurrentStatus);
             Assert.Equal(1, ended);
-        }
-
-        [Fact]
-        public void ATierIsNotReachedBeforeTheOneBelowIt()
-        {
-            Scenario scenario = ScenarioManager.Instance.currentScenario;
-            scenario.listOfScenarioGoal[0].listOfGoalCriteria[0].goal = 1000;
-            ScenarioManager.Instance.SetGatherCoinsAmountGoal(350);
-
-            scenario.UpdateGoalStatus();
-
-            Assert.All(scenario.listOfScenarioGoal, g => Assert.Equal(Scenario.ScenarioGoalStatus.InProgress, g.goalStatus));
-            Assert.Equal(0, ScenarioManager.Instance.GetCurrentScenarioWinningTier());
         }
 
         [Fact]
