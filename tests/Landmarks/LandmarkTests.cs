@@ -17,6 +17,7 @@ namespace Game.Tests.Landmarks
 {
     // Landmarks as loaded from the player's landmark save. The casino's daily wheel: the first spin costs a heart, each
     // later one more tickets (Casino table: 1 heart, then 10 tickets plus 5 a spin), and every slot pays once. The
+    // shipped wheel's 8 slots: coins, tickets, hearts, a card, coins, a new card, a pack, a special pack. The
     // heliport: a card ordered by helicopter arrives when its trip time is up.
     public class LandmarkTests : IDisposable
     {
@@ -25,10 +26,6 @@ namespace Game.Tests.Landmarks
         public LandmarkTests()
         {
             EngineLoop.Reset();
-            ShippedResources.CopyTo(root);
-            string ticket = "{\"type\":" + (int)CasinoRewardEnum.Ticket + ",\"value\":5,\"weight\":";
-            File.WriteAllText(Path.Combine(root, "JSONFiles", "CasinoSlot.json"), "[" + ticket + "50}," + ticket + "30}," + ticket + "20}]");
-            EngineLoop.ResourcesPath = root;
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             SaveManager.StartSaveManager();
@@ -40,14 +37,19 @@ namespace Game.Tests.Landmarks
             Wallet.Instance.Load();
         }
 
-        // Today's wheel as saved, with the given slots already spun, then the landmarks loaded.
+        // The shipped wheel's slots that pay coins, tickets or hearts, with the card and pack slots already spun.
+        static readonly bool[] CardSlotsSpun = { false, false, false, true, false, true, true, true };
+
+        // Today's wheel as saved (the shipped slots' values), with the given slots already spun, then the landmarks loaded.
         static Casino LoadWheel(params bool[] used)
         {
+            var spun = new List<bool>(used);
+            while (spun.Count < 8) spun.Add(false);
             Load(new LandmarksSaveData
             {
-                casinoSlotValues = new List<float> { 5, 5, 5 },
-                casinoSlotIdentificationNames = new List<string> { "", "", "" },
-                casinoSlotIsUsed = new List<bool>(used),
+                casinoSlotValues = new List<float> { 25, 5, 2, 0, 50, 0, 1, 1 },
+                casinoSlotIdentificationNames = new List<string> { "", "", "", "", "", "", "", "" },
+                casinoSlotIsUsed = spun,
             });
             return LandmarksManager.Instance.Casino;
         }
@@ -64,7 +66,6 @@ namespace Game.Tests.Landmarks
             EngineLoop.RunFrames(2); // pending saves land in this test's folder
             LandmarksManager.Instance.Dispose();
             Wallet.Instance.Dispose();
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }
@@ -81,19 +82,15 @@ namespace Game.Tests.Landmarks
         [Fact]
         public void EachSpinCostsMoreAndPaysADifferentSlotUntilTheWheelIsDone()
         {
-            Casino casino = LoadWheel(false, false, false);
-            Wallet.Instance.AddHeartCurrency(1, false);
-            Wallet.Instance.AddHardCurrency(20, false); // 10 at the start: 30 tickets
-            Assert.Equal(1, casino.SpinCost);
+            Casino casino = LoadWheel(CardSlotsSpun);
+            Wallet.Instance.AddHardCurrency(120, false); // 10 at the start: 130 tickets
+            Assert.Equal(25, casino.SpinCost); // four spun: 10 + 3 * 5
 
-            Assert.True(Spin(casino)); // 1 heart, wins 5 tickets
-            Assert.Equal(0, Wallet.Instance.HeartCurrency);
-            Assert.Equal(10, casino.SpinCost);
-            Assert.True(Spin(casino)); // 10 tickets, wins 5
-            Assert.Equal(15, casino.SpinCost);
-            Assert.True(Spin(casino)); // 15 tickets, wins 5
+            for (int spin = 0; spin < 4; spin++) Assert.True(Spin(casino)); // 25, 30, 35, 40 tickets
 
-            Assert.Equal(30UL + 15 - 25, Wallet.Instance.HardCurrency);
+            Assert.Equal(130UL - 130 + 5, Wallet.Instance.HardCurrency);
+            Assert.Equal(1000UL + 25 + 50, Wallet.Instance.SoftCurrency);
+            Assert.Equal(2, Wallet.Instance.HeartCurrency);
             Assert.True(casino.IsWheelCompleted());
             Assert.All(casino.CasinoSlotsInfo, slot => Assert.True(slot.isUsed));
         }
@@ -101,15 +98,15 @@ namespace Game.Tests.Landmarks
         [Fact]
         public void ASpinIsKeptWhenTheGameStartsAgain()
         {
-            Wallet.Instance.AddHeartCurrency(1, false);
-            Assert.True(Spin(LoadWheel(false, false, false)));
+            Wallet.Instance.AddHardCurrency(15, false);
+            Assert.True(Spin(LoadWheel(CardSlotsSpun)));
             EngineLoop.RunFrames(2);
 
             typeof(LandmarksManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             LandmarksManager.Instance.Load();
 
-            Assert.Equal(1, LandmarksManager.Instance.Casino.NumberSlotsUsed);
-            Assert.Equal(10, LandmarksManager.Instance.Casino.SpinCost);
+            Assert.Equal(5, LandmarksManager.Instance.Casino.NumberSlotsUsed);
+            Assert.Equal(30, LandmarksManager.Instance.Casino.SpinCost);
         }
 
         [Theory]
