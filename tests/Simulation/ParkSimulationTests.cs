@@ -15,7 +15,8 @@ using Xunit;
 namespace Game.Tests.Simulation
 {
     // The park simulation: park value, the entrance's default price (a root of the park value) and the
-    // visitors' bonus or penalty for the price the player asks, from the DefaultPrice and EntrancePriceBonus tables.
+    // visitors' bonus or penalty for the price the player asks, from the shipped DefaultPrice (root 2, at most 500) and
+    // EntrancePriceBonus tables (ratio ceilings -0.5, -0.1, 0.1, 0.5, 1, then any: very cheap to too expensive).
     public class ParkSimulationTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "tests5-sim-" + Guid.NewGuid().ToString("N"));
@@ -26,21 +27,11 @@ namespace Game.Tests.Simulation
         {
             EngineLoop.Reset();
             SystemManager.Instance.CurrentGameStatus = GameStatus.ParkHub;   // no expansions, medals or scenario in play
-            ShippedResources.CopyTo(root);
-            Table("DefaultPrice", "[{\"rootValue\":2,\"startingPrice\":5,\"maxBasePrice\":500}]");
-            Table("EntrancePriceBonus", "[{\"state\":2,\"parkPriceRatioTresholdMax\":-0.2,\"entrancePriceBonus\":1.5},"   // Cheap
-                + "{\"state\":3,\"parkPriceRatioTresholdMax\":0.2,\"entrancePriceBonus\":1},"                           // GoodValue
-                + "{\"state\":4,\"parkPriceRatioTresholdMax\":1,\"entrancePriceBonus\":0.5}]");                        // Expensive
-            Table("NeedThreshold", "[{\"food\":40,\"hygiene\":40}]");
-            foreach (string t in new[] { "GeneralPeepStats", "PeepSatisfactionWeightData", "PeepGeneration" }) Table(t, "[{}]");
-            Table("AdjustmentValues", "[{},{},{},{}]");   // presim weights, all 0: one row per building kind, bonus, ride type
-            Table("BonusValues", "[{},{},{},{},{},{},{}]");
-            Table("InitialValue", "[{},{}]");
-            Table("BYOCoaster", "[]");   // no coasters: their stats are not computed here
-            EngineLoop.ResourcesPath = root;
-            CardDatabase.InitializeDatabase();
             EngineLoop.PersistentDataPath = Path.Combine(root, "save");
             SaveManager.StartSaveManager();
+            CardDatabase.InitializeDatabase();   // the card tables loaded and the coaster cards' stats computed, as the park's load does
+            CoasterDatabase.InitializeDatabase();
+            BaseCoasterData.ComputeAllCoasterStats();
             DefaultProfilesDistribution.Initialize();
             SimulationParameters.Initialize();
             Account.Instance.LoadAccount();
@@ -59,8 +50,6 @@ namespace Game.Tests.Simulation
             SimulationManager.Instance.Initialize();
         }
 
-        void Table(string name, string json) => File.WriteAllText(Path.Combine(root, "JSONFiles", name + ".json"), json);
-
         public void Dispose()
         {
             SystemManager.Instance.CurrentGameStatus = gameStatus;
@@ -68,7 +57,6 @@ namespace Game.Tests.Simulation
             CardInventory.Instance.totalPlacingCostInTheBox = 0;
             ParkManager.SetPark(null);
             ParkManager.currentParkManager = null;
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }
@@ -84,24 +72,24 @@ namespace Game.Tests.Simulation
             Assert.Equal(10000UL, SimulationManager.Instance.ParkValue);
             Assert.Equal(100f, SimulationManager.Instance.ParkEntranceDefaultPrice);   // square root
             Assert.Equal(EntrancePriceBonusTypeEnum.Expensive, SimulationManager.Instance.GetEntrancePriceBonusStatus());
-            Assert.Equal(0.5f, SimulationManager.Instance.GetEntrancePriceBonusValue());
+            Assert.Equal(0.7f, SimulationManager.Instance.GetEntrancePriceBonusValue());
         }
 
         [Fact]
         public void PresimOfAParkNotYetBuiltInGivesNeutralSatisfactionAndVisitorsFromCapacityAndPriceAndIsSaved()
         {
             park.ParkStatistics.currentParkCapacity = 200;
-            park.GetParkEntrance().SetCurrentPrice(2);   // twice the default price of an empty park: Expensive
+            park.GetParkEntrance().SetCurrentPrice(2);   // twice the default price of an empty park: very expensive
 
             SimulationManager.Instance.StartSimulation();
             EngineLoop.RunFrames(2);
 
             Assert.Equal(50f, SimulationManager.Instance.GetPeepsSatisfaction());
-            Assert.Equal(50, SimulationManager.Instance.GetPeepsInThePark());   // 200 * 50% * 0.5
+            Assert.Equal(40, SimulationManager.Instance.GetPeepsInThePark());   // 200 * 50% * 0.4
             Assert.Equal(200, SimulationManager.Instance.ParkCapacity);
             SimulationManager.Instance.Dispose();
             SimulationManager.Instance.Initialize();
-            Assert.Equal(50, SimulationManager.Instance.GetPeepsInThePark());
+            Assert.Equal(40, SimulationManager.Instance.GetPeepsInThePark());
             Assert.Equal(200, SimulationManager.Instance.ParkCapacity);
         }
 
@@ -118,11 +106,11 @@ namespace Game.Tests.Simulation
         }
 
         [Theory]
-        [InlineData(80, EntrancePriceBonusTypeEnum.Cheap)]       // -20% is on the first row's ceiling
-        [InlineData(81, EntrancePriceBonusTypeEnum.GoodValue)]
-        [InlineData(120, EntrancePriceBonusTypeEnum.GoodValue)]
-        [InlineData(121, EntrancePriceBonusTypeEnum.Expensive)]
-        [InlineData(500, EntrancePriceBonusTypeEnum.Expensive)]  // past every ceiling: the last row
+        [InlineData(50, EntrancePriceBonusTypeEnum.VeryCheap)]     // -50% is on the first row's ceiling
+        [InlineData(51, EntrancePriceBonusTypeEnum.Cheap)]
+        [InlineData(110, EntrancePriceBonusTypeEnum.GoodValue)]
+        [InlineData(111, EntrancePriceBonusTypeEnum.Expensive)]
+        [InlineData(201, EntrancePriceBonusTypeEnum.TooExpensive)] // past a doubled price: the last row
         public void AskedPriceGetsTheFirstBonusRowWhoseRatioCeilingItDoesNotPass(int price, EntrancePriceBonusTypeEnum status)
         {
             CardInventory.Instance.totalPlacingCostInTheBox = 10000;   // default price 100
