@@ -17,12 +17,11 @@ namespace Game.Tests.Cards
 {
     // A card pack drawn from its CardPackData row: forced cards first, then filler cards whose rarity
     // is drawn by the pack's filler weights and whose card is drawn by the cards' own weights, up to
-    // the pack's total. Cards out of the game, of weight 0 or above the player's level never come out.
+    // the pack's total. Cards out of the game, of weight 0 or above the player's level never come out. The shipped
+    // packs. (A pack opened in its ceremony: Cards/CardScreensTests.)
     public class CardPackTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "tests3-packs-" + Guid.NewGuid().ToString("N"));
-
-        const string Rates = "\"multiplierCommon\":1,\"multiplierRare\":1,\"multiplierEpic\":1,\"multiplierLegendary\":1,\"maxFillerAmount\":50";
 
         public CardPackTests()
         {
@@ -30,21 +29,6 @@ namespace Game.Tests.Cards
             SystemManager.Instance.CurrentGameStatus = GameStatus.MainPark;
             // The pack's rarity multipliers are kept from the first pack drawn in the session.
             typeof(CardPack).GetField("rarityMultipliersWithoutLevelScaling", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            ShippedResources.CopyTo(Path.Combine(root, "Resources"));
-            // The packs draw from these props only: the other card tables are laid down empty.
-            foreach (string table in new[] { "Ride", "Resto", "Shop", "LoveBirdShop", "GiftTreeProp", "Bathroom", "JanitorBooth", "Entertainer", "CollectorBooth", "InfoBooth",
-                "Maintenance", "SecurityGuardBooth", "PhotoBooth", "BYOCoaster", "BlueprintCoaster", "CoasterBaseSet", "CoasterChainAndBreak", "CoasterStation", "CoasterTrain",
-                "CoasterSpecialInsert", "CoasterStationModifier", "CoasterTrainModifier", "Color", "Skin" })
-                Table(table, "[]");
-            Table("Prop", "[" + Card("Prop_Bench", "Common", 10) + "," + Card("Prop_Lamp", "Common", 5) + "," + Card("Prop_Statue", "Rare", 10) + ","
-                + Card("Prop_Zero", "Common", 0) + "," + Card("Prop_Locked", "Common", 10, levelUnlock: 5) + "," + Card("Prop_Out", "Common", 10, isIn: false) + "]");
-            Table("CardPerRarity", "[{\"rarity\":\"Common\",\"levelAmount\":3,\"maxStored\":50},{\"rarity\":\"Rare\",\"levelAmount\":3,\"maxStored\":50}]");
-            Table("CardPackData", "[{\"identificationName\":\"Pack_Commons\",\"total\":10,\"fillerWeightCommon\":1,\"forcedCardId\":[]," + Rates + "},"
-                + "{\"identificationName\":\"Pack_Rares\",\"total\":10,\"fillerWeightRare\":1,\"forcedCardId\":[]," + Rates + "},"
-                + "{\"identificationName\":\"Pack_Forced\",\"total\":10,\"fillerWeightCommon\":1,\"forcedRare\":1,\"forcedCardId\":[\"Prop_Lamp\"]," + Rates + "},"
-                + "{\"identificationName\":\"Pack_New\",\"total\":1,\"forcedNewCard\":1,\"forcedCardId\":[]," + Rates + "},"
-                + "{\"identificationName\":\"Pack_Over\",\"total\":2,\"forcedCommon\":4,\"forcedCardId\":[]," + Rates + "}]");
-            EngineLoop.ResourcesPath = Path.Combine(root, "Resources");
             EngineLoop.PersistentDataPath = Path.Combine(root, "data");
             SaveManager.StartSaveManager();
             ParkDatabase.InitParkDatabase();
@@ -59,71 +43,77 @@ namespace Game.Tests.Cards
             CardInventory.Instance.Load();
         }
 
-        static string Card(string id, string rarity, int weight, int levelUnlock = 1, bool isIn = true) =>
-            $"{{\"isIn\":{(isIn ? "true" : "false")},\"identificationName\":\"{id}\",\"levelUnlock\":{levelUnlock},\"cardRarity\":\"{rarity}\",\"weight\":{weight},\"cardType\":\"Prop\"}}";
-
-        void Table(string name, string json) => File.WriteAllText(Path.Combine(root, "Resources", "JSONFiles", name + ".json"), json);
-
         public void Dispose()
         {
             // Opening a pack starts the back end save of the player, after a connection check: let it end.
             EngineLoop.RunFrames(5);
             CardInventory.Instance.Dispose();
             CardDatabase.Dispose();
-            EngineLoop.ResourcesPath = null;
             EngineLoop.PersistentDataPath = null;
             Directory.Delete(root, true);
         }
 
         // As a mission reward or a purchase gives a pack: drawn from its row, then opened.
-        static CardPack OpenPack(string packId)
+        static CardPack OpenPack(string packId) => Open(CardPack.GetCardPackOfPackId(packId));
+
+        static CardPack Open(CardPack row)
         {
             var pack = new CardPack();
-            pack.Generate(CardPack.GetCardPackOfPackId(packId));
+            pack.Generate(row);
             pack.OpenPack(true);
             return pack;
         }
 
         static Card[] CardsOf(CardPack pack) => Enumerable.Range(0, pack.GetCardsCount()).Select(pack.GetCardsAt).ToArray();
 
-        [Theory]
-        [InlineData("Pack_Commons", "Prop_Bench", "Prop_Lamp")]
-        [InlineData("Pack_Rares", "Prop_Statue", "Prop_Statue")]
-        public void PackGivesItsTotalOfCardsOfTheRarityItsWeightsDrawAndThePlayerGetsThemAll(string packId, string card1, string card2)
-        {
-            CardPack pack = OpenPack(packId);
+        static bool Drawable(BaseCardData card) => card.isIn && card.weight > 0 && card.levelUnlock <= Account.Instance.PlayerLevel;
 
-            Assert.Equal(10, pack.GetTotalCards());
-            Assert.Equal(10, CardsOf(pack).Sum(c => c.amount));
-            Assert.All(CardsOf(pack), c => Assert.Contains(c.entityData.identificationName, new[] { card1, card2 }));
-            Assert.Equal(10, CardInventory.Instance.Cards.Sum(c => c.amount));
+        [Fact]
+        public void PackGivesItsTotalOfCardsOfTheRarityItsWeightsDrawAndThePlayerGetsThemAll()
+        {
+            int held = CardInventory.Instance.Cards.Sum(c => c.amount);
+
+            CardPack pack = OpenPack("Pack_Reward_Small");   // 4 cards, commons only
+
+            Assert.Equal(4, pack.GetTotalCards());
+            Assert.Equal(4, CardsOf(pack).Sum(c => c.amount));
+            Assert.All(CardsOf(pack), c => Assert.Equal(CardRarityEnum.Common, c.entityData.cardRarity));
+            Assert.All(CardsOf(pack), c => Assert.True(Drawable(c.entityData), c.entityData.identificationName));
+            Assert.Equal(held + 4, CardInventory.Instance.Cards.Sum(c => c.amount));
         }
 
         [Fact]
         public void ForcedCardsComeFirstAndTheFillerOnlyMakesUpTheTotal()
         {
-            CardPack pack = OpenPack("Pack_Forced");
+            Account.Instance.AddXP(100);   // level 2, where the first rares unlock
+            CardPack pack = OpenPack("CardPack_02");   // 8 cards: a common and a rare forced
 
-            Assert.Equal(10, pack.GetTotalCards());
-            Assert.Equal(1, pack.GetCardById("Prop_Statue").amount);
-            Assert.NotNull(pack.GetCardById("Prop_Lamp"));
+            Assert.Equal(8, pack.GetTotalCards());
+            Assert.Contains(CardsOf(pack), c => c.entityData.cardRarity == CardRarityEnum.Rare);
+            Assert.All(CardsOf(pack), c => Assert.True(Drawable(c.entityData), c.entityData.identificationName));
         }
 
         [Fact]
-        public void NewCardSlotGivesACardThePlayerDoesNotHoldYet()
+        public void NewCardSlotsGiveCardsThePlayerDoesNotHoldYet()
         {
-            CardDatabase.GetCardByIdentificationName("Prop_Bench").EnsureCardOwnership();
-            CardDatabase.GetCardByIdentificationName("Prop_Lamp").EnsureCardOwnership();
+            // The player holds every card but the bench and the lamp.
+            foreach (BaseCardData card in CardDatabase.AllCardDatabase.Where(c => c.identificationName != "Prop_Bench" && c.identificationName != "Prop_Lamp").ToList())
+                card.EnsureCardOwnership();
 
-            CardPack pack = OpenPack("Pack_New");
+            CardPack pack = OpenPack("Pack_Tutorial_01");   // 2 new cards, then a common
 
-            Assert.Equal("Prop_Statue", Assert.Single(CardsOf(pack)).entityData.identificationName);
+            Assert.NotNull(pack.GetCardById("Prop_Bench"));
+            Assert.NotNull(pack.GetCardById("Prop_Lamp"));
         }
 
         [Fact]
         public void MoreForcedCardsThanTheTotalAreTrimmedBackToIt()
         {
-            Assert.Equal(2, OpenPack("Pack_Over").GetTotalCards());
+            // No shipped pack forces more cards than its total: a row of that kind, held in memory.
+            var row = new CardPack { identificationName = "Pack_Over", total = 2, forcedCommon = 4, multiplierCommon = 1, multiplierRare = 1,
+                multiplierEpic = 1, multiplierLegendary = 1, maxFillerAmount = 50, forcedCardId = new string[0] };
+
+            Assert.Equal(2, Open(row).GetTotalCards());
         }
     }
 }
