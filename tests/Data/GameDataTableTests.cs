@@ -61,6 +61,7 @@ namespace Game.Tests.Data
             Assert.Equal(level2Xp, GameDataManager.GetListFromDatabase<PlayerLevelData>("PlayerLevel")[1].xpNeeded);
         }
 
+        // No water park table ships (JSONFilesWP): the folder is laid down here with one table of its own.
         [Fact]
         public void WaterParkReadsItsOwnFolderFirstAndFallsBackToTheMainTables()
         {
@@ -78,11 +79,9 @@ namespace Game.Tests.Data
         [Fact]
         public void EmptyTableGivesAnEmptyListAndNoInstance()
         {
-            Directory.CreateDirectory(Path.Combine(folder, "Resources", "JSONFiles"));
-            File.WriteAllText(Path.Combine(folder, "Resources", "JSONFiles", "CoasterLimitation.json"), "[]");
-            EngineLoop.ResourcesPath = Path.Combine(folder, "Resources");
-            Assert.Empty(GameDataManager.GetListFromDatabase<CoasterLimitationData>("CoasterLimitation"));
-            Assert.Null(GameDataManager.GetInstanceFromDatabase<CoasterLimitationData>("CoasterLimitation"));
+            // The shipped love-bird shop table has no rows.
+            Assert.Empty(GameDataManager.GetListFromDatabase<LoveBirdShopData>("LoveBirdShop"));
+            Assert.Null(GameDataManager.GetInstanceFromDatabase<LoveBirdShopData>("LoveBirdShop"));
         }
 
         // The error popup the game brings up; it keeps what it was handed.
