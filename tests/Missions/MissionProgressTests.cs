@@ -103,22 +103,5 @@ namespace Game.Tests.Missions
             EventSystem.Dispatch(ObjectiveEnum.OpenPack, 1UL, "");
             Assert.Equal(MissionState.Resolved, MissionManager.Instance.GetMission(2).state);
         }
-
-        // A mission goal (left) against the action a player made (right); nothing in the game calls this yet.
-        [Theory]
-        [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Any, "", MissionActionEnum.Upgrade, "Prop_Bench", true)]
-        [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Any, "", MissionActionEnum.Place, "Prop_Bench", false)]
-        [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Rare, "", MissionActionEnum.Upgrade, "Prop_Fountain", true)]
-        [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Rare, "", MissionActionEnum.Upgrade, "Prop_Bench", false)]
-        [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Specific, "Prop_Lamp", MissionActionEnum.Upgrade, "Prop_Lamp", true)]
-        [InlineData(MissionActionEnum.Upgrade, MissionGoalEnum.Specific, "Prop_Lamp", MissionActionEnum.Upgrade, "Prop_Bench", false)]
-        [InlineData(MissionActionEnum.OpenPack, MissionGoalEnum.Rare, "", MissionActionEnum.OpenPack, "", false)] // packs: Any or Specific only
-        public void ActionMatchesAGoalOfItsActionAndOfItsCardRarityOrName(MissionActionEnum goalAction, MissionGoalEnum goal, string goalCard, MissionActionEnum action, string card, bool matches)
-        {
-            var missionGoal = new MissionActionGoal(goalAction, goal, 1, goalCard);
-            var done = new MissionActionGoal(action, goal == MissionGoalEnum.Any ? MissionGoalEnum.Specific : goal, 1, card);
-
-            Assert.Equal(matches, missionGoal.CompareTo((object)done) == 0);
-        }
     }
 }

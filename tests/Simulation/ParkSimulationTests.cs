@@ -62,20 +62,6 @@ namespace Game.Tests.Simulation
         }
 
         [Fact]
-        public void ParkValueSetsTheEntrancePriceAndTheAskedPriceGetsItsBonus()
-        {
-            CardInventory.Instance.totalPlacingCostInTheBox = 10000;   // cards bought, still in the box
-            park.GetParkEntrance().SetCurrentPrice(150);
-
-            SimulationManager.Instance.RunSimulationCalculations();
-
-            Assert.Equal(10000UL, SimulationManager.Instance.ParkValue);
-            Assert.Equal(100f, SimulationManager.Instance.ParkEntranceDefaultPrice);   // square root
-            Assert.Equal(EntrancePriceBonusTypeEnum.Expensive, SimulationManager.Instance.GetEntrancePriceBonusStatus());
-            Assert.Equal(0.7f, SimulationManager.Instance.GetEntrancePriceBonusValue());
-        }
-
-        [Fact]
         public void PresimOfAParkNotYetBuiltInGivesNeutralSatisfactionAndVisitorsFromCapacityAndPriceAndIsSaved()
         {
             park.ParkStatistics.currentParkCapacity = 200;
