@@ -19,35 +19,46 @@ using Xunit;
 namespace Game.Tests
 {
     // A new player's park, entered as the start program enters it. A park's entry leaves the game's process-wide state
-    // behind it, so a test that enters a park runs in a test process of its own (a new process's state), with a data
-    // folder of its own.
+    // behind it, so each start of the game runs in a test process of its own (a new process's state), on a data folder
+    // of its player.
     static class InThePark
     {
         const string Variable = "PARK_TEST_IN_OWN_PROCESS";
 
-        public static void Run(string test, Action scenario)
+        public static void Run(string test, Action scenario) => Starts(test, step => scenario(), ("player", "start"));
+
+        // The starts, in order, each a process of its own on its player's data folder (all players share one back end,
+        // PLAYFAB_BACKEND_PATH): each enters the park, then runs its step.
+        public static void Starts(string test, Action<string> step, params (string player, string step)[] starts)
         {
-            if (Environment.GetEnvironmentVariable(Variable) == test)
+            string current = Environment.GetEnvironmentVariable(Variable);
+            if (current != null)
             {
-                EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "park-test-" + Guid.NewGuid().ToString("N"));
-                try
-                {
-                    GameStart.Launch();
-                    for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
-                    Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
-                    scenario();
-                }
-                finally { Directory.Delete(EngineLoop.PersistentDataPath, true); }
+                if (!current.StartsWith(test + ":")) return;
+                GameStart.Launch();
+                for (int frames = 0; frames < 3000 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); frames += 30) GameStart.Run(30);
+                Assert.True(ParkManager.currentPark.IsCurrentlyInPark);
+                step(current.Substring(test.Length + 1));
                 return;
             }
-            var start = new ProcessStartInfo("dotnet", $"test \"{typeof(InThePark).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
-            start.Environment[Variable] = test;
-            using (Process process = Process.Start(start))
+            string root = Directory.CreateTempSubdirectory("park-test-").FullName;
+            try
             {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, output.Substring(Math.Max(0, output.Length - 3000)));
+                foreach (var start in starts)
+                {
+                    var info = new ProcessStartInfo("dotnet", $"test \"{typeof(InThePark).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
+                    info.Environment[Variable] = test + ":" + start.step;
+                    info.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(root, start.player);
+                    info.Environment["PLAYFAB_BACKEND_PATH"] = Path.Combine(root, "backend");
+                    using (Process process = Process.Start(info))
+                    {
+                        string output = process.StandardOutput.ReadToEnd();
+                        process.WaitForExit();
+                        Assert.True(process.ExitCode == 0, start.step + ": " + output.Substring(Math.Max(0, output.Length - 3000)));
+                    }
+                }
             }
+            finally { Directory.Delete(root, true); }
         }
 
         // The ground tile (i, j) of the park's 64 x 64 world.

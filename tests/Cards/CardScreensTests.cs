@@ -95,15 +95,24 @@ namespace Game.Tests.Cards
             Assert.False(CardInventory.ceremonyLock);
         });
 
-        // J31: the big card opened from the build menu's card upgrades it in its ceremony; the inventory is saved with the
-        // new level, as a restart reads it, and the ceremony closes.
+        // J31: the big card opened from the build menu's card upgrades it in its ceremony, which closes; the next start
+        // of the game (a new process on the same data folder) finds the card at its new level with its copies spent,
+        // and the coins spent.
         [Fact]
-        public void AnUpgradeIsSavedAndSurvivesARestart() => InThePark.Run(nameof(AnUpgradeIsSavedAndSurvivesARestart), () =>
+        public void AnUpgradeIsSavedAndSurvivesARestart() => Starts(nameof(AnUpgradeIsSavedAndSurvivesARestart), step =>
         {
+            var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
+            string coins = System.IO.Path.Combine(Application.persistentDataPath, "coins");
+            if (step == "restart")
+            {
+                Assert.Equal((2, 1), (burger.ownedCard.Level, burger.ownedCard.amount));
+                Assert.Equal(System.IO.File.ReadAllText(coins), Wallet.Instance.SoftCurrency.ToString());
+                return;
+            }
             CloseTheTutorial();
             Wallet.Instance.AddSoftCurrency(5000);
-            var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
             CardInventory.Instance.AddCard(new OwnedCard(burger, 3));
+            ulong before = Wallet.Instance.SoftCurrency;
             BuildMenuCardUI card = OpenServices().Single(c => c.entity == burger);
             card.UI_ButtonTapped();
             EngineLoop.RunFrames(10);
@@ -115,10 +124,9 @@ namespace Game.Tests.Cards
             EngineLoop.RunFrames(30);
             Assert.Null(Object.FindObjectOfType<CardUpgrade>());
             Assert.False(CardInventory.ceremonyLock);
-            CardInventorySaveData saved = SaveData<CardInventory, CardInventorySaveData>.LoadSaveData(false, null);
-            int i = saved.parkIDs.IndexOf("Resto_Burger");
-            Assert.Equal((2, 1), (saved.levels[i], saved.amounts[i]));
-        });
+            Assert.True(Wallet.Instance.SoftCurrency < before);
+            System.IO.File.WriteAllText(coins, Wallet.Instance.SoftCurrency.ToString());
+        }, ("player", "upgrade"), ("player", "restart"));
 
         // J40: at the trading fair (level 2), ten commons of a card are traded from its big card's trade button for the
         // rare of the fair's draw that the popup shows, for two hearts.

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
@@ -22,45 +21,9 @@ using Xunit;
 namespace Game.Tests.Social
 {
     // Facebook from the start's flow, on players of this machine: each player is a data folder of its own, all share
-    // one back end (PLAYFAB_BACKEND_PATH), and each start of a player runs in a test process of its own.
+    // one back end, and each start of a player runs in a test process of its own (InThePark.Starts).
     public class FacebookTests
     {
-        const string StepVariable = "FACEBOOK_TEST_STEP";
-
-        // The starts, in order: (player, step). Each start enters the player's park, then runs its step.
-        static void Starts(string test, Action<string> step, params (string player, string step)[] starts)
-        {
-            string current = Environment.GetEnvironmentVariable(StepVariable);
-            if (current != null)
-            {
-                if (current.StartsWith(test + ":"))
-                {
-                    GameStart.Launch();
-                    Until(() => ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark);
-                    step(current.Substring(test.Length + 1));
-                }
-                return;
-            }
-            string root = Directory.CreateTempSubdirectory("facebook-").FullName;
-            try
-            {
-                foreach (var start in starts)
-                {
-                    var info = new ProcessStartInfo("dotnet", $"test \"{typeof(FacebookTests).Assembly.Location}\" --filter FullyQualifiedName~{test}") { RedirectStandardOutput = true };
-                    info.Environment[StepVariable] = test + ":" + start.step;
-                    info.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(root, start.player);
-                    info.Environment["PLAYFAB_BACKEND_PATH"] = Path.Combine(root, "backend");
-                    using (Process process = Process.Start(info))
-                    {
-                        string output = process.StandardOutput.ReadToEnd();
-                        process.WaitForExit();
-                        Assert.True(process.ExitCode == 0, start.step + ": " + output.Substring(Math.Max(0, output.Length - 3000)));
-                    }
-                }
-            }
-            finally { Directory.Delete(root, true); }
-        }
-
         static void Until(Func<bool> done, int frames = 3000)
         {
             for (int f = 0; f < frames && !done(); f += 30) GameStart.Run(30);
@@ -98,7 +61,7 @@ namespace Game.Tests.Social
         // in with Facebook and finds the same player, who then disconnects from the settings.
         [Fact]
         public void FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStartUntilDisconnected() =>
-            Starts(nameof(FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStartUntilDisconnected), Link, ("a", "connect"), ("a", "next start"));
+            InThePark.Starts(nameof(FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStartUntilDisconnected), Link, ("a", "connect"), ("a", "next start"));
 
         static void Link(string step)
         {
@@ -190,7 +153,7 @@ namespace Game.Tests.Social
         // its Facebook friends filter lists the other player.
         [Fact]
         public void TwoFacebookPlayersAreRankedOnTheLeaderboard() =>
-            Starts(nameof(TwoFacebookPlayersAreRankedOnTheLeaderboard), Rank, ("a", "first"), ("b", "second"));
+            InThePark.Starts(nameof(TwoFacebookPlayersAreRankedOnTheLeaderboard), Rank, ("a", "first"), ("b", "second"));
 
         static void Rank(string step)
         {
@@ -214,7 +177,7 @@ namespace Game.Tests.Social
         // J53: the second player visits the park of a Facebook friend, the first player, taken from the friends list.
         [Fact]
         public void AFacebookFriendsParkIsVisited() =>
-            Starts(nameof(AFacebookFriendsParkIsVisited), Visit, ("a", "first"), ("b", "second"));
+            InThePark.Starts(nameof(AFacebookFriendsParkIsVisited), Visit, ("a", "first"), ("b", "second"));
 
         static void Visit(string step)
         {
