@@ -21,7 +21,8 @@ namespace Game.Tests.Coaster
 {
     // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19): a new player enters the park,
     // places a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
-    // test-runs it, adds an insert, test-runs it again, puts a modifier on its train, leaves, and applies a blueprint. A park's entry leaves the game's process-wide state
+    // test-runs it (meeting the week's challenge, J20), adds an insert, test-runs it again, puts a modifier on its train, claims the challenge
+    // (which leaves the builder), and applies a blueprint. A park's entry leaves the game's process-wide state
     // behind it, so the test runs in a test process of its own (a new process's state).
     public class CoasterEditorTests
     {
@@ -53,6 +54,9 @@ namespace Game.Tests.Coaster
 
         static void BuildTestRunAndLeave()
         {
+            // J20: the week's challenge offered is the shipped first one (a wooden coaster of 100 m).
+            Assert.Equal((ChallengeManager.ChallengeState.New, "Challenge_Wooden_First"), (ChallengeManager.Instance.CurrentChallengeState, ChallengeManager.Instance.CurrentChallengeId));
+
             // The coaster card dragged from the build menu beside the entrance and confirmed.
             World world = ParkManager.currentParkManager.GetWorld();
             var card = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
@@ -86,6 +90,7 @@ namespace Game.Tests.Coaster
             EngineLoop.RunFrames(30);
             var firstRun = (brick.Excitement, brick.Intensity, brick.Nausea);
             Assert.True(brick.Excitement > 0 && brick.Intensity > 0 && brick.Nausea > 0);
+            Assert.Equal(ChallengeManager.ChallengeState.Resolved, ChallengeManager.Instance.CurrentChallengeState);   // the run meets its goal
 
             // Back to the editor, a node of the far side tapped and the insert's card taken: the track and its ratings change.
             builder.UI_EINResultsEditButton();
@@ -111,8 +116,13 @@ namespace Game.Tests.Coaster
             EngineLoop.RunFrames(10);
             Assert.Equal(trains[1].entity, Field(brick, "coasterTrainModifierData"));
 
-            builder.UI_EINResultsValidateButton();
-            EngineLoop.RunFrames(10);
+            // The challenge widget's claim (tapped twice) pays its tickets once and leaves the builder.
+            ulong tickets = Wallet.Instance.HardCurrency;
+            var widget = new GameObject("ChallengeWidget").AddComponent<ChallengeWidget>();
+            widget.UI_ClaimButton();
+            widget.UI_ClaimButton();
+            EngineLoop.RunFrames(120);
+            Assert.Equal((tickets + 5, ChallengeManager.ChallengeState.Claimed), (Wallet.Instance.HardCurrency, ChallengeManager.Instance.CurrentChallengeState));
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.CoasterBuildingView));
             Assert.Equal(global::ParkEditor.ParkState.RegularMode, global::ParkEditor.GetCurrentParkState());
             Assert.True(coaster.IsOpen);

@@ -18,7 +18,8 @@ using Xunit;
 
 namespace Game.Tests.Coaster
 {
-    // A coaster of the shipped cards test-run on a closed track (J17), then the week's challenge (J20) that the run meets claimed.
+    // A coaster of the shipped cards test-run on a closed track (J17); the week's challenge (J20) is met and claimed in the park
+    // (CoasterEditorTests).
     public class CoasterTestRunTests : IDisposable
     {
         readonly string folder = Directory.CreateTempSubdirectory("tests-coaster-run-").FullName;
@@ -30,7 +31,6 @@ namespace Game.Tests.Coaster
             SystemManager.Instance.CurrentGameStatus = GameStatus.ParkHub;   // no expansions, scenario or friend visit in play
             EngineLoop.PersistentDataPath = folder;
             ConnectionManager.checkingDone = true;
-            MainHUDView.triggerOpenPackCeremonyLock = MainHUDView.ceremonyLock = false;   // no reward ceremony under way
             SaveManager.StartSaveManager();
             Account.Instance.LoadAccount();
             Wallet.Instance.Dispose();
@@ -92,36 +92,6 @@ namespace Game.Tests.Coaster
 
             Assert.True(shortTrack.Excitement > 0 && shortTrack.Intensity > 0 && shortTrack.Nausea > 0);
             Assert.NotEqual((shortTrack.Excitement, shortTrack.Intensity, shortTrack.Nausea), (longTrack.Excitement, longTrack.Intensity, longTrack.Nausea));
-        }
-
-        [Fact]
-        public void ChallengeMetByATestRunIsClaimedOnce()
-        {
-            ChallengeManager.Instance.Initialize();
-            EngineLoop.RunFrames(3);
-            // The park object as the scene wires it: its entrance and cinemascope animator set before it wakes.
-            var go = new GameObject("Park");
-            go.SetActive(false);
-            var park = go.AddComponent<Park>();
-            typeof(Park).GetField("parkEntrance", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(park, go.AddComponent<ParkEntrance>());
-            typeof(Park).GetField("cinemascopeAnimator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(park, new GameObject("Cinemascope").AddComponent<Animator>());
-            go.SetActive(true);
-            park.InitialzeParkStatisticsCalculator();
-            ParkManager.SetPark(park);
-            ParkEntity coaster = Coaster("Wooden_BYO", Oval(60));
-            park.AddEntityFromSavedData(coaster);
-            TestRun(coaster);
-            Assert.Equal(ChallengeManager.ChallengeState.Resolved, ChallengeManager.Instance.CurrentChallengeState);
-            ulong tickets = Wallet.Instance.HardCurrency;
-            var widget = new GameObject("ChallengeWidget").AddComponent<ChallengeWidget>();
-
-            widget.UI_ClaimButton();
-            EngineLoop.RunFrames(5);
-            widget.UI_ClaimButton();
-            EngineLoop.RunFrames(5);
-
-            Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);   // the first challenge's tickets
-            Assert.Equal(ChallengeManager.ChallengeState.Claimed, ChallengeManager.Instance.CurrentChallengeState);
         }
     }
 }
