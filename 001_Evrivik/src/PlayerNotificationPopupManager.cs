@@ -33,7 +33,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 
     string previousBuildVersion;
 
-    const string WeeklyChallengeAnnouncement = "WeeklyChallengeAnnouncement";
+    const string WeeklyChallengeAnnouncement = "CC";   // the type of the coaster challenge's announcement
 
     public static bool needCheckForNextTutorial = false;
     public static bool needShowChallengePopup = false;

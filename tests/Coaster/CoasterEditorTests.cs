@@ -57,6 +57,15 @@ namespace Game.Tests.Coaster
             // J20: the week's challenge offered is the shipped first one (a wooden coaster of 100 m).
             Assert.Equal((ChallengeManager.ChallengeState.New, "Challenge_Wooden_First"), (ChallengeManager.Instance.CurrentChallengeState, ChallengeManager.Instance.CurrentChallengeId));
 
+            // A new week's challenge, for a player past the onboarding (the pack's tutorial), pops up its announcement.
+            TutorialManager.ForceCompleteSequence(Evrivik.RCTM.ScenarioSystem.TutorialSfsVariableId.CUTSCENE_1B_firstOnboarding);
+            EventSystem.Dispatch(Evrivik.RCTM.UI.UIEvent.StartNewChallenge);
+            EngineLoop.RunFrames(60);
+            var announcement = ViewManager.Instance.GetActiveView<AnnouncementView>(ViewEnum.AnnouncementView);
+            Assert.Equal("CC", ((Announcement)Field(announcement, "currentAnnouncement")).GetAnnouncementType());
+            announcement.UI_CloseButton();
+            EngineLoop.RunFrames(10);
+
             // The coaster card dragged from the build menu beside the entrance and confirmed.
             World world = ParkManager.currentParkManager.GetWorld();
             var card = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
