@@ -4,7 +4,6 @@ using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.DeLorean;
-using Evrivik.RCTM.Events;
-using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using Copper.Module.ViewManagerSystem;
-using Evrivik.RCTM.Events;
-using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
