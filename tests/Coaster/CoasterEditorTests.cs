@@ -32,8 +32,8 @@ namespace Game.Tests.Coaster
             InThePark.Run(nameof(ACoasterIsBuiltTestRunAndLeft), BuildTestRunAndLeave);
         }
 
-        // A touch as the input monitor hands it on.
-        static void Touch(string handler, params Vector3[] screen) => ((Delegate)typeof(InputSystem).GetField(handler, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(screen.Select(p => (object)new Vector2(p.x, p.y)).ToArray());
+        // A touch as the input monitor hands it on, at screen points.
+        static void Touch(string handler, params Vector3[] screen) => InThePark.Touch(handler, screen.Select(p => (object)new Vector2(p.x, p.y)).ToArray());
 
         // One touch on the move widget of the track's end, dragged over the ground through the points, 5 m a frame.
         static void DragTrackEnd(ParkEntity coaster, params Vector3[] through)
