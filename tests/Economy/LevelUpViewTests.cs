@@ -14,7 +14,8 @@ using static Game.Tests.InThePark;
 namespace Game.Tests.Economy
 {
     // A level-up in the start program's park: the XP of a level added, the level-up view shows the new level and the
-    // cards it unlocks without an exception, and closes by its button.
+    // cards it unlocks without an exception, and closes by its button. Before it, the HUD's level button opens the
+    // level panel, whose arrows page through the levels and their unlocks.
     public class LevelUpViewTests
     {
         [Fact]
@@ -24,6 +25,20 @@ namespace Game.Tests.Economy
             {
                 var errors = new StringWriter();
                 Console.SetError(errors);
+                // The HUD's level button opens the level panel on the next level; its arrows page through the levels.
+                PlayerLevel.playerLevel.UI_OpenCloseBubble();
+                EngineLoop.RunFrames(5);
+                var panel = ViewManager.Instance.GetActiveView<LevelBubble>(ViewEnum.PLAYER_PROFILE_VIEW);
+                Assert.NotNull(panel);
+                AssertShowsLevel(panel, 2, "To the next level");
+                panel.UI_NextLevel();
+                AssertShowsLevel(panel, 3, "Locked");
+                panel.UI_PreviousLevel();
+                AssertShowsLevel(panel, 2, "To the next level");
+                panel.UI_CloseView();
+                EngineLoop.RunFrames(5);
+                Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.PLAYER_PROFILE_VIEW));
+
                 Account.Instance.AddXP(PlayerLevel.GetXpNeeded(0));
                 EngineLoop.RunFrames(30);
 
@@ -41,6 +56,16 @@ namespace Game.Tests.Economy
                 EngineLoop.RunFrames(5);
                 Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.LevelUpView));
             });
+        }
+
+        // The panel's star and title name the level, and its first slot shows the first card that the level unlocks.
+        static void AssertShowsLevel(LevelBubble panel, int level, string title)
+        {
+            Assert.Equal(level.ToString(), ((Text)Field(panel, "bubbleStarLabel")).text);
+            Assert.Equal(title, ((Text)Field(panel, "title")).text);
+            BaseCardData first = CardDatabase.AllCardDatabase.First(c => c.levelUnlock == level && c.seasonal == FilterEnum.None);
+            Assert.Same(first.GetImage(), panel.img[0].Icon.sprite);
+            Assert.True(panel.img[0].Icon.IsActive());
         }
     }
 }
