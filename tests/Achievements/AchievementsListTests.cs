@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
@@ -9,13 +11,15 @@ using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
 using UnityStandIn;
 using Xunit;
+using Object = UnityEngine.Object;
 using static Game.Tests.InThePark;
 
 namespace Game.Tests.Achievements
 {
     // The achievements list in the start program's park: the HUD's achievements button (shown from level 5 on) opens it
-    // with a row per first-tier achievement; the row of an achievement reached is claimed (its tickets paid, the row
-    // claimable no more), and the list closes by its button back to the HUD.
+    // with a row per first-tier achievement; the row of an achievement reached is claimed (its statue card shown in the
+    // card ceremony, which closes after the tap that follows (a one-card pack has no recap), the statue owned, its tickets
+    // paid, the row claimable no more), and the list closes by its button back to the HUD.
     public class AchievementsListTests
     {
         [Fact]
@@ -42,7 +46,19 @@ namespace Game.Tests.Achievements
                 Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("GatherCoins1").State);
                 ulong tickets = Wallet.Instance.HardCurrency;
                 row.OnClaimAchievement();
+                CardOpening ceremony = null;
+                for (int k = 0; k < 60 && (ceremony = Object.FindObjectOfType<CardOpening>()) == null; k++) EngineLoop.RunFrames(5);
+                var shown = new HashSet<string>();
+                for (int k = 0; k < 200 && Object.FindObjectOfType<CardOpening>() != null; k++)
+                {
+                    shown.UnionWith(ceremony.GetComponentsInChildren<OpeningCardUI>().Select(c => c.entity.identificationName));
+                    ceremony.OpenPackCeremonyClickCallback();
+                    EngineLoop.RunFrames(10);
+                }
+                Assert.Equal(new[] { "Prop_Statue_GatherCoins1" }, shown);
+                Assert.Null(Object.FindObjectOfType<CardOpening>());
                 EngineLoop.RunFrames(60);
+                Assert.True(CardDatabase.GetCardByIdentificationName("Prop_Statue_GatherCoins1").IsCardOwned());
                 Assert.Equal(AchievementState.Closed, AchievementManager.Instance.GetAchievementProgress("GatherCoins1").State);
                 Assert.Equal(tickets + (ulong)AchievementDatabase.GetAchievementData("GatherCoins1").ticketReward, Wallet.Instance.HardCurrency);
 
