@@ -94,8 +94,9 @@ namespace Game.Tests.Views
                 ((GenericCategoryToggle)Field(terraform, "fenceToggle")).IsOn = true;
                 terraform.UI_FenceToggleOn();
             });
-            // A rating sent without stars (J59).
+            // A rating sent without stars (J59): the toast asks for one.
             Told(ViewEnum.MOD_Toast, "popup__rating__error", () => ((RateTheAppPopupView)Views.AddView(ViewEnum.ModalRateTheApp)).UI_OnRateClicked());
+            Assert.Equal("Please choose a rating first.", Localization.Instance.GetLocalizedString("popup__rating__error"));
             // A friend's park that can't be visited: the friend, another back-end player, never saved a park (J53).
             string friend = null;
             PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "friend-who-never-played", CreateAccount = true }, r => friend = r.PlayFabId, e => { });
