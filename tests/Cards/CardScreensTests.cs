@@ -25,8 +25,8 @@ namespace Game.Tests.Cards
     public class CardScreensTests
     {
         // J09, J32: the build menu opened from the HUD's build button lists its cards with their costs; a card held and
-        // dragged up onto the park places its building, which the confirm button builds and its big card's magnifying
-        // glass locates.
+        // dragged up onto the park places its building, which the confirm button builds (as it builds the one that its big
+        // card's build button places, the big card closed) and its big card's magnifying glass locates.
         [Fact]
         public void ACardDraggedFromTheBuildMenuIsPlaced() => InThePark.Run(nameof(ACardDraggedFromTheBuildMenuIsPlaced), () =>
         {
@@ -51,6 +51,16 @@ namespace Game.Tests.Cards
             Assert.Equal(before + 1, ParkManager.currentPark.GetParkEntities().Count);
             ParkEntity placed = ParkManager.currentPark.GetParkEntities().Last();
             Assert.Equal(first.entity, placed.parkEntityData);
+
+            // Its big card's build button places another: the big card closes over the park, and the confirm builds it.
+            OpenServices().Single(c => c.entity == first.entity).UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_BuildButtonClick();
+            EngineLoop.RunFrames(10);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView));
+            ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(before + 2, ParkManager.currentPark.GetParkEntities().Count);
 
             // Its big card's magnifying glass locates it: the info panel opens on it, with the locator's arrows.
             OpenServices().Single(c => c.entity == first.entity).UI_ButtonTapped();

@@ -22,8 +22,8 @@ namespace Game.Tests.Coaster
     // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19): a new player enters the park,
     // places a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
     // test-runs it (meeting the week's challenge, J20), adds an insert, test-runs it again, puts a modifier on its train, claims the challenge
-    // (which leaves the builder), and applies a blueprint. A park's entry leaves the game's process-wide state
-    // behind it, so the test runs in a test process of its own (a new process's state).
+    // (which leaves the builder), and applies a blueprint, which the list's accept places and saves. A park's entry leaves the game's
+    // process-wide state behind it, so the test runs in a test process of its own (a new process's state).
     public class CoasterEditorTests
     {
         [Fact]
@@ -106,10 +106,14 @@ namespace Game.Tests.Coaster
             EngineLoop.RunFrames(10);
             Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.SplineComp.GetPoints().OrderBy(p => (p.position - first - new Vector3(40, 0, 10)).sqrMagnitude).First().position));
             EngineLoop.RunFrames(3);
+            CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Wooden_Hill"), 1));   // the player's insert card
             builder.UI_specialInsert();
             EngineLoop.RunFrames(3);
-            ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(ViewEnum.SpecialInsertSelectionView).GetComponentsInChildren<BuildMenuCardUI>(true).Single(c => c.entity != null).BuildEntity();
+            ViewManager.Instance.GetActiveView<SpecialInsertSelectionView>(ViewEnum.SpecialInsertSelectionView).GetComponentsInChildren<BuildMenuCardUI>(true).Single(c => c.entity != null).UI_ButtonTapped();
             EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_BuildButtonClick();   // its big card's build
+            EngineLoop.RunFrames(10);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView));
             Assert.True(coaster.SplineComp.CalculateLength() > length);
             builder.UI_RunTest();
             EngineLoop.RunFrames(30);
@@ -136,21 +140,37 @@ namespace Game.Tests.Coaster
             Assert.Equal(global::ParkEditor.ParkState.RegularMode, global::ParkEditor.GetCurrentParkState());
             Assert.True(coaster.IsOpen);
 
-            // J19: its blueprints from the customise view: the list shows the coaster's blueprint cards, and the first one applied
-            // replaces the track.
+            // J19: its blueprints from the customise view: the list shows the player's pre-made blueprint, which its big card's
+            // apply puts in place of the track.
             Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.gameObject.transform.position));
             EngineLoop.RunFrames(5);
             ((InfoPanelCollectableEntities)Field(ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "infoPanelLarge")).UI_CoasterCustomizeButton();
             EngineLoop.RunFrames(5);
+            CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Wooden_Oval"), 1));   // the player's pre-made blueprint
             ViewManager.Instance.GetActiveView<CoasterCustomizeView>(ViewEnum.CoasterCustomizeView).UI_GoToBlueprintView();
             EngineLoop.RunFrames(60);
             var blueprints = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView).GetComponentsInChildren<BuildMenuCardUI>();
-            Assert.NotEmpty(blueprints);
-            Assert.All(blueprints, b => Assert.True(b.entity is BlueprintCoasterData));
+            var premade = blueprints.Single(b => b.entity is BlueprintCoasterData);   // followed by its collection's cards
+            Assert.Equal("Wooden_Oval", premade.entity.identificationName);
             float before = coaster.SplineComp.CalculateLength();
-            blueprints[0].UI_ApplyBlueprint();
+            premade.UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_ApplyBlueprint();   // its big card's apply
             EngineLoop.RunFrames(60);
             Assert.NotEqual(before, coaster.SplineComp.CalculateLength(), 0);   // the blueprint's track in place of the one built
+            Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView));
+
+            // The list's accept takes the applied design, and the placing's confirm saves the coaster with its points.
+            var list = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView);
+            Assert.True(((Component)Field(list, "acceptButton")).gameObject.activeSelf);
+            list.UI_Accept();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
+            EngineLoop.RunFrames(60);
+            var saved = new CoasterSaveData(coaster, false);
+            saved.Load(false);
+            Assert.Equal(((BlueprintCoasterData)premade.entity).CoasterSaveData.splinePoints.Length, saved.splinePoints.Length);
+            Assert.Equal(coaster.SplineComp.GetPoints(Dreamteck.Splines.SplineComputer.Space.World).Select(p => p.position), saved.splinePoints.Select(p => p.position));
         }
     }
 }
