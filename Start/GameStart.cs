@@ -37,13 +37,16 @@ public static class GameStart
             if (Enum.TryParse(type.Name, out ViewEnum id) && Resources.Load<GameObject>(type.Name).GetComponent(type) != null)
                 registrar.views.Add(new ViewRegistration { id = (int)id, prefab = Resources.Load<GameObject>(type.Name), stayAlive = type.Name.Contains("HUD") });
         // The ids under which the game opens another prefab of a view class, handing it that class's data: the shop's
-        // purchase confirmation, the yes/no shop offer and the tutorial's skip question (a GameDialog), the messages of refused
-        // actions (a string).
+        // purchase confirmation, the yes/no shop offer, the tutorial's skip question and the research speed-up offer (a
+        // GameDialog), the messages of refused actions (a string).
         foreach (var (id, type) in new[] { (-1099132989, typeof(GameDialogView)), ((int)ViewEnum.Views_PopUpYesNoView, typeof(GameDialogView)),
             ((int)ViewEnum.GENERIC__SKIP_TITLE, typeof(GameDialogView)), ((int)ViewEnum.Views_PopUpShopView, typeof(GameWarningMessageView)),
             ((int)ViewEnum.SimpleErrorView, typeof(GameWarningMessageView)), ((int)ViewEnum.FireworkMessage, typeof(GameWarningMessageView)),
             ((int)ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY, typeof(GameWarningMessageView)), ((int)ViewEnum.MOD_Toast, typeof(GameWarningMessageView)),
-            ((int)ViewEnum.CommonToast, typeof(GameWarningMessageView)) })
+            ((int)ViewEnum.CommonToast, typeof(GameWarningMessageView)),
+            ((int)ViewEnum.ErrorButOKView, typeof(GameWarningMessageView)), ((int)ViewEnum.ErrorMessageView, typeof(GameWarningMessageView)),
+            ((int)ViewEnum.ErrorPopup, typeof(GameWarningMessageView)), ((int)ViewEnum.RestrictedFrameTooltip, typeof(GameWarningMessageView)),
+            ((int)ViewEnum.ScenarioResearchVideoSkip, typeof(GameDialogView)) })
             registrar.views.Add(new ViewRegistration { id = id, prefab = Resources.Load<GameObject>(type.Name) });
         SetField(gameInit, "_eventSystem", Make<EventSystem>("EventSystem"));
         SetField(gameInit, "_viewManagerCanvas", canvas);

@@ -4,6 +4,7 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Views;
@@ -38,6 +39,12 @@ namespace Game.Tests.Scenarios
             EngineLoop.RunFrames(3);
             Assert.True(ScenarioResearchManager.Instance.IsInProgress());
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ScenarioResearchView));
+            // While it runs, the button offers to speed it up with a video (J50).
+            button.UI_OpenView();
+            EngineLoop.RunFrames(3);
+            var offer = ViewManager.Instance.GetActiveView<GameDialogView>(ViewEnum.ScenarioResearchVideoSkip);
+            Assert.Equal(Localization.Instance.GetLocalizedString("view__scenario__research__sponsored_title"), ((Text)Field(offer, "Title")).text);
+            offer.CloseDialog();
             TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(31));
             button.UI_OpenView();
             Assert.False(ScenarioResearchManager.Instance.IsInProgress());

@@ -2,9 +2,13 @@ using System;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
+using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Views;
@@ -103,6 +107,98 @@ namespace Game.Tests.Views
             {
                 SystemManager.Instance.RequestFriendParkVisit(friend, SocialViewFilters.FriendCodeFriends);
                 EngineLoop.RunFrames(5);
+            });
+            CloseTheTutorial();
+            var bottomIcons = (MainHudBottomIcons)Field(Views.GetActiveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons");
+            // A locked picture frame (J57): the bench's, while no bench is placed.
+            Told(ViewEnum.RestrictedFrameTooltip, "picture_frame__frame_bench__locked", () =>
+            {
+                bottomIcons.UI_OpenScreenshotMode();
+                var photo = Views.GetActiveView<ScreenshotHUDView>(ViewEnum.ScreenshotHUDView);
+                photo.UI_SetPictureFrame(((FrameMenu)Field(photo, "frameMenu")).FrameButtons.Single(b => b.FrameButtonID == "Frame_Bench"));
+            });
+            Views.GetActiveView<ScreenshotHUDView>(ViewEnum.ScreenshotHUDView).UI_CloseView();
+            // The security guard's card (level 4) in the build menu's utilities: tapped, it is locked (J09).
+            BuildMenuCardUI Guard()
+            {
+                bottomIcons.UI_BuildButton();
+                EngineLoop.RunFrames(60);
+                var menu = Views.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
+                menu.GetComponentsInChildren<CategoryButton>().First(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Service).SelectCategoryUI();
+                EngineLoop.RunFrames(60);
+                menu.GetComponentsInChildren<CategoryButton>().First(b => b.buildMenuCategory.filter == FilterEnum.Utilities).SelectCategoryUI();
+                EngineLoop.RunFrames(60);
+                return menu.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == "Utilities_SecurityGuard");
+            }
+            Told(ViewEnum.ErrorButOKView, "card__build__error__card_locked", () => Guard().UI_ButtonTapped());
+            Views.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView).UI_CancelButton();
+            // A colour of a later level, for a bench (J14).
+            ParkEntity bench = Build("Prop_Bench", 28, 40);
+            Told(ViewEnum.ErrorButOKView, "card__build__error__card_locked", () =>
+            {
+                Tap(bench.gameObject.transform.position);
+                Views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView).UI_ColorSelectionButton();
+                EngineLoop.RunFrames(3);
+                Views.GetActiveView<ColorSelectionHUDView>(ViewEnum.ColorSelectionHUDView).GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == "Color_Yellow").UI_ButtonTapped();
+            });
+            Views.GetActiveView<ColorSelectionHUDView>(ViewEnum.ColorSelectionHUDView).UI_CancelButton();
+            // The guard's card drawn: dragged onto the bench, the editor's confirm refuses (J09); placed beside it, a second
+            // one is past its placing limit (J24).
+            Wallet.Instance.AddSoftCurrency(5000);
+            CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Utilities_SecurityGuard"), 1));
+            void DragGuardTo(int i, int j)
+            {
+                var guard = Guard();
+                Vector2 at = new Vector2(guard.transform.position.x, guard.transform.position.y);
+                Vector3 to = Camera.main.WorldToScreenPoint(Ground(i, j));
+                Touch("OnScreenInputOnUI", guard.gameObject, at);
+                Touch("OnUiDrag", at, new Vector2(to.x, to.y));
+                EngineLoop.RunFrames(10);
+            }
+            Told(ViewEnum.ErrorMessageView, "park_editor__error__cant_place", () =>
+            {
+                DragGuardTo(28, 40);
+                ((Button)Field(Views.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView), "confirmButton")).onClick.Invoke();
+            });
+            Views.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_CancelButton();
+            EngineLoop.RunFrames(10);
+            DragGuardTo(30, 40);
+            Views.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
+            EngineLoop.RunFrames(10);
+            Told(ViewEnum.ErrorButOKView, "card__build__error__card_placing_limitation", () => DragGuardTo(32, 40));
+            Views.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView).UI_CancelButton();
+            // A coaster of only its station, placed as its card places it: its design saved from the customise view (J19),
+            // then, in its builder, the hill insert that a new player doesn't own (J18).
+            var byo = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
+            Vector3 site = Camera.main.WorldToScreenPoint(Ground(30, 50));
+            EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
+            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, new DragBuildingNewParkEntityCommandStruct { parkEntityData = byo, pos = new Vector2(site.x, site.y) });
+            EngineLoop.RunFrames(10);
+            Views.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
+            EngineLoop.RunFrames(10);
+            ParkEntity coaster = ParkManager.currentPark.GetParkEntities().Single(e => e.parkEntityData == byo);
+            CoasterCustomizeView Customize()
+            {
+                Tap(coaster.gameObject.transform.position);
+                ((InfoPanelCollectableEntities)Field(Views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "infoPanelLarge")).UI_CoasterCustomizeButton();
+                EngineLoop.RunFrames(5);
+                return Views.GetActiveView<CoasterCustomizeView>(ViewEnum.CoasterCustomizeView);
+            }
+            Told(ViewEnum.ErrorPopup, "view__save_blueprint_error_popup__message", () =>
+            {
+                Customize().UI_GoToBlueprintView();
+                EngineLoop.RunFrames(60);
+                Views.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView).UI_SaveBlueprint();
+            });
+            Views.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView).UI_Cancel();
+            EngineLoop.RunFrames(5);
+            Told(ViewEnum.ErrorButOKView, "card__build__error__card_unlocked_not_owned", () =>
+            {
+                Customize().UI_CoasterBuilderButton();
+                EngineLoop.RunFrames(10);
+                Views.GetActiveView<CoasterBuildingView>(ViewEnum.CoasterBuildingView).UI_specialInsert();
+                EngineLoop.RunFrames(3);
+                Views.GetActiveView<SpecialInsertSelectionView>(ViewEnum.SpecialInsertSelectionView).GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity?.identificationName == "Wooden_Hill").UI_ButtonTapped();
             });
             // The fireworks below their level (J28), from the entrance's panel (last: the panel's prefab lacks its small panel, which closing it reads).
             Told(ViewEnum.FireworkMessage, "view__firework_landmark__error",
