@@ -43,7 +43,8 @@ public static class GameStart
             ((int)ViewEnum.GENERIC__SKIP_TITLE, typeof(GameDialogView)), ((int)ViewEnum.Views_PopUpShopView, typeof(GameWarningMessageView)),
             ((int)ViewEnum.SimpleErrorView, typeof(GameWarningMessageView)), ((int)ViewEnum.FireworkMessage, typeof(GameWarningMessageView)),
             ((int)ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY, typeof(GameWarningMessageView)), ((int)ViewEnum.MOD_Toast, typeof(GameWarningMessageView)),
-            ((int)ViewEnum.CommonToast, typeof(GameWarningMessageView)) })
+            ((int)ViewEnum.CommonToast, typeof(GameWarningMessageView)),
+            ((int)ViewEnum.ErrorMessageView, typeof(GameWarningMessageView)) })
             registrar.views.Add(new ViewRegistration { id = id, prefab = Resources.Load<GameObject>(type.Name) });
         SetField(gameInit, "_eventSystem", Make<EventSystem>("EventSystem"));
         SetField(gameInit, "_viewManagerCanvas", canvas);

@@ -129,7 +129,8 @@ namespace Game.Tests.Cards
         }, ("player", "upgrade"), ("player", "restart"));
 
         // J40: at the trading fair (level 2), ten commons of a card are traded from its big card's trade button for the
-        // rare of the fair's draw that the popup shows, for two hearts.
+        // rare of the fair's draw that the popup shows, for two hearts; its ceremony tapped through, a second trade with no
+        // hearts left is refused by the popup's button, which says why.
         [Fact]
         public void ATradeAtTheTradingFairGoesThrough() => InThePark.Run(nameof(ATradeAtTheTradingFairGoesThrough), () =>
         {
@@ -137,19 +138,34 @@ namespace Game.Tests.Cards
             Account.Instance.AddXP(100);   // level 2, where the fair opens
             EngineLoop.RunFrames(30);
             var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
-            CardInventory.Instance.AddCard(new OwnedCard(burger, 12));
+            CardInventory.Instance.AddCard(new OwnedCard(burger, 22));
             Wallet.Instance.AddHeartCurrency(5);
             int hearts = Wallet.Instance.HeartCurrency, rares = CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount);
-            OpenServices(() => { EventSystem.Dispatch(GameStateEvent.TradingFairLandmarkState, null); ViewManager.Instance.AddView((int)ViewEnum.TradingFair, null); })
-                .Single(c => c.entity == burger).UI_ButtonTapped();
+            OpenServices(() => { EventSystem.Dispatch(GameStateEvent.TradingFairLandmarkState, null); ViewManager.Instance.AddView((int)ViewEnum.TradingFair, null); });
+            TradingFairTradePopupView OpenTheTrade()
+            {
+                ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView).GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity == burger).UI_ButtonTapped();
+                EngineLoop.RunFrames(10);
+                ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_TradeButtonClick();
+                EngineLoop.RunFrames(10);
+                return ViewManager.Instance.GetActiveView<TradingFairTradePopupView>(ViewEnum.TradingFairTradePopupView);
+            }
+            OpenTheTrade().UI_TradeCard();
             EngineLoop.RunFrames(10);
-            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_TradeButtonClick();
-            EngineLoop.RunFrames(10);
-            ViewManager.Instance.GetActiveView<TradingFairTradePopupView>(ViewEnum.TradingFairTradePopupView).UI_TradeCard();
-            EngineLoop.RunFrames(10);
-            Assert.Equal(2, burger.ownedCard.amount);
+            Assert.Equal(12, burger.ownedCard.amount);
             Assert.Equal(hearts - 2, Wallet.Instance.HeartCurrency);
             Assert.Equal(rares + 1, CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount));
+
+            // The traded card's ceremony, tapped through, closes back to the fair.
+            for (int k = 0; k < 100 && Object.FindObjectOfType<CardTrade>() != null; k++) { TouchScreen.Tap(new Vector2(960, 540)); EngineLoop.RunFrames(10); }
+            Assert.Null(Object.FindObjectOfType<CardTrade>());
+
+            // A second trade, with no hearts left: its popup's trade button refuses it and says why.
+            Wallet.Instance.ConsumeHeartCurrency(Wallet.Instance.HeartCurrency);
+            OpenTheTrade().GetComponentInChildren<ShowTextOnButtonClick>().ButtonToAffect.onClick.Invoke();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(12, burger.ownedCard.amount);
+            Assert.Equal("Not enough hearts.", ((Text)Field(ViewManager.Instance.GetActiveView<GameWarningMessageView>(ViewEnum.ErrorMessageView), "warningText")).text);
         });
 
         // J39: at the heliport, an owned card's big card sends the helicopter to fetch copies of it, for its hearts.

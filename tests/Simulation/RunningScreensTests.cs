@@ -77,6 +77,12 @@ namespace Game.Tests.Simulation
             ulong cash = (ulong)ride.construction.GetBrick<CollectableBrick>().Cash;
             marker.UI_IconMarkerButtonPressed();
             Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
+            // The coins' feedback over the ride hides at the end of its clip: a tap on the ride then reaches it and opens
+            // its info panel.
+            EngineLoop.RunFrames(60);
+            TouchScreen.Tap(Camera.main.WorldToScreenPoint(ride.gameObject.transform.position));
+            EngineLoop.RunFrames(5);
+            Assert.True(views.IsActiveView(ViewEnum.InfoPanelView));
 
             // A collector booth beside the buildings offers to collect them all, and pays on a tap.
             ParkEntity booth = Build("Utilities_Collector", x + 1, y + 7);

@@ -61,6 +61,7 @@ namespace UnityStandIn
             World.RunFixed();
             World.RunUpdate(false);
             Coroutines.Resume(false);
+            Animator.Advance();
             World.RunUpdate(true);
             Coroutines.Resume(true);
             World.ProcessDestroys();
