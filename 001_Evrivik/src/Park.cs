@@ -398,6 +398,10 @@ public class Park : MonoBehaviour, Evrivik.RCTM.Events.IEventObserver
     {
         // Peeps stop at once; their objects go with the spawner at the end of the frame.
         PeepSpawner.PeepsActivate(false);
+        // A reload disposes the park from inside an event's handling, before its queued ParkExited can stop the pending
+        // inventory check, so the check stops here.
+        CoroutineRunner.StopCoroutine(inventoryConsistencyCoroutine);
+        inventoryConsistencyCoroutine = null;
         Destroy(peepSpawnerGO);
         peepSpawnerGO = null;
         parkEntities = null;

@@ -57,14 +57,30 @@ namespace Game.Tests.Social
             return id;
         }
 
-        // J02: the player connects Facebook from the connect popup; the account is linked, and the next start signs
-        // in with Facebook and finds the same player, who then disconnects from the settings.
+        // J02: the player connects Facebook from the connect popup; the account is linked; on another device, the same
+        // Facebook user connecting takes the player's online save, and the game reloads as that player; the next start
+        // signs in with Facebook and finds the same player, who then disconnects from the settings.
         [Fact]
         public void FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStartUntilDisconnected() =>
-            InThePark.Starts(nameof(FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStartUntilDisconnected), Link, ("a", "connect"), ("a", "next start"));
+            InThePark.Starts(nameof(FacebookLinkedFromThePopupFindsTheSamePlayerOnTheNextStartUntilDisconnected), Link, ("a", "connect"), ("b", "other device"), ("a", "next start"));
 
         static void Link(string step)
         {
+            if (step == "other device")
+            {
+                // Signed in to the first player's Facebook user on this device (a new player's), as the user signs in.
+                string first = Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "a");
+                File.Copy(Path.Combine(first, "facebook.json"), Path.Combine(Application.persistentDataPath, "facebook.json"));
+                var errors = new StringWriter();
+                Console.SetError(errors);
+                ((ConnectToFacebookPopupView)ViewManager.Instance.AddView(ViewEnum.FBConnect)).UI_ConnectToFacebook();
+                Until(() => ViewManager.Instance.IsActiveView(ViewEnum.ChooseSaveGamePopupView));
+                ViewManager.Instance.GetActiveView<ChooseSaveGamePopupView>(ViewEnum.ChooseSaveGamePopupView).UI_TakeOnlineSave();
+                Until(() => Social.PlayerBasicInfo.PlayfabId == File.ReadAllText(Path.Combine(first, "player")) && ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark);
+                GameStart.Run(150);   // past the park's inventory check, 3 s after its entry
+                Assert.DoesNotContain("[Unity exception]", errors.ToString());
+                return;
+            }
             if (step == "connect")
             {
                 Assert.False(Social.IsFacebookConnected());
