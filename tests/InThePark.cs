@@ -89,11 +89,21 @@ namespace Game.Tests
             EngineLoop.RunFrames(30);
         }
 
-        // The tutorial's panels closed by taps on the ground, as a new player closes them.
+        // The tutorial's panels, from the first one up after the entry, closed by taps on the ground, as a new player
+        // closes them.
         public static void CloseTheTutorial()
         {
-            for (int k = 0; k < 20 && TutorialManager.Instance.IsInSequence; k++) { EngineLoop.RunFrames(90); Tap(Ground(20, 50)); }
+            for (int k = 0; k < 40 && (k == 0 || TutorialManager.Instance.IsInSequence); k++) { EngineLoop.RunFrames(90); Tap(Ground(20, 50)); }
             Assert.False(TutorialManager.Instance.IsInSequence);
+        }
+
+        // The card ceremony that the game opens, tapped through until its cards are all shown.
+        public static CardOpening TapThroughTheCeremony()
+        {
+            CardOpening ceremony = null;
+            for (int k = 0; k < 60 && (ceremony = UnityEngine.Object.FindObjectOfType<CardOpening>()) == null; k++) EngineLoop.RunFrames(5);
+            for (int k = 0; k < 200 && !((UnityEngine.UI.Button)Field(ceremony, "okButton")).gameObject.activeSelf; k++) { ceremony.OpenPackCeremonyClickCallback(); EngineLoop.RunFrames(10); }
+            return ceremony;
         }
 
         // A touch as the input monitor hands it on (OnTap, OnDrag, ...), at screen points.

@@ -83,9 +83,7 @@ namespace Game.Tests.Cards
             var pack = new CardPack();
             pack.Generate(CardPack.GetCardPackOfPackId("CardPack_01"));
             EventSystem.Dispatch(UIEvent.OpenPackPressed, new object[] { pack, false });
-            CardOpening ceremony = null;
-            for (int k = 0; k < 60 && (ceremony = Object.FindObjectOfType<CardOpening>()) == null; k++) EngineLoop.RunFrames(5);
-            for (int k = 0; k < 200 && !((Button)Field(ceremony, "okButton")).gameObject.activeSelf; k++) { ceremony.OpenPackCeremonyClickCallback(); EngineLoop.RunFrames(10); }
+            CardOpening ceremony = TapThroughTheCeremony();
             var shown = ceremony.GetComponentsInChildren<OpeningCardUI>().Select(c => c.entity.identificationName).ToList();
             Assert.NotEmpty(shown);
             Assert.Equal(Enumerable.Range(0, pack.GetCardsCount()).Select(i => pack.GetCardsAt(i).entityData.identificationName).OrderBy(n => n), shown.OrderBy(n => n));
@@ -109,7 +107,7 @@ namespace Game.Tests.Cards
                 Assert.Equal(System.IO.File.ReadAllText(coins), Wallet.Instance.SoftCurrency.ToString());
                 return;
             }
-            CloseTheTutorial();
+            // The tutorial is left open: a player who has closed its first sequence starts the next game in the hub.
             Wallet.Instance.AddSoftCurrency(5000);
             CardInventory.Instance.AddCard(new OwnedCard(burger, 3));
             ulong before = Wallet.Instance.SoftCurrency;

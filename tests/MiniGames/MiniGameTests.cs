@@ -58,6 +58,8 @@ namespace Game.Tests.MiniGames
         [Fact]
         public void ArcadeAndWaterGunScoreTheirHitsAndThePopupPagesThePreviews() => Run(nameof(ArcadeAndWaterGunScoreTheirHitsAndThePopupPagesThePreviews), () =>
         {
+            // The tutorial first closed, as for the fortune teller: a press made under its next step's opening is lost.
+            CloseTheTutorial();
             // The popup's arrows page the games in their display order; a placed game shows its preview.
             Build("Flat_JoystickArcade", 0); Build("Flat_WaterGun", 1);
             MiniGamesManager games = MiniGamesManager.Instance;
@@ -112,8 +114,7 @@ namespace Game.Tests.MiniGames
         {
             // The new player's tutorial first closed by taps, as a player closes it: the opening of its next step shuts off
             // all input dispatch for a frame, so a card's tap made under it is lost.
-            for (int k = 0; k < 20 && (k == 0 || TutorialManager.Instance.IsInSequence); k++) { EngineLoop.RunFrames(90); TouchScreen.Tap(new Vector2(960, 540)); }
-            Assert.False(TutorialManager.Instance.IsInSequence);
+            CloseTheTutorial();
             // Two cards of the same art turned score a match.
             Play("Flat_FortuneTeller", 0, MiniGamesDatabase.GetFortuneTellerGameplayData.scoreBracket, () =>
             {
