@@ -112,7 +112,7 @@ namespace Game.Tests.Views
         [Fact]
         public void TheTutorialsFirstSequenceDrawsItsPanelAndText() => Run(nameof(TheTutorialsFirstSequenceDrawsItsPanelAndText), () =>
         {
-            TapThroughTheFirstSequence(tutorial => Assert.True(((RectTransform)Field(tutorial, "panel")).gameObject.activeInHierarchy));
+            TapThrough(1001, 3, tutorial => Assert.True(((RectTransform)Field(tutorial, "panel")).gameObject.activeInHierarchy));
             Assert.True(TutorialManager.IsSequence1Completed());
 
             // The next sequence stays through the shop's opening (which clears the screen's passing views), and is skipped.
@@ -124,6 +124,16 @@ namespace Game.Tests.Views
             EngineLoop.RunFrames(5);
             Assert.True(TutorialManager.Instance.IsSequenceCompleted(1002));
             Assert.False(Views.IsActiveView(ViewEnum.GENERIC__SKIP_TITLE));
+
+            // The skip hands over the sequence's pack, opened in its ceremony; that and the shop closed, the chain runs on:
+            // the build menu's sequence, then the merry-go-round's, whose end shows the terraform button.
+            var terraform = (Button)Field(Field(Views.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons"), "terraformButton");
+            TapThroughTheCeremony().UI_Close();
+            Shop.Instance.CloseShopUi();
+            TapThrough(1003, 5, tutorial => Assert.False(terraform.gameObject.activeSelf));
+            TapThrough(10032, 2, tutorial => Assert.False(terraform.gameObject.activeSelf));
+            Assert.True(TutorialManager.Instance.IsSequenceCompleted(10032));
+            Assert.True(terraform.gameObject.activeInHierarchy);
         });
 
         [Fact]
@@ -150,21 +160,21 @@ namespace Game.Tests.Views
             Assert.Equal(7, markers.transform.childCount);
 
             // A new player's markers show once the first sequence is done and the park is back in its normal state.
-            TapThroughTheFirstSequence(tutorial => Assert.False(markers.activeSelf));
+            TapThrough(1001, 3, tutorial => Assert.False(markers.activeSelf));
             Wallet.Instance.GotoShopView(ShopCategoryEnum.Coins);
             Shop.Instance.CloseShopUi();
             Assert.True(markers.activeInHierarchy);
         });
 
-        // The first sequence's steps, each drawn with its text, tapped through.
-        static void TapThroughTheFirstSequence(Action<TutorialView> check)
+        // A sequence's steps, each drawn with its text, tapped through.
+        static void TapThrough(int sequence, int steps, Action<TutorialView> check)
         {
-            for (int step = 1; step <= 3; step++)
+            for (int step = 1; step <= steps; step++)
             {
                 TutorialView tutorial = null;
                 for (int f = 0; f < 300 && ((tutorial = Views.GetActiveView<TutorialView>(ViewEnum.TutorialView)) == null || ((Text)Field(tutorial, "TutoText")).text == ""); f++) EngineLoop.Step();
-                Assert.Equal((1001, step), (TutorialManager.Instance.currentTuto.sequence, TutorialManager.Instance.currentTuto.step));
-                Assert.Equal(Localization.Instance.GetLocalizedString("tuto__1001__" + step), ((Text)Field(tutorial, "TutoText")).text);
+                Assert.Equal((sequence, step), (TutorialManager.Instance.currentTuto.sequence, TutorialManager.Instance.currentTuto.step));
+                Assert.Equal(Localization.Instance.GetLocalizedString("tuto__" + sequence + "__" + step), ((Text)Field(tutorial, "TutoText")).text);
                 check(tutorial);
                 tutorial.NextButtonClick();
                 EngineLoop.RunFrames(5);
