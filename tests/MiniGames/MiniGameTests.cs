@@ -92,17 +92,29 @@ namespace Game.Tests.MiniGames
                 return expected;
             });
 
-            // The water gun: each duck shot where it swims scores its kind's points.
+            // The water gun: each duck shot where it swims, and each fish up in the water where its jump takes it by the next
+            // frame (the one that reads the shot), scores its kind's points.
             Play("Flat_WaterGun", -1, MiniGamesDatabase.GetWaterGunGameplayData.scoreBracket, () =>
             {
-                int expected = 0;
+                int expected = 0, fish = 0;
                 while (Step())
                 {
-                    SwimmingObject duck = UnityEngine.Object.FindObjectsOfType<SwimmingObject>().FirstOrDefault(s => s.isTappable && s.type != SwimmingObject.SwimmingObjectType.Fish);
-                    if (duck == null) continue;
-                    expected += duck.score;
-                    TouchScreen.Tap(duck.image.transform.position);
+                    SwimmingObject shot = UnityEngine.Object.FindObjectsOfType<SwimmingObject>().FirstOrDefault(s => s.isTappable
+                        && (s.type != SwimmingObject.SwimmingObjectType.Fish || s.image.transform.position.y > s.swimmingPoint.transform.position.y - 100));
+                    if (shot == null) continue;
+                    Vector3 at = shot.image.transform.position;
+                    if (shot.type == SwimmingObject.SwimmingObjectType.Fish)
+                    {
+                        Vector3 before = at;
+                        if (!Step()) break;
+                        at = shot.image.transform.position;
+                        at += at - before;
+                        fish++;
+                    }
+                    expected += shot.score;
+                    TouchScreen.Tap(at);
                 }
+                Assert.True(fish > 0);
                 return expected;
             });
         });
