@@ -100,6 +100,31 @@ namespace Game.Tests.Views
             Assert.Equal(second.FenceButtonID, world[x, y + 1].GetFenceID());
         });
 
+        // J60: the HUD's debug button opens the debug controls, whose push-note test schedules a note on the device and says
+        // so in a dialog, and whose fix-all-rides repairs a broken ride.
+        [Fact]
+        public void TheDebugButtonOpensTheDebugControlsWhosePushNoteAndFixAllRidesAct() => InThePark.Run(nameof(TheDebugButtonOpensTheDebugControlsWhosePushNoteAndFixAllRidesAct), () =>
+        {
+            var hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
+            var controls = (GameObject)Field(hud, "extraDevelopmentControls");
+            Assert.False(controls.activeSelf);
+            hud.UI_DebugButton();
+            Assert.True(controls.activeSelf);
+
+            hud.UI_DebugPushNoteButton();
+            EngineLoop.RunFrames(3);
+            Assert.Contains(localnotifications.evrivik.com.localnotificationsmanager.LocalNotifications.Scheduled.Values, n => n.text == "Here is a push note, enjoy!");
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.GAME_DIALOG));
+
+            World world = ParkManager.currentParkManager.GetWorld();
+            Wallet.Instance.AddSoftCurrency(5000);
+            BreakableBrick brick = Build("Flat_MerryGoRound", world.EntranceBlock.index.x + 1, world.EntranceBlock.index.y + 1).construction.GetBrick<BreakableBrick>();
+            brick.BreakRide(true);
+            Assert.True(brick.IsBroken);
+            hud.UI_DebugFixAllBrokenRides();
+            Assert.False(brick.IsBroken);
+        });
+
         static void Input(object editor, string handler, params object[] positions) =>
             typeof(global::ParkEditor).GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(editor, positions);
     }
