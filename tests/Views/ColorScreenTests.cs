@@ -22,9 +22,9 @@ namespace Game.Tests.Views
 {
     // A placed bench's colour screen and info panel, in a park entered by the game's own flow (J14, J12, J10): the colour
     // screen opens from the park editor's colour button and from the info panel's, recolours the bench with an owned
-    // card, closes by its cancel button, and the park takes a tap on the bench after it; the info panel's path button
-    // paves under the bench, its move button moves it, and its back button closes it. A park's entry leaves the game's
-    // process-wide state behind it, so the test runs in a process of its own.
+    // card that a finger picks from its list, closes by its cancel button, and the park takes a tap on the bench after
+    // it; the info panel's path button paves under the bench, its move button moves it, and its back button closes it. A
+    // park's entry leaves the game's process-wide state behind it, so the test runs in a process of its own.
     public class ColorScreenTests
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -95,10 +95,17 @@ namespace Game.Tests.Views
             Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));
             if (colour != null)
             {
+                // The new player's tutorial closed first, by taps, as its panels hold back the touches from the screens.
+                CloseTheTutorial();
+                // The card pressed by a finger where it shows in the screen's list, and dragged up.
                 BuildMenuCardUI card = colours.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == colour);
                 Vector2 at = new Vector2(card.transform.position.x, card.transform.position.y);
-                Touch("OnScreenInputOnUI", card.gameObject, at);
-                Touch("OnUiDrag", at, at + new Vector2(0, 200));
+                TouchScreen.Press(at);
+                EngineLoop.Step();
+                TouchScreen.MoveTo(at + new Vector2(0, 200));
+                EngineLoop.Step();
+                TouchScreen.Release();
+                EngineLoop.Step();
                 var component = (ParkEntityComponent)Field(colours, "currentParkEntityComponent");
                 var part = (EntityColorParts)Field(colours, "currentSelectedPart");
                 var filter = (CoasterColorPartFilters)Field(colours, "currentFilter");
