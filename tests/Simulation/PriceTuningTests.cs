@@ -48,6 +48,20 @@ namespace Game.Tests.Simulation
             ParkEntity ride = Build("Flat_MerryGoRound", x + 1, y + 1), shop = Build("Shop_Balloons", x - 2, y + 1), other = Build("Shop_Balloons", x - 2, y + 4);
             EngineLoop.RunFrames(30);
 
+            // J10: a finger held on the ride, where the coins it cost still show over it, takes it into the park editor to
+            // move it; the editor's cancel button leaves it where it was.
+            CloseTheTutorial();
+            Vector3 screen = Camera.main.WorldToScreenPoint(ride.gameObject.transform.position), place = ride.gameObject.transform.position;
+            TouchScreen.Press(new Vector2(screen.x, screen.y));
+            EngineLoop.RunFrames(30);
+            Assert.Equal(ride, Field(editor, "currentParkEntity"));
+            Assert.True((bool)Field(editor, "movingParkEntity"));
+            TouchScreen.Release();
+            EngineLoop.RunFrames(3);
+            ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_CancelButton();
+            EngineLoop.RunFrames(5);
+            Assert.Equal(place, ride.gameObject.transform.position);
+
             // The ride tapped: its price goes up two and down one from the buttons, then stops at three times its default.
             var large = (InfoPanelCollectableEntities)Open(ride);
             var brick = ride.construction.GetBrick<CollectableBrick>();
