@@ -23,7 +23,8 @@ public static class CelebrationManager
 	public static bool levelUpCeremonyOngoing;
 
 	/// <summary>
-	/// Opens the level-up view, which shows the account's new level. Nothing happens for zero or
+	/// Opens the level-up view, which shows the account's new level, and starts the shop's level pack
+	/// (from its unlock level on). Nothing happens for zero or
 	/// fewer levels, or while a ceremony is already on.
 	/// </summary>
 	public static void PlayLevelUpCelebration(int levels)
@@ -34,6 +35,7 @@ public static class CelebrationManager
 		}
 
 		levelUpCeremonyOngoing = true;
+		Shop.Instance.StartLevelPack();
 		ViewManager.Instance.AddView(ViewEnum.LevelUpView, Account.Instance.PlayerLevel);
 		CoroutineRunner.RunCoroutine(WaitForLevelUpViewClosed());
 	}

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
@@ -14,7 +15,8 @@ using static Game.Tests.InThePark;
 namespace Game.Tests.Economy
 {
     // A level-up in the start program's park: the XP of a level added, the level-up view shows the new level and the
-    // cards it unlocks without an exception, and closes by its button.
+    // cards it unlocks without an exception, and closes by its button; the next level-up, to level 3, puts the level
+    // pack on sale in the shop for its time.
     public class LevelUpViewTests
     {
         [Fact]
@@ -40,6 +42,14 @@ namespace Game.Tests.Economy
                 view.CloseButtonUi();
                 EngineLoop.RunFrames(5);
                 Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.LevelUpView));
+
+                // Level 3 puts the level pack in the shop for its time (a day).
+                Assert.DoesNotContain(Shop.Instance.GetShopPacks(), p => p.identificationtName == "CardPack_Levelup");
+                LevelUp(PlayerLevel.GetXpNeeded(Account.Instance.PlayerLevel) - Account.Instance.PlayerXP);
+                Assert.Equal(3, Account.Instance.PlayerLevel);
+                Assert.Contains(Shop.Instance.GetShopPacks(), p => p.identificationtName == "CardPack_Levelup");
+                TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddHours(25));
+                Assert.DoesNotContain(Shop.Instance.GetShopPacks(), p => p.identificationtName == "CardPack_Levelup");
             });
         }
     }
