@@ -315,7 +315,8 @@ public partial class TutorialView : Evrivik.RCTM.Views.BaseView, Evrivik.RCTM.Ev
 	private static bool CanUpgradeMerryGoRound() {
 		if (!TutorialManager.Instance.IsSequenceCompleted (11)) {
 			ParkEntity merryGoRound = null;
-			if (ParkManager.currentPark) {
+			// A visited friend's merry-go-round is not the player's card: only the player's own park counts.
+			if (ParkManager.currentPark && !Evrivik.RCTM.GameSystem.SystemManager.IsVisitingFriendPark ()) {
 				List<ParkEntity> entityList = ParkManager.currentPark.GetParkEntitiesById (Flat_MerryGoRound);
 				if (entityList != null && entityList.Count > 0) {
 					merryGoRound = entityList [0];
