@@ -22,8 +22,9 @@ namespace Game.Tests.Friends
 {
     // A friend's park visited by friend code (no Facebook), from the friend's entry in the social view: the friend's
     // uploaded park loads, gifts are placed on its buildings, the camera is bounded to it, the gifts are collected
-    // from their markers (the card pack's sends the friend a gift, which the friend's inventory then holds), and the
-    // HUD's return brings the player back to their own park.
+    // from their markers (the card pack's opens and closes in the friend's park, and sends the friend a gift, which the
+    // friend's inventory then holds; visited again, the friend gives no second pack), and the HUD's return brings the
+    // player back to their own park.
     public class FriendParkVisitTests
     {
         [Fact]
@@ -108,6 +109,25 @@ namespace Game.Tests.Friends
             ulong coins = Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency;
             gifts.ForEach(m => m.UI_IconMarkerButtonPressed());   // one is the card pack, the other currency
             Assert.True(Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency > coins);
+            // The pack opens in its ceremony in the friend's park, and is skipped through and closed there.
+            CardOpening ceremony = null;
+            for (int k = 0; k < 60 && (ceremony = Object.FindObjectOfType<CardOpening>()) == null; k++) EngineLoop.RunFrames(5);
+            ceremony.UI_Skip();
+            EngineLoop.RunFrames(60);
+            ceremony.UI_Close();
+            EngineLoop.RunFrames(60);
+            Assert.Null(Object.FindObjectOfType<CardOpening>());
+            Assert.True(InPark(true));
+
+            // Visited again, the friend's gifts are currency only: the pack was given (40% a visit otherwise).
+            for (int visit = 0; visit < 8; visit++)
+            {
+                Object.FindObjectOfType<FriendsHUDView>().ReturnToPark();
+                Until(() => InPark(false));
+                Entries(OpenSocialView(), SocialViewFilters.FriendCodeFriends).Single().SocialFriendButton.onClick.Invoke();
+                Until(() => InPark(true));
+                Assert.Equal(2, ((System.Collections.IDictionary)Field(VisitingGiftManager.Instance, "gifts")).Count);
+            }
 
             Object.FindObjectOfType<FriendsHUDView>().ReturnToPark();
             Until(() => InPark(false));
