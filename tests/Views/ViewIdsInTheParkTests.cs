@@ -49,6 +49,7 @@ namespace Game.Tests.Views
             Buy(shop, "CardPack_01", dialog => Assert.True(((Image)Field(dialog, "Coin")).enabled));
             Assert.Equal(coins - 1000, wallet.SoftCurrency);
             Assert.Equal(cards + 5, CardInventory.Instance.Cards.Sum(c => c.amount));
+            Assert.False(Views.IsActiveView(-1099132989));
         });
 
         [Fact]
