@@ -79,8 +79,18 @@ namespace Game.Tests.Simulation
             Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
             // The coins' feedback over the ride hides at the end of its clip: a tap on the ride then reaches it and opens
             // its info panel.
+            // A guest's thought bubble that passes over the ride takes a tap there, so the tap waits for none to be there.
             EngineLoop.RunFrames(60);
-            TouchScreen.Tap(Camera.main.WorldToScreenPoint(ride.gameObject.transform.position));
+            Vector3 at = Camera.main.WorldToScreenPoint(ride.gameObject.transform.position);
+            var hits = new System.Collections.Generic.List<UnityEngine.EventSystems.RaycastResult>();
+            bool BubbleAtTheRide()
+            {
+                hits.Clear();
+                UnityEngine.EventSystems.EventSystem.current.RaycastAll(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = at }, hits);
+                return hits.Any(h => h.gameObject.GetComponentInParent<PeepThoughtBubbleComponent>() != null);
+            }
+            for (int frame = 0; frame < 600 && BubbleAtTheRide(); frame++) EngineLoop.Step();
+            TouchScreen.Tap(at);
             EngineLoop.RunFrames(5);
             Assert.True(views.IsActiveView(ViewEnum.InfoPanelView));
 
