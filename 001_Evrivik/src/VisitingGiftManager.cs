@@ -253,8 +253,8 @@ public class VisitingGiftManager
 	{
 		yield return reasignationDelay;
 
-		// Once a pack has been placed, reassigned gifts use a 0 card chance.
-		if (!cardsAreAssigned)
+		// Once a pack has been placed, or received (as saved), reassigned gifts use a 0 card chance.
+		if (!cardsAreAssigned && !giftingInfo.hasReceivedVisitingCards)
 		{
 			if (giftingInfo.nbRewardReceivedByPlayerId.Count - 1 < SocialPlatformsManager.Instance.visitCardChances.Length)
 			{

@@ -23,14 +23,16 @@ namespace Game.Tests.Friends
     // A friend's park visited by friend code (no Facebook), from the friend's entry in the social view: the friend's
     // uploaded park loads, gifts are placed on its buildings, the camera is bounded to it, the gifts are collected
     // from their markers (the card pack's opens and closes in the friend's park, and sends the friend a gift, which the
-    // friend's inventory then holds; visited again, the friend gives no second pack), and the HUD's return brings the
-    // player back to their own park.
+    // friend's inventory then holds; visited again, also after the game's next start, the friend gives no second pack),
+    // and the HUD's return brings the player back to their own park.
     public class FriendParkVisitTests
     {
         [Fact]
-        public void AFriendsParkIsVisitedAndItsGiftsCollected() => InThePark.Run(nameof(AFriendsParkIsVisitedAndItsGiftsCollected), Visit);
+        public void AFriendsParkIsVisitedAndItsGiftsCollected() =>
+            InThePark.Starts(nameof(AFriendsParkIsVisitedAndItsGiftsCollected), step => { if (step == "start") Visit(); else VisitAgain(); }, ("player", "start"), ("player", "next start"));
 
-        // A back-end player signed in on this device: the friend by the device's own login, the player by another.
+        // A back-end player signed in on this device: the player by the device's own login (whose save the next start
+        // keeps), the friend by another.
         static string LogIn(string device)
         {
             if (device == null) PlayFabClientAPI.LoginWithAndroidDeviceID(new LoginWithAndroidDeviceIDRequest { AndroidDeviceId = SocialPlatformsManager.Instance.GetDeviceID() }, r => SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId = r.PlayFabId, e => { });
@@ -60,6 +62,7 @@ namespace Game.Tests.Friends
         static void Visit()
         {
             // The friend paints a path from the entrance, builds two buildings beside it and uploads the save.
+            string friend = LogIn("friend-phone");
             World world = ParkManager.currentParkManager.GetWorld();
             int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
             EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
@@ -69,27 +72,26 @@ namespace Game.Tests.Friends
             Wallet.Instance.AddSoftCurrency(5000);
             Build("Flat_MerryGoRound", x + 1, y + 1);
             Build("Resto_Burger", x + 1, y + 4);
-            string friend = SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId;
             bool uploaded = false;
             SocialPlatformsManager.Instance.DoServerSave(() => uploaded = true);
             for (int f = 0; f < 600 && !uploaded; f++) EngineLoop.Step();
 
-            // The player, another back-end player on this device, sends the friend a request by code from the social
-            // view; the friend accepts it from theirs. The player has a third building in their own park.
-            LogIn("player-phone");
+            // The player sends the friend a request by code from the social view; the friend accepts it from theirs. The
+            // player has a third building in their own park.
+            LogIn(null);
             Build("Shop_Balloons", x - 1, y + 2);
             OpenSocialView().UI_AddFriendByCodeButton();
             var dialog = ViewManager.Instance.GetActiveView<AddFriendCodeDialogView>(ViewEnum.AddFriendCodeDialogView);
             ((Text)Field(dialog, "inputText")).text = PlayfabIDTools.PlayfabIDWithDashes(friend);   // typed by the player
             dialog.UI_SendFriendRequestButtonTapped();
             GameStart.Run(4);
-            LogIn(null);
+            LogIn("friend-phone");
             Entries(OpenSocialView(), SocialViewFilters.FriendRequests)[0].SocialFriendButton.onClick.Invoke();
             ViewManager.Instance.GetActiveView<FriendRequestDialogView>(ViewEnum.FriendRequestDialogView).OnAcceptButton();
             GameStart.Run(4);
 
             // The player taps the friend's entry.
-            LogIn("player-phone");
+            LogIn(null);
             Entries(OpenSocialView(), SocialViewFilters.FriendCodeFriends).Single().SocialFriendButton.onClick.Invoke();
             Until(() => InPark(true));
 
@@ -104,17 +106,11 @@ namespace Game.Tests.Friends
                 Entries(OpenSocialView(), SocialViewFilters.FriendCodeFriends).Single().SocialFriendButton.onClick.Invoke();
                 Until(() => InPark(true));
             }
-            var gifts = ParkManager.currentPark.GetParkEntities().Select(ParkEntitiesIconMarkerManager.Instance.GetIconMarker).Where(m => m.currentMarker == ParkEntityIconMarker.Marker.Gift).ToList();
-            Assert.Equal(2, gifts.Count);
-            ulong coins = Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency;
-            gifts.ForEach(m => m.UI_IconMarkerButtonPressed());   // one is the card pack, the other currency
-            Assert.True(Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency > coins);
-            // The pack opens in its ceremony in the friend's park, and is skipped through and closed there.
-            CardOpening ceremony = null;
-            for (int k = 0; k < 60 && (ceremony = Object.FindObjectOfType<CardOpening>()) == null; k++) EngineLoop.RunFrames(5);
-            ceremony.UI_Skip();
-            EngineLoop.RunFrames(60);
-            ceremony.UI_Close();
+            // Of the two gifts, the player taps the card pack's (the currency is left for the next start). The pack
+            // opens in its ceremony in the friend's park, and is tapped through and closed there.
+            Assert.Equal(2, Gifts().Count);
+            ParkEntitiesIconMarkerManager.Instance.GetIconMarker((ParkEntity)Field(VisitingGiftManager.Instance, "cardGiver")).UI_IconMarkerButtonPressed();
+            TapThroughTheCeremony().UI_Close();
             EngineLoop.RunFrames(60);
             Assert.Null(Object.FindObjectOfType<CardOpening>());
             Assert.True(InPark(true));
@@ -133,9 +129,32 @@ namespace Game.Tests.Friends
             Until(() => InPark(false));
             Assert.True(SystemManager.IsPlayingMainPark());
             Assert.Equal(3, ParkManager.currentPark.GetParkEntities().Count);
+        }
+
+        // The gift markers shown on the friend's buildings.
+        static List<ParkEntityIconMarker> Gifts() => ParkManager.currentPark.GetParkEntities().Select(ParkEntitiesIconMarkerManager.Instance.GetIconMarker)
+            .Where(m => m.currentMarker == ParkEntityIconMarker.Marker.Gift && ((Button)Field(m, "iconMarkerButton")).gameObject.activeSelf).ToList();
+
+        static void VisitAgain()
+        {
+            // After the game's next start, the player visits the friend again and taps the gifts as they come (a tap
+            // puts another gift on its building 2 s later while the friend has gifts left for the day): currency
+            // only, the pack was given.
+            Entries(OpenSocialView(), SocialViewFilters.FriendCodeFriends).Single().SocialFriendButton.onClick.Invoke();
+            Until(() => InPark(true));
+            ulong coins = Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency;
+            for (int k = 0; k < 6 && Gifts().Count > 0; k++)
+            {
+                Gifts().ForEach(m => m.UI_IconMarkerButtonPressed());
+                GameStart.Run(90);
+                Assert.Null(Field(VisitingGiftManager.Instance, "cardGiver"));
+            }
+            Assert.True(Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency > coins);
+            Object.FindObjectOfType<FriendsHUDView>().ReturnToPark();
+            Until(() => InPark(false));
 
             // The friend finds the gift in their inventory.
-            LogIn(null);
+            LogIn("friend-phone");
             List<ItemInstance> inventory = null;
             SocialInventoryManager.Instance.GetUserInventory(items => inventory = items);
             GameStart.Run(2);
