@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.AI;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
@@ -72,6 +74,7 @@ namespace Game.Tests.Friends
             Wallet.Instance.AddSoftCurrency(5000);
             Build("Flat_MerryGoRound", x + 1, y + 1);
             Build("Resto_Burger", x + 1, y + 4);
+            string[] friendInfo = { Account.Instance.PlayerLevel.ToString(), Localization.Instance.StringFormatParkValue((long)SimulationManager.Instance.ParkValue) };
             bool uploaded = false;
             SocialPlatformsManager.Instance.DoServerSave(() => uploaded = true);
             for (int f = 0; f < 600 && !uploaded; f++) EngineLoop.Step();
@@ -97,6 +100,9 @@ namespace Game.Tests.Friends
 
             Assert.Equal(new[] { "Flat_MerryGoRound", "Resto_Burger" }, ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName).OrderBy(n => n));
             Assert.Equal(ParkManager.currentParkManager.GetWorld().GetWorldBounds(), Field(Object.FindObjectOfType<ParkCamera>(), "bb2d"));
+            // The friends HUD shows the friend's level and park value (as uploaded; a friend by code has no name).
+            var hud = Object.FindObjectOfType<FriendsHUDView>();
+            Assert.Equal(friendInfo, new[] { ((Text)Field(hud, "friendLevelText")).text, ((Text)Field(hud, "parkValueText")).text });
             // The card pack is among the gifts by chance (half the time on a first visit): the player leaves and
             // visits again until it is.
             for (int visit = 0; visit < 20 && Field(VisitingGiftManager.Instance, "cardGiver") == null; visit++)

@@ -203,9 +203,10 @@ namespace Game.Tests.Social
                 return;
             }
             SecondPlayer();
-            string friend = Social.GetFriendsList().Single().PlayfabInfo.FriendPlayFabId;
-            Assert.True(SystemManager.Instance.RequestFriendParkVisit(friend, SocialViewFilters.FacebookFriends));
+            var friend = Social.GetFriendsList().Single();
+            Assert.True(SystemManager.Instance.RequestFriendParkVisit(friend.PlayfabInfo.FriendPlayFabId, SocialViewFilters.FacebookFriends));
             Until(() => SystemManager.IsVisitingFriendPark() && ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark);
+            Assert.Equal(friend.Name, ((Text)InThePark.Field(UnityEngine.Object.FindObjectOfType<FriendsHUDView>(), "friendName")).text);   // the friends HUD
             Assert.Contains("Flat_DropTower", ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName));
             Assert.DoesNotContain("Resto_Foodgod_Foodcourt", ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName));
         }

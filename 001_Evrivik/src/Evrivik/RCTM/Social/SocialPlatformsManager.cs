@@ -1357,6 +1357,10 @@ namespace Evrivik.RCTM.Social
 				return;
 			}
 			friendPlayerBasicInfo.FriendlySave();
+			FriendlyName = friendPlayerBasicInfo.playerName;
+			FriendlyLevel = friendPlayerBasicInfo.playerLevel;
+			FriendlyVIP = friendPlayerBasicInfo.VIP;
+			FriendlyParkValue = friendPlayerBasicInfo.GetParkValue();
 			// Each key is removed after its file is written, so the dictionary ends up holding
 			// only the extra keys examined below.
 			friendlyData.Remove(PlayerBasicInfo.PlayerBasicInfoKeyPlayfab);
