@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP's product catalog (ProductCatalog, IAPConfigurationHelper): the products listed in the Resources file IAPProductCatalog (JSON), none when it is absent.
+// Stand-in for Unity IAP's product catalog (ProductCatalog, IAPConfigurationHelper): the products listed in the Resources file IAPProductCatalog (JSON), with their Google Play prices, none when it is absent.
 using System;
 using System.Collections.Generic;
 
@@ -10,6 +10,14 @@ namespace UnityEngine.Purchasing
         public string id;
         public ProductType type;
         public string googlePlayProductId;
+        public Price googlePrice = new Price();
+    }
+
+    // A product's price in the catalog, in US dollars.
+    [Serializable]
+    public class Price
+    {
+        public double num;
     }
 
     [Serializable]

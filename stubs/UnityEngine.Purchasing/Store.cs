@@ -1,6 +1,7 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that knows the products it is given and answers every purchase unpaid.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that knows the products it is given, at their catalog prices, and answers every purchase unpaid.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace UnityEngine.Purchasing
 {
@@ -26,20 +27,26 @@ namespace UnityEngine.Purchasing
         public ProductType type { get; private set; }
     }
 
-    // No store answers here, so no price is known.
+    // The price that the catalog gives the product, in US dollars, shown as a US store shows it ("$1.99"); none for a
+    // product that the catalog doesn't price.
     public class ProductMetadata
     {
-        public string localizedPriceString { get { return string.Empty; } }
-        public decimal localizedPrice { get { return 0m; } }
-        public string isoCurrencyCode { get { return string.Empty; } }
+        internal ProductMetadata(decimal price)
+        {
+            localizedPrice = price;
+        }
+
+        public string localizedPriceString { get { return localizedPrice > 0 ? "$" + localizedPrice.ToString("0.00", CultureInfo.InvariantCulture) : string.Empty; } }
+        public decimal localizedPrice { get; private set; }
+        public string isoCurrencyCode { get { return localizedPrice > 0 ? "USD" : string.Empty; } }
     }
 
     public class Product
     {
-        internal Product(ProductDefinition definition)
+        internal Product(ProductDefinition definition, decimal price)
         {
             this.definition = definition;
-            metadata = new ProductMetadata();
+            metadata = new ProductMetadata(price);
         }
 
         public ProductDefinition definition { get; private set; }
@@ -53,9 +60,13 @@ namespace UnityEngine.Purchasing
     {
         readonly List<Product> all = new List<Product>();
 
-        internal ProductCollection(IEnumerable<ProductDefinition> definitions)
+        internal ProductCollection(IEnumerable<ProductDefinition> definitions, ProductCatalog catalog)
         {
-            foreach (var d in definitions) all.Add(new Product(d));
+            foreach (var d in definitions)
+            {
+                var item = catalog.products.Find(p => p.id == d.id);
+                all.Add(new Product(d, item != null && item.googlePrice != null ? (decimal)item.googlePrice.num : 0m));
+            }
         }
 
         public Product WithID(string id)
@@ -135,7 +146,8 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    // The stand-in store itself. Every purchase fails as unpaid.
+    // The stand-in store itself: its products priced as the catalog in the Resources folder prices them. Every purchase
+    // fails as unpaid.
     public sealed class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions
     {
         readonly IStoreListener listener;
@@ -144,7 +156,7 @@ namespace UnityEngine.Purchasing
         internal StandInStore(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
         {
             this.listener = listener;
-            collection = new ProductCollection(definitions);
+            collection = new ProductCollection(definitions, ProductCatalog.LoadDefaultCatalog());
         }
 
         public ProductCollection products { get { return collection; } }

@@ -16,7 +16,8 @@ using static Game.Tests.InThePark;
 namespace Game.Tests.Store
 {
     // The offer wall, reached from the shop's tickets (in a park entered as the start program enters it, in a test process
-    // of its own): its pack is listed free, and a tap on it opens the offer wall (empty here), not a purchase.
+    // of its own): the tickets bought with money show the store's price, the offer wall's pack is listed free, and a tap
+    // on it opens the offer wall (empty here), not a purchase.
     public class OfferWallTests : IEventObserver
     {
         static readonly List<UIEvent> heard = new List<UIEvent>();
@@ -33,7 +34,10 @@ namespace Game.Tests.Store
             ViewManager views = ViewManager.Instance;
             views.GetActiveView<MainHUDView>(ViewEnum.MainHUDView).UI_OpenShopTicket();
             EngineLoop.RunFrames(10);
-            ShopButton wall = views.GetActiveView<ShopView>(ViewEnum.ShopView).shopContainers.Single(c => c.shopPack.identificationtName == "Offer_Wall").shopButton;
+            ShopView shop = views.GetActiveView<ShopView>(ViewEnum.ShopView);
+            ShopButton pack = shop.shopContainers.Single(c => c.shopPack.identificationtName == "Tickets_Pack_1").shopButton;
+            Assert.Equal("$1.99", ((Text)Field(pack, "priceLabel")).text);   // the store's price of the pack
+            ShopButton wall = shop.shopContainers.Single(c => c.shopPack.identificationtName == "Offer_Wall").shopButton;
             Assert.True(wall.gameObject.activeSelf);
             Assert.Equal("Free tickets", ((Text)Field(wall, "nameLabel")).text);
 
