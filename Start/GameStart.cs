@@ -46,6 +46,7 @@ public static class GameStart
             ((int)ViewEnum.CommonToast, typeof(GameWarningMessageView)),
             ((int)ViewEnum.ErrorButOKView, typeof(GameWarningMessageView)), ((int)ViewEnum.ErrorMessageView, typeof(GameWarningMessageView)),
             ((int)ViewEnum.ErrorPopup, typeof(GameWarningMessageView)), ((int)ViewEnum.RestrictedFrameTooltip, typeof(GameWarningMessageView)),
+            ((int)ViewEnum.EV_SignInAlertView, typeof(GameWarningMessageView)),
             ((int)ViewEnum.ScenarioResearchVideoSkip, typeof(GameDialogView)) })
             registrar.views.Add(new ViewRegistration { id = id, prefab = Resources.Load<GameObject>(type.Name) });
         SetField(gameInit, "_eventSystem", Make<EventSystem>("EventSystem"));

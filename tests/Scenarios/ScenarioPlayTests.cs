@@ -5,18 +5,19 @@ using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Scenario;
 using Evrivik.RCTM.Views;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.InThePark;
 
 namespace Game.Tests.Scenarios
 {
-    // The main HUD, opened as the park is entered, refreshes its values; the first scenario (satisfaction 50), entered
-    // from the hub, completes its first goal as it is played, from the satisfaction that the HUD shows.
+    // The main HUD, opened as the park is entered, refreshes its values; the first scenario (satisfaction 60), entered
+    // from the hub, follows its first goal from the satisfaction that the HUD shows, which its empty park doesn't meet.
     public class ScenarioPlayTests
     {
         [Fact]
-        public void TheHudRefreshesInTheParkAndAScenariosFirstGoalCompletes() => InThePark.Run(nameof(TheHudRefreshesInTheParkAndAScenariosFirstGoalCompletes), Play);
+        public void TheHudRefreshesInTheParkAndAScenariosFirstGoalFollowsIt() => InThePark.Run(nameof(TheHudRefreshesInTheParkAndAScenariosFirstGoalFollowsIt), Play);
 
         static void Play()
         {
@@ -32,7 +33,8 @@ namespace Game.Tests.Scenarios
             GameStart.Run(60);
             Assert.Equal(Localization.Instance.StringFormatGameCurrency(Wallet.Instance.SoftCurrency), coins.text);
             Scenario scenario = ScenarioManager.Instance.currentScenario;
-            Assert.Equal(Scenario.ScenarioGoalStatus.Completed, scenario.listOfScenarioGoal[0].goalStatus);
+            Assert.Equal(Mathf.FloorToInt(hud.GetCurrentPeepSatisfactionValue()), scenario.listOfScenarioGoal[0].listOfGoalCriteria[0].goalProgress);
+            Assert.Equal(Scenario.ScenarioGoalStatus.InProgress, scenario.listOfScenarioGoal[0].goalStatus);
         }
     }
 }

@@ -19,7 +19,8 @@ namespace Game.Tests.Scenarios
 {
     // A scenario played from the hub (the start's park, the hub button, the scenario map, its play button), with the
     // scenario screens' shipped content: the research screen's three cards, one research started from the HUD's
-    // research button and claimed when its time is up; the goals screen's three cards, a completed goal claimed early.
+    // research button and claimed when its time is up; the goals screen's three cards, an early claim refused while no
+    // goal is reached, and a completed goal claimed early.
     public class ScenarioScreensTests
     {
         [Fact]
@@ -61,6 +62,11 @@ namespace Game.Tests.Scenarios
             var cards = (ScenarioGoalCard[])Field(goals, "goalCards");
             Assert.Equal(3, cards.Length);
             Assert.All(cards, card => Assert.NotEqual("", ((Text[])Field(card, "goals"))[0].text));
+
+            goals.UI_EarlyClaim();   // no goal reached yet: the claim is refused
+            EngineLoop.RunFrames(2);
+            Assert.Equal(Localization.Instance.GetLocalizedString("view__scenario__reward__claim__error"),
+                ((Text)Field(ViewManager.Instance.GetActiveView<GameWarningMessageView>(ViewEnum.EV_SignInAlertView), "warningText")).text);
 
             ScenarioManager.Instance.CompleteScenarioGoal(0);   // the first goal reached
             EngineLoop.RunFrames(3);
