@@ -46,7 +46,12 @@ public class GameWarningMessageView : BaseView
 
 	private void OnDisable()
 	{
-		ViewManager.Instance.RemoveView(viewID);
+		// Only while this banner is the one open under its id: a newer one opened under the same id
+		// before this one's object went must stay.
+		if (ViewManager.Instance.GetActiveView<GameWarningMessageView>(viewID) == this)
+		{
+			ViewManager.Instance.RemoveView(viewID);
+		}
 	}
 
 	/// <summary>

@@ -134,6 +134,18 @@ namespace Game.Tests.Views
             }
             Told(ViewEnum.ErrorButOKView, "card__build__error__card_locked", () => Guard().UI_ButtonTapped());
             Views.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView).UI_CancelButton();
+            // Dragged up by a finger over a few frames, its message stays its time too.
+            Told(ViewEnum.ErrorButOKView, "card__build__error__card_locked", () =>
+            {
+                var guard = Guard();
+                Vector2 at = new Vector2(guard.transform.position.x, guard.transform.position.y);
+                TouchScreen.Press(at);
+                for (int k = 1; k <= 3; k++) { EngineLoop.Step(); TouchScreen.MoveTo(at + new Vector2(0, 100 * k)); }
+                EngineLoop.Step();
+                TouchScreen.Release();
+                EngineLoop.RunFrames(30);
+            });
+            Views.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView).UI_CancelButton();
             // A colour of a later level, for a bench (J14).
             ParkEntity bench = Build("Prop_Bench", 28, 40);
             Told(ViewEnum.ErrorButOKView, "card__build__error__card_locked", () =>
