@@ -43,6 +43,7 @@ public class ScenarioResearchVideo : MonoBehaviour
 		dialog.title = localization.GetLocalizedString("view__scenario__research__sponsored_title");
 		dialog.acceptButtonString = localization.GetLocalizedString(ParkConstants.LocalizationKeyYes);
 		dialog.acceptButtonCallback = PlayVideo;
+		dialog.viewId = (int) Evrivik.RCTM.GeneratedEnums.ViewEnum.ScenarioResearchVideoSkip;
 		ViewManager.Instance.AddView ((ushort) Evrivik.RCTM.GeneratedEnums.ViewEnum.ScenarioResearchVideoSkip, dialog);
 	}
 

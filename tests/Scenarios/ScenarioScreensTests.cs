@@ -45,6 +45,14 @@ namespace Game.Tests.Scenarios
             var offer = ViewManager.Instance.GetActiveView<GameDialogView>(ViewEnum.ScenarioResearchVideoSkip);
             Assert.Equal(Localization.Instance.GetLocalizedString("view__scenario__research__sponsored_title"), ((Text)Field(offer, "Title")).text);
             offer.CloseDialog();
+            EngineLoop.RunFrames(3);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ScenarioResearchVideoSkip));
+            // Its accept button starts the video and closes it too.
+            button.UI_OpenView();
+            EngineLoop.RunFrames(3);
+            ViewManager.Instance.GetActiveView<GameDialogView>(ViewEnum.ScenarioResearchVideoSkip).AcceptDialog();
+            EngineLoop.RunFrames(3);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ScenarioResearchVideoSkip));
             TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(31));
             button.UI_OpenView();
             Assert.False(ScenarioResearchManager.Instance.IsInProgress());
