@@ -43,7 +43,8 @@ public static class GameStart
             ((int)ViewEnum.GENERIC__SKIP_TITLE, typeof(GameDialogView)), ((int)ViewEnum.Views_PopUpShopView, typeof(GameWarningMessageView)),
             ((int)ViewEnum.SimpleErrorView, typeof(GameWarningMessageView)), ((int)ViewEnum.FireworkMessage, typeof(GameWarningMessageView)),
             ((int)ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY, typeof(GameWarningMessageView)), ((int)ViewEnum.MOD_Toast, typeof(GameWarningMessageView)),
-            ((int)ViewEnum.CommonToast, typeof(GameWarningMessageView)),
+            ((int)ViewEnum.CommonToast, typeof(GameWarningMessageView)), ((int)ViewEnum.Toast, typeof(GameWarningMessageView)),
+            ((int)ViewEnum.FloatingPopupView, typeof(GameWarningMessageView)),
             ((int)ViewEnum.ErrorButOKView, typeof(GameWarningMessageView)), ((int)ViewEnum.ErrorMessageView, typeof(GameWarningMessageView)),
             ((int)ViewEnum.ErrorPopup, typeof(GameWarningMessageView)), ((int)ViewEnum.RestrictedFrameTooltip, typeof(GameWarningMessageView)),
             ((int)ViewEnum.ScenarioResearchVideoSkip, typeof(GameDialogView)) })

@@ -4,6 +4,7 @@ using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
 using UnityEngine;
@@ -119,6 +120,16 @@ namespace Game.Tests.MiniGames
                 Assert.True(fish > 0);
                 return expected;
             });
+
+            // Placed away from the path, a game's play button is refused with the toast that names it (J42).
+            InThePark.Build("Flat_HammerGame", 22, 40);
+            games.OpenMiniGamePopup("Flat_HammerGame");
+            EngineLoop.RunFrames(2);
+            ViewManager.Instance.GetActiveView<MiniGamesPopupView>(ViewEnum.MiniGamesPopupView).UI_PlayMiniGame();
+            EngineLoop.RunFrames(2);
+            Localization l10n = Localization.Instance;
+            Assert.Equal(string.Format(l10n.GetLocalizedString("view__minigame__entrance_panel__error_message"), l10n.GetLocalizedString("card__Flat_HammerGame__name")),
+                ((Text)Field(ViewManager.Instance.GetActiveView<GameWarningMessageView>(ViewEnum.Toast), "warningText")).text);
         });
 
         [Fact]
