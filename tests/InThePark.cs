@@ -125,5 +125,14 @@ namespace Game.Tests
             if (value != null) f.SetValue(target, value);
             return f.GetValue(target);
         }
+
+        // What a finger at a screen point touches: the topmost raycast target there (null where there is none).
+        public static GameObject TouchedAt(Vector2 at)
+        {
+            var hits = new System.Collections.Generic.List<UnityEngine.EventSystems.RaycastResult>();
+            var events = UnityEngine.EventSystems.EventSystem.current;
+            events.RaycastAll(new UnityEngine.EventSystems.PointerEventData(events) { position = at }, hits);
+            return hits.Count > 0 ? hits[0].gameObject : null;
+        }
     }
 }

@@ -18,13 +18,27 @@ namespace Game.Tests.Views
     // Screens that the HUD's buttons open, in a park entered by the game's own flow, with their shipped content.
     public class HudScreensTests
     {
-        // The statistics screen's question mark shows its tooltip bubble.
+        // The statistics screen opens (its toggles and filters popping in) with no errors; on the park value's map a finger
+        // taps each of its six filters, and its question mark shows its tooltip bubble.
         [Fact]
         public void TheHeatmapTooltipShows() => InThePark.Run(nameof(TheHeatmapTooltipShows), () =>
         {
+            var errors = new System.IO.StringWriter();
+            System.Console.SetError(errors);
             Object.FindObjectOfType<MainHudBottomIcons>().UI_FinanceButton();
-            EngineLoop.RunFrames(5);
+            EngineLoop.RunFrames(60);
             var heatmaps = ViewManager.Instance.GetActiveView<HeatmapsView>(ViewEnum.HeatmapsView);
+            heatmaps.GetComponentsInChildren<GenericCategoryToggle>().Single(t => t.heatmapsCategory == HeatmapsView.HeatmapType.Value).IsOn = true;
+            EngineLoop.RunFrames(60);
+            var filters = (CategoryButton[])Field(heatmaps, "categoryButtons");
+            foreach (CategoryButton filter in filters)
+            {
+                Assert.Same(filter, TouchedAt(filter.transform.position)?.GetComponentInParent<CategoryButton>());
+                heatmaps.UI_SetCategoryFilter(System.Array.IndexOf(filters, filter));
+                Assert.True(((GameObject)Field(filter, "selected")).activeSelf);
+            }
+            Assert.DoesNotContain("Coroutine couldn't be started", errors.ToString());
+
             StatTooltip tooltip = heatmaps.GetComponentsInChildren<StatTooltip>(true).Single();
             var bubble = (GameObject)Field(tooltip, "bubble");
             Assert.False(bubble.activeSelf);
