@@ -86,14 +86,20 @@ namespace Game.Tests.Views
             Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ParkEditorView));
         });
 
-        // The terraform screen's fence menu: a second fence is chosen and drawn.
+        // The terraform screen opens (its tools popping in) with no errors, a finger reaches each of its tools, and in its
+        // fence menu a second fence is chosen and drawn.
         [Fact]
         public void ASecondFenceIsChosenFromTheFenceMenuAndDrawn() => InThePark.Run(nameof(ASecondFenceIsChosenFromTheFenceMenuAndDrawn), () =>
         {
+            var errors = new System.IO.StringWriter();
+            System.Console.SetError(errors);
             Account.Instance.PlayerLevel = 7;   // fences open at level 7
             Object.FindObjectOfType<MainHudBottomIcons>().UI_TerraformButton();
-            EngineLoop.RunFrames(10);
+            EngineLoop.RunFrames(60);
             var terraform = ViewManager.Instance.GetActiveView<TerraformToolSelectionView>(ViewEnum.TerraformToolSelectionView);
+            foreach (GenericCategoryToggle tool in (GenericCategoryToggle[])Field(terraform, "toggles"))
+                Assert.Same(tool, TouchedAt(tool.transform.position)?.GetComponentInParent<GenericCategoryToggle>());
+            Assert.DoesNotContain("Coroutine couldn't be started", errors.ToString());
             var menu = (FenceMenu)Field(terraform, "fenceMenu");
             terraform.UI_OpenMenu(menu);
             TerraformFenceButton[] fences = menu.GetComponentsInChildren<TerraformFenceButton>();
