@@ -18,13 +18,27 @@ namespace Game.Tests.Views
     // Screens that the HUD's buttons open, in a park entered by the game's own flow, with their shipped content.
     public class HudScreensTests
     {
-        // The statistics screen's question mark shows its tooltip bubble.
+        // The statistics screen opens (its toggles and filters popping in) with no errors; on the park value's map a finger
+        // taps each of its six filters, and its question mark shows its tooltip bubble.
         [Fact]
         public void TheHeatmapTooltipShows() => InThePark.Run(nameof(TheHeatmapTooltipShows), () =>
         {
+            var errors = new System.IO.StringWriter();
+            System.Console.SetError(errors);
             Object.FindObjectOfType<MainHudBottomIcons>().UI_FinanceButton();
-            EngineLoop.RunFrames(5);
+            EngineLoop.RunFrames(60);
             var heatmaps = ViewManager.Instance.GetActiveView<HeatmapsView>(ViewEnum.HeatmapsView);
+            heatmaps.GetComponentsInChildren<GenericCategoryToggle>().Single(t => t.heatmapsCategory == HeatmapsView.HeatmapType.Value).IsOn = true;
+            EngineLoop.RunFrames(60);
+            var filters = (CategoryButton[])Field(heatmaps, "categoryButtons");
+            foreach (CategoryButton filter in filters)
+            {
+                Assert.Same(filter, TouchedAt(filter.transform.position)?.GetComponentInParent<CategoryButton>());
+                heatmaps.UI_SetCategoryFilter(System.Array.IndexOf(filters, filter));
+                Assert.True(((GameObject)Field(filter, "selected")).activeSelf);
+            }
+            Assert.DoesNotContain("Coroutine couldn't be started", errors.ToString());
+
             StatTooltip tooltip = heatmaps.GetComponentsInChildren<StatTooltip>(true).Single();
             var bubble = (GameObject)Field(tooltip, "bubble");
             Assert.False(bubble.activeSelf);
@@ -72,14 +86,20 @@ namespace Game.Tests.Views
             Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ParkEditorView));
         });
 
-        // The terraform screen's fence menu: a second fence is chosen and drawn.
+        // The terraform screen opens (its tools popping in) with no errors, a finger reaches each of its tools, and in its
+        // fence menu a second fence is chosen and drawn.
         [Fact]
         public void ASecondFenceIsChosenFromTheFenceMenuAndDrawn() => InThePark.Run(nameof(ASecondFenceIsChosenFromTheFenceMenuAndDrawn), () =>
         {
+            var errors = new System.IO.StringWriter();
+            System.Console.SetError(errors);
             Account.Instance.PlayerLevel = 7;   // fences open at level 7
             Object.FindObjectOfType<MainHudBottomIcons>().UI_TerraformButton();
-            EngineLoop.RunFrames(10);
+            EngineLoop.RunFrames(60);
             var terraform = ViewManager.Instance.GetActiveView<TerraformToolSelectionView>(ViewEnum.TerraformToolSelectionView);
+            foreach (GenericCategoryToggle tool in (GenericCategoryToggle[])Field(terraform, "toggles"))
+                Assert.Same(tool, TouchedAt(tool.transform.position)?.GetComponentInParent<GenericCategoryToggle>());
+            Assert.DoesNotContain("Coroutine couldn't be started", errors.ToString());
             var menu = (FenceMenu)Field(terraform, "fenceMenu");
             terraform.UI_OpenMenu(menu);
             TerraformFenceButton[] fences = menu.GetComponentsInChildren<TerraformFenceButton>();
