@@ -37,6 +37,10 @@ namespace Game.Tests.Cards
             Assert.True(cards.Length > 1, "cards: " + cards.Length);
             Assert.All(cards, c => Assert.NotNull(c.entity));
             var second = cards[1];
+            // Each card shows its own name and amount.
+            Assert.NotEqual(NameShown(cards[0]), NameShown(second));
+            Assert.All(cards, c => Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString(c.entity.locNameId), NameShown(c)));
+            Assert.All(cards.Take(2), c => Assert.Equal($"{c.ownedCard?.amount ?? 0} / {c.entity.GetAmountToMerge()}", ((Text)Field(c, "amount")).text));
             Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.StringFormatGameCurrency(second.GetPlacingCost()), ((Text)Field(second.GetComponent<CardCostUI>(), "cost")).text);
 
             // The first card held and dragged up onto the park, then confirmed.
@@ -85,6 +89,8 @@ namespace Game.Tests.Cards
             return menu.GetComponentsInChildren<BuildMenuCardUI>();
         }
 
+        static string NameShown(BaseCardUI card) => ((Text)Field(card, "cardName")).text;
+
         // J30: a pack given to the player opens in its ceremony; tapped through, the recap shows each of its cards, and
         // the ceremony closes.
         [Fact]
@@ -94,9 +100,13 @@ namespace Game.Tests.Cards
             pack.Generate(CardPack.GetCardPackOfPackId("CardPack_01"));
             EventSystem.Dispatch(UIEvent.OpenPackPressed, new object[] { pack, false });
             CardOpening ceremony = TapThroughTheCeremony();
-            var shown = ceremony.GetComponentsInChildren<OpeningCardUI>().Select(c => c.entity.identificationName).ToList();
+            var recap = ceremony.GetComponentsInChildren<OpeningCardUI>();
+            var shown = recap.Select(c => c.entity.identificationName).ToList();
             Assert.NotEmpty(shown);
             Assert.Equal(Enumerable.Range(0, pack.GetCardsCount()).Select(i => pack.GetCardsAt(i).entityData.identificationName).OrderBy(n => n), shown.OrderBy(n => n));
+            // Each card of the recap shows its own name.
+            Assert.All(recap, c => Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString(c.entity.locNameId), NameShown(c)));
+            Assert.Equal(shown.Distinct().Count(), recap.Select(NameShown).Distinct().Count());
             ceremony.UI_Close();
             EngineLoop.RunFrames(60);
             Assert.Null(Object.FindObjectOfType<CardOpening>());
@@ -158,7 +168,12 @@ namespace Game.Tests.Cards
                 EngineLoop.RunFrames(10);
                 return ViewManager.Instance.GetActiveView<TradingFairTradePopupView>(ViewEnum.TradingFairTradePopupView);
             }
-            OpenTheTrade().UI_TradeCard();
+            // The popup's card shows the burger's name on itself, in the popup.
+            var popup = OpenTheTrade();
+            var name = (Text)Field(Field(popup, "currentGivenPEData"), "cardName");
+            Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString(burger.locNameId), name.text);
+            Assert.True(name.transform.IsChildOf(popup.transform));
+            popup.UI_TradeCard();
             EngineLoop.RunFrames(10);
             Assert.Equal(12, burger.ownedCard.amount);
             Assert.Equal(hearts - 2, Wallet.Instance.HeartCurrency);
