@@ -439,12 +439,15 @@ public class MainCardUI : BaseCardUI
     {
         InputSystem.onUiDrag += OnDragHandler;
         InputSystem.onUiSingleTouchEnded += OnSingleTouchEndedHandler;
+        // A drag that starts a build hands its touch to the park, so its release ends as a park touch.
+        InputSystem.onSingleTouchEnded += OnSingleTouchEndedHandler;
     }
 
     private void UnregisterSelectedInputEvents()
     {
         InputSystem.onUiDrag -= OnDragHandler;
         InputSystem.onUiSingleTouchEnded -= OnSingleTouchEndedHandler;
+        InputSystem.onSingleTouchEnded -= OnSingleTouchEndedHandler;
     }
 
     private void OnScreenInputOnUIHandler(GameObject target, Vector2 inputPosition)
