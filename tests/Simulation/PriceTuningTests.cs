@@ -43,15 +43,22 @@ namespace Game.Tests.Simulation
             global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
             EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
             for (int j = y + 1; j <= y + 10; j++) { editor.addedPaths.Add(world[x, j]); world.SetBlockTileType(Ground(x, j), ParkConstants.TileTextureType.Path); }
-            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+            ViewManager.Instance.GetActiveView<TerraformToolSelectionView>(ViewEnum.TerraformToolSelectionView).UI_CancelButton();
             Wallet.Instance.AddSoftCurrency(5000);
             ParkEntity ride = Build("Flat_MerryGoRound", x + 1, y + 1), shop = Build("Shop_Balloons", x - 2, y + 1), other = Build("Shop_Balloons", x - 2, y + 4);
             EngineLoop.RunFrames(30);
+            ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_CancelButton();   // the editor's view that the builds left open
 
             // J10: a finger held on the ride, where the coins it cost still show over it, takes it into the park editor to
-            // move it; the editor's cancel button leaves it where it was.
+            // move it; the editor's cancel button leaves it where it was. The ride is brought to the screen's centre, where
+            // the HUD's mission badge shows: the badge takes no touch.
             CloseTheTutorial();
-            Vector3 screen = Camera.main.WorldToScreenPoint(ride.gameObject.transform.position), place = ride.gameObject.transform.position;
+            Vector3 place = ride.gameObject.transform.position;
+            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(place.x, place.z));
+            EngineLoop.RunFrames(60);
+            Vector3 screen = Camera.main.WorldToScreenPoint(place);
+            Assert.True(Mathf.Abs(screen.x - 960) < 20 && Mathf.Abs(screen.y - 540) < 20, screen.ToString());
+            Assert.True(UnityEngine.Object.FindObjectOfType<MissionButton>().badge.activeInHierarchy);
             TouchScreen.Press(new Vector2(screen.x, screen.y));
             EngineLoop.RunFrames(30);
             Assert.Equal(ride, Field(editor, "currentParkEntity"));
