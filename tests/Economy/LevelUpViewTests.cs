@@ -7,6 +7,7 @@ using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
+using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
@@ -16,7 +17,7 @@ namespace Game.Tests.Economy
 {
     // A level-up in the start program's park: the XP of a level added, the level-up view shows the new level and the
     // cards it unlocks without an exception, and closes by its button; the next level-up, to level 3, puts the level
-    // pack on sale in the shop for its time. Before it, the HUD's level button opens the level panel, whose arrows page
+    // pack on sale in the shop for its time, with its banner in the HUD. Before it, the HUD's level button opens the level panel, whose arrows page
     // through the levels and their unlocks.
     public class LevelUpViewTests
     {
@@ -63,6 +64,17 @@ namespace Game.Tests.Economy
                 LevelUp(PlayerLevel.GetXpNeeded(Account.Instance.PlayerLevel) - Account.Instance.PlayerXP);
                 Assert.Equal(3, Account.Instance.PlayerLevel);
                 Assert.Contains(Shop.Instance.GetShopPacks(), p => p.identificationtName == "CardPack_Levelup");
+
+                // J33: the HUD's promotions show the level pack's banner with its countdown; tapped while the carousel shows
+                // it, it opens the pack's purchase, at its price.
+                ShopBanner banner = UnityEngine.Object.FindObjectsOfType<ShopBanner>().Single(b => b.name == "CardPack_Levelup");
+                Assert.Equal("23h 59m", ((Text)Field(banner, "endsIn")).text.Trim());
+                ShopPromo promo = banner.shopPromo;
+                for (int f = 0; f < 3000 && ((Transform)Field(promo, "promotionContent")).GetChild((int)Field(promo, "currentPromotionIndex")) != banner.transform; f++) EngineLoop.Step();
+                banner.UI_ClickPromotion();
+                EngineLoop.RunFrames(5);
+                Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ShopView));
+                Assert.Equal("60", ((Text)Field(ViewManager.Instance.GetActiveView<GameDialogView>(-1099132989), "Cost")).text);
                 TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddHours(25));
                 Assert.DoesNotContain(Shop.Instance.GetShopPacks(), p => p.identificationtName == "CardPack_Levelup");
             });
