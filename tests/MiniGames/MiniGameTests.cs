@@ -26,9 +26,11 @@ namespace Game.Tests.MiniGames
             {
                 int expected = 0;
                 var moles = UnityEngine.Object.FindObjectsOfType<MoleObject>();
+                var view = ViewManager.Instance.GetActiveView<MiniGamesView>(ViewEnum.MiniGameView);
                 Assert.Equal(3, moles.Length);
                 while (Step())
-                    foreach (MoleObject hole in moles.Where(m => (bool)Field(m, "isTappable") && m.Score > 0))
+                    // None in the game's last second: the game may end before a tap there lands.
+                    foreach (MoleObject hole in moles.Where(m => (bool)Field(m, "isTappable") && m.Score > 0 && (int)Field(view, "changingTime") > 1))
                     {
                         expected += hole.Score;   // a good or a gold mole, tapped where it stands
                         TouchScreen.Tap(((Transform)Field(hole, "mole")).position);
