@@ -82,14 +82,7 @@ namespace Game.Tests.Simulation
             // A guest's thought bubble that passes over the ride takes a tap there, so the tap waits for none to be there.
             EngineLoop.RunFrames(60);
             Vector3 at = Camera.main.WorldToScreenPoint(ride.gameObject.transform.position);
-            var hits = new System.Collections.Generic.List<UnityEngine.EventSystems.RaycastResult>();
-            bool BubbleAtTheRide()
-            {
-                hits.Clear();
-                UnityEngine.EventSystems.EventSystem.current.RaycastAll(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = at }, hits);
-                return hits.Any(h => h.gameObject.GetComponentInParent<PeepThoughtBubbleComponent>() != null);
-            }
-            for (int frame = 0; frame < 600 && BubbleAtTheRide(); frame++) EngineLoop.Step();
+            for (int frame = 0; frame < 600 && TouchedAt(at)?.GetComponentInParent<PeepThoughtBubbleComponent>() != null; frame++) EngineLoop.Step();
             TouchScreen.Tap(at);
             EngineLoop.RunFrames(5);
             Assert.True(views.IsActiveView(ViewEnum.InfoPanelView));
