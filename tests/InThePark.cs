@@ -134,5 +134,14 @@ namespace Game.Tests
             events.RaycastAll(new UnityEngine.EventSystems.PointerEventData(events) { position = at }, hits);
             return hits.Count > 0 ? hits[0].gameObject : null;
         }
+
+        // A view's own button pressed where it shows: a finger there touches it, and its handler runs as its click calls it
+        // (the stand-in's buttons take no clicks, and a prefab's data holds no click listeners).
+        public static void Press(Component view, GameObject button, Action handler)
+        {
+            Assert.True(button.activeInHierarchy && button.transform.IsChildOf(view.transform), button.name);
+            Assert.Same(button, TouchedAt(button.transform.position));
+            handler();
+        }
     }
 }

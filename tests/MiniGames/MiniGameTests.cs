@@ -156,6 +156,16 @@ namespace Game.Tests.MiniGames
                 }
                 return expected;
             });
+
+            // After the day's free play, a tap on the building opens its info panel, whose own mini-game button opens the
+            // popup for a paid play (J42).
+            Tap(ParkManager.currentPark.GetParkEntities().Single(e => e.parkEntityData.identificationName == "Flat_FortuneTeller").gameObject.transform.position);
+            var panel = ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
+            var large = (InfoPanelCollectableEntities)Field(panel, "infoPanelLarge");
+            Press(large, (GameObject)Field(large, "miniGameButton"), panel.UI_MiniGameButton);
+            EngineLoop.RunFrames(2);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.MiniGamesPopupView));
+            Assert.True(MiniGamesManager.Instance.CurrentMiniGameCost > 0);
         });
 
         // The building placed beside the path from the entrance, on its right (slot 0) or left (a level-3 player with coins).

@@ -69,15 +69,20 @@ namespace Game.Tests.Simulation
             EngineLoop.RunFrames(5);
             Assert.Equal(place, ride.gameObject.transform.position);
 
-            // The ride tapped: its price goes up two and down one from the buttons, then stops at three times its default.
+            // The ride tapped: its price, in the panel's own price text, goes up three and down two from the panel's buttons
+            // (J15), then stops at three times its default.
             var large = (InfoPanelCollectableEntities)Open(ride);
             var brick = ride.construction.GetBrick<CollectableBrick>();
             int price = brick.CurrentPrice, max = 3 * brick.GetDefaultPrice();
-            Assert.True(price > 0 && price < max);
+            Assert.True(price > 0 && price + 3 < max);
             large.UI_PriceTuningButtonPressed();
-            large.UI_PriceTuningPlusButtonPressed();
-            large.UI_PriceTuningPlusButtonPressed();
-            large.UI_PriceTuningMinusButtonPressed();
+            var priceText = (Text)Field(large, "currentPriceText");
+            Assert.True(priceText.gameObject.activeInHierarchy && priceText.transform.IsChildOf(large.transform));
+            Assert.Equal(price.ToString(), priceText.text);
+            GameObject plus = ((Button)Field(large, "priceButtonPlus")).gameObject, minus = ((Button)Field(large, "priceButtonMinus")).gameObject;
+            for (int k = 0; k < 3; k++) Press(large, plus, large.UI_PriceTuningPlusButtonPressed);
+            Assert.Equal((price + 3).ToString(), priceText.text);
+            for (int k = 0; k < 2; k++) Press(large, minus, large.UI_PriceTuningMinusButtonPressed);
             Assert.Equal(price, brick.CurrentPrice);
             large.UI_PriceTuningButtonPressed();
             Assert.Equal(price + 1, brick.CurrentPrice);

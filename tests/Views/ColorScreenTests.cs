@@ -62,14 +62,16 @@ namespace Game.Tests.Views
             views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView).UI_ColorSelectionButton();
             CancelTheColourScreenAndTap(bench, "Color_Red");
 
-            // J12: the props panel's path button paves under the bench.
+            // J12: the props panel's own path button paves under the bench, and its on mark shows.
             var panel = views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
             var props = (InfoPanelProps)Field(panel, "infoPanelProps");
             Assert.True(props.gameObject.activeSelf);
             bool paved = bench.hasPathTextureBase;
-            props.UI_OnPathToggleButtonPressed();
+            Press(props, (GameObject)Field(props, "pathToggleButton"), props.UI_OnPathToggleButtonPressed);
             EngineLoop.RunFrames(3);
             Assert.NotEqual(paved, bench.hasPathTextureBase);
+            Assert.Equal(bench.hasPathTextureBase, ((GameObject)Field(props, "pathOn")).activeInHierarchy);
+            Assert.NotEqual(bench.hasPathTextureBase, ((GameObject)Field(props, "pathOff")).activeInHierarchy);
 
             // J10: its move button takes the bench into the park editor, whose cancel button ends the move.
             panel.UI_MoveButtonPressed();
