@@ -51,7 +51,9 @@ namespace Game.Tests.Simulation
 
             // J10: a finger held on the ride, where the coins it cost still show over it, takes it into the park editor to
             // move it; the editor's cancel button leaves it where it was. The ride is brought to the screen's centre, where
-            // the HUD's mission badge shows: the badge takes no touch.
+            // the HUD's mission badge shows, at level 7, with all the HUD's bottom icons shown: none of them takes the touch.
+            CloseTheTutorial();
+            LevelUp(PlayerLevel.GetPreviousXpNeeded(7));
             CloseTheTutorial();
             Vector3 place = ride.gameObject.transform.position;
             Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(place.x, place.z));
@@ -69,8 +71,12 @@ namespace Game.Tests.Simulation
             EngineLoop.RunFrames(5);
             Assert.Equal(place, ride.gameObject.transform.position);
 
-            // The ride tapped: its price goes up two and down one from the buttons, then stops at three times its default.
-            var large = (InfoPanelCollectableEntities)Open(ride);
+            // The ride tapped there by a finger, once the coins that its pick-up collected have shown over it: its price goes
+            // up two and down one from the buttons, then stops at three times its default.
+            EngineLoop.RunFrames(30);
+            TouchScreen.Tap(new Vector2(screen.x, screen.y));
+            EngineLoop.RunFrames(5);
+            var large = (InfoPanelCollectableEntities)Field(ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "currentActiveInfoPanel");
             var brick = ride.construction.GetBrick<CollectableBrick>();
             int price = brick.CurrentPrice, max = 3 * brick.GetDefaultPrice();
             Assert.True(price > 0 && price < max);

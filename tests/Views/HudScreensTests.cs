@@ -67,27 +67,35 @@ namespace Game.Tests.Views
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ModalRateTheApp));
         });
 
-        // Edit mode starts in the normal tap mode: a first tap on a bench picks it up instead of storing it.
+        // Edit mode starts in the normal tap mode: a first tap by a finger on a bench at the screen's centre, where the edit
+        // mode's info text shows, picks it up instead of storing it.
         [Fact]
         public void EditModePicksABuildingUpOnTheFirstTap() => InThePark.Run(nameof(EditModePicksABuildingUpOnTheFirstTap), () =>
         {
             World world = ParkManager.currentParkManager.GetWorld();
             ParkEntity bench = Build("Prop_Bench", world.EntranceBlock.index.x + 1, world.EntranceBlock.index.y + 2);
+            ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_CancelButton();   // the editor's view that the build left open
             Object.FindObjectOfType<MainHudBottomIcons>().UI_GoToParkEditorMode();
             EngineLoop.RunFrames(10);
             Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.EditModeHUDView));
+            ViewManager.Instance.GetActiveView<ChristyMessagePopupView>(ViewEnum.CHRISTY_MESSAGE_POPUP).UI_OKPressed();   // the mode's first message
             global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
             Assert.False(editor.isFastTapOn);
 
-            Vector3 screen = Camera.main.WorldToScreenPoint(bench.gameObject.transform.position);
-            Input(editor, "OnTapHandler", new Vector2(screen.x, screen.y));
+            Vector3 place = bench.gameObject.transform.position;
+            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(place.x, place.z));
+            EngineLoop.RunFrames(60);
+            Vector3 screen = Camera.main.WorldToScreenPoint(place);
+            Assert.True(Mathf.Abs(screen.x - 960) < 20 && Mathf.Abs(screen.y - 540) < 20, screen.ToString());
+            TouchScreen.Tap(new Vector2(screen.x, screen.y));
             EngineLoop.RunFrames(3);
             Assert.Contains(bench, ParkManager.currentPark.GetParkEntities());
+            Assert.Equal(bench, Field(editor, "currentParkEntity"));
             Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ParkEditorView));
         });
 
-        // The terraform screen opens (its tools popping in) with no errors, a finger reaches each of its tools, and in its
-        // fence menu a second fence is chosen and drawn.
+        // The terraform screen opens (its tools popping in, meanwhile taking no touch elsewhere) with no errors, a finger
+        // reaches each of its tools, and in its fence menu a second fence is chosen and drawn.
         [Fact]
         public void ASecondFenceIsChosenFromTheFenceMenuAndDrawn() => InThePark.Run(nameof(ASecondFenceIsChosenFromTheFenceMenuAndDrawn), () =>
         {
@@ -95,9 +103,16 @@ namespace Game.Tests.Views
             System.Console.SetError(errors);
             Account.Instance.PlayerLevel = 7;   // fences open at level 7
             Object.FindObjectOfType<MainHudBottomIcons>().UI_TerraformButton();
-            EngineLoop.RunFrames(60);
             var terraform = ViewManager.Instance.GetActiveView<TerraformToolSelectionView>(ViewEnum.TerraformToolSelectionView);
-            foreach (GenericCategoryToggle tool in (GenericCategoryToggle[])Field(terraform, "toggles"))
+            var tools = (GenericCategoryToggle[])Field(terraform, "toggles");
+            for (int frame = 0; frame < 20; frame++)
+            {
+                EngineLoop.Step();
+                GameObject touched = TouchedAt(new Vector2(300, 300));   // away from the tools
+                Assert.DoesNotContain(tools, tool => touched != null && touched.transform.IsChildOf(tool.transform));
+            }
+            EngineLoop.RunFrames(40);
+            foreach (GenericCategoryToggle tool in tools)
                 Assert.Same(tool, TouchedAt(tool.transform.position)?.GetComponentInParent<GenericCategoryToggle>());
             Assert.DoesNotContain("Coroutine couldn't be started", errors.ToString());
             var menu = (FenceMenu)Field(terraform, "fenceMenu");
