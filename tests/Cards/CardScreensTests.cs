@@ -100,6 +100,9 @@ namespace Game.Tests.Cards
             pack.Generate(CardPack.GetCardPackOfPackId("CardPack_01"));
             EventSystem.Dispatch(UIEvent.OpenPackPressed, new object[] { pack, false });
             CardOpening ceremony = TapThroughTheCeremony();
+            // Its own banner names the pack and its size, and its own OK button shows.
+            Assert.Equal(("Card pack", $"This pack holds {pack.GetTotalCards()} cards."), (ceremony.title.text, ceremony.description.text));
+            Assert.All(new Component[] { ceremony.title, ceremony.description, ceremony.okButton }, c => Assert.True(c.transform.IsChildOf(ceremony.transform) && c.gameObject.activeInHierarchy));
             var recap = ceremony.GetComponentsInChildren<OpeningCardUI>();
             var shown = recap.Select(c => c.entity.identificationName).ToList();
             Assert.NotEmpty(shown);
@@ -138,6 +141,12 @@ namespace Game.Tests.Cards
             EngineLoop.RunFrames(10);
             var ceremony = Object.FindObjectOfType<CardUpgrade>();
             for (int k = 0; k < 100 && !ceremony.okButton.gameObject.activeSelf; k++) { ceremony.UI_Skip(); EngineLoop.RunFrames(10); }
+            // Its own title, OK button and card: the burger's name, its new level and the copies left of the next level's.
+            var upgraded = (UpgradeCardUI)Field(ceremony, "upgradeCardUI");
+            Text level = (Text)Field(ceremony, "levelText"), amount = (Text)Field(upgraded, "amount");
+            Assert.Equal(("Card upgraded!", Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString(burger.locNameId), "Level 2", $"1 / {burger.GetAmountToMerge()}"),
+                (ceremony.title.text, NameShown(upgraded), level.text, amount.text));
+            Assert.All(new Component[] { ceremony.title, ceremony.okButton, level, amount, (Text)Field(upgraded, "cardName") }, c => Assert.True(c.transform.IsChildOf(ceremony.transform) && c.gameObject.activeInHierarchy));
             ceremony.UI_Close();
             EngineLoop.RunFrames(30);
             Assert.Null(Object.FindObjectOfType<CardUpgrade>());

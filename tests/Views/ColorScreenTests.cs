@@ -93,7 +93,22 @@ namespace Game.Tests.Views
             var colours = views.GetActiveView<ColorSelectionHUDView>(ViewEnum.ColorSelectionHUDView);
             Assert.NotNull(colours);
             Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));
-            if (colour != null)
+            if (colour == null)
+            {
+                // Its three part buttons are its own, one a part, and each one's part, selected, shows as selected.
+                var parts = (ColorPartButton[])Field(colours, "categoryButtons");
+                var buttons = parts.Select(p => (UnityEngine.UI.Button)Field(p, "button")).ToArray();
+                Assert.Equal(3, buttons.Distinct().Count());
+                for (int i = parts.Length - 1; i >= 0; i--)
+                {
+                    Assert.True(buttons[i].transform.IsChildOf(parts[i].transform) && buttons[i].transform.IsChildOf(colours.transform));
+                    colours.UI_SelectColorPart(i);
+                    EngineLoop.RunFrames(10);
+                    Assert.Equal((EntityColorParts)i, Field(colours, "currentSelectedPart"));
+                    Assert.Equal(parts.Select((p, k) => k == i), parts.Select(p => ((RectTransform)Field(p, "selected")).gameObject.activeSelf));
+                }
+            }
+            else
             {
                 // The new player's tutorial closed first, by taps, as its panels hold back the touches from the screens.
                 CloseTheTutorial();
