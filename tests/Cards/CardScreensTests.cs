@@ -91,6 +91,15 @@ namespace Game.Tests.Cards
 
         static string NameShown(BaseCardUI card) => ((Text)Field(card, "cardName")).text;
 
+        // A view's part (a field of the view) shown, on the view itself.
+        static T Shown<T>(Component view, string part) where T : Object
+        {
+            var o = (T)Field(view, part);
+            GameObject g = o as GameObject ?? ((Component)(object)o).gameObject;
+            Assert.True(g.activeInHierarchy && g.transform.IsChildOf(view.transform), part);
+            return o;
+        }
+
         // J30: a pack given to the player opens in its ceremony; tapped through, the recap shows each of its cards, and
         // the ceremony closes.
         [Fact]
@@ -146,9 +155,10 @@ namespace Game.Tests.Cards
             System.IO.File.WriteAllText(coins, Wallet.Instance.SoftCurrency.ToString());
         }, ("player", "upgrade"), ("player", "restart"));
 
-        // J40: at the trading fair (level 2), ten commons of a card are traded from its big card's trade button for the
-        // rare of the fair's draw that the popup shows, for two hearts; its ceremony tapped through, a second trade with no
-        // hearts left is refused by the popup's button, which says why.
+        // J40: at the trading fair (level 2), twenty commons of a card are traded from its big card's trade button for two
+        // of the rare of the fair's draw that the popup shows, for four hearts, the popup's + pressed by a finger for the
+        // second; its ceremony tapped through, a second trade with no hearts left is refused by the popup's button, which
+        // says why.
         [Fact]
         public void ATradeAtTheTradingFairGoesThrough() => InThePark.Run(nameof(ATradeAtTheTradingFairGoesThrough), () =>
         {
@@ -156,7 +166,7 @@ namespace Game.Tests.Cards
             Account.Instance.AddXP(100);   // level 2, where the fair opens
             EngineLoop.RunFrames(30);
             var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
-            CardInventory.Instance.AddCard(new OwnedCard(burger, 22));
+            CardInventory.Instance.AddCard(new OwnedCard(burger, 32));
             Wallet.Instance.AddHeartCurrency(5);
             int hearts = Wallet.Instance.HeartCurrency, rares = CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount);
             OpenServices(() => { EventSystem.Dispatch(GameStateEvent.TradingFairLandmarkState, null); ViewManager.Instance.AddView((int)ViewEnum.TradingFair, null); });
@@ -164,7 +174,9 @@ namespace Game.Tests.Cards
             {
                 ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView).GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity == burger).UI_ButtonTapped();
                 EngineLoop.RunFrames(10);
-                ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_TradeButtonClick();
+                var bigCard = ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView);
+                Shown<GameObject>(bigCard, "tradeButtonParent");
+                bigCard.UI_TradeButtonClick();
                 EngineLoop.RunFrames(10);
                 return ViewManager.Instance.GetActiveView<TradingFairTradePopupView>(ViewEnum.TradingFairTradePopupView);
             }
@@ -173,11 +185,16 @@ namespace Game.Tests.Cards
             var name = (Text)Field(Field(popup, "currentGivenPEData"), "cardName");
             Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString(burger.locNameId), name.text);
             Assert.True(name.transform.IsChildOf(popup.transform));
+            // Its + pressed by a finger: a second trade, its collection and cost shown on the popup.
+            Vector2 plus = ((Image)Field(popup, "plusButton")).transform.parent.position;
+            TouchScreen.Tap(plus);
+            Assert.Equal(string.Format(Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString("card__collection"), 20, 32), Shown<Text>(popup, "cardAmountText").text);
+            Assert.Equal("4", Shown<Text>(popup, "tradeButtonText").text);
             popup.UI_TradeCard();
             EngineLoop.RunFrames(10);
             Assert.Equal(12, burger.ownedCard.amount);
-            Assert.Equal(hearts - 2, Wallet.Instance.HeartCurrency);
-            Assert.Equal(rares + 1, CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount));
+            Assert.Equal(hearts - 4, Wallet.Instance.HeartCurrency);
+            Assert.Equal(rares + 2, CardInventory.Instance.Cards.Where(c => c.entityData.cardRarity == CardRarityEnum.Rare).Sum(c => c.amount));
 
             // The traded card's ceremony, tapped through, closes back to the fair.
             for (int k = 0; k < 100 && Object.FindObjectOfType<CardTrade>() != null; k++) { TouchScreen.Tap(new Vector2(960, 540)); EngineLoop.RunFrames(10); }
@@ -191,7 +208,8 @@ namespace Game.Tests.Cards
             Assert.Equal("Not enough hearts.", ((Text)Field(ViewManager.Instance.GetActiveView<GameWarningMessageView>(ViewEnum.ErrorMessageView), "warningText")).text);
         });
 
-        // J39: at the heliport, an owned card's big card sends the helicopter to fetch copies of it, for its hearts.
+        // J39: at the heliport, an owned card's big card sends the helicopter to fetch copies of it, for its hearts: its own
+        // send button shows the cost and what the trip fetches.
         [Fact]
         public void TheHelicopterIsSentForACard() => InThePark.Run(nameof(TheHelicopterIsSentForACard), () =>
         {
@@ -203,7 +221,11 @@ namespace Game.Tests.Cards
                 .Single(c => c.entity == iceCream).UI_ButtonTapped();
             EngineLoop.RunFrames(10);
             int hearts = Wallet.Instance.HeartCurrency;
-            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_HeliportButtonClick();
+            var bigCard = ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView);
+            Assert.NotNull(Shown<Image>(bigCard, "heliportButtonImage").GetComponent<Button>());
+            Assert.Equal("2", Shown<Text>(bigCard, "heliportCostText").text);
+            Assert.Equal("Fetch 10 copies in 1h 0m", Shown<Text>(bigCard, "heliportDetailText").text.TrimEnd());
+            bigCard.UI_HeliportButtonClick();
             EngineLoop.RunFrames(10);
             Assert.Equal(Heliport.HeliportViewState.InProgress, LandmarksManager.Instance.Heliport.CurrentState);
             Assert.True(Wallet.Instance.HeartCurrency < hearts);
