@@ -452,7 +452,7 @@ public partial class TutorialView : Evrivik.RCTM.Views.BaseView, Evrivik.RCTM.Ev
 			// currencies are ignored.
 			for(int i = 0, c = Shop.shopPackDatabase.Count; i < c; ++i) {
 				if(Shop.shopPackDatabase[i].priceType == Evrivik.RCTM.GeneratedEnums.CurrencyTypeEnum.Ticket
-					&& Evrivik.RCTM.Player.Wallet.Instance.HasEnoughHardCurrency(Shop.shopPackDatabase[i].price)) {
+					&& Evrivik.RCTM.Player.Wallet.Instance.HasEnoughHardCurrency(Shop.shopPackDatabase[i].price, false)) {
 					enoughPack = Shop.shopPackDatabase[i];
 					break;
 				}

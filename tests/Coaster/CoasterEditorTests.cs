@@ -20,7 +20,7 @@ using static Game.Tests.InThePark;
 namespace Game.Tests.Coaster
 {
     // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19): a new player enters the park,
-    // places a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
+    // places a coaster card, opens the builder from the coaster's info panel, drags the track's end by its handle with a finger round to its station,
     // test-runs it (meeting the week's challenge, J20), adds an insert, test-runs it again, puts a modifier on its train, claims the challenge
     // (which leaves the builder), and applies a blueprint, which the list's accept places and saves. A park's entry leaves the game's
     // process-wide state behind it, so the test runs in a test process of its own (a new process's state).
@@ -35,25 +35,28 @@ namespace Game.Tests.Coaster
         // A touch as the input monitor hands it on, at screen points.
         static void Touch(string handler, params Vector3[] screen) => InThePark.Touch(handler, screen.Select(p => (object)new Vector2(p.x, p.y)).ToArray());
 
-        // One touch on the move widget of the track's end, dragged over the ground through the points, 5 m a frame.
+        // A finger on the move widget of the track's end, dragged over the ground through the points, 5 m a frame.
         static void DragTrackEnd(ParkEntity coaster, params Vector3[] through)
         {
-            Touch("OnScreenInput", ((Component)Field(UnityEngine.Object.FindObjectOfType<CoasterNodeWidgets>(), "moveWidget")).transform.position);
+            Vector3 widget = ((Component)Field(UnityEngine.Object.FindObjectOfType<CoasterNodeWidgets>(), "moveWidget")).transform.position;
+            TouchScreen.Press(new Vector2(widget.x, widget.y));
+            EngineLoop.RunFrames(1);
             Vector3 at = coaster.SplineComp.GetPoint(coaster.SplineComp.pointCount - 1).position;
             foreach (Vector3 to in through)
                 while (at != to)
                 {
-                    Vector3 next = Vector3.MoveTowards(at, to, 5);
-                    Touch("OnDrag", Camera.main.WorldToScreenPoint(at), Camera.main.WorldToScreenPoint(next));
+                    at = Vector3.MoveTowards(at, to, 5);
+                    Vector3 screen = Camera.main.WorldToScreenPoint(at);
+                    TouchScreen.MoveTo(new Vector2(screen.x, screen.y));
                     EngineLoop.RunFrames(1);
-                    at = next;
                 }
-            Touch("OnSingleTouchEnded", Camera.main.WorldToScreenPoint(at));
+            TouchScreen.Release();
             EngineLoop.RunFrames(3);
         }
 
         static void BuildTestRunAndLeave()
         {
+            CloseTheTutorial();   // the new player's tutorial closed by taps, as a player closes it
             // J20: the week's challenge offered is the shipped first one (a wooden coaster of 100 m).
             Assert.Equal((ChallengeManager.ChallengeState.New, "Challenge_Wooden_First"), (ChallengeManager.Instance.CurrentChallengeState, ChallengeManager.Instance.CurrentChallengeId));
 
@@ -86,6 +89,9 @@ namespace Game.Tests.Coaster
             EngineLoop.RunFrames(10);
             var builder = ViewManager.Instance.GetActiveView<CoasterBuildingView>(ViewEnum.CoasterBuildingView);
             Assert.Equal(40, coaster.SplineComp.CalculateLength(), 1);   // the station's track
+            // The builder's tutorial panels, closed by a finger's taps on them, as a new player closes them.
+            for (int k = 0; k < 10 && TutorialManager.Instance.IsInSequence; k++) { EngineLoop.RunFrames(150); TouchScreen.Tap(new Vector2(960, 540)); }
+            Assert.False(TutorialManager.Instance.IsInSequence);
 
             // The track's end dragged on, round a rectangle and back onto the station's start: the track closes.
             Vector3 first = coaster.SplineComp.GetPoint(0).position;
@@ -104,7 +110,7 @@ namespace Game.Tests.Coaster
             // Back to the editor, a node of the far side tapped and the insert's card taken: the track and its ratings change.
             builder.UI_EINResultsEditButton();
             EngineLoop.RunFrames(10);
-            Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.SplineComp.GetPoints().OrderBy(p => (p.position - first - new Vector3(40, 0, 10)).sqrMagnitude).First().position));
+            Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.SplineComp.GetPoints().Where(p => p.color == CoasterEditor.NodeColor).OrderBy(p => (p.position - first - new Vector3(40, 0, 10)).sqrMagnitude).First().position));
             EngineLoop.RunFrames(3);
             CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Wooden_Hill"), 1));   // the player's insert card
             builder.UI_specialInsert();
@@ -147,6 +153,8 @@ namespace Game.Tests.Coaster
             ((InfoPanelCollectableEntities)Field(ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "infoPanelLarge")).UI_CoasterCustomizeButton();
             EngineLoop.RunFrames(5);
             CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Wooden_Oval"), 1));   // the player's pre-made blueprint
+            foreach (var part in ((BlueprintCoasterData)CardDatabase.GetCardByIdentificationName("Wooden_Oval")).Recipe.Keys.Where(p => !p.IsCardOwned()))
+                CardInventory.Instance.AddCard(new OwnedCard(part, 1));   // and its collection's parts, as the coaster's builder holds them
             ViewManager.Instance.GetActiveView<CoasterCustomizeView>(ViewEnum.CoasterCustomizeView).UI_GoToBlueprintView();
             EngineLoop.RunFrames(60);
             var blueprints = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView).GetComponentsInChildren<BuildMenuCardUI>();

@@ -40,6 +40,8 @@ namespace Game.Tests.Landmarks
             mall.UI_Purchase(slot);
             EngineLoop.RunFrames(10);
             Assert.True((card.ownedCard?.amount ?? 0) > owned);
+            Assert.Equal("You bought " + Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString(card.locNameId) + ".",   // the purchase's message
+                ((Text)Field(ViewManager.Instance.GetActiveView<GameWarningMessageView>(ViewEnum.GAME_WARNING_MESSAGE), "warningText")).text);
             Assert.False(landmark.hasPurchase[slot]);   // the slot redrawn with its card now owned, its price pulsed
         });
 

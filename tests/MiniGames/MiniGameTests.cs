@@ -4,7 +4,6 @@ using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
 using UnityEngine;
@@ -129,8 +128,7 @@ namespace Game.Tests.MiniGames
             EngineLoop.RunFrames(2);
             ViewManager.Instance.GetActiveView<MiniGamesPopupView>(ViewEnum.MiniGamesPopupView).UI_PlayMiniGame();
             EngineLoop.RunFrames(2);
-            Localization l10n = Localization.Instance;
-            Assert.Equal(string.Format(l10n.GetLocalizedString("view__minigame__entrance_panel__error_message"), l10n.GetLocalizedString("card__Flat_HammerGame__name")),
+            Assert.Equal("Connect Hammer game to the entrance with a path to play this game.",
                 ((Text)Field(ViewManager.Instance.GetActiveView<GameWarningMessageView>(ViewEnum.Toast), "warningText")).text);
         });
 

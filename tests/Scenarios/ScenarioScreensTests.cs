@@ -73,7 +73,7 @@ namespace Game.Tests.Scenarios
 
             goals.UI_EarlyClaim();   // no goal reached yet: the claim is refused
             EngineLoop.RunFrames(2);
-            Assert.Equal(Localization.Instance.GetLocalizedString("view__scenario__reward__claim__error"),
+            Assert.Equal("Complete a goal to claim the rewards.",
                 ((Text)Field(ViewManager.Instance.GetActiveView<GameWarningMessageView>(ViewEnum.EV_SignInAlertView), "warningText")).text);
 
             ScenarioManager.Instance.CompleteScenarioGoal(0);   // the first goal reached

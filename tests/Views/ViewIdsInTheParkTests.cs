@@ -48,6 +48,11 @@ namespace Game.Tests.Views
             Assert.False(Views.IsActiveView(-1099132989));
             Object.FindObjectOfType<PurchaseRecap>().UI_Close();
 
+            // Three tickets given to the player, short of every ticket pack, offer no shop: the tutorial only checks for an affordable pack.
+            wallet.AddHardCurrency(3);
+            EngineLoop.RunFrames(5);
+            Assert.False(Views.IsActiveView(ViewEnum.Views_PopUpYesNoView));
+
             // The card pack for 2000 coins.
             int cards = CardInventory.Instance.Cards.Sum(c => c.amount);
             Buy(shop, "CardPack_01", dialog => Assert.True(((Image)Field(dialog, "Coin")).enabled));
