@@ -106,6 +106,33 @@ namespace Game.Tests
             return ceremony;
         }
 
+        // The build menu opened by the HUD's build button, its tab buttons (category, sub-category, filter) picked in turn.
+        public static ParkEntitySelectionView OpenBuildMenu(params Func<CategoryButton, bool>[] tabs)
+        {
+            ((MainHudBottomIcons)Field(ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_BuildButton();
+            EngineLoop.RunFrames(60);
+            var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
+            foreach (var tab in tabs)
+            {
+                menu.GetComponentsInChildren<CategoryButton>().Single(tab).SelectCategoryUI();
+                EngineLoop.RunFrames(60);
+            }
+            return menu;
+        }
+
+        // A finger pressed at a screen point (a card of the build menu), dragged up 400 points into the park and lifted there.
+        public static void DragUp(Vector2 at)
+        {
+            TouchScreen.Press(at);
+            EngineLoop.Step();
+            TouchScreen.MoveTo(at + new Vector2(0, 100));
+            EngineLoop.Step();
+            TouchScreen.MoveTo(at + new Vector2(0, 400));
+            EngineLoop.Step();
+            TouchScreen.Release();
+            EngineLoop.RunFrames(10);
+        }
+
         // A touch as the input monitor hands it on (OnTap, OnDrag, ...), at screen points.
         public static void Touch(string handler, params object[] args) => ((Delegate)typeof(InputSystem).GetField(handler, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
 

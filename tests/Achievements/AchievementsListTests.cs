@@ -65,6 +65,11 @@ namespace Game.Tests.Achievements
                 list.UI_CloseView();
                 EngineLoop.RunFrames(10);
                 Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.AchievementsView));
+
+                // The claimed statue is found in the build menu under the decorations' statue tab.
+                var menu = OpenBuildMenu(b => b.buildMenuCategory.category == CategoryEnum.Decoration && b.buildMenuCategory.subCategory == SubCategoryEnum.None,
+                    b => b.buildMenuCategory.subCategory == SubCategoryEnum.Statue && b.buildMenuCategory.filter == FilterEnum.None, b => b.buildMenuCategory.filter == FilterEnum.Statue);
+                Assert.Contains(menu.GetComponentsInChildren<BuildMenuCardUI>(), c => c.entity.identificationName == "Prop_Statue_GatherCoins1" && c.ownedCard != null);
                 Assert.DoesNotContain("[Unity exception]", errors.ToString());
             });
         }

@@ -76,6 +76,22 @@ namespace Game.Tests.Cards
             panel.UI_LocatorArrowPressed(true);
             EngineLoop.RunFrames(10);
             Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.InfoPanelView));
+
+            // The menu's own back button shows on its tab; its upgrade filter turned on shows its own mark and, with no card to
+            // upgrade, its own empty text; the back button goes back to the tabs, and hides.
+            OpenServices();
+            var menu = ViewManager.Instance.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView);
+            var back = ((Component)Field(menu, "backButton")).gameObject;
+            Assert.True(back.activeSelf && back.transform.IsChildOf(menu.transform));
+            menu.UI_ToggleFilterUpgrade();
+            EngineLoop.RunFrames(60);
+            var mark = (Component)Field(menu, "filterUpgradeOnIcon");
+            var empty = (Text)Field(menu, "emptyText");
+            Assert.True(mark.gameObject.activeSelf && mark.transform.IsChildOf(menu.transform));
+            Assert.True(empty.enabled && empty.transform.IsChildOf(menu.transform));
+            menu.UI_BackButton();
+            EngineLoop.RunFrames(10);
+            Assert.False(back.activeSelf);
         });
 
         // The build menu opened from the HUD's build button (or by a landmark), its services' cards shown.

@@ -20,7 +20,8 @@ using static Game.Tests.InThePark;
 namespace Game.Tests.Coaster
 {
     // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19): a new player enters the park,
-    // places a coaster card, opens the builder from the coaster's info panel, drags the track's end round to its station,
+    // drags a coaster card from the build menu's coaster tab into the park, opens the builder from the coaster's info panel,
+    // drags the track's end round to its station,
     // test-runs it (meeting the week's challenge, J20), adds an insert, test-runs it again, puts a modifier on its train, claims the challenge
     // (which leaves the builder), and applies a blueprint, which the list's accept places and saves. A park's entry leaves the game's
     // process-wide state behind it, so the test runs in a test process of its own (a new process's state).
@@ -66,14 +67,14 @@ namespace Game.Tests.Coaster
             announcement.UI_CloseButton();
             EngineLoop.RunFrames(10);
 
-            // The coaster card dragged from the build menu beside the entrance and confirmed.
-            World world = ParkManager.currentParkManager.GetWorld();
+            // The build menu's coaster tab, its wooden filter (the coaster's parts in the player's cards): a finger drags the
+            // wooden coaster's card up into the park, and the confirm places it.
             var card = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
-            Vector3 screen = Camera.main.WorldToScreenPoint(new Vector3((world.EntranceBlock.index.x - 30) * 10 + 5, 0, (world.EntranceBlock.index.y - 22) * 10 + 5));
-            EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
-            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, new DragBuildingNewParkEntityCommandStruct { parkEntityData = card, pos = new Vector2(screen.x, screen.y) });
-            EngineLoop.RunFrames(10);
-            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
+            foreach (var part in ((BaseCoasterData)card).Recipe.Keys) CardInventory.Instance.AddCard(new OwnedCard(part, 1));
+            var menu = OpenBuildMenu(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Coaster && b.buildMenuCategory.filter == FilterEnum.None, b => b.buildMenuCategory.filter == FilterEnum.Wooden);
+            Assert.Equal(new[] { "Wooden_BYO" }, menu.GetComponentsInChildren<BuildMenuCardUI>().Select(c => c.entity.identificationName));
+            DragUp(menu.GetComponentsInChildren<BuildMenuCardUI>().Single().transform.position);
+            ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
             EngineLoop.RunFrames(10);
             ParkEntity coaster = ParkManager.currentPark.GetParkEntities().Single(e => e.parkEntityData == card);
 
@@ -101,10 +102,10 @@ namespace Game.Tests.Coaster
             Assert.True(brick.Excitement > 0 && brick.Intensity > 0 && brick.Nausea > 0);
             Assert.Equal(ChallengeManager.ChallengeState.Resolved, ChallengeManager.Instance.CurrentChallengeState);   // the run meets its goal
 
-            // Back to the editor, a node of the far side tapped and the insert's card taken: the track and its ratings change.
+            // Back to the editor, a node of the far side that a finger can pick (a white one) tapped and the insert's card taken: the track and its ratings change.
             builder.UI_EINResultsEditButton();
             EngineLoop.RunFrames(10);
-            Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.SplineComp.GetPoints().OrderBy(p => (p.position - first - new Vector3(40, 0, 10)).sqrMagnitude).First().position));
+            Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.SplineComp.GetPoints().Where(p => p.color == CoasterEditor.NodeColor).OrderBy(p => (p.position - first - new Vector3(40, 0, 10)).sqrMagnitude).First().position));
             EngineLoop.RunFrames(3);
             CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Wooden_Hill"), 1));   // the player's insert card
             builder.UI_specialInsert();
@@ -149,7 +150,14 @@ namespace Game.Tests.Coaster
             CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Wooden_Oval"), 1));   // the player's pre-made blueprint
             ViewManager.Instance.GetActiveView<CoasterCustomizeView>(ViewEnum.CoasterCustomizeView).UI_GoToBlueprintView();
             EngineLoop.RunFrames(60);
-            var blueprints = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView).GetComponentsInChildren<BuildMenuCardUI>();
+            // The list's accept is hidden until a design is applied; its empty custom slot's message shows in its own text.
+            var list = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView);
+            Assert.False(((Component)Field(list, "acceptButton")).gameObject.activeSelf);
+            list.UI_ShowEmptySlotMessage();
+            var message = (UnityEngine.UI.Text)Field(list, "suggestedActionText");
+            Assert.True(message.transform.IsChildOf(list.transform) && message.enabled);
+            Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString("view__save_blueprint__slot_incite"), message.text);
+            var blueprints = list.GetComponentsInChildren<BuildMenuCardUI>();
             var premade = blueprints.Single(b => b.entity is BlueprintCoasterData);   // followed by its collection's cards
             Assert.Equal("Wooden_Oval", premade.entity.identificationName);
             float before = coaster.SplineComp.CalculateLength();
@@ -160,9 +168,11 @@ namespace Game.Tests.Coaster
             Assert.NotEqual(before, coaster.SplineComp.CalculateLength(), 0);   // the blueprint's track in place of the one built
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView));
 
-            // The list's accept takes the applied design, and the placing's confirm saves the coaster with its points.
-            var list = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView);
-            Assert.True(((Component)Field(list, "acceptButton")).gameObject.activeSelf);
+            // The list (opened again) shows its own accept, which takes the applied design, and the placing's confirm saves the
+            // coaster with its points.
+            list = ViewManager.Instance.GetActiveView<BlueprintsSelectionView>(ViewEnum.BlueprintsSelectionView);
+            var accept = ((Component)Field(list, "acceptButton")).gameObject;
+            Assert.True(accept.activeSelf && accept.transform.IsChildOf(list.transform));
             list.UI_Accept();
             EngineLoop.RunFrames(10);
             ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();

@@ -39,15 +39,7 @@ namespace Game.Tests.Hub
             {
                 // The card pressed, dragged up into the park and released there, then confirmed.
                 ulong before = Wallet.Instance.FameCurrency;
-                Vector2 at = menu.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == ride).transform.position;
-                TouchScreen.Press(at);
-                EngineLoop.Step();
-                TouchScreen.MoveTo(at + new Vector2(0, 100));
-                EngineLoop.Step();
-                TouchScreen.MoveTo(at + new Vector2(0, 400));
-                EngineLoop.Step();
-                TouchScreen.Release();
-                EngineLoop.RunFrames(10);
+                DragUp(menu.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == ride).transform.position);
                 ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
                 EngineLoop.RunFrames(10);
                 Assert.Equal(fame, before - Wallet.Instance.FameCurrency);

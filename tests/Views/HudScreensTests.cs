@@ -19,12 +19,15 @@ namespace Game.Tests.Views
     public class HudScreensTests
     {
         // The statistics screen opens (its toggles and filters popping in) with no errors; on the park value's map a finger
-        // taps each of its six filters, and its question mark shows its tooltip bubble.
+        // taps each of its six filters, its own texts show the park's total value (a bench built), and its own question mark
+        // shows its tooltip bubble.
         [Fact]
         public void TheHeatmapTooltipShows() => InThePark.Run(nameof(TheHeatmapTooltipShows), () =>
         {
             var errors = new System.IO.StringWriter();
             System.Console.SetError(errors);
+            World world = ParkManager.currentParkManager.GetWorld();
+            Build("Prop_Bench", world.EntranceBlock.index.x + 1, world.EntranceBlock.index.y + 2);
             Object.FindObjectOfType<MainHudBottomIcons>().UI_FinanceButton();
             EngineLoop.RunFrames(60);
             var heatmaps = ViewManager.Instance.GetActiveView<HeatmapsView>(ViewEnum.HeatmapsView);
@@ -38,6 +41,17 @@ namespace Game.Tests.Views
                 Assert.True(((GameObject)Field(filter, "selected")).activeSelf);
             }
             Assert.DoesNotContain("Coroutine couldn't be started", errors.ToString());
+            EngineLoop.RunFrames(30);
+            var label = (Text)Field(heatmaps, "totalAmountLabelText");
+            var total = (Text)Field(heatmaps, "totalAmountValueText");
+            var mark = (RectTransform)Field(heatmaps, "questionMark");
+            Assert.All(new Component[] { label, total, mark }, c => Assert.True(c.transform.IsChildOf(heatmaps.transform)));
+            Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.GetLocalizedString("view__heatmaps__total_all"), label.text);
+            ulong value = ParkManager.currentPark.GetParkEntities().Aggregate(0UL, (sum, e) => sum + e.TotalInstanceValue);
+            Assert.True(value > 0);
+            Assert.Equal(Evrivik.RCTM.L10N.Localization.Instance.StringFormatParkValue((long)value, false), total.text);
+            Assert.False(((GameObject)Field(heatmaps, "loadingOverlay")).activeSelf);
+            Assert.True(mark.gameObject.activeSelf);
 
             StatTooltip tooltip = heatmaps.GetComponentsInChildren<StatTooltip>(true).Single();
             var bubble = (GameObject)Field(tooltip, "bubble");
