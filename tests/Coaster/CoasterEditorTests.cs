@@ -70,10 +70,13 @@ namespace Game.Tests.Coaster
             announcement.UI_CloseButton();
             EngineLoop.RunFrames(10);
 
-            // The build menu's coaster tab, its wooden filter (the coaster's parts in the player's cards): a finger drags the
-            // wooden coaster's card up into the park, and the confirm places it.
+            // The coaster tutorial's pack (as the tutorial gives it) holds the wooden coaster's parts. The build menu's coaster
+            // tab, its wooden filter: a finger drags the wooden coaster's card up into the park, and the confirm places it.
             var card = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
-            foreach (var part in ((BaseCoasterData)card).Recipe.Keys) CardInventory.Instance.AddCard(new OwnedCard(part, 1));
+            TutorialView.GivePackTutorial07();
+            TapThroughTheCeremony().UI_Close();
+            EngineLoop.RunFrames(10);
+            Assert.All(((BaseCoasterData)card).Recipe.Keys, part => Assert.True(part.IsCardOwned()));
             var menu = OpenBuildMenu(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Coaster && b.buildMenuCategory.filter == FilterEnum.None, b => b.buildMenuCategory.filter == FilterEnum.Wooden);
             Assert.Equal(new[] { "Wooden_BYO" }, menu.GetComponentsInChildren<BuildMenuCardUI>().Select(c => c.entity.identificationName));
             DragUp(menu.GetComponentsInChildren<BuildMenuCardUI>().Single().transform.position);
