@@ -162,11 +162,21 @@ namespace Game.Tests
             return hits.Count > 0 ? hits[0].gameObject : null;
         }
 
+        // A view's part (a field of the view) shown, on the view itself.
+        public static T Shown<T>(Component view, string part) where T : UnityEngine.Object
+        {
+            var o = (T)Field(view, part);
+            Shown(view, o as GameObject ?? ((Component)(object)o).gameObject, part);
+            return o;
+        }
+
+        static void Shown(Component view, GameObject part, string name) => Assert.True(part.activeInHierarchy && part.transform.IsChildOf(view.transform), name);
+
         // A view's own button pressed where it shows: a finger there touches it, and its handler runs as its click calls it
         // (the stand-in's buttons take no clicks, and a prefab's data holds no click listeners).
         public static void Press(Component view, GameObject button, Action handler)
         {
-            Assert.True(button.activeInHierarchy && button.transform.IsChildOf(view.transform), button.name);
+            Shown(view, button, button.name);
             Assert.Same(button, TouchedAt(button.transform.position));
             handler();
         }

@@ -107,15 +107,6 @@ namespace Game.Tests.Cards
 
         static string NameShown(BaseCardUI card) => ((Text)Field(card, "cardName")).text;
 
-        // A view's part (a field of the view) shown, on the view itself.
-        static T Shown<T>(Component view, string part) where T : Object
-        {
-            var o = (T)Field(view, part);
-            GameObject g = o as GameObject ?? ((Component)(object)o).gameObject;
-            Assert.True(g.activeInHierarchy && g.transform.IsChildOf(view.transform), part);
-            return o;
-        }
-
         // J30: a pack given to the player opens in its ceremony; tapped through, the recap shows each of its cards, and
         // the ceremony closes.
         [Fact]

@@ -81,8 +81,7 @@ namespace Game.Tests.Simulation
             int price = brick.CurrentPrice, max = 3 * brick.GetDefaultPrice();
             Assert.True(price > 0 && price + 3 < max);
             large.UI_PriceTuningButtonPressed();
-            var priceText = (Text)Field(large, "currentPriceText");
-            Assert.True(priceText.gameObject.activeInHierarchy && priceText.transform.IsChildOf(large.transform));
+            var priceText = Shown<Text>(large, "currentPriceText");
             Assert.Equal(price.ToString(), priceText.text);
             GameObject plus = ((Button)Field(large, "priceButtonPlus")).gameObject, minus = ((Button)Field(large, "priceButtonMinus")).gameObject;
             for (int k = 0; k < 3; k++) Press(large, plus, large.UI_PriceTuningPlusButtonPressed);

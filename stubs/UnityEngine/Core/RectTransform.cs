@@ -69,7 +69,8 @@ namespace UnityEngine
     {
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
         {
-            var s = rect == null ? Vector3.zero : rect.lossyScale;
+            if (rect == null) return false;
+            var s = rect.lossyScale;
             if (s.x == 0 || s.y == 0 || s.z == 0) return false;   // scaled to nothing on an axis, the rect holds no point
             var local = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
             return rect.rect.Contains((Vector2)local);
