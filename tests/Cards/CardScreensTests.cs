@@ -26,7 +26,8 @@ namespace Game.Tests.Cards
     {
         // J09, J32: the build menu opened from the HUD's build button lists its cards with their costs; a card held and
         // dragged up onto the park places its building, which the confirm button builds (as it builds the one that its big
-        // card's build button places, the big card closed) and its big card's magnifying glass locates.
+        // card's build button places, the big card closed) and its big card's magnifying glass locates; its skins tab
+        // lists the player's skin card.
         [Fact]
         public void ACardDraggedFromTheBuildMenuIsPlaced() => InThePark.Run(nameof(ACardDraggedFromTheBuildMenuIsPlaced), () =>
         {
@@ -92,6 +93,13 @@ namespace Game.Tests.Cards
             menu.UI_BackButton();
             EngineLoop.RunFrames(10);
             Assert.False(back.activeSelf);
+
+            // The player's skin card is listed under the customisations' skins tab, on its family rides' skins filter.
+            var skin = CardDatabase.GetCardByIdentificationName("Skin_Teacups_Candy");
+            CardInventory.Instance.AddCard(new OwnedCard(skin, 1));
+            menu = OpenBuildMenu(b => b.buildMenuCategory.category == CategoryEnum.Customisation && b.buildMenuCategory.subCategory == SubCategoryEnum.None,
+                b => b.buildMenuCategory.subCategory == SubCategoryEnum.Skin && b.buildMenuCategory.filter == FilterEnum.None, b => b.buildMenuCategory.filter == FilterEnum.FamilySkin);
+            Assert.Contains(menu.GetComponentsInChildren<BuildMenuCardUI>(), c => c.entity == skin && c.ownedCard != null);
         });
 
         // The build menu opened from the HUD's build button (or by a landmark), its services' cards shown.
