@@ -90,10 +90,15 @@ namespace Game.Tests.Friends
             GameStart.Run(4);
             LogIn("friend-phone");
             Entries(OpenSocialView(), SocialViewFilters.FriendRequests)[0].SocialFriendButton.onClick.Invoke();
-            ViewManager.Instance.GetActiveView<FriendRequestDialogView>(ViewEnum.FriendRequestDialogView).OnAcceptButton();
+            GameStart.Run(4);
+            // The request's dialog shows its accept and reject where a finger touches them; the friend accepts.
+            var request = ViewManager.Instance.GetActiveView<FriendRequestDialogView>(ViewEnum.FriendRequestDialogView);
+            var reject = Shown<Button>(request, "rejectButton");
+            Assert.Same(reject.gameObject, TouchedAt(reject.transform.position));
+            Press(request, Shown<Button>(request, "acceptButton").gameObject, request.OnAcceptButton);
             GameStart.Run(4);
 
-            // The player taps the friend's entry.
+            // The two are friends: the player finds the friend among the friend-code friends, and taps the entry.
             LogIn(null);
             Entries(OpenSocialView(), SocialViewFilters.FriendCodeFriends).Single().SocialFriendButton.onClick.Invoke();
             Until(() => InPark(true));

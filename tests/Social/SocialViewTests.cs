@@ -30,12 +30,12 @@ namespace Game.Tests.Social
             FriendCodeSystem.OnFailCallback = null;
             typeof(SoundManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             SoundManager.Instance.Initialize();
-            // Each view a blank placeholder holding its class, under its ViewEnum id, as the start program registers them.
+            // Each view's prefab asked for its class (a blank placeholder takes it then), under its ViewEnum id, as the start program registers them.
             var registrar = new GameObject("Views").AddComponent<ViewRegistrar>();
             foreach (Type view in new[] { typeof(SocialView), typeof(AddFriendCodeDialogView), typeof(FriendRequestDialogView) })
             {
                 var prefab = Resources.Load<GameObject>(view.Name);
-                prefab.AddComponent(view);
+                prefab.GetComponent(view);
                 registrar.views.Add(new ViewRegistration { id = (int)Enum.Parse<ViewEnum>(view.Name), prefab = prefab });
             }
             ViewManager.Instance.RegisterViews(registrar);
