@@ -5,6 +5,7 @@ using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
 using UnityEngine;
 using UnityEngine.UI;
@@ -109,13 +110,19 @@ namespace Game.Tests.Views
         });
 
         // The terraform screen opens (its tools popping in, meanwhile taking no touch elsewhere) with no errors, a finger
-        // reaches each of its tools, and in its fence menu a second fence is chosen and drawn.
+        // reaches each of its tools, a finger's stroke from the screen's centre paints path with the tool it opens on, and in
+        // its fence menu a second fence is chosen and drawn.
         [Fact]
         public void ASecondFenceIsChosenFromTheFenceMenuAndDrawn() => InThePark.Run(nameof(ASecondFenceIsChosenFromTheFenceMenuAndDrawn), () =>
         {
             var errors = new System.IO.StringWriter();
             System.Console.SetError(errors);
+            CloseTheTutorial();
             Account.Instance.PlayerLevel = 7;   // fences open at level 7
+            World world = ParkManager.currentParkManager.GetWorld();
+            int x = world.EntranceBlock.index.x + 3, y = world.EntranceBlock.index.y + 3;
+            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(Ground(x - 6, y).x, Ground(x - 6, y).z));   // grass
+            EngineLoop.RunFrames(60);
             Object.FindObjectOfType<MainHudBottomIcons>().UI_TerraformButton();
             var terraform = ViewManager.Instance.GetActiveView<TerraformToolSelectionView>(ViewEnum.TerraformToolSelectionView);
             var tools = (GenericCategoryToggle[])Field(terraform, "toggles");
@@ -129,6 +136,17 @@ namespace Game.Tests.Views
             foreach (GenericCategoryToggle tool in tools)
                 Assert.Same(tool, TouchedAt(tool.transform.position)?.GetComponentInParent<GenericCategoryToggle>());
             Assert.DoesNotContain("Coroutine couldn't be started", errors.ToString());
+            // With the path tool that the screen opens on, a finger's stroke from the screen's centre to the next tile up paints both.
+            Vector2 centre = new Vector2(960, 540), up = Camera.main.WorldToScreenPoint(Ground(x - 6, y + 1));
+            WorldBlock[] stroke = { world.GetBlockAtPosition(CameraUtils.ScreenToGround(centre)), world.GetBlockAtPosition(CameraUtils.ScreenToGround(up)) };
+            Assert.All(stroke, tile => Assert.True(tile.IsUsingGrassTexture()));
+            TouchScreen.Press(centre);
+            EngineLoop.Step();
+            TouchScreen.MoveTo(up);
+            EngineLoop.Step();
+            TouchScreen.Release();
+            EngineLoop.RunFrames(3);
+            Assert.All(stroke, tile => Assert.Equal(ParkConstants.TileTextureType.Path, tile.GetTileTextureType()));
             var menu = (FenceMenu)Field(terraform, "fenceMenu");
             terraform.UI_OpenMenu(menu);
             TerraformFenceButton[] fences = menu.GetComponentsInChildren<TerraformFenceButton>();
@@ -139,8 +157,6 @@ namespace Game.Tests.Views
             Assert.False(menu.FenceMenuOpened);
 
             // Drawn along two grass tiles beside the entrance by a press and a drag.
-            World world = ParkManager.currentParkManager.GetWorld();
-            int x = world.EntranceBlock.index.x + 3, y = world.EntranceBlock.index.y + 3;
             Vector3 from = Camera.main.WorldToScreenPoint(Ground(x, y)), to = Camera.main.WorldToScreenPoint(Ground(x, y + 1));
             global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
             Input(editor, "OnScreenInputHandler", new Vector2(from.x, from.y));
