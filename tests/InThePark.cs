@@ -89,11 +89,16 @@ namespace Game.Tests
             EngineLoop.RunFrames(30);
         }
 
-        // The tutorial's panels, from the first one up after the entry, closed by taps on the ground, as a new player
-        // closes them.
+        // The tutorial's panels, from the first one up after the entry, closed by taps on the ground, and the card ceremonies
+        // that they open tapped through, as a new player closes them.
         public static void CloseTheTutorial()
         {
-            for (int k = 0; k < 40 && (k == 0 || TutorialManager.Instance.IsInSequence); k++) { EngineLoop.RunFrames(90); Tap(Ground(20, 50)); }
+            for (int k = 0; k < 40 && (k == 0 || TutorialManager.Instance.IsInSequence); k++)
+            {
+                EngineLoop.RunFrames(90);
+                if (UnityEngine.Object.FindObjectOfType<CardOpening>() != null) TapThroughTheCeremony().UI_Close();
+                Tap(Ground(20, 50));
+            }
             Assert.False(TutorialManager.Instance.IsInSequence);
         }
 

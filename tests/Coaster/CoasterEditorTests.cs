@@ -19,8 +19,9 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Coaster
 {
-    // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19): a new player enters the park,
-    // drags a coaster card from the build menu's coaster tab into the park, opens the builder from the coaster's info panel,
+    // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19, J48): a new player enters the park,
+    // comes up to the coaster tutorial's level and taps through it, which gives the coaster's parts,
+    // drags the coaster's card from the build menu's coaster tab into the park, opens the builder from the coaster's info panel,
     // drags the track's end by its handle with a finger round to its station,
     // test-runs it (meeting the week's challenge, J20), adds an insert, test-runs it again, puts a modifier on its train, claims the challenge
     // (which leaves the builder), and applies a blueprint, which the list's accept places and saves. A park's entry leaves the game's
@@ -70,13 +71,17 @@ namespace Game.Tests.Coaster
             announcement.UI_CloseButton();
             EngineLoop.RunFrames(10);
 
-            // The coaster tutorial's pack (as the tutorial gives it) holds the wooden coaster's parts. The build menu's coaster
-            // tab, its wooden filter: a finger drags the wooden coaster's card up into the park, and the confirm places it.
+            // The player comes up to the coaster tutorial's level: the tutorial opens and is tapped through, its second panel's
+            // pack with it, which holds the wooden coaster's parts; its sequences run on to the station's placing and the track's shaping.
             var card = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
-            TutorialView.GivePackTutorial07();
-            TapThroughTheCeremony().UI_Close();
-            EngineLoop.RunFrames(10);
+            LevelUp(PlayerLevel.GetPreviousXpNeeded(5));
+            Assert.Equal(8001, TutorialManager.Instance.currentTuto?.sequence);
+            CloseTheTutorial();
+            Assert.True(TutorialManager.Instance.IsSequenceCompleted(80022));
             Assert.All(((BaseCoasterData)card).Recipe.Keys, part => Assert.True(part.IsCardOwned()));
+
+            // The build menu's coaster tab, its wooden filter: a finger drags the wooden coaster's card up into the park, and
+            // the confirm places it.
             var menu = OpenBuildMenu(b => b.buildMenuCategory.subCategory == SubCategoryEnum.Coaster && b.buildMenuCategory.filter == FilterEnum.None, b => b.buildMenuCategory.filter == FilterEnum.Wooden);
             Assert.Equal(new[] { "Wooden_BYO" }, menu.GetComponentsInChildren<BuildMenuCardUI>().Select(c => c.entity.identificationName));
             DragUp(menu.GetComponentsInChildren<BuildMenuCardUI>().Single().transform.position);
@@ -93,9 +98,9 @@ namespace Game.Tests.Coaster
             EngineLoop.RunFrames(10);
             var builder = ViewManager.Instance.GetActiveView<CoasterBuildingView>(ViewEnum.CoasterBuildingView);
             Assert.Equal(40, coaster.SplineComp.CalculateLength(), 1);   // the station's track
-            // The builder's tutorial panels, closed by a finger's taps on them, as a new player closes them.
+            // The builder's tutorial panels (the track's editing), closed by a finger's taps on them, as a new player closes them.
             for (int k = 0; k < 10 && TutorialManager.Instance.IsInSequence; k++) { EngineLoop.RunFrames(150); TouchScreen.Tap(new Vector2(960, 540)); }
-            Assert.False(TutorialManager.Instance.IsInSequence);
+            Assert.True(TutorialManager.Instance.IsSequenceCompleted(8003) && !TutorialManager.Instance.IsInSequence);
 
             // The track's end dragged on, round a rectangle and back onto the station's start: the track closes.
             Vector3 first = coaster.SplineComp.GetPoint(0).position;
