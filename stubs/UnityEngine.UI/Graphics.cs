@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI's graphics (Graphic, Image, RawImage, Text): they keep what is set on them; nothing is drawn.
+// Stand-in for UnityEngine.UI's graphics (Graphic, Image, RawImage, Text): they keep what is set on them; nothing is drawn;
+// a blank placeholder's graphics (a part that isn't here) are no raycast targets.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -8,7 +9,8 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public Material material { get; set; }
-        [SerializeField] bool m_RaycastTarget = true;   // a prefab data file's "m_RaycastTarget": false
+        [SerializeField] bool m_RaycastTarget = true;   // a prefab data file's "m_RaycastTarget": false; a blank placeholder's: false
+        protected Graphic() { m_RaycastTarget = gameObject == null || !gameObject.blank; }
         public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
 
