@@ -25,9 +25,9 @@ namespace Game.Tests.Cards
     public class CardScreensTests
     {
         // J09, J10, J32: the build menu opened from the HUD's build button lists its cards with their costs; a card held and
-        // dragged up onto the park places its building, which the confirm button builds (as it builds the one that its big
-        // card's build button places, the big card closed, after a finger has dragged it by its middle) and its big card's
-        // magnifying glass locates; its skins tab lists the player's skin card.
+        // dragged up onto the park places its building, which a finger drags by its middle (the menu still open) and the
+        // confirm button builds (as it builds the one that its big card's build button places, the big card closed) and its
+        // big card's magnifying glass locates; its skins tab lists the player's skin card.
         [Fact]
         public void ACardDraggedFromTheBuildMenuIsPlaced() => InThePark.Run(nameof(ACardDraggedFromTheBuildMenuIsPlaced), () =>
         {
@@ -51,6 +51,16 @@ namespace Game.Tests.Cards
             Touch("OnScreenInputOnUI", first.gameObject, new Vector2(first.transform.position.x, first.transform.position.y));
             Touch("OnUiDrag", new Vector2(first.transform.position.x, first.transform.position.y), new Vector2(screen.x, screen.y));
             EngineLoop.RunFrames(10);
+            // While the placing editor is open (the build menu open under it), a finger at the building's middle (the park's view
+            // brought over it) drags it.
+            Transform building = ((ParkEntity)Field(ParkManager.currentParkManager.GetCurrentParkEditor(), "currentParkEntity")).gameObject.transform;
+            Vector3 was = building.position;
+            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(was.x, was.z));
+            EngineLoop.RunFrames(60);
+            Vector3 middle = Camera.main.WorldToScreenPoint(was);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntitySelectionView));
+            DragUp(new Vector2(middle.x, middle.y));
+            Assert.NotEqual(was, building.position);
             ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
             EngineLoop.RunFrames(10);
             Assert.Equal(before + 1, ParkManager.currentPark.GetParkEntities().Count);
@@ -63,14 +73,6 @@ namespace Game.Tests.Cards
             ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_BuildButtonClick();
             EngineLoop.RunFrames(10);
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView));
-            // While the placing editor is open, a finger at the building's middle (the park's view brought over it) drags it.
-            Transform building = ((ParkEntity)Field(ParkManager.currentParkManager.GetCurrentParkEditor(), "currentParkEntity")).gameObject.transform;
-            Vector3 was = building.position;
-            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(was.x, was.z));
-            EngineLoop.RunFrames(60);
-            Vector3 middle = Camera.main.WorldToScreenPoint(was);
-            DragUp(new Vector2(middle.x, middle.y));
-            Assert.NotEqual(was, building.position);
             ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
             EngineLoop.RunFrames(10);
             Assert.Equal(before + 2, ParkManager.currentPark.GetParkEntities().Count);
