@@ -21,6 +21,10 @@ namespace Game.Tests.MiniGames
     {
         [Fact]
         public void WhackAMoleScoresTheMolesHit() => Run(nameof(WhackAMoleScoresTheMolesHit), () =>
+        {
+            // The tutorial first closed, as for the fortune teller: its steps go on under the game, and each step's opening shuts
+            // off all input dispatch for a frame, so a mole's tap made under it is lost.
+            CloseTheTutorial();
             Play("Flat_WackAMole", 0, MiniGamesDatabase.GetWhackAMoleGameplayData.scoreBracket, () =>
             {
                 int expected = 0;
@@ -35,7 +39,8 @@ namespace Game.Tests.MiniGames
                         TouchScreen.Tap(((Transform)Field(hole, "mole")).position);
                     }
                 return expected;
-            }));
+            });
+        });
 
         [Fact]
         public void HammerScoresEachStrikeByTheNeedlesZone() => Run(nameof(HammerScoresEachStrikeByTheNeedlesZone), () =>
