@@ -44,6 +44,8 @@ namespace Game.Tests.MiniGames
 
         [Fact]
         public void HammerScoresEachStrikeByTheNeedlesZone() => Run(nameof(HammerScoresEachStrikeByTheNeedlesZone), () =>
+        {
+            CloseTheTutorial();   // as for the moles: a strike made under a tutorial step's opening is lost
             Play("Flat_HammerGame", 0, MiniGamesDatabase.GetHammerGameplayData.scoreBracket, () =>
             {
                 int expected = 0;
@@ -60,7 +62,8 @@ namespace Game.Tests.MiniGames
                     TouchScreen.Tap(new Vector2(960, 540));
                 }
                 return expected;
-            }));
+            });
+        });
 
         [Fact]
         public void ArcadeAndWaterGunScoreTheirHitsAndThePopupPagesThePreviews() => Run(nameof(ArcadeAndWaterGunScoreTheirHitsAndThePopupPagesThePreviews), () =>
