@@ -138,6 +138,15 @@ namespace Game.Tests
             EngineLoop.RunFrames(10);
         }
 
+        // The park's camera brought over a world point: where the point then shows on the screen.
+        public static Vector2 CentreOn(Vector3 at)
+        {
+            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(at.x, at.z));
+            EngineLoop.RunFrames(60);
+            Vector3 screen = Camera.main.WorldToScreenPoint(at);
+            return new Vector2(screen.x, screen.y);
+        }
+
         // A touch as the input monitor hands it on (OnTap, OnDrag, ...), at screen points.
         public static void Touch(string handler, params object[] args) => ((Delegate)typeof(InputSystem).GetField(handler, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
 

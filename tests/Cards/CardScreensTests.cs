@@ -55,11 +55,9 @@ namespace Game.Tests.Cards
             // brought over it) drags it.
             Transform building = ((ParkEntity)Field(ParkManager.currentParkManager.GetCurrentParkEditor(), "currentParkEntity")).gameObject.transform;
             Vector3 was = building.position;
-            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(was.x, was.z));
-            EngineLoop.RunFrames(60);
-            Vector3 middle = Camera.main.WorldToScreenPoint(was);
+            Vector2 middle = CentreOn(was);
             Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntitySelectionView));
-            DragUp(new Vector2(middle.x, middle.y));
+            DragUp(middle);
             Assert.NotEqual(was, building.position);
             ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_ConfirmButton();
             EngineLoop.RunFrames(10);

@@ -56,12 +56,10 @@ namespace Game.Tests.Simulation
             LevelUp(PlayerLevel.GetPreviousXpNeeded(7));
             CloseTheTutorial();
             Vector3 place = ride.gameObject.transform.position;
-            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(place.x, place.z));
-            EngineLoop.RunFrames(60);
-            Vector3 screen = Camera.main.WorldToScreenPoint(place);
+            Vector2 screen = CentreOn(place);
             Assert.True(Mathf.Abs(screen.x - 960) < 20 && Mathf.Abs(screen.y - 540) < 20, screen.ToString());
             Assert.True(UnityEngine.Object.FindObjectOfType<MissionButton>().badge.activeInHierarchy);
-            TouchScreen.Press(new Vector2(screen.x, screen.y));
+            TouchScreen.Press(screen);
             EngineLoop.RunFrames(30);
             Assert.Equal(ride, Field(editor, "currentParkEntity"));
             Assert.True((bool)Field(editor, "movingParkEntity"));
@@ -74,7 +72,7 @@ namespace Game.Tests.Simulation
             // The ride tapped there by a finger, once the coins that its pick-up collected have shown over it: its price, in the panel's own price
             // text, goes up three and down two from the panel's buttons (J15), then stops at three times its default.
             EngineLoop.RunFrames(30);
-            TouchScreen.Tap(new Vector2(screen.x, screen.y));
+            TouchScreen.Tap(screen);
             EngineLoop.RunFrames(5);
             var large = (InfoPanelCollectableEntities)Field(ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView), "currentActiveInfoPanel");
             var brick = ride.construction.GetBrick<CollectableBrick>();

@@ -98,11 +98,9 @@ namespace Game.Tests.Views
             Assert.False(editor.isFastTapOn);
 
             Vector3 place = bench.gameObject.transform.position;
-            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(place.x, place.z));
-            EngineLoop.RunFrames(60);
-            Vector3 screen = Camera.main.WorldToScreenPoint(place);
+            Vector2 screen = CentreOn(place);
             Assert.True(Mathf.Abs(screen.x - 960) < 20 && Mathf.Abs(screen.y - 540) < 20, screen.ToString());
-            TouchScreen.Tap(new Vector2(screen.x, screen.y));
+            TouchScreen.Tap(screen);
             EngineLoop.RunFrames(3);
             Assert.Contains(bench, ParkManager.currentPark.GetParkEntities());
             Assert.Equal(bench, Field(editor, "currentParkEntity"));
@@ -121,8 +119,7 @@ namespace Game.Tests.Views
             Account.Instance.PlayerLevel = 7;   // fences open at level 7
             World world = ParkManager.currentParkManager.GetWorld();
             int x = world.EntranceBlock.index.x + 3, y = world.EntranceBlock.index.y + 3;
-            Camera.main.GetComponent<ParkCamera>().SetDestPos(new Vector2(Ground(x - 6, y).x, Ground(x - 6, y).z));   // grass
-            EngineLoop.RunFrames(60);
+            CentreOn(Ground(x - 6, y));   // grass
             Object.FindObjectOfType<MainHudBottomIcons>().UI_TerraformButton();
             var terraform = ViewManager.Instance.GetActiveView<TerraformToolSelectionView>(ViewEnum.TerraformToolSelectionView);
             var tools = (GenericCategoryToggle[])Field(terraform, "toggles");
