@@ -23,10 +23,10 @@ using static Game.Tests.InThePark;
 namespace Game.Tests.Friends
 {
     // A friend's park visited by friend code (no Facebook), from the friend's entry in the social view: the friend's
-    // uploaded park loads, gifts are placed on its buildings, the camera is bounded to it, the gifts are collected
-    // from their markers (the card pack's opens and closes in the friend's park, and sends the friend a gift, which the
-    // friend's inventory then holds; visited again, also after the game's next start, the friend gives no second pack),
-    // and the HUD's return brings the player back to their own park.
+    // uploaded park loads, gifts are placed on its buildings, the camera is bounded to it, the gifts are tapped by a
+    // finger on their markers, shown on the gift view (the card pack's opens and closes in the friend's park, and sends
+    // the friend a gift, which the friend's inventory then holds; visited again, also after the game's next start, the
+    // friend gives no second pack), and the HUD's return brings the player back to their own park.
     public class FriendParkVisitTests
     {
         [Fact]
@@ -120,7 +120,7 @@ namespace Game.Tests.Friends
             // Of the two gifts, the player taps the card pack's (the currency is left for the next start). The pack
             // opens in its ceremony in the friend's park, and is tapped through and closed there.
             Assert.Equal(2, Gifts().Count);
-            ParkEntitiesIconMarkerManager.Instance.GetIconMarker((ParkEntity)Field(VisitingGiftManager.Instance, "cardGiver")).UI_IconMarkerButtonPressed();
+            TapTheGift(ParkEntitiesIconMarkerManager.Instance.GetIconMarker((ParkEntity)Field(VisitingGiftManager.Instance, "cardGiver")));
             TapThroughTheCeremony().UI_Close();
             EngineLoop.RunFrames(60);
             Assert.Null(Object.FindObjectOfType<CardOpening>());
@@ -144,7 +144,11 @@ namespace Game.Tests.Friends
 
         // The gift markers shown on the friend's buildings.
         static List<ParkEntityIconMarker> Gifts() => ParkManager.currentPark.GetParkEntities().Select(ParkEntitiesIconMarkerManager.Instance.GetIconMarker)
-            .Where(m => m.currentMarker == ParkEntityIconMarker.Marker.Gift && ((Button)Field(m, "iconMarkerButton")).gameObject.activeSelf).ToList();
+            .Where(m => m.currentMarker == ParkEntityIconMarker.Marker.Gift && ((Button)Field(m, "iconMarkerButton")).gameObject.activeInHierarchy).ToList();
+
+        // A gift's marker, shown on the friend's park's gift view, tapped by a finger at its place.
+        static void TapTheGift(ParkEntityIconMarker marker) =>
+            Press(ViewManager.Instance.GetActiveView<VisitGiftingMarkerView>(ViewEnum.VisitGiftingMarkerView), ((Button)Field(marker, "iconMarkerButton")).gameObject, marker.UI_IconMarkerButtonPressed);
 
         static void VisitAgain()
         {
@@ -156,7 +160,7 @@ namespace Game.Tests.Friends
             ulong coins = Wallet.Instance.SoftCurrency + Wallet.Instance.HardCurrency;
             for (int k = 0; k < 6 && Gifts().Count > 0; k++)
             {
-                Gifts().ForEach(m => m.UI_IconMarkerButtonPressed());
+                Gifts().ForEach(TapTheGift);
                 GameStart.Run(90);
                 Assert.Null(Field(VisitingGiftManager.Instance, "cardGiver"));
             }

@@ -30,7 +30,6 @@ namespace Evrivik.RCTM.GeneratedEnums
 		SimpleErrorView,
 		TerraformToolSelectionView,
 		TimeTravelView,
-		TopBarView,
 		TransitionMiniGameView,
 		AchievementsView,
 		BlueprintsSelectionView,
@@ -365,6 +364,7 @@ namespace Evrivik.RCTM.GeneratedEnums
 		TUTORIAL_VIEW = TutorialView,
 		UIFeedback = UIFeedbackView,
 		VipMonthlySubscriptionView = VIPMonthlySubscription,
+		TopBarView = VisitGiftingMarkerView,
 		WifiWarningView = WifiWarning
 	}
 }
