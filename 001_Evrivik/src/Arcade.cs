@@ -123,9 +123,9 @@ public class Arcade : MonoBehaviour, IEventObserver
         // never sticks out of the playground.
         playGroundYMin = playground.anchoredPosition.y - playgroundHalfHeight + shipHalfHeight;
         playGroundYMax = playground.anchoredPosition.y + playgroundHalfHeight - shipHalfHeight;
-        // Uses world position, while AnimateBackground compares local x against it; both spaces
+        // Uses world space, as AnimateBackground compares world x against it; both spaces
         // must agree for layers to wrap at the left edge.
-        playGroundXMin = playground.position.x - (playground.GetWidth() / 2f);
+        playGroundXMin = playground.position.x - (playground.GetWidth() / 2f) * playground.lossyScale.x;
         speed = scoreData.aiMovementSpeed;
 
         if (firstBuildings.Length > 0)
@@ -237,7 +237,7 @@ public class Arcade : MonoBehaviour, IEventObserver
             {
                 // A layer element whose right edge has passed the left playground edge jumps back
                 // to the start position of the last element.
-                if (firstBuildings[i].localPosition.x + firstBuildingWidth < playGroundXMin)
+                if (firstBuildings[i].position.x + firstBuildingWidth * firstBuildings[i].lossyScale.x < playGroundXMin)
                 {
                     firstBuildings[i].localPosition = firstBuildingStart;
                 }
@@ -245,7 +245,7 @@ public class Arcade : MonoBehaviour, IEventObserver
             }
             for (int i = 0; i < secondBuildings.Length; i++)
             {
-                if (secondBuildings[i].localPosition.x + secondBuildingWidth < playGroundXMin)
+                if (secondBuildings[i].position.x + secondBuildingWidth * secondBuildings[i].lossyScale.x < playGroundXMin)
                 {
                     secondBuildings[i].localPosition = secondBuildingStart;
                 }
@@ -253,7 +253,7 @@ public class Arcade : MonoBehaviour, IEventObserver
             }
             for (int i = 0; i < thirdBuildings.Length; i++)
             {
-                if (thirdBuildings[i].localPosition.x + thirdBuildingWidth < playGroundXMin)
+                if (thirdBuildings[i].position.x + thirdBuildingWidth * thirdBuildings[i].lossyScale.x < playGroundXMin)
                 {
                     thirdBuildings[i].localPosition = thirdBuildingStart;
                 }
@@ -261,7 +261,7 @@ public class Arcade : MonoBehaviour, IEventObserver
             }
             for (int i = 0; i < stars.Length; i++)
             {
-                if (stars[i].localPosition.x + starsWidth < playGroundXMin)
+                if (stars[i].position.x + starsWidth * stars[i].lossyScale.x < playGroundXMin)
                 {
                     stars[i].localPosition = starStart;
                 }
