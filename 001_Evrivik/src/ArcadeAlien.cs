@@ -55,8 +55,8 @@ public class ArcadeAlien : MonoBehaviour
         // Bounds are computed once, in the playground's parent space, on first activation; the
         // pooled alien keeps them afterwards.
         playgroundX = Arcade.Instance.Playground.localPosition.x - Arcade.Instance.Playground.GetWidth() / 2f;
-        playgroungMinY = Arcade.Instance.Playground.localPosition.x - Arcade.Instance.Playground.GetHeight() / 2f;
-        playgroungMaxY = Arcade.Instance.Playground.localPosition.x + Arcade.Instance.Playground.GetHeight() / 2f;
+        playgroungMinY = Arcade.Instance.Playground.localPosition.y - Arcade.Instance.Playground.GetHeight() / 2f;
+        playgroungMaxY = Arcade.Instance.Playground.localPosition.y + Arcade.Instance.Playground.GetHeight() / 2f;
     }
 
     /// <summary>
