@@ -182,9 +182,10 @@ public class BreakableBrick : Brick
         int baseDurability = int.MaxValue;
         bool durabilitySet = false;
 
-        if (entity.Durability(entity.Level, out baseDurability))
+        int levelDurability;
+        if (entity.Durability(entity.Level, out levelDurability))
         {
-            baseDurability += DurabilityBonusValue;
+            baseDurability = levelDurability + DurabilityBonusValue;
             durabilitySet = true;
         }
 
