@@ -116,10 +116,10 @@ public class BuildMenuCardUI : MainCardUI
 						headerOwnedCheckmark.enabled = false;
 						headerOwnedXmark.enabled = true;
 						yellowSashParent.SetActive(value: true);
-						// The loop keeps the last level whose limit covers subcardCopy, and the
+						// The loop keeps the first level whose limit covers subcardCopy, and the
 						// result stays 1 if no level does. For example, with limits 2, 4 and 6 at
-						// levels 2 to 4 and subcardCopy 3, the result is 4, since level 3 also
-						// qualifies but is overwritten.
+						// levels 2 to 4 and subcardCopy 3, the result is 3, the lowest level
+						// that qualifies.
 						int num2 = 1;
 						int levelAmount = entityData.GetLevelAmount();
 						for (int i = ownedCard.Level + 1; i <= levelAmount; i++)
@@ -128,6 +128,7 @@ public class BuildMenuCardUI : MainCardUI
 							if (subcardCopy <= num3)
 							{
 								num2 = i;
+								break;
 							}
 						}
 						yellowSashText.text = string.Format(Localization.Instance.GetLocalizedString(view__park_entity_selection__level_required), num2);
