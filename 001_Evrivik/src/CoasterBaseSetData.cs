@@ -115,7 +115,7 @@ public class CoasterBaseSetData : BaseCoasterPartData
             
         // Scans from the next level up, e.g. length 100, level 2 and bonuses {0,10,20,30} give a
         // base of 90. Wanting 105, index 2 gives 110, so it returns 3.
-        for (int i = level, lim = lengthBonus.Length - 1; i < lim; i++)
+        for (int i = level, lim = lengthBonus.Length; i < lim; i++)
         {
             if (wantedLength <= baseLength + lengthBonus[i])
                 return i + 1;
