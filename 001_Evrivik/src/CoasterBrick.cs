@@ -243,7 +243,7 @@ public class CoasterBrick : Brick
     /// </summary>
     public void SetFirstTrainPaused(bool isPaused = true, bool forceEnableTrain = false)
     {
-        this.trainObjects[0].SetPaused(true, forceEnableTrain);
+        this.trainObjects[0].SetPaused(isPaused, forceEnableTrain);
     }
 
     public void SetTrainPaused(bool isPaused = true, bool forceEnableTrain = false)
