@@ -145,7 +145,15 @@ public class CoasterEditButtonsPanel : MonoBehaviour
     public void ChangeToSelectedLastNodeView(CoasterSuperNode.InfluenceType influenceType)
     {
         smallEffectSizeButton.interactable = true;
-        addSpecialButtonSwitcher.SwitchButtonEffect(true);
+        if (addSpecialButtonSwitcher != null)
+        {
+            if (!trackLengthIsOverHardLimit)
+            {
+                addSpecialButtonSwitcher.SwitchButtonEffect(true);
+            }
+        }
+        else
+            addSpecialButton.interactable = true;
         unselectNodeButton.gameObject.SetActive(true);
         removeCurrentNodeButton.gameObject.SetActive(true);
         addSpecialButton.gameObject.SetActive(true);
