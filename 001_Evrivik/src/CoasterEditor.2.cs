@@ -405,7 +405,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
                 var spInsert = CoasterTools.GetSpecialtyPieceContainingIndex(i, specialPieceContainer);
                 var initialHeight = points[spInsert.StartIndex].position.y;
                 var computedNewHeight = points[startIndex].position.y - (multiplier * k);
-                if (computedNewHeight > maxHeight) computedNewHeight = maxHeight;
+                if (restrictHeight && computedNewHeight > maxHeight) computedNewHeight = maxHeight;
                 var deltaHeight = initialHeight - computedNewHeight;
                 // The height before the piece is read from the preceding plain node, skipping one
                 // vertebra if one sits directly before the piece.
@@ -414,7 +414,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
                     : spInsert.StartIndex - 1;
                 var currentPreAdditionHeight = points[nextNodeIndex].position.y;
                 var defaultHeight = defaultTrackHeight;
-                spInsert.ChangeHeight(-deltaHeight, defaultHeight, currentPreAdditionHeight,
+                spInsert.ChangeHeight(-deltaHeight, defaultHeight, restrictHeight ? currentPreAdditionHeight : maxTrackHeight,
                     curSplineComp, supportsManager, specialPieceContainer, this,
                     OnNodeAdded, controlNodes, maxBankingAngle,currentCoasterType, out float  newMaxHeight, false);
                 maxHeight = newMaxHeight;
@@ -451,7 +451,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
         for (int i = NonEditableNodesIndex, j = points.Length - 1; i < j; i++)
         {
             var pointNode = points[i + 1].color == NodeColor ? i + 1 : i + 2;
-            if (points[i].color != NodeColor || points[pointNode].color != NodeColor)
+            if (points[i].color != NodeColor || pointNode > j || points[pointNode].color != NodeColor)
             {
                 continue;
             }
@@ -467,6 +467,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
                 }
 
                 wasMergedSomePoints = true;
+                break;
             }
         }
 
