@@ -469,7 +469,7 @@ public partial class CoasterEditor :
                         // aligned by index.
                         supportsManager.RemovePostByIndex(desiredPoints.Length - 1);
 
-                        Node lastNode = controlSuperNode.mainNode.GetComponent<Node>();
+                        Node lastNode = controlSuperNode != null ? controlSuperNode.mainNode.GetComponent<Node>() : coasterNodes[coasterNodes.Count - 1];
                         var lastSelectedIndex = coasterNodes.Count - 1;
                         lastNode.ClearConnections();
                         UnityEngine.Object.Destroy(lastNode.gameObject);
@@ -518,7 +518,7 @@ public partial class CoasterEditor :
 
                     supportsManager.RemovePostByIndex(desiredPoints.Length - 1);
 
-                    Node lastNode = controlSuperNode.mainNode.GetComponent<Node>();
+                    Node lastNode = controlSuperNode != null ? controlSuperNode.mainNode.GetComponent<Node>() : coasterNodes[coasterNodes.Count - 1];
                     var lastSelectedIndex = coasterNodes.Count - 1;
                     lastNode.ClearConnections();
                     UnityEngine.Object.Destroy(lastNode.gameObject);
