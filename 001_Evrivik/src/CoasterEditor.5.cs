@@ -267,6 +267,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 					else
 					{
 						UnityEngine.Debug.LogError("No special insert file on " + specialInsert.identificationName);
+						return;
 					}
 
 					points = curSplineComp.GetPoints(SplineComputer.Space.Local);
