@@ -854,9 +854,9 @@ public partial class CoasterEditor : IEventObserver, IDisposable
         var prevIndex = coasterNodes[mainNodeIndex - 1].GetConnection().point.color == VertebraColor ?
             mainNodeIndex - 2 : mainNodeIndex - 1;
 
-        // A node whose neighbours are no farther apart than HeightFromNodeToEditTwist can be
+        // A node whose neighbours are no farther apart than MaxDistanceBetweenNodesToAdd can be
         // removed.
-        if (Vector3.Distance(coasterNodes[prevIndex].transform.position, coasterNodes[nextIndex].transform.position) <= HeightFromNodeToEditTwist)
+        if (Vector3.Distance(coasterNodes[prevIndex].transform.position, coasterNodes[nextIndex].transform.position) <= MaxDistanceBetweenNodesToAdd)
             return NodeSelectionContext.removableNode;
 
         return NodeSelectionContext.nonRemovableNode;
