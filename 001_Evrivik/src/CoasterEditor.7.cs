@@ -364,9 +364,13 @@ public partial class CoasterEditor : IEventObserver, IDisposable
 
         if (curSplineComp == null)
         {
-            // A coaster without a spline gets a newly built track; the return value is ignored, so
-            // curSplineComp can stay null if nothing was loaded.
-            InitializeNewCoasterTracks();
+            // A coaster without a spline gets a newly built track; if nothing was loaded the
+            // edit view is closed and the rebuild stops.
+            if (!InitializeNewCoasterTracks())
+            {
+                Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(CoasterEditor.EDIT_TRACK, null);
+                yield break;
+            }
             curSplineComp = coasterUnderConstruction.SplineComp;
         }
 
