@@ -164,11 +164,10 @@ public partial class CoasterEditor : IEventObserver, IDisposable
       hasBeenModified = false;
 
       this.coasterUnderConstruction = coasterUnderConstruction;
-      curSplineComp = coasterUnderConstruction.SplineComp;
+      curSplineComp = coasterUnderConstruction != null ? coasterUnderConstruction.SplineComp : null;
 
-      // A coaster with no spline yet is treated as new; the null check on coasterUnderConstruction
-      // comes after this line, so a null entity throws here and lands in the catch block rather
-      // than the early return.
+      // A coaster with no spline yet is treated as new; a null coasterUnderConstruction leaves the
+      // spline reference null and is handled by the early return below.
       newCoaster = curSplineComp == null;
       this.ParkEntitiesParent = entitiesParent;
       this.worldObject = world;
@@ -176,6 +175,7 @@ public partial class CoasterEditor : IEventObserver, IDisposable
       if (coasterUnderConstruction == null)
       {
         ViewManager.Instance.RemoveView(2069422001);
+        QualitySettings.Instance.EndExperiment();
         return false;
       }
 
@@ -410,7 +410,16 @@ public partial class CoasterEditor : IEventObserver, IDisposable
       gameDialog.acceptButtonString = Localization.Instance.GetLocalizedString(CoasterEditor.GenericOk);
       ViewManager.Instance.AddView(759887295, gameDialog);
 
-      ExitCoasterBuilderMode();
+      try
+      {
+        ExitCoasterBuilderMode();
+      }
+      catch
+      {
+        UnregisterInputEvents();
+        EventSystem.Unregister(this, typeof(CoasterBuildingEvent));
+        QualitySettings.Instance.EndExperiment();
+      }
 
       DebugTools.LogError("Something unexpected happened while entering the coaster editor mode.  Please comment the Try/Catch in CoasterEditor.EnterCoasterBuilderMode to investigate.");
       return false;
