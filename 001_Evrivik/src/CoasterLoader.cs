@@ -533,7 +533,7 @@ public static class CoasterLoader
             while (!param.coasterEntity.VisualsLoaded)
                 yield return null;
 
-            // Park and box loads take the callback that clears isLoadingCoaster. Other load types
+            // Park and box loads take the callback that applies the loaded colours. Other load types
             // use the plain colour callback instead.
             if(param.loadingType == CoasterLoadingType.loadingFromPark || param.loadingType == CoasterLoadingType.loadingFromBox)
                 coasterBrick.LoadStationModifier(param.savedData.coasterStationModifierDataIDName, OnCoasterLoadingStationPrefabLoaded, OnErrorLoadingStationPrefab);
@@ -658,6 +658,7 @@ public static class CoasterLoader
 
     public static void OnStationPrefabLoaded(ParkEntity coaster)
     {
+        isLoadingCoaster = false;
         CoroutineRunner.RunCoroutine(DelayOnStationPrefabLoaded(coaster));
     }
 
