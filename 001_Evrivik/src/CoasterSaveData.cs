@@ -113,9 +113,9 @@ public class CoasterSaveData : SaveData<ParkEntity, CoasterSaveData>
 	public void SetFriendlySavePath(string path)
 	{
 		this.savePath = path;
-		// Keeps the text before the first '.' and drops its last character, so "Coaster3.gd" gives
-		// "Coaster". An empty path, or one starting with '.', makes Remove throw.
-		this.identificationName = path.Split('.')[0].Remove(path.Split('.')[0].Length - 1);
+		// Keeps the text before the first '.' and drops its trailing digits, so "Coaster12.gd" gives
+		// "Coaster".
+		this.identificationName = path.Split('.')[0].TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
 	}
 
 	/// <summary>
