@@ -82,8 +82,12 @@ public class CoasterStationVisuals : MonoBehaviour
 
                 if (stationModelPrefab == null)
                 {
-                    // The error callback is not called on this path, and coaster is dereferenced
+                    // The error callback is called on this path, and coaster is dereferenced
                     // for the log, so a null coaster throws here.
+                    if (errorCallback != null)
+                    {
+                        errorCallback();
+                    }
                     DebugTools.LogError("CoasterStationVisuals - Error loading basic station for coaster " + coaster.parkEntityData.identificationName);
                 }
                 else
@@ -127,8 +131,8 @@ public class CoasterStationVisuals : MonoBehaviour
                 loadingValues.successCallback(loadingValues.coaster);
             }
 
-            // The flag is cleared only after a variant model is in place; if the variant prefab is
-            // null the flag stays set and later basic loads keep being ignored.
+            // The flag is cleared once a variant model is in place; ChangeStationVisuals clears it
+            // itself when the variant prefab is missing.
             if (isModifierLoad)
             {
                 hasModifierLoadBeenRequested = false;
@@ -169,6 +173,11 @@ public class CoasterStationVisuals : MonoBehaviour
 
         if (stationModelPrefab == null)
         {
+            hasModifierLoadBeenRequested = false;
+            if (errorCallback != null)
+            {
+                errorCallback();
+            }
             DebugTools.LogError("CoasterStationVisuals - Error loading station for coaster " + coaster.parkEntityData.identificationName);
         }
         else
