@@ -143,6 +143,7 @@ public class CoasterSuperNode
                 // A special-colored point two steps down marks -1 so the height limits below fall
                 // back instead of following that node.
                 whiteNodeLow = editor.coasterNodes[mainNodeIndex - 2].GetConnection().point.color == SpecialNodeColor ? -1 : mainNodeIndex - 2;
+                if (whiteNodeLow == -1) { lowNode = null; }
                 pieceLow = CoasterTools.GetSpecialtyPieceContainingIndex(mainNodePointIndex - 2, pieces);
             }
         }
@@ -163,6 +164,7 @@ public class CoasterSuperNode
                 // special-colored node there sets whiteNodeHigh to -1.
                 highNode = (mainNodeIndex + 2) < editor.coasterNodes.Count - 1 ? editor.coasterNodes[mainNodeIndex + 2] : null;
                 whiteNodeHigh = editor.coasterNodes[mainNodeIndex + 2].GetConnection().point.color == SpecialNodeColor ? -1 : mainNodeIndex + 2;
+                if (whiteNodeHigh == -1) { highNode = null; }
                 pieceHigh = CoasterTools.GetSpecialtyPieceContainingIndex(mainNodePointIndex + 2, pieces);
             }
         }
@@ -308,6 +310,9 @@ public class CoasterSuperNode
         {
             ShowMaxLengthWarningMessage();
         }
+
+        if (neighborLow1 != null) { previousLowPosition = neighborLow1.transform.position; }
+        if (neighborHigh1 != null) { previousHighPosition = neighborHigh1.transform.position; }
 
         // Neighbours follow at half the main node's offset, e.g. a 4 unit rise lifts each
         // neighbour 2 units, then clamped to their own height window; CanMove stops this when the
@@ -550,7 +555,7 @@ public class CoasterSuperNode
                     newPoint = newPoint
                 });
             }
-            else if (points[whiteNodeLow].color != SpecialNodeColor &&
+            else if (points[whiteNodeLow - 1].color != SpecialNodeColor &&
                 CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, whiteNodeLow, whiteNodeLow - 1, MinDistanceToMergeNodes / 2))
             {
                 changes.Add(new MovingNodesAroundParam()
