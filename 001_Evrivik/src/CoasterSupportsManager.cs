@@ -88,7 +88,7 @@ public class CoasterSupportsManager : MonoBehaviour
             return null;
         }
 
-        var post = new Post(computer, coasterType, point, pointIndex, gameObject, Post.PostType.Center);
+        var post = new Post(computer, coasterType, point, pointIndex, gameObject, type);
 
         postList.Add(post);
 
