@@ -60,6 +60,10 @@ public static class CoasterTrackManipulator
                 CoroutineRunner.RunCoroutine(CoasterEditor.PlaceSupports(entity.SplineComp, supportManager, entity.visualComponentsParent.GetComponentInChildren<SpecialtyPiecesContainer>(), entity, CombineSupports));
             }
         }
+        else
+        {
+            ViewManager.Instance.RemoveView(ViewEnum.BrickPlacementProcess);
+        }
     }
 
     static private void CombineSupports(ParkEntity entity)
