@@ -533,14 +533,16 @@ public class CollectableBrick : Brick
     {
         if (!entityAvaibleToCollectCash)
         {
-            // The clocks are cleared first so that the collect below does not restart accrual. The
-            // reset it performs is then followed by zeroing the cash.
+            // The clocks are cleared first, and cleared again after the collect below because the
+            // reset it performs would restart accrual. The cash is then zeroed.
             lastCashCollectDateTime = null;
             lastCashAddDateTime = null;
 
             if (shouldCollectCurrentCash)
             {
                 CollectCash(true, false);
+                lastCashCollectDateTime = null;
+                lastCashAddDateTime = null;
             }
 
             // Any cash left over is discarded, whether it went unpaid because of a broken ride or
