@@ -300,7 +300,7 @@ public static class DoubleReward
             var dateNow = now.Value.ToLocalTime();
             var dateDoubleRewardWeekendBeginning = GetDoubleRewardWeekendBeginning();
             
-            if (dateDoubleRewardWeekendBeginning != null)
+            if (dateDoubleRewardWeekendBeginning != null && doubleXPParameters.isActive)
             {
                 // The start can lie in the past while the window runs, so the reminder goes to the
                 // next week's start.
