@@ -449,14 +449,15 @@ namespace Evrivik.RCTM.AI.Peeps
                         }
                     }
 
-                    // Inner points also shift for their incoming segment. At a turn, the two
+                    // Inner points also shift for their incoming segment, unless the outgoing one
+                    // already moved that axis. At a turn, the two
                     // segments move different axes, putting the point on the lane's corner.
                     // Example: in along +z, out along +x, Left gives x -1.25 and z +1.25.
                     if (i != 0)
                     {
                         direction = originalPath[i] - originalPath[i - 1];
                         direction.Normalize();
-                        if (direction.x == 0)
+                        if (direction.x == 0 && newPath[i].x == originalPath[i].x)
                         {
                             switch (walkingLine)
                             {
@@ -470,7 +471,7 @@ namespace Evrivik.RCTM.AI.Peeps
                                     break;
                             }
                         }
-                        else if (direction.z == 0)
+                        else if (direction.z == 0 && newPath[i].z == originalPath[i].z)
                         {
                             switch (walkingLine)
                             {
