@@ -35,8 +35,15 @@ namespace Evrivik.RCTM.AI.Peeps
         public static bool operator == (PeepProfile first, PeepProfile second)
         {
             // Only age, profileType and priceRatioTolerance are compared, and foodPreference takes
-            // no part. Both profiles and their categories must be non-null. The tolerance is
+            // no part. Null profiles or categories are equal only to null. The tolerance is
             // compared exactly as a float.
+            if (ReferenceEquals(first, second))
+                return true;
+            if (ReferenceEquals(first, null) || ReferenceEquals(second, null))
+                return false;
+            if (ReferenceEquals(first.peepCategory, null) || ReferenceEquals(second.peepCategory, null))
+                return ReferenceEquals(first.peepCategory, second.peepCategory) &&
+                       first.priceRatioTolerance == second.priceRatioTolerance;
             return first.peepCategory.age == second.peepCategory.age &&
                    first.peepCategory.profileType == second.peepCategory.profileType &&
                    first.priceRatioTolerance == second.priceRatioTolerance;
@@ -44,9 +51,7 @@ namespace Evrivik.RCTM.AI.Peeps
 
         public static bool operator != (PeepProfile first, PeepProfile second)
         {
-            return first.peepCategory.age != second.peepCategory.age ||
-                   first.peepCategory.profileType != second.peepCategory.profileType ||
-                   first.priceRatioTolerance != second.priceRatioTolerance;
+            return !(first == second);
         }
 
         public override bool Equals(object obj)
