@@ -375,6 +375,11 @@ namespace Evrivik.RCTM.Achievements
         public void Dispose()
         {
             EventSystem.Unregister(this, typeof(AchievementEvents));
+            if (needLateSave)
+            {
+                needLateSave = false;
+                SaveData<AchievementManager, AchievementSaveData>.CreateSaveDataObject(this).Save();
+            }
             ResetAllFlags();
             if (initializedListsCoroutine != null)
             {
