@@ -82,7 +82,7 @@ namespace Evrivik.RCTM.Analytic
                 EventDatabase.InitializeEventDatabase();
 
                 AppsFlyer.setAppsFlyerKey(AppsFlyerKey);
-                AppsFlyer.setAppID(AndroidAppId);
+                AppsFlyer.setAppID(Application.platform == RuntimePlatform.IPhonePlayer ? iOSAppId : AndroidAppId);
                 AppsFlyer.init(AppsFlyerKey);
 
                 DDNA.Instance.ClientVersion = Application.version;
@@ -234,7 +234,7 @@ namespace Evrivik.RCTM.Analytic
 
 				Dictionary<string, string> appsflyerPayload = new Dictionary<string, string>()
 				{
-					{"af_revenue", price.ToString() },
+					{"af_revenue", price.ToString(CultureInfo.InvariantCulture) },
 					{"af_content_id", productId },
 					{"af_currency", currency }
 				};
