@@ -220,6 +220,12 @@ namespace Evrivik.RCTM.Cardulum
             1,
           }; // cached
         }
+        else {
+          rarityMultipliersWithoutLevelScaling[CARD_RARITY_COMMON_INDEX] = cardPackData.multiplierCommon;
+          rarityMultipliersWithoutLevelScaling[CARD_RARITY_EPIC_INDEX] = cardPackData.multiplierEpic;
+          rarityMultipliersWithoutLevelScaling[CARD_RARITY_LEGENDARY_INDEX] = cardPackData.multiplierLegendary;
+          rarityMultipliersWithoutLevelScaling[CARD_RARITY_RARE_INDEX] = cardPackData.multiplierRare;
+        }
 
         rarityMultipliers = rarityMultipliersWithoutLevelScaling;
       }
@@ -413,7 +419,7 @@ namespace Evrivik.RCTM.Cardulum
       {
         var entity = CardDatabase.GetCardByIdentificationName(cardPackData.forcedCardId[i]);
         // Forced cards get their rarity multiplier and do not count against the filler budget.
-        this.AddCard(entity, rarityMultipliers[(int)entity.cardRarity]);
+        this.AddCard(entity, entity == null ? 0 : rarityMultipliers[(int)entity.cardRarity]);
       }
 
       // Priority 6: fill missing with a weighted random
