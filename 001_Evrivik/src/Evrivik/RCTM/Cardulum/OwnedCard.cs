@@ -101,9 +101,12 @@ namespace Evrivik.RCTM.Cardulum
 							Wallet.Instance.ConsumeFameCurrency(cost);
 						}
 
-						// Copies are only consumed outside the water park condition check, so in
-						// the water park the count can go below zero.
-						amount -= entityData.GetAmountToMerge();
+						// Copies are only consumed outside the water park, where upgrades cost
+						// fame alone.
+						if (!isWaterpark)
+						{
+							amount -= entityData.GetAmountToMerge();
+						}
 						Account.Instance.AddXP(entityData.GetXpGiven());
 						// Level rises only after payment, so a failed payment leaves count and
 						// level unchanged.
