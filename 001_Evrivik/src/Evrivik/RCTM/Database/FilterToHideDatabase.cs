@@ -27,6 +27,7 @@ namespace Evrivik.RCTM.Database
             category = buildMenuFilter.category;
             subCategory = buildMenuFilter.subCategory;
             filter = buildMenuFilter.filter;
+            filterString = buildMenuFilter.filterString;
             isActive = buildMenuFilter.isActive;
             displayName = buildMenuFilter.displayName;
             icon = buildMenuFilter.icon;
