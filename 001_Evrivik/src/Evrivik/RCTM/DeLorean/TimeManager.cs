@@ -378,7 +378,7 @@ namespace Evrivik.RCTM.DeLorean
         #region Public methods
         public void ForceDateTime(string datetime)
         {
-            ForceDateTime(JsonUtilityX.DateTime2String(dateTime));            
+            ForceDateTime(JsonUtilityX.String2DateTime(datetime).Value);            
         }
 
        
