@@ -609,9 +609,9 @@ namespace Evrivik.RCTM.GameSystem
 				readExtStorState = AN_PermissionState.UNKNOWN;
 			}
 
-			// A failed request or a missing state shows the dialog again. Any known state, denial
-			// included, unsubscribes and continues loading.
-			if (res.IsFailed || readExtStorState == AN_PermissionState.UNKNOWN)
+			// A failed request, a missing state or a permission still not granted shows the dialog
+			// again. Otherwise it unsubscribes and continues loading.
+			if (res.IsFailed || readExtStorState == AN_PermissionState.UNKNOWN || !PermissionsManager.IsPermissionGranted(AN_Permission.READ_EXTERNAL_STORAGE))
 			{
 				RequestPermissionsAndContinueLoading();
 			}
@@ -637,8 +637,8 @@ namespace Evrivik.RCTM.GameSystem
 				{
 				case ApplicationStateEvent.ApplicationResumed:
 					// Unregister first so later resumes do not request again. The result still
-					// reaches HandleActionPermissionsRequestCompleted, which is subscribed until a
-					// definite state arrives.
+					// reaches HandleActionPermissionsRequestCompleted, which is subscribed until the
+					// permission is granted.
 					EventSystem.Unregister(this, typeof(ApplicationStateEvent));
 					PermissionsManager.Instance.RequestPermissions(AN_Permission.READ_EXTERNAL_STORAGE);
 					break;
