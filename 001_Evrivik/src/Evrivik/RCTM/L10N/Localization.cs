@@ -431,7 +431,7 @@ namespace Evrivik.RCTM.L10N
                     if ( topR > 0 )
                     {
                         valueStringBuilder.Append( DEFAULT_DECIMAL_SEPARATOR_CHAR );
-                        valueStringBuilder.Append( topR.ToString() );
+                        valueStringBuilder.Append( topR.ToString( ( parkValue < 10 ) ? "D2" : string.Empty ) );
 
                         // Replace only the decimal part so it can accomodate different decimal/thousand separators
                         // Keep all occurences of DEFAULT_DECIMAL_SEPARATOR_CHAR in case they're given as 2nd and 3rd parameters in Localization.GetString(...)
