@@ -207,7 +207,7 @@ namespace Evrivik.RCTM.Player
                     AddSoftCurrency(amount, savePlayerBasicInfo);
                     break;
                 case CurrencyTypeEnum.Ticket:
-                    AddHardCurrency((int) amount, savePlayerBasicInfo);
+                    AddHardCurrency((int) amount, true, savePlayerBasicInfo);
                     break;
                 case CurrencyTypeEnum.Heart:
                     AddHeartCurrency((int) amount, savePlayerBasicInfo);
