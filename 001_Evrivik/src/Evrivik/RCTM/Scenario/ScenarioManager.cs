@@ -432,7 +432,7 @@ namespace Evrivik.RCTM.Scenario
                 if (evt == GameStateEvent.ParkEntered)
                 {
                     bool isScenarioStartingFirstTime = false;
-                    if (currentScenario.StartTime == null)
+                    if (currentScenario.StartTime == null && DeLorean.TimeManager.Instance.GetDateTime() != null)
                     {
                         // The first entry stamps the start with the time manager's clock. The end
                         // time and save come before the timer starts, because Tick returns null
