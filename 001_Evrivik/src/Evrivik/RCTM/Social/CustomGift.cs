@@ -51,9 +51,6 @@ namespace Evrivik.RCTM.Social {
         }
 
         public IEnumerator Load() {
-            // Set before the request runs, so Save is allowed once Load has started, even if the
-            // fetch then fails.
-            isLoaded = true;
             CustomGiftSaveData saveData = new CustomGiftSaveData();
 
             bool isRequestingPlayerInfo = true;
@@ -65,18 +62,22 @@ namespace Evrivik.RCTM.Social {
 
                 PlayFabClientAPI.GetUserPublisherData(request,
                     (result) => {
-                        UserDataRecord dataRecord;
-                        if (result.Data.TryGetValue(CUSTOM_GIFT_KEY, out dataRecord)) {
-                            string saveString = dataRecord.Value;
-                            // Overwrites the fields of the object created above. When the key is
-                            // absent it stays empty, and the list ends up empty.
-                            JsonUtility.FromJsonOverwrite(SaveFileUtils.DecompressSaveFileString(saveString), saveData);
-                            if (saveData != null && saveData.items != null) {
-                                items.AddRange(saveData.items);
+                        try {
+                            UserDataRecord dataRecord;
+                            if (result.Data.TryGetValue(CUSTOM_GIFT_KEY, out dataRecord)) {
+                                string saveString = dataRecord.Value;
+                                // Overwrites the fields of the object created above. When the key is
+                                // absent it stays empty, and the list ends up empty.
+                                JsonUtility.FromJsonOverwrite(SaveFileUtils.DecompressSaveFileString(saveString), saveData);
+                                if (saveData != null && saveData.items != null) {
+                                    items.AddRange(saveData.items);
+                                }
                             }
+                            // Save is allowed only once the stored gifts have been read.
+                            isLoaded = true;
+                        } finally {
+                            isRequestingPlayerInfo = false;
                         }
-
-                        isRequestingPlayerInfo = false;
                     },
                     (error) => {
                         SocialPlatformsUtil.displayPlayfabErrorMessage(error);
