@@ -408,11 +408,14 @@ namespace Evrivik.RCTM.Social
 
                     //We will try to get a complete list of players. If some players fail to retrieve, try to update the leaderboard data when some of the playerEntries is missing
                     CoroutineRunner.RunCoroutine(this.GetPlayersUserData(statisticName, numberOfCheaters));
-                }, error => { }, null, null);
+                }, error => {
+                    SocialEventManager.DispatchOnLeaderboardRetrieved();
+                }, null, null);
             }
             catch (Exception e)
             {
                 //couldn't connect to Playfab
+                SocialEventManager.DispatchOnLeaderboardRetrieved();
             }
         }
 
@@ -443,8 +446,16 @@ namespace Evrivik.RCTM.Social
 
                         if (result.Data.TryGetValue(PlayerBasicInfo.PlayerBasicInfoKeyPlayfab, out value))
                         {
-                            var jsonData = value.Value.Substring(1);
-                            JsonUtility.FromJsonOverwrite(SaveFileUtils.DecompressSaveFileString(jsonData), playerBasicInfoData);
+                            try
+                            {
+                                var jsonData = value.Value.Substring(1);
+                                JsonUtility.FromJsonOverwrite(SaveFileUtils.DecompressSaveFileString(jsonData), playerBasicInfoData);
+                            }
+                            catch (Exception)
+                            {
+                                isRequestingPlayerInfo = false;
+                                return;
+                            }
 
                             newPlayerInfo.Level = playerBasicInfoData.playerLevel;
                             newPlayerInfo.VIP = playerBasicInfoData.VIP;
