@@ -182,7 +182,7 @@ namespace Evrivik.RCTM.Social
 			int num = 0;
 			foreach (KeyValuePair<string, string> keyValuePair in this.mappingPlayerIDToDateTime)
 			{
-				if (!(keyValuePair.Value == string.Empty) && this.GetDelta(JsonUtilityX.String2DateTime(keyValuePair.Value)).Value.TotalSeconds > 0.0)
+				if (!(keyValuePair.Value == string.Empty) && this.GetDelta(JsonUtilityX.String2DateTime(keyValuePair.Value)).GetValueOrDefault().TotalSeconds > 0.0)
 				{
 					num++;
 				}
@@ -262,7 +262,8 @@ namespace Evrivik.RCTM.Social
 			{
 				if (keyValuePair.Value != string.Empty)
 				{
-					this.deltaToCompare.Add(this.GetDelta(JsonUtilityX.String2DateTime(this.mappingPlayerIDToDateTime[keyValuePair.Key])).Value);
+					TimeSpan? delta = this.GetDelta(JsonUtilityX.String2DateTime(this.mappingPlayerIDToDateTime[keyValuePair.Key]));
+					if (delta != null) { this.deltaToCompare.Add(delta.Value); }
 				}
 			}
 			if (this.deltaToCompare.Count > 0)
