@@ -17,6 +17,7 @@ public class SocialAccountLinkingManager {
 	private static bool facebookLinkCompleted;
 	private static bool gamingNetworkLinkCompleted;
 	private static bool deviceLinkCompleted;
+	private static bool deviceLinkForced;
 	private static PlayFabErrorCode currentErrorCode;
 	
 	private static readonly string account_linking__error__title = "account_linking__error__title";
@@ -391,6 +392,7 @@ public class SocialAccountLinkingManager {
 	#region DeviceLinkMethods
 
 	public static void LinkDeviceToPlayfab(bool forceLink) {
+		deviceLinkForced = forceLink;
 		if (IsPlayfabConnected ()) {
 			// The editor check comes first, so the editor uses a custom id even when the build
 			// target is iOS or Android.
@@ -446,7 +448,7 @@ public class SocialAccountLinkingManager {
 		SocialPlatformsUtil.displayPlayfabErrorMessage (error);
 		// Any already-claimed or already-linked device or account error is retried once with
 		// force, moving the device to this account.
-		if (error.Error == PlayFabErrorCode.LinkedAccountAlreadyClaimed || error.Error == PlayFabErrorCode.AccountAlreadyLinked || error.Error == PlayFabErrorCode.LinkedDeviceAlreadyClaimed || error.Error == PlayFabErrorCode.DeviceAlreadyLinked) {
+		if (!deviceLinkForced && (error.Error == PlayFabErrorCode.LinkedAccountAlreadyClaimed || error.Error == PlayFabErrorCode.AccountAlreadyLinked || error.Error == PlayFabErrorCode.LinkedDeviceAlreadyClaimed || error.Error == PlayFabErrorCode.DeviceAlreadyLinked)) {
 			LinkDeviceToPlayfab(true);
 		} else {
 			deviceLinkCompleted = true;
