@@ -118,16 +118,16 @@ namespace Evrivik.RCTM.Social
             {
                 if (this.catalogItems [catalogIndex].ItemId == itemInstance.ItemId)
                 {
-                    List<string> itemList = this.catalogItems [catalogIndex].Container.ItemContents;
+                    List<string> itemList = this.catalogItems [catalogIndex].Container != null ? this.catalogItems [catalogIndex].Container.ItemContents : null;
                     // A container whose first entry is a non-empty item counts as a card pack,
                     // named by the catalog item's display name.
-                    if (itemList.Count > 0 && itemList [0] != null && itemList [0] != "")
+                    if (itemList != null && itemList.Count > 0 && itemList [0] != null && itemList [0] != "")
                     {
                         giftCardPack = this.catalogItems [catalogIndex].DisplayName;
                         GetItemContentComplete = true;
                     }
     
-                    Dictionary<string, uint> virtualItemlist = this.catalogItems [catalogIndex].Container.VirtualCurrencyContents;
+                    Dictionary<string, uint> virtualItemlist = this.catalogItems [catalogIndex].Container != null ? this.catalogItems [catalogIndex].Container.VirtualCurrencyContents : null;
                     if (virtualItemlist != null)
                     { 
                         foreach (KeyValuePair<string, uint> item in virtualItemlist) {
@@ -338,13 +338,13 @@ namespace Evrivik.RCTM.Social
                         {
                             // Each failure starts a new coroutine with one retry fewer, so the
                             // total number of attempts equals the number of retries passed in.
-                            ConsumeGift(itemInstanceID, --numberOfRetries);
+                            ConsumeGift(itemInstanceID, --numberOfRetries, OnFailAction);
                         }
                     );
                 }
                 catch(Exception)
                 {
-                    ConsumeGift(itemInstanceID, --numberOfRetries);
+                    ConsumeGift(itemInstanceID, --numberOfRetries, OnFailAction);
                 }
             }
             else
