@@ -1246,7 +1246,9 @@ namespace Evrivik.RCTM.Social
 			
 			try {
 				PlayFabClientAPI.GetUserData(request, GetPlayfabBasicUserInformationSuccess, GetPlayfabBasicUserInformationFailure);
-			} catch (Exception) { }
+			} catch (Exception) {
+				GetPlayfabBasicUserInformationFailure(null);
+			}
 		}
 
 		/// <summary>
@@ -1279,7 +1281,14 @@ namespace Evrivik.RCTM.Social
 			}
 		}
 
-		private void GetPlayfabBasicUserInformationFailure(PlayFabError error) {}
+		private void GetPlayfabBasicUserInformationFailure(PlayFabError error) {
+			AllowSaving = true;
+			canManageFacebookConnection = true;
+			if (isForFacebookSave) {
+				SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
+			}
+			ViewManager.Instance.RemoveView(ViewEnum.SocialBlocker);
+		}
 		
 		public bool CanVisitFriendPark () {
 			if (canManageFacebookConnection) {
