@@ -83,6 +83,8 @@ namespace Evrivik.RCTM.Social
                 {
                     // Example: with an empty prefix, "park0" becomes "park".
                     string realKey = saveKey.Substring(prefix.Length, saveKey.Length - 1 - prefix.Length);
+                    if (packets != null && !packets.ContainsKey(prefix + realKey))
+                        continue;
 
                     // Without a packets table, part 0's value starts with a one-digit part count,
                     // which is then dropped. Example: "3abc" means three parts, content "abc".
@@ -92,6 +94,7 @@ namespace Evrivik.RCTM.Social
                     if(isSaveGame)
                         SocialPlatformsManager.Instance.userSaveGameKeys.Add(saveKey);
 
+                    bool complete = true;
                     for (int i = 1; i<nPackets; i++)
                     {
                         string part;
@@ -106,12 +109,17 @@ namespace Evrivik.RCTM.Social
                         }
                         else
                         {
-                            // If a part is missing, the join stops and the parts read so far are
-                            // still stored as the value.
+                            // If a part is missing, the join stops and nothing is stored for
+                            // that key; a title data download then fails as a whole.
                             AnalyticsWrapper.SendCorruptedSaveEvent(saveKey, AnalyticsConstants.MergeMissingPartEventValue);
+                            complete = false;
                             break;
                         }
                     }
+                    if (!complete && !isSaveGame)
+                        throw new KeyNotFoundException(saveKey);
+                    if (!complete)
+                        continue;
 
 
                     savegames[realKey] = fullvalue;
