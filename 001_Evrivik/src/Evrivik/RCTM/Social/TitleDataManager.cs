@@ -164,7 +164,11 @@ namespace Evrivik.RCTM.Social
 			if (GameDataManager.ServerDbVersionLocal == null ||
 				OnlineDatabaseVersion.CompareTo(GameDataManager.ServerDbVersionLocal) > 0)
 			{
-				GameDataManager.SetServerDbVersionLocal(OnlineDatabaseVersion);
+				Action onDataCurrent = () =>
+				{
+					GameDataManager.SetServerDbVersionLocal(OnlineDatabaseVersion);
+					successCallback?.Invoke();
+				};
 
 				// Load locally saved TitleData Version info
 				localFileVersionsSaveData.Load();
@@ -217,12 +221,12 @@ namespace Evrivik.RCTM.Social
 								if (fileNamesToDownloadFromTitleData.Count > 0)
 								{
 									// download info from titleData
-									ClientGetTitleData(fileNamesToDownloadFromTitleData, successCallback);
+									ClientGetTitleData(fileNamesToDownloadFromTitleData, onDataCurrent);
 								}
 								else
 								{
 									// everything is up to date, call success callback
-									successCallback?.Invoke();
+									onDataCurrent();
 								}
 							}
 							catch (Exception e)
