@@ -824,7 +824,21 @@ namespace Evrivik.RCTM.Views
                     // against the entity's current open and entrance state.
                     if (currentParkEntity != dataObj.parkEntity)
                         return;
+                    redoAnimation = true;
                     ShowColorPartButtons();
+                    if (currentParkEntity != null && defaultDataButton != null)
+                    {
+                        AssignDefaultCardCallback(currentCustomizationMode);
+                        defaultDataButton.RefreshDefaultColorIcon(currentParkEntity, currentFilter);
+                    }
+                    SetColorFeedback(EntityColorParts.Main);
+                    SetColorFeedback(EntityColorParts.Secondary);
+                    SetColorFeedback(EntityColorParts.Detail);
+                    SetCardsVisibility();
+                    if (currentParkEntityComponent != null && defaultDataButton != null)
+                    {
+                        SetSelectedCardCheckmark(currentSelectedPart);
+                    }
                     break;
             }
         }
