@@ -520,7 +520,10 @@ namespace Evrivik.RCTM.Views
 
 			// The helper is dropped after restoring the paths; the next Initialize creates a new
 			// one.
-			pathTextureBaseHelper.ApplyGoodUnderPathValueToAllEntities();
+			if (pathTextureBaseHelper != null)
+			{
+				pathTextureBaseHelper.ApplyGoodUnderPathValueToAllEntities();
+			}
 			pathTextureBaseHelper = null;
 
 			TurnAllFiltersOff();
