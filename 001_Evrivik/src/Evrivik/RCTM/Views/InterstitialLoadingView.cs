@@ -133,7 +133,7 @@ namespace Evrivik.RCTM.Views
 			Resources.UnloadAsset (logo.texture);
 			Resources.UnloadAsset (bg.sprite);
 			EventSystem.Unregister(this, typeof(LoadingEvents));
-			base.TransitionIn(onOutComplete);
+			base.TransitionOut(onOutComplete);
 		}
 
 		public void HandleEvent(IComparable gameEvent, object data)
