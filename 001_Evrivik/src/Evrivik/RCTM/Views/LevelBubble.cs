@@ -392,6 +392,7 @@ namespace Evrivik.RCTM.Views
                         }
 
                         LevelUnlockedItem levelUnlockedItem = img[numberOfItem];
+                        levelUnlockedItem.gameObject.SetActive(true);
                         if (levelUnlockedItem.Icon)
                         {
                             levelUnlockedItem.Icon.enabled = true;
