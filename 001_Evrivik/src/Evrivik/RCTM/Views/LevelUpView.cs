@@ -74,7 +74,7 @@ namespace Evrivik.RCTM.Views
 
 			for (int i = 0; i < levelBubbleView.img.Length; i++) {
 				Image imgUnlock = levelBubbleView.img [i].Icon;
-				if (imgUnlock.IsActive ())
+				if (!imgUnlock.IsActive ())
 					imgUnlock.gameObject.SetActive (true);
 
 				yield return waitForSecondsInstance;
