@@ -83,15 +83,15 @@ namespace Evrivik.RCTM.Views
         /// </summary>
         public void RefreshPromotionPanel(ShopCategoryEnum shopCategory = ShopCategoryEnum.None, ShopPack fromPack = null, bool force = false)
         {
+            // With no banner database there is nothing to build, and IsBannerChanged would
+            // also fail on it.
+            if (Shop.shopShopBannerDatabase == null)
+            {
+                return;
+            }
             bool isChanged = IsBannerChanged();
             if (force || isChanged)
             {
-                // With no banner database there is nothing to build, and IsBannerChanged would
-                // also fail on it.
-                if (Shop.shopShopBannerDatabase == null)
-                {
-                    return;
-                }
                 if (this.refreshPromotionPanelCoroutine != null)
                 {
                     CoroutineRunner.StopCoroutine(this.refreshPromotionPanelCoroutine);
@@ -174,7 +174,7 @@ namespace Evrivik.RCTM.Views
                 }
 
                 Vector3 pos = startingPosition;
-                for (int i = 0; i < promo; ++i)
+                for (int i = 0, promoCount = promo; i < promoCount; ++i)
                 {
                     ShopBanner shopBanner;
                     if (this.shopView == null && i == 0)
@@ -241,7 +241,7 @@ namespace Evrivik.RCTM.Views
                             for (int j = 0; j < this.shopBannerVipPrefab.Length; ++j)
                             {
                                 // Each extra VIP banner adds a matching list entry and raises
-                                // promo, so the outer loop also walks these added slots.
+                                // promo; the outer loop only walks the slots counted before it began.
                                 deductShopBannerDataList.Add(sbd);
                                 deductShopPackList.Add(shopPack);
                                 promo++;
@@ -537,10 +537,10 @@ namespace Evrivik.RCTM.Views
                         if (sp.identificationtName == promotion.name || sp.seasonal.ToString() == promotion.name)
                         {
                             Shop.Instance.OpenShopUi(sp.shopCategory, sp);
-                            break;
+                            return;
                         }
                     }
-                    // Runs after the loop too, even when a matching pack was opened above.
+                    // Runs only when no matching pack was opened above.
                     Shop.Instance.OpenShopUi(ShopCategoryEnum.None, null);
                 }
             }
