@@ -626,6 +626,17 @@ namespace Evrivik.RCTM.Views
                             {
                                 isViewInHiddenState = true;
 
+                                if (forceMenuPositionCoroutine != null)
+                                {
+                                    CoroutineRunner.StopCoroutine(forceMenuPositionCoroutine);
+                                    forceMenuPositionCoroutine = null;
+                                }
+
+                                if (curTween != null && curTween.IsPlaying())
+                                {
+                                    curTween.Kill();
+                                }
+
                                 fenceMenu.CloseFenceMenu();
                                 pathMenu.CloseFenceMenu();
 
