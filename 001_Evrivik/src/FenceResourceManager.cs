@@ -101,10 +101,10 @@ public class FenceResourceManager : IEventObserver
 
         for (int i = 0; i < fenceCount; i++) {
             if (isWatepark) {
-                fenceResource = Resources.Load<FenceResource> ( FENCES_RESOURCES_WP_FOLDER_PATH + Path.DirectorySeparatorChar +
+                fenceResource = Resources.Load<FenceResource> ( FENCES_RESOURCES_WP_FOLDER_PATH + "/" +
                                     wpFenceIds [i] ) ;
             } else {
-                fenceResource = Resources.Load<FenceResource> ( FENCES_RESOURCES_FOLDER_PATH + Path.DirectorySeparatorChar +
+                fenceResource = Resources.Load<FenceResource> ( FENCES_RESOURCES_FOLDER_PATH + "/" +
                                                                 fenceIds [i] ) ;
             }
 
