@@ -46,6 +46,10 @@ public class GameDialogView : BaseView
 
 	private const float MessageHeight = 445f;
 
+	private Vector2? defaultMessageSize;
+	private Sprite defaultAcceptSprite;
+	private bool defaultAcceptSpriteSaved;
+
 	public GameDialogView()
 		: base()
 	{
@@ -93,11 +97,17 @@ public class GameDialogView : BaseView
 			if (Message != null)
 			{
 				// message height ajustment
+				if (defaultMessageSize == null)
+					defaultMessageSize = Message.rectTransform.sizeDelta;
 				if (this.gameDialog.acceptButtonString == null)
 				{
-					// With no accept button, the message is given the fixed taller height. Nothing
-					// here sets it back if a later dialog has a button.
+					// With no accept button, the message is given the fixed taller height. It is
+					// set back when a later dialog has a button.
 					Message.rectTransform.SetHeight(MessageHeight);
+				}
+				else
+				{
+					Message.rectTransform.sizeDelta = defaultMessageSize.Value;
 				}
 
 				if (this.gameDialog.message != null)
@@ -167,11 +177,19 @@ public class GameDialogView : BaseView
 					AcceptButton.gameObject.SetActive(false);
 				}
 
-				// Nothing here puts back the original sprite, so once a dialog uses the red button
-				// it stays red for later dialogs.
+				// The original sprite is kept so later dialogs without the red button get it back.
+				if (!defaultAcceptSpriteSaved)
+				{
+					defaultAcceptSprite = AcceptButton.image.sprite;
+					defaultAcceptSpriteSaved = true;
+				}
 				if (this.gameDialog.useRedButton == true)
 				{
 					AcceptButton.image.sprite = RedButtonSprite;
+				}
+				else
+				{
+					AcceptButton.image.sprite = defaultAcceptSprite;
 				}
 			}
 
