@@ -28,8 +28,8 @@ public class GooglePlayGamesSocial : SocialNetworks
         PlayGamesPlatform.DebugLogEnabled = true;
         PlayGamesPlatform.Activate();
         
-        // Connect initializes the platform again with a default configuration that requests no
-        // token or auth code.
+        // Connect initializes the platform again with a configuration that requests the same
+        // token and auth code.
         Connect();
     }
 
@@ -43,7 +43,10 @@ public class GooglePlayGamesSocial : SocialNetworks
         Screen.orientation = ScreenOrientation.LandscapeLeft;
         #endregion
 
-        var config = new PlayGamesClientConfiguration.Builder().Build();
+        var config = new PlayGamesClientConfiguration.Builder()
+            .RequestIdToken()
+            .RequestServerAuthCode(false)
+            .Build();
         PlayGamesPlatform.DebugLogEnabled = true;
         PlayGamesPlatform.InitializeInstance(config);
         PlayGamesPlatform.Activate();
