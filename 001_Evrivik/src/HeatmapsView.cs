@@ -315,6 +315,10 @@ public class HeatmapsView : BaseView, IEventObserver {
 		// The number of toggles comes from the count of this dictionary (five). Toggle i is cast
 		// to HeatmapType, so heatmapsTypeName, heatmapsTypeTags and each sprite array must list
 		// their entries in HeatmapType order.
+		foreach (var oldToggle in categoryToggles) {
+			Destroy(oldToggle.gameObject);
+		}
+		categoryToggles.Clear();
 		for (int i = 0, len = categoryFiltersByHeatmapType.Count; i < len; i++)
 		{
 			GenericCategoryToggle toggle = null;
