@@ -239,10 +239,14 @@ public class Heliport : IEventObserver
                 EventSystem.Dispatch(UIEvent.OpenPackPressed, cardPack, false, true, true);
             }
         }
+        else
+        {
+            MainHUDView.ceremonyLock = false;
+        }
 
         // The card id is cleared even when cardData is null, so the heliport cannot be claimed
-        // twice. When cardData is null the lock stays set, because no ceremony starts to release
-        // it.
+        // twice. When cardData is null the lock is released above, because no ceremony starts to
+        // release it.
         cardIdentificationName = string.Empty;
         SaveHeliport();
     }
