@@ -201,6 +201,7 @@ public class InfoPanelStatsPanel : MonoBehaviour
 	public void InitializeBars()
 	{
 		ResetStatBarsVisibility();
+		parkEntrance = null;
 		layoutGroup.constraintCount = 5;
 		// Coaster editor takes priority over any selected entity, so currentParkEntity is ignored
 		// while that view is active.
@@ -223,8 +224,8 @@ public class InfoPanelStatsPanel : MonoBehaviour
 		}
 		else if (currentParkEntity == null)
 		{
-			// parkEntrance stays set after leaving this branch, so Update keeps refreshing the
-			// load bar for later views while the panel is active.
+			// parkEntrance is cleared for every other view, so Update only refreshes the load bar
+			// for the park entrance.
 			parkEntrance = ParkManager.currentPark.GetParkEntrance();
 			// Checking gameObject as well as the reference catches a destroyed view whose managed
 			// wrapper is still held.
@@ -317,8 +318,8 @@ public class InfoPanelStatsPanel : MonoBehaviour
 	}
 
 	/// <summary>
-	/// legendaryStatBar is not hidden here, so once shown for a food court it stays visible for
-	/// later selections.
+	/// Hides every bar, including legendaryStatBar, so nothing from a previous selection stays
+	/// visible.
 	/// </summary>
 	private void ResetStatBarsVisibility()
 	{
@@ -337,6 +338,7 @@ public class InfoPanelStatsPanel : MonoBehaviour
 		funStatBar.gameObject.SetActive(value: false);
 		rangeStatBar.gameObject.SetActive(value: false);
 		revenueBonusStatBar.gameObject.SetActive(value: false);
+		legendaryStatBar.gameObject.SetActive(value: false);
 		doubleHeartBonus.gameObject.SetActive(value: false);
 		durationStatBar.gameObject.SetActive(value: false);
 		averageSpeedStatBar.gameObject.SetActive(value: false);
