@@ -165,7 +165,7 @@ public class InputSystem
 					{
                         // This flag stays set until the touch ends. While it is set, stationary
                         // frames are skipped and moves go to the UI drag event instead.
-                        inputStartedOnUI = true;
+                        ForceInputStartedOnUI(true, inputPosition);
                         SingleTouchBehindOnUI(target, inputPosition);
 						// No input related to UI object is handled 
 						return;
@@ -206,7 +206,7 @@ public class InputSystem
                     }
                      
 								}
-				else if (touch.phase == TouchPhase.Ended)
+				else if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
 			    	{
                     SingleTouchEnded(inputPosition);
                 
@@ -392,13 +392,13 @@ public class InputSystem
 
 		private void SingleTouchEnded(Vector2 inputPosition)
 		{
-			// Determine Tap, Hold or Drag
-			if (!hasStartedDrag && Time.time - touchStartTime < HOLD_TIME_THRESHOLD)
+			// Determine Tap, Hold or Drag. A touch that began on UI sends neither to screen listeners.
+			if (!inputStartedOnUI && !hasStartedDrag && Time.time - touchStartTime < HOLD_TIME_THRESHOLD)
 			{
 				// Dispatch tap event
 				dispatchTapEvent(inputPosition);
 			}
-			else if (!hasStartedDrag && Time.time - touchStartTime > HOLD_TIME_THRESHOLD)
+			else if (!inputStartedOnUI && !hasStartedDrag && Time.time - touchStartTime > HOLD_TIME_THRESHOLD)
 			{
 				// End hold
 				dispatchHoldEndedEvent(inputPosition);
