@@ -90,9 +90,10 @@ public class JanitorSystem : IEventObserver
 
     public void Initiliaze()
     {
-        // The body runs at most once, since the flag is set before the unlock check.
-        if (systemInitialized) return;
+        // The body runs again only while the system is still locked. Events are registered once.
+        if (systemInitialized && janitorSystemVisualBehaviour != null) return;
 
+        bool registerEvents = !systemInitialized;
         systemInitialized = true;
         worldObject = ParkManager.currentParkManager.GetWorld();
 
@@ -110,7 +111,7 @@ public class JanitorSystem : IEventObserver
             }
         }
 
-        EventSystem.Register(this, eventsToListen);
+        if (registerEvents) EventSystem.Register(this, eventsToListen);
         
         // The lists and the behaviour are created only here. When the system is locked they stay
         // null, and the public methods return early on systemEnabled.
