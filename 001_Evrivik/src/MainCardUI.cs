@@ -498,7 +498,7 @@ public class MainCardUI : BaseCardUI
                         // The order of these checks sets which message wins: player level, then
                         // base track level, then ownership (shop), then completeness (shop with
                         // the collection message), then the selection-view hint, then CanBuild.
-                        int minLevelReq = blueprintData.BaseSet.LevelRequiredForLength(localCoasterSave.lenght, blueprintData.MaxLength, blueprintData.BaseSet.GetLevel());
+                        int minLevelReq = localCoasterSave != null ? blueprintData.BaseSet.LevelRequiredForLength(localCoasterSave.lenght, blueprintData.MaxLength, blueprintData.BaseSet.GetLevel()) : 0;
                         if (blueprintData.levelUnlock > Account.Instance.PlayerLevel && !blueprintData.IsCardOwned())
                         {
                             ShowErrorMessage(card__build__error__card_locked, true);
