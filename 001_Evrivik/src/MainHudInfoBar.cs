@@ -151,7 +151,16 @@ public class MainHudInfoBar : MonoBehaviour
 				base.StopCoroutine(this.refreshLerpCurrencyCoroutine);
 			}
 			this.refreshLerpCurrencyCoroutine = this.RefreshLerpSoftCurrency(lastCurrency, newCurrency, shortWait, noWait, OnLerpCurrencyDone);
-			CoroutineRunner.RunCoroutine(this.refreshLerpCurrencyCoroutine);
+			CoroutineRunner.RunCoroutine(this.RunWhileCurrentRefresh(this.refreshLerpCurrencyCoroutine));
+		}
+	}
+
+	private IEnumerator RunWhileCurrentRefresh(IEnumerator routine)
+	{
+		// Steps the count only while it is still the latest one started for this bar.
+		while (this.refreshLerpCurrencyCoroutine == routine && routine.MoveNext())
+		{
+			yield return routine.Current;
 		}
 	}
 
