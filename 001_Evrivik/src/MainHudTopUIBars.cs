@@ -100,10 +100,10 @@ public class MainHudTopUIBars : MonoBehaviour {
 	private int previousPeepsAmount = -1;
 	private int peepsAmount = -1;
 	/// <summary>
-	/// Shared by every count-up step. Each step of the peep coroutine waits twice, so one unit of
-	/// change takes about ten seconds to show.
+	/// Shared by every count-up step. Each wait lasts one frame, so each step of the peep coroutine
+	/// takes about two frames to show.
 	/// </summary>
-	private static readonly WaitForSeconds hudLerpWaitForSeconds = new WaitForSeconds(5f);
+	private static readonly WaitForSeconds hudLerpWaitForSeconds = new WaitForSeconds(0f);
 	private IEnumerator peepsAmountLerpingCoroutine;
 
 	private int peepSatisfaction = -1;
