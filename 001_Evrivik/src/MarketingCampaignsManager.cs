@@ -106,10 +106,11 @@ public class MarketingCampaignsManager
         }
         private set
         {
+            MarketingCampaignState previousMarketingState = currentMarketingState;
             currentMarketingState = value;
             if(currentMarketingState == MarketingCampaignState.None)
             {
-                lastMarketingState = currentMarketingState;
+                lastMarketingState = previousMarketingState;
                 lastMarketingCampaignStartDateTime = marketingCampaignStartDateTime;
                 // Only valid while a campaign is running. Both the start and the total must be set
                 // before setting None, because the finished window is copied from them.
@@ -886,7 +887,7 @@ public class MarketingCampaignsManager
 
         // The campaign ended first, so the boosted fraction lasts until the train ends. Example: a
         // 60-minute interval with the campaign ending at 20 and the train at 40 gives a boosted
-        // share of 2/3 and a percent of 0.5. With rates of 0.5 and 0.25 the rate becomes 1.375.
+        // share of 2/3 and a percent of 0.5. With rates of 0.5 and 0.25 the rate becomes 1.5.
         if (effectMinusTrain < 0)
         {
             // A train ending exactly at the last check leaves no boosted share, and this also
@@ -902,7 +903,7 @@ public class MarketingCampaignsManager
             float percent = effectEnd / trainEnd;
             boostedTimePercentage = trainEnd;
             regularTimePercentage = 1 - boostedTimePercentage;
-            boostedCashFlow = (percent * campaignBoost + (1 - percent) * trainBoost + 1) * actualCashFlow;
+            boostedCashFlow = (percent * (campaignBoost + trainBoost) + (1 - percent) * trainBoost + 1) * actualCashFlow;
         }
         else
         {
@@ -919,7 +920,7 @@ public class MarketingCampaignsManager
             float percent = trainEnd / effectEnd;
             boostedTimePercentage = effectEnd;
             regularTimePercentage = 1 - boostedTimePercentage;
-            boostedCashFlow = (percent * trainBoost + (1 - percent) * campaignBoost + 1) * actualCashFlow;
+            boostedCashFlow = (percent * (trainBoost + campaignBoost) + (1 - percent) * campaignBoost + 1) * actualCashFlow;
         }
     }
 
