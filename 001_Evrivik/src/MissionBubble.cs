@@ -369,6 +369,12 @@ public class MissionBubble : MonoBehaviour
             yield return null;
         }
 
+        if (!popup)
+        {
+            OpenMissionPrefabPopup(pos);
+            yield break;
+        }
+
         // Any progress popup that is open gives way to the mission popup.
         challengePopupProgress.gameObject.SetActive(false);
         doubleRewardPopupProgress.gameObject.SetActive(false);
@@ -657,7 +663,7 @@ public class MissionBubble : MonoBehaviour
                 // challenge progress popup follows it right away.
                 CoroutineRunner.RunCoroutine(DelayedOpenCloseChallengePopupProgress());
             }
-            if (!popup.gameObject.activeSelf && !challengePopup.gameObject.activeSelf
+            else if (!popup.gameObject.activeSelf && !challengePopup.gameObject.activeSelf
                 && !challengePopupProgress.gameObject.activeSelf && !doubleRewardPopupProgress.gameObject.activeSelf)
             {
                 CloseBubble();
