@@ -56,8 +56,8 @@ public class MissionBuildingPeepLoad : MissionObjectiveReach, IEventObserver
 
 					counter1 = (UInt64)peepLoadCount;
 					// The target is stored as an absolute total: attractions already counted at
-					// generation plus the number still to raise. Example: 3 already in the band
-					// and 4 below the target gives objective1 = 7.
+					// generation plus the number still to raise. Example: 3 already at or above
+					// the target and 4 below the target gives objective1 = 7.
 					objective1 = (UInt64)objective + counter1;
 
 					return;
@@ -187,10 +187,9 @@ public class MissionBuildingPeepLoad : MissionObjectiveReach, IEventObserver
 						{
 							Single percentage = brick.GetRideLoadPercentage(false);
 
-							// Counts only attractions whose load falls inside the band of width
-							// minObjective2 just below the target, the same band the progress
-							// counter uses.
-							if (percentage >= (Int32)objective2 - mission.missionTable.minObjective2 && percentage < (Single)objective2)
+							// Counts attractions whose load is at or above the target; the
+							// progress counter uses the same count.
+							if (percentage >= (Single)objective2)
 							{
 								total++;
 							}
