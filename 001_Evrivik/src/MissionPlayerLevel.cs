@@ -17,9 +17,9 @@ public class MissionPlayerLevel : MissionObjectiveReach, IEventObserver
 
 		if(mission.missionTable.tutoOrStart == false)
 		{
-			// min is a percentage of the XP needed for level 0. Example: 50 means the player needs
+			// min is a percentage of the XP needed for the current level. Example: 50 means the player needs
 			// XP of at least half that amount.
-			float progress = (float)Account.Instance.PlayerXP / PlayerLevel.GetXpNeeded(0);
+			float progress = (float)Account.Instance.PlayerXP / PlayerLevel.GetXpNeeded(value);
 			float min = GetMinObjective1() / 100f;
 			if (min <= progress)
 			{
