@@ -55,8 +55,8 @@ public class OfficeIconMarker : LandmarkIconMarker
 
     public override void Initialize(LandmarksIconMarkerManager.LandmarksMarker type)
     {
-        // officeData may be null here, yet UpdateIconMakerToUse and the heart-cost labels read its
-        // fields without a check.
+        // officeData may be null here; UpdateIconMakerToUse then falls back to no marker, so the
+        // heart-cost labels are never reached.
         officeData = LandmarkDatabase.GetOfficeData();
         // Cached before any marker state swaps the sprite, so EnoughHearts can restore the
         // original collect button look.
@@ -147,8 +147,12 @@ public class OfficeIconMarker : LandmarkIconMarker
 
     public override void UpdateIconMakerToUse()
     {
+        if (officeData == null)
+        {
+            SetMarker(OfficeMarker.None);
+        }
         // Too low level marker
-        if (Account.Instance.PlayerLevel < officeData.levelUnlock)
+        else if (Account.Instance.PlayerLevel < officeData.levelUnlock)
         {
             SetMarker(OfficeMarker.TooLowLevel);
         }
