@@ -2937,7 +2937,8 @@ public class ParkEditor : IEventObserver
     IEnumerator RemoveAllParkEntitiesAsync(Action callback)
     {
         // Works on a copy, because each removal changes the park's own list.
-        List<ParkEntity> allParkEntities = new List<ParkEntity>(ParkManager.currentPark.GetParkEntities());
+        List<ParkEntity> parkEntitiesSource = ParkManager.currentPark.GetParkEntities();
+        List<ParkEntity> allParkEntities = parkEntitiesSource != null ? new List<ParkEntity>(parkEntitiesSource) : null;
         if (allParkEntities != null) {
             int count = allParkEntities.Count;
             for (int i = 0; i < count; ++i) {
