@@ -481,7 +481,10 @@ public class ParkEntitiesIconMarkerManager : IEventObserver
             keyValuePair.Value.OnShowIconFiltersUpdated();
         }
 
-        this.entranceIconMarker.OnShowIconFiltersUpdated();
+        if (this.entranceIconMarker != null)
+        {
+            this.entranceIconMarker.OnShowIconFiltersUpdated();
+        }
     }
 
     /// <summary>
