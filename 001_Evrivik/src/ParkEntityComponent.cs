@@ -248,9 +248,9 @@ public class ParkEntityComponent : MonoBehaviour
 		}
 
 		List<ParkEntity> existingEntities = null;
-		// Reusing an on-screen copy is allowed only for a plain model on the first attempt. Skins
-		// and BYO coasters always load from Resources.
-		if (!isSkinLoad && localData.isFirstAttempt && peData.cardType != CardTypeEnum.BYO)
+		// Reusing an on-screen copy is allowed only for a plain model on the first attempt. Skins,
+		// BYO coasters and compound props always load from Resources.
+		if (!isSkinLoad && localData.isFirstAttempt && peData.cardType != CardTypeEnum.BYO && peData.subCategory != SubCategoryEnum.Compound)
 		{
 			existingEntities = ParkManager.currentPark.GetParkEntitiesById(loadPath);
 		}
@@ -379,6 +379,11 @@ public class ParkEntityComponent : MonoBehaviour
 				else
 				{
 					DebugTools.LogError("ParkEntityComponent - Couldn't find sub part of compound prop with id: " + parkEntityId);
+					compoundPropSubPrefabCount--;
+					if (compoundPropSubPrefabCount <= 0 && ParkManager.currentParkManager.LoadedParkEntities)
+					{
+						AtomViewsManager.RemoveLoadingView(AtomViewNames.PARK_ENTITY_LOAD);
+					}
 				}
 
 			}
@@ -1626,6 +1631,7 @@ public class ParkEntityComponent : MonoBehaviour
 	/// </summary>
 	private IEnumerator StopUpgradeVFX(ParticleSystem upgradeParticleSystem, Action<int> OnVFXStoppedPlaying)
 	{
+		int intGuid = parkEntity.intGuid;
 		yield return waitForSecondsFireworksVFXStopCoroutine;
 		SoundManager.Instance.StopLoopingSound3D(upgradeSoundId);
 		if (upgradeParticleSystem != null)
@@ -1635,7 +1641,7 @@ public class ParkEntityComponent : MonoBehaviour
 
 		if (OnVFXStoppedPlaying != null)
 		{
-			OnVFXStoppedPlaying(parkEntity.intGuid);
+			OnVFXStoppedPlaying(intGuid);
 		}
 		if (cardUpgradeVFXPrefabInstance != null)
 		{
