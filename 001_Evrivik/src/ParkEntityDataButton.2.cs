@@ -1269,9 +1269,9 @@ public partial class ParkEntityDataButton : BaseView
 						yellowSashParent.SetActive(true);
 						int maxLevel = 1;
 
-						// Keeps the highest level up to the card's level count whose limit covers
+						// Keeps the lowest level up to the card's level count whose limit covers
 						// subcardCopy. If none does, it stays 1. Example: the owned level is 2,
-						// levels 3 and 4 allow 4 and 6, and subcardCopy is 5; the result is 4.
+						// levels 3 and 4 allow 6 and 8, and subcardCopy is 5; the result is 3.
 						for (int i = ownedCard.Level + 1; i <= entityData.GetLevelAmount(); i++)
 						{
 
@@ -1279,6 +1279,7 @@ public partial class ParkEntityDataButton : BaseView
 							if (subcardCopy <= placingLimitationForLevel)
 							{
 								maxLevel = i;
+								break;
 							}
 						}
 
@@ -1425,7 +1426,8 @@ public partial class ParkEntityDataButton : BaseView
 			{
 				findTheCard.text = Localization.Instance.GetLocalizedString(view__mall_landmark__new_card);
 				parkEntityIcon.material = null;
-				secondaryParkEntityIcon.material = null;
+				if (secondaryParkEntityIcon != null)
+					secondaryParkEntityIcon.material = null;
 				for (int i = 0; i < seasonal.Length; i++)
 				{
 					if (seasonalIcon[i] != null)
