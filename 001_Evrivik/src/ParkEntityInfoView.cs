@@ -1147,9 +1147,8 @@ public class ParkEntityInfoView : BaseView {
         }
         else
         {
-            // When the upgrade is refused the card is still reopened through the same delayed path
-            // as after a successful upgrade.
-            CoroutineRunner.RunCoroutine(ReopenBigCardWhenIfPossible());
+            // When the upgrade is refused the card stays open and is only refreshed in place.
+            Initialize(bigCard.entity);
         }
     }
 
