@@ -303,7 +303,7 @@ public class ParkExpansionManager : IEventObserver
 
         for (int index = 0; index < parkExpansions.Length; ++index)
         {
-            if (parkExpansions[index].ParkExpansionID == idNumber)
+            if (parkExpansions[index] != null && parkExpansions[index].ParkExpansionID == idNumber)
                 return parkExpansions[index];
         }
         return null;
@@ -329,7 +329,8 @@ public class ParkExpansionManager : IEventObserver
     /// </summary>
     private void OnBuyExpansionButtonPressedHandler(int parkExpansionID, CurrencyTypeEnum currencyType)
     {
-        BuyParkExpansion(parkExpansionID, currencyType);
+        if (BuyParkExpansion(parkExpansionID, currencyType) == false)
+            return;
 
         AddExpansionToParkTileCount();
 
@@ -401,7 +402,7 @@ public class ParkExpansionManager : IEventObserver
         ulong totalExpansionValue = 0;
         for (int index = 0; index < parkExpansions.Length; index++)
         {
-            if (parkExpansions[index].IsLocked() == false)
+            if (parkExpansions[index] != null && parkExpansions[index].IsLocked() == false)
             {
                 totalExpansionValue = (totalExpansionValue + parkExpansions[index].CostToPurchase);
             }
@@ -436,7 +437,7 @@ public class ParkExpansionManager : IEventObserver
             for (int index = 0; index < parkExpansions.Length; ++index)
             {
                 // Unlocked plots keep their own look and are never tinted here.
-                if (parkExpansions[index].IsLocked() == false)
+                if (parkExpansions[index] == null || parkExpansions[index].IsLocked() == false)
                     continue;
 
                 MeshRenderer meshRenderer = parkExpansions[index].MeshRenderer;
@@ -490,7 +491,7 @@ public class ParkExpansionManager : IEventObserver
         {
             // Only the first locked plot is touched before the loop breaks. The value is written
             // to the shared material, so every renderer using that material changes with it.
-            if (parkExpansions[index].IsLocked() == false)
+            if (parkExpansions[index] == null || parkExpansions[index].IsLocked() == false)
                 continue;
             
             MeshRenderer    meshRenderer = parkExpansions[index].MeshRenderer;
@@ -676,6 +677,7 @@ public class ParkExpansionManager : IEventObserver
 
                                         unlockSomething = true;
                                         chooseNewIteration = true;
+                                        AddExpansionToParkTileCount();
                                     }
                                     break;
                                 }
@@ -702,6 +704,7 @@ public class ParkExpansionManager : IEventObserver
 
                                     unlockSomething = true;
                                     chooseNewIteration = true;
+                                    AddExpansionToParkTileCount();
                                 }
                             }
                         }
@@ -755,7 +758,8 @@ public class ParkExpansionManager : IEventObserver
                     // Markers are offered for every plot, but only when some plot remains locked.
                     for (int index = 0; index < parkExpansions.Length; index++)
                     {
-                        ParkExpansionIconMarkerManager.Instance.AddParkExpansionIconMarker(parkExpansions[index]);
+                        if (parkExpansions[index] != null)
+                            ParkExpansionIconMarkerManager.Instance.AddParkExpansionIconMarker(parkExpansions[index]);
                     }
                 }
 
