@@ -189,7 +189,7 @@ public class ParkHubCamera : MonoBehaviour
                 }
 
                 // Panning measures from currentPos, so it is set only once the tween has finished.
-                currentPos = endValue;
+                currentPos = cameraTarget.transform.position;
 
             });
     }
