@@ -313,6 +313,14 @@ public class ParkSaveData : SaveData<Park, ParkSaveData>
                 if (parkEntitySaveData.parkEntityInstanceNumber == ParkEntityNamingManager.PARK_ENTITY_INSTANCE_NUMBER_NOT_ASSIGNED)
                 {
                     parkEntitySaveData.parkEntityInstanceNumber = ParkEntityNamingManager.Instance.GetParkEntityInstanceNextNumber(parkEntitySaveData.identificationName);
+                    if (parkEntityInstanceNumbers == null)
+                    {
+                        parkEntityInstanceNumbers = new List<int>();
+                    }
+                    while (parkEntityInstanceNumbers.Count <= i)
+                    {
+                        parkEntityInstanceNumbers.Add(ParkEntityNamingManager.PARK_ENTITY_INSTANCE_NUMBER_NOT_ASSIGNED);
+                    }
                     parkEntityInstanceNumbers[i] = parkEntitySaveData.parkEntityInstanceNumber; // For the final save below. We avoid a backwards compatibility weirdness (e.g. coasters overlapping each other).
 
                 }
