@@ -181,15 +181,15 @@ public class Post : IDisposable {
         splineComp = computer;
 
         if (postPrefab != null) {
-            // The post mesh height is measured from the prefab's first child renderer, so scale =
+            localPost = GameObject.Instantiate(postPrefab);
+            // The post mesh height is measured from the instance's first child renderer, so scale =
             // height / postHeight stretches it to reach the track; a track point 12 high over a 4
             // high mesh gives a Y scale of 3.
-            postHeight = postPrefab.GetComponentInChildren<Renderer>().bounds.size.y;
+            postHeight = localPost.GetComponentInChildren<Renderer>().bounds.size.y;
             // A zero-height mesh would make the scale infinite; a point below ground gives a
             // negative scale.
             float scale = height / postHeight;
 
-            localPost = GameObject.Instantiate(postPrefab);
             localPost.transform.position = position;
             localPost.transform.localScale = new Vector3(1f, scale, 1f);
             localPost.transform.parent = parent.transform;
@@ -259,9 +259,8 @@ public class Post : IDisposable {
     }
 
     public static void PreloadPostsForType(ParkEntity coasterEntity, CoasterTypeEnum coasterType) {
-        // Skips reloading when either the coaster type or the entity matches the cached one, so
-        // switching entity while keeping the type keeps the old entity for coloring parts.
-        if(currentCoasterType == coasterType || coasterEntity == currentCoasterEntity) {
+        // Skips reloading only when both the coaster type and the entity match the cached ones.
+        if(currentCoasterType == coasterType && coasterEntity == currentCoasterEntity) {
             return;
         }
 
@@ -513,9 +512,10 @@ public class Post : IDisposable {
         localCorner.transform.forward = forward;
         localPost.transform.forward = forward;
         localBase.transform.forward = forward;
-        // Assumes the horizontal part exists; posts built without the inverted horizontal prefab
-        // would fail here.
-        localHorizontal.transform.forward = forward;
+        // Posts built without the inverted horizontal prefab have no horizontal part to turn.
+        if (localHorizontal != null) {
+            localHorizontal.transform.forward = forward;
+        }
 
         UpdateHeight(height, CoasterTypeEnum.Inverted);
         UpdatePosition(position, CoasterTypeEnum.Inverted, point, forward);
@@ -614,7 +614,7 @@ public class Post : IDisposable {
         float forwardAngle = Vector3.Angle(flatForward, forward);
 
         // Since the angle goes from 0 to 90 only we must make sure it's negative if the forward is negative.
-        if (forward.y > 0.0f) {
+        if (forward.y < 0.0f) {
             forwardAngle *= -1;
         }
 
