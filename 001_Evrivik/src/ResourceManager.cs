@@ -321,7 +321,7 @@ public class ResourceManager
             // other entities by identification name.
             string theAssetBundleName =
                 parkEntityData.cardType == CardTypeEnum.Prop ? GetPropAssetBundleName(parkEntityData)
-                : parkEntityData.identificationName;
+                : parkEntityData.identificationName.ToLower();
 
             AssetBundleManager.UnloadAssetBundle(theAssetBundleName);
         }
