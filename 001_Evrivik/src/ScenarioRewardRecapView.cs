@@ -102,14 +102,14 @@ public class ScenarioRewardRecapView : BaseView
                 else if (reward.type == RewardTypeEnum.Card)
                 {
                     cardValue += 1;
-                    // Only cards from these tiers are queued for granting.
+                    // Cards from these tiers are queued for granting.
                     cardsToClaim.AddRange(reward.card);
                 }
             }
         }
 
-        // The last tier is always added on top, whatever the winning tier. Its cards raise the
-        // count but are not queued.
+        // The last slot, the completion reward, is always added on top, whatever the winning
+        // tier; its cards are queued as well.
         int tierReward = rewards.Length - 1;
         for (int i = 0, length = rewards[tierReward].Count; i < length; i++)
         {
@@ -125,6 +125,7 @@ public class ScenarioRewardRecapView : BaseView
             else if (reward.type == RewardTypeEnum.Card)
             {
                 cardValue += 1;
+                cardsToClaim.AddRange(reward.card);
             }
         }
 
