@@ -176,7 +176,7 @@ public class SpecialtyPiece : IDisposable
         // Checked after the max clamp, so when both limits cannot be met the minimum wins.
         if (minSplineHeight + offset.y < minHeightAllowed)
         {
-            offset.y = minHeightAllowed + Mathf.Abs(points[lowerIndex].position.y);
+            offset.y = minHeightAllowed - points[lowerIndex].position.y;
         }
 
         for (int i = 0; i < points.Length; i++)
