@@ -61,8 +61,8 @@ public class SpecialtyPiecePoints
 
             array[index].type = points_type[i];
             array[index].position = points_position[i].vector;
-            array[index].tangent = points_tanget[i].vector;
-            array[index].tangent2 = points_tangent2[i].vector;
+            array[index].tangent = (inverted ? points_tangent2[i] : points_tanget[i]).vector;
+            array[index].tangent2 = (inverted ? points_tanget[i] : points_tangent2[i]).vector;
             array[index].normal = points_normal[i].vector;
             array[index].color = points_color[i].color;
             array[index].size = points_size[i];
