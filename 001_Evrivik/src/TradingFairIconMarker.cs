@@ -59,6 +59,7 @@ public class TradingFairIconMarker : LandmarkIconMarker
         // without polling each frame.
         if (!iconBubble.gameObject.activeInHierarchy && (Time.time >= nextTime))
         {
+            UpdateIconMakerToUse();
             RefreshIconBubble();
             nextTime = Time.time + 30f;
         }
