@@ -483,7 +483,7 @@ public class Train : MonoBehaviour
             {
                 minHeight = position.y;
             }
-            else if (point.position.y > maxHeight)
+            if (point.position.y > maxHeight)
             {
                 maxHeight = position.y;
             }
@@ -572,7 +572,7 @@ public class Train : MonoBehaviour
             {
                 minBanking = diffTangentOfPositionTonormalAbs;
             }
-            else if (Mathf.Abs((float)diffTangentOfPositionTonormal) > maxBanking)
+            if (Mathf.Abs((float)diffTangentOfPositionTonormal) > maxBanking)
             {
                 maxBanking = diffTangentOfPositionTonormalAbs;
             }
@@ -641,7 +641,7 @@ public class Train : MonoBehaviour
             {
                 minSpeed = (MinSpeed + currentSpeed);
             }
-            else if ((MinSpeed + currentSpeed) > maxSpeed)
+            if ((MinSpeed + currentSpeed) > maxSpeed)
             {
                 maxSpeed = (MinSpeed + currentSpeed);
             }
