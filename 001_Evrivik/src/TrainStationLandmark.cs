@@ -187,14 +187,19 @@ public class TrainStationLandmark : LandmarkBuilding, IEventObserver
     }
 
     /// <summary>
-    /// Starts a new train coroutine on each call, so it relies on shouldSendTrains having been
-    /// cleared before to end any earlier loop.
+    /// Starts a new train coroutine on each call, stopping any earlier loop and its tweens first.
     /// </summary>
     private void ResumeTrainMovement(bool newCampaign = false)
     {
         shouldSendTrains = MarketingCampaignsManager.Instance.IsTrainStationSent;
         if (shouldSendTrains)
         {
+            if (trainAnimation != null)
+            {
+                Copper.Utils.CoroutineRunner.StopCoroutine(trainAnimation);
+            }
+            trainATween?.Kill();
+            trainBTween?.Kill();
             trainAnimation = AnimateTrainsOnCampaignStarted();
             Copper.Utils.CoroutineRunner.RunCoroutine(trainAnimation);
             StopTrainSound(false);
