@@ -1031,7 +1031,7 @@ public class TutorialManager : IEventObserver
 					TutorialView.GivePackTutorial07();
 					EventSystem.Dispatch(TutorialEvent.Tutorial, StationPlacement);
 				}
-				else if ((lastSeq.sequence == 1003 || lastSeq.sequence == 1004 || lastSeq.sequence == 1006 || lastSeq.sequence == 1007))
+				else if (lastSeq.sequence == 1007)
 				{
 					CoroutineRunner.RunCoroutine(GenericDispatch(FirstTutorialEnd, lastSeq));
 				}
