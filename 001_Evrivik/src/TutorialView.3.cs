@@ -800,9 +800,8 @@ public partial class TutorialView : BaseView, IEventObserver
         Vector3 pos = MarkerDown.GetComponent<RectTransform>().localPosition; // Need to override the focus modifier...
         MarkerDown.GetComponent<MovingFeedback>().enabled = false;
 
-        // Only the test and validate counters can end this loop. coasterExitCoaster is reset above
-        // but never read here.
-        while (coasterTestCoaster == 0 && coasterValidateCoaster == 0 && coasterTestCoaster == 0)
+        // The test, validate or exit counter can end this loop.
+        while (coasterTestCoaster == 0 && coasterValidateCoaster == 0 && coasterExitCoaster == 0)
         {
             DisableCoasterButtons(false, false, false, false, false);
             EnableInteractableButtons(CoasterBuilderHUDView_TestButton);
