@@ -104,11 +104,11 @@ public partial class TutorialView : BaseView,  IEventObserver
 
             // A horizontal anchor of exactly 0 or 1 aligns the content to that edge. Any other
             // value centers it.
-            if (this.currentTuto.panelAnchorHorizontal == 0)
+            if (this.currentTuto != null && this.currentTuto.panelAnchorHorizontal == 0)
             {
                 layout.childAlignment = TextAnchor.LowerLeft;
             }
-            else if (this.currentTuto.panelAnchorHorizontal == 1)
+            else if (this.currentTuto != null && this.currentTuto.panelAnchorHorizontal == 1)
             {
                 layout.childAlignment = TextAnchor.LowerRight;
             }
@@ -581,7 +581,7 @@ public partial class TutorialView : BaseView,  IEventObserver
                                 RectTransform rect = this.MarkerLeft.GetComponent<RectTransform>();
                                 // Moves the arrow by half the target's width. With a target 200
                                 // wide, it shifts 100 toward the right.
-                                rect.localPosition += Vector3.right * 0.5f * width;
+                                rect.localPosition = this.markerLeftPos + Vector3.right * 0.5f * width;
                             }
                             break;
                         case string_Right:
@@ -607,7 +607,7 @@ public partial class TutorialView : BaseView,  IEventObserver
                                     this.MarkerRight.enabled = true;
                                 }
                                 RectTransform rect = this.MarkerRight.GetComponent<RectTransform>();
-                                rect.localPosition -= Vector3.right * 0.5f * width;
+                                rect.localPosition = this.markerRightPos - Vector3.right * 0.5f * width;
                             }
                             break;
                         case string_Down:
@@ -635,7 +635,7 @@ public partial class TutorialView : BaseView,  IEventObserver
                                 RectTransform rect = this.MarkerDown.GetComponent<RectTransform>();
                                 // For downward markers, the shift is half the target height
                                 // upward. With a height of 80, that is 40.
-                                rect.localPosition += Vector3.up * 0.5f * height;
+                                rect.localPosition = this.markerDownPos + Vector3.up * 0.5f * height;
                             }
                             break;
                         default:
@@ -661,7 +661,7 @@ public partial class TutorialView : BaseView,  IEventObserver
                                     this.MarkerTop.enabled = true;
                                 }
                                 RectTransform rect = this.MarkerTop.GetComponent<RectTransform>();
-                                rect.localPosition -= Vector3.up * 0.5f * height;
+                                rect.localPosition = this.markerTopPos - Vector3.up * 0.5f * height;
                             }
                             break;
                     }
@@ -793,12 +793,15 @@ public partial class TutorialView : BaseView,  IEventObserver
             for (int i = 0, len = this.OtherMarker.Length; i < len; i++)
             {
                 GameObject marker = this.OtherMarker[i];
+                if (marker == null)
+                    continue;
                 
                 Transform parentHole = marker.transform.Find("Hole");
                 if (parentHole == null)
                 {
                     GameObject clone = UnityEngine.Object.Instantiate(this.Hole, marker.transform, true);
                     clone.name = "Hole";
+                    parentHole = clone.transform;
                 }
                 
                 if (parentHole != null)
@@ -817,6 +820,7 @@ public partial class TutorialView : BaseView,  IEventObserver
                 {
                     GameObject clone = UnityEngine.Object.Instantiate(this.VisualHole.gameObject, marker.transform, true);
                     clone.name = "VisualHole";
+                    visualParentHole = clone.transform;
                 }
                 
                 if (visualParentHole != null)
