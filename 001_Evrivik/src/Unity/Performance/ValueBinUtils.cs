@@ -38,6 +38,8 @@ namespace Unity.Performance
                 while (nSamples >= 0 && i < bins.Length)
                     nSamples -= bins[i++].f;
                 --i;
+                if (i < 0)
+                    return 0.0f;
 
                 if (i >= bins.Length)
                     return bins[bins.Length - 1].v;
