@@ -179,7 +179,7 @@ public class VisitingGiftManager
 			// Sized by nbOfGifts, and j stops at total, which is at most nbOfGifts.
 			chosenOnes = new ParkEntity[nbOfGifts];
 
-			bonusGifts = total - possibleGiftTargets.Count;
+			bonusGifts = total;
 
 			int j = 0;
 
@@ -204,6 +204,7 @@ public class VisitingGiftManager
 					}
 
 					++j;
+					--bonusGifts;
 
 					if (j == total)
 					{
