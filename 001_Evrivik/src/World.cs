@@ -1220,11 +1220,11 @@ public class World
         {
             for (int j = 0; j < currentHeight; j++)
             {
-                // Save strings are read at i * width + j, one char per block; with a 4x4 world,
+                // Save strings are read at i * height + j, one char per block; with a 4x4 world,
                 // block (1,2) reads char 6. For a non-square save the saved width and height set
                 // both the loop bounds and the stride, so they must agree with how the string was
                 // written.
-                int index = i * currentWidth + j;
+                int index = i * currentHeight + j;
                 
                 // Entrance tiles are always restored as path, whatever the block code says, so the
                 // entrance can never be loaded as grass or fence.
