@@ -33,8 +33,8 @@ public class world_tile : MonoBehaviour {
 		u = new Vector2[]
 		{
 			new Vector2(0,0),
-			new Vector2(1,0),
 			new Vector2(0,1),
+			new Vector2(1,1),
 			new Vector2(1,0)
 		};
 
