@@ -122,5 +122,12 @@ namespace Game.Tests.Data
         {
             Assert.Equal(shown, loc.FormatFloorBigNumber(n));
         }
+
+        // A park value of 1,050 shows as 1.05K: the zero of the hundredths stays.
+        [Fact]
+        public void ParkValueKeepsTheZeroOfItsHundredths()
+        {
+            Assert.Equal("1.05K", loc.StringFormatParkValue(1050));
+        }
     }
 }
