@@ -93,5 +93,15 @@ namespace Game.Tests.Coaster
             Assert.True(shortTrack.Excitement > 0 && shortTrack.Intensity > 0 && shortTrack.Nausea > 0);
             Assert.NotEqual((shortTrack.Excitement, shortTrack.Intensity, shortTrack.Nausea), (longTrack.Excitement, longTrack.Intensity, longTrack.Nausea));
         }
+
+        [Fact]
+        public void TestRunMeasuresALiftHillThatOnlyFallsAfterItsTop()
+        {
+            // Up from the station onto a 20 m top, then down all the way round back to it.
+            CoasterBrick brick = TestRun(Coaster("Wooden_BYO", new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(20, 0, 0), new Vector3(30, 0, 0),
+                new Vector3(60, 20, 0), new Vector3(80, 15, 20), new Vector3(60, 10, 40), new Vector3(-10, 5, 40), new Vector3(-20, 2, 20)));
+
+            Assert.Equal(20, brick.GetCoasterHeight());
+        }
     }
 }
