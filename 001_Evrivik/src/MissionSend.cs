@@ -59,7 +59,7 @@ public class MissionSend : MissionObjective, IEventObserver
 						if(item.Value != string.Empty)
 						{
 							// A positive delta counts that request as over.
-							if(giftingInfo.GetDelta(JsonUtilityX.String2DateTime(item.Value)).Value.TotalSeconds > 0)
+							if(giftingInfo.GetDelta(JsonUtilityX.String2DateTime(item.Value)).GetValueOrDefault().TotalSeconds > 0)
 							{
 								requestsOverCount++;
 							}
