@@ -200,6 +200,11 @@ namespace Game.Tests.Social
             if (step == "first")
             {
                 FirstPlayer();
+                // A merry-go-round beside the path too (the drop tower, off the path, gives no gift).
+                var entrance = ParkManager.currentParkManager.GetWorld().EntranceBlock.index;
+                Wallet.Instance.AddSoftCurrency(5000);
+                InThePark.Build("Flat_MerryGoRound", entrance.x - 1, entrance.y + 1);
+                Upload();
                 return;
             }
             SecondPlayer();
@@ -209,6 +214,26 @@ namespace Game.Tests.Social
             Assert.Equal(friend.Name, ((Text)InThePark.Field(UnityEngine.Object.FindObjectOfType<FriendsHUDView>(), "friendName")).text);   // the friends HUD
             Assert.Contains("Flat_DropTower", ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName));
             Assert.DoesNotContain("Resto_Foodgod_Foodcourt", ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName));
+
+            // The friend's gifts of the day (5), tapped on their markers as they come: each tapped one comes back on the
+            // merry-go-round 2 s later until all are given, though the drop tower gives none (a card pack, the one gift
+            // outside the currency gifts, opens its ceremony, tapped through).
+            int given = 0;
+            for (int k = 0; k < 8; k++)
+            {
+                foreach (ParkEntity entity in ParkManager.currentPark.GetParkEntities().ToList())
+                {
+                    ParkEntityIconMarker marker = ParkEntitiesIconMarkerManager.Instance.GetIconMarker(entity);
+                    GameObject button = ((Button)InThePark.Field(marker, "iconMarkerButton")).gameObject;
+                    if (marker.currentMarker != ParkEntityIconMarker.Marker.Gift || !button.activeInHierarchy) continue;
+                    bool pack = !((System.Collections.IDictionary)InThePark.Field(VisitingGiftManager.Instance, "gifts")).Contains(entity);
+                    InThePark.Press(ViewManager.Instance.GetActiveView<VisitGiftingMarkerView>(ViewEnum.VisitGiftingMarkerView), button, marker.UI_IconMarkerButtonPressed);
+                    given++;
+                    if (pack) InThePark.TapThroughTheCeremony().UI_Close();
+                }
+                GameStart.Run(90);
+            }
+            Assert.Equal(5, given);
         }
     }
 }
