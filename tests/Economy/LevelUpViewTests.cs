@@ -74,6 +74,8 @@ namespace Game.Tests.Economy
                 banner.UI_ClickPromotion();
                 EngineLoop.RunFrames(5);
                 Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ShopView));
+                // The shop stays on the pack's own category; it is not reopened on the whole shop.
+                Assert.Equal(ShopCategoryEnum.CardsPack, ViewManager.Instance.GetActiveView<ShopView>(ViewEnum.ShopView).selectedShopCategory);
                 Assert.Equal("60", ((Text)Field(ViewManager.Instance.GetActiveView<GameDialogView>(-1099132989), "Cost")).text);
                 TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddHours(25));
                 Assert.DoesNotContain(Shop.Instance.GetShopPacks(), p => p.identificationtName == "CardPack_Levelup");
