@@ -45,6 +45,15 @@ namespace Game.Tests.Hub
                 Assert.Equal(fame, before - Wallet.Instance.FameCurrency);
             }
             Assert.Equal(new[] { "Flat_MerryGoRound", "Flat_WackAMole" }, ParkManager.currentPark.GetParkEntities().Select(e => e.parkEntityData.identificationName).OrderBy(n => n));
+
+            // Its big card upgrades it for fame alone: the one copy the water park gives stays.
+            Wallet.Instance.AddFameCurrency(100);
+            var merryGoRound = menu.GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == "Flat_MerryGoRound");
+            merryGoRound.UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView).UI_UpgradeButtonClick();
+            EngineLoop.RunFrames(10);
+            Assert.Equal((2, 1), (merryGoRound.entity.ownedCard.Level, merryGoRound.entity.ownedCard.amount));
         });
     }
 }
