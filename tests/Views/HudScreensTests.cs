@@ -187,6 +187,31 @@ namespace Game.Tests.Views
             Assert.False(brick.IsBroken);
         });
 
+        // The HUD's guest count follows the park's guests as they grow by dozens (rides, a restaurant and a shop built beside a path
+        // from the entrance): within seconds of the game's clock it shows the park's count.
+        [Fact]
+        public void TheHudsGuestCountCatchesUpWithTheParksGuests() => InThePark.Run(nameof(TheHudsGuestCountCatchesUpWithTheParksGuests), () =>
+        {
+            World world = ParkManager.currentParkManager.GetWorld();
+            int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
+            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
+            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
+            for (int j = y + 1; j <= y + 10; j++) { editor.addedPaths.Add(world[x, j]); world.SetBlockTileType(Ground(x, j), ParkConstants.TileTextureType.Path); }
+            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+            var hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
+            int before = hud.GetCurrentPeepAmountValue();
+            Wallet.Instance.AddSoftCurrency(5000);
+            Build("Flat_MerryGoRound", x + 1, y + 1);
+            Build("Resto_Burger", x - 2, y + 1);
+            Build("Shop_Balloons", x + 1, y + 4);
+            Build("Flat_WaterGun", x - 2, y + 4);
+            Build("Flat_HammerGame", x + 1, y + 7);
+            EngineLoop.RunFrames(300);   // ten seconds of the game's clock
+            int guests = ParkManager.currentParkManager.GetCurrentPeepCount();
+            Assert.True(guests >= before + 10, $"{before} -> {guests}");
+            Assert.Equal(guests, hud.GetCurrentPeepAmountValue());
+        });
+
         static void Input(object editor, string handler, params object[] positions) =>
             typeof(global::ParkEditor).GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(editor, positions);
     }
