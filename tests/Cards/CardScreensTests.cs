@@ -187,6 +187,28 @@ namespace Game.Tests.Cards
             System.IO.File.WriteAllText(coins, Wallet.Instance.SoftCurrency.ToString());
         }, ("player", "upgrade"), ("player", "restart"));
 
+        // The big card opened from the build menu's card, its upgrade refused (one copy, where more are needed) and the shop's
+        // offer declined, then closed by its close button, stays closed.
+        [Fact]
+        public void ARefusedUpgradesCardStaysClosedOnceClosed() => InThePark.Run(nameof(ARefusedUpgradesCardStaysClosedOnceClosed), () =>
+        {
+            CloseTheTutorial();
+            var burger = CardDatabase.GetCardByIdentificationName("Resto_Burger");
+            CardInventory.Instance.AddCard(new OwnedCard(burger, 1));
+            OpenServices().Single(c => c.entity == burger).UI_ButtonTapped();
+            EngineLoop.RunFrames(10);
+            var info = ViewManager.Instance.GetActiveView<ParkEntityInfoView>(ViewEnum.ParkEntityInfoView);
+            info.UI_UpgradeButtonClick();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(1, burger.ownedCard.Level);
+            ViewManager.Instance.GetActiveView<GameDialogView>(ViewEnum.Views_PopUpYesNoView).CloseDialog();   // the shop's offer declined
+            EngineLoop.RunFrames(10);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView));
+            info.UI_CloseButtonClick();
+            EngineLoop.RunFrames(120);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView));
+        });
+
         // J40: at the trading fair (level 2), twenty commons of a card are traded from its big card's trade button for two
         // of the rare of the fair's draw that the popup shows, for four hearts, the popup's + pressed by a finger for the
         // second; its ceremony tapped through, a second trade with no hearts left is refused by the popup's button, which
