@@ -49,5 +49,29 @@ namespace Game.Tests.Economy
                 Assert.DoesNotContain("[Unity exception]", errors.ToString());
             });
         }
+
+        // A campaign that ended while the player was away still boosts the earnings of its time, as the entrance and the
+        // shops reckon them from their last collect: 120 of the 240 minutes at the paid rate (+0.25).
+        [Fact]
+        public void ACampaignThatEndedWhileAwayStillBoostsTheEarningsOfItsTime()
+        {
+            InThePark.Run(nameof(ACampaignThatEndedWhileAwayStillBoostsTheEarningsOfItsTime), () =>
+            {
+                LevelUp(PlayerLevel.GetXpNeeded(0));
+                Wallet.Instance.AddHardCurrency(10);
+                ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).GetComponentInChildren<MarketingCampaignButton>().UI_OpenMarketingCampaigns();
+                EngineLoop.RunFrames(10);
+                ViewManager.Instance.GetActiveView<MarketingCampaignsView>(ViewEnum.MarketingCampaignsView).UI_PaidCampaign();
+                EngineLoop.RunFrames(10);
+                DateTime start = MarketingCampaignsManager.Instance.MarketingCampaignStartDateTime.Value;
+
+                TimeManager.Instance.ForceDateTime(start.AddMinutes(240));
+                EngineLoop.RunFrames(60);
+                Assert.Equal(MarketingCampaignState.None, MarketingCampaignsManager.Instance.CurrentMarketingState);
+                MarketingCampaignsManager.Instance.GetBoostedCashFlow(start, 100f, out float regular, out float boosted, out float boostedShare, out TimeSpan? passed);
+                Assert.Equal(0.5f, boostedShare, 2);
+                Assert.Equal(125f, boosted, 1);
+            });
+        }
     }
 }
