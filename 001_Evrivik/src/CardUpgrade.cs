@@ -193,60 +193,60 @@ public class CardUpgrade : MonoBehaviour
 		List<float> endStatRight = new List<float>();
 		for (int l = 0; l < statListContentRight.transform.childCount; l++)
 		{
-			StatItem component = statListContentRight.transform.GetChild(l).GetComponent<StatItem>();
-			if (component.isDayHour)
+			StatItem statItem = statListContentRight.transform.GetChild(l).GetComponent<StatItem>();
+			if (statItem.isDayHour)
 			{
 				// For day/hour stats the start value is the gap between the rounded next and
 				// current minutes. For example, fvalue 90.4 and fnextValue 120 give a start of 30
 				// and an end of 120.
-				TimeSpan timeSpan = TimeSpan.FromMinutes(Mathf.RoundToInt(component.fnextValue) - Mathf.RoundToInt(component.fvalue));
-				startStatRight.Add(Mathf.Round((float)timeSpan.TotalMinutes));
-				TimeSpan timeSpan2 = TimeSpan.FromMinutes(Mathf.RoundToInt(component.fnextValue));
-				endStatRight.Add(Mathf.Round((float)timeSpan2.TotalMinutes));
+				TimeSpan startSpan = TimeSpan.FromMinutes(Mathf.RoundToInt(statItem.fnextValue) - Mathf.RoundToInt(statItem.fvalue));
+				startStatRight.Add(Mathf.Round((float)startSpan.TotalMinutes));
+				TimeSpan endSpan = TimeSpan.FromMinutes(Mathf.RoundToInt(statItem.fnextValue));
+				endStatRight.Add(Mathf.Round((float)endSpan.TotalMinutes));
 			}
 			else
 			{
-				startStatRight.Add(component.fvalue);
-				endStatRight.Add(component.fnextValue);
+				startStatRight.Add(statItem.fvalue);
+				endStatRight.Add(statItem.fnextValue);
 			}
 			// Hidden so each stat can pop in during its own step.
-			component.gameObject.SetActive(false);
+			statItem.gameObject.SetActive(false);
 		}
 		// Progression -1 sets the initial state. Mathf.Lerp clamps t, so amount, level and placing
 		// show their start values. LerpStat ignores negative progression, so the stats stay
 		// hidden. The level reveal cannot fire because prevlerpLevel is still -1.
-		float num = -1f;
-		LerpAmount(startAmountValue, endAmountValue, startNextTotalAmountValue, endNextTotalAmountValue, num);
-		LerpLevel(startLevel, endLevel, num);
+		float progression = -1f;
+		LerpAmount(startAmountValue, endAmountValue, startNextTotalAmountValue, endNextTotalAmountValue, progression);
+		LerpLevel(startLevel, endLevel, progression);
 		for (int m = 0; m < statListContentRight.transform.childCount; m++)
 		{
-			StatItem component2 = statListContentRight.transform.GetChild(m).GetComponent<StatItem>();
-			LerpStat(component2, startStatRight[m], endStatRight[m], num);
+			StatItem statItem = statListContentRight.transform.GetChild(m).GetComponent<StatItem>();
+			LerpStat(statItem, startStatRight[m], endStatRight[m], progression);
 		}
-		LerpPlacing(startPlacingLimitation, endPlacingLimitation, num);
-		LerpXp(num);
+		LerpPlacing(startPlacingLimitation, endPlacingLimitation, progression);
+		LerpXp(progression);
 		yield return null;
 		// Any tap from here on skips ahead.
 		waitForClickCallback = true;
 		float startTime = Time.time;
 		float stepLength = 1f;
-		num = 0f;
-		while (num < 1f && waitForClickCallback)
+		progression = 0f;
+		while (progression < 1f && waitForClickCallback)
 		{
-			LerpAmount(startAmountValue, endAmountValue, startNextTotalAmountValue, endNextTotalAmountValue, num);
+			LerpAmount(startAmountValue, endAmountValue, startNextTotalAmountValue, endNextTotalAmountValue, progression);
 			yield return null;
-			num = (Time.time - startTime) / stepLength;
+			progression = (Time.time - startTime) / stepLength;
 		}
 		// Without this final call, a skip could leave the amount at a partial value.
 		LerpAmount(startAmountValue, endAmountValue, startNextTotalAmountValue, endNextTotalAmountValue, 1f);
 		startTime = Time.time;
 		stepLength = 1f;
-		num = 0f;
-		while (num < 1f && waitForClickCallback)
+		progression = 0f;
+		while (progression < 1f && waitForClickCallback)
 		{
-			LerpLevel(startLevel, endLevel, num);
+			LerpLevel(startLevel, endLevel, progression);
 			yield return StartCoroutine(WaitForClickCallback());
-			num = (Time.time - startTime) / stepLength;
+			progression = (Time.time - startTime) / stepLength;
 		}
 		LerpLevel(startLevel, endLevel, 1f);
 		int j = 0;
@@ -254,21 +254,21 @@ public class CardUpgrade : MonoBehaviour
 		{
 			StatItem statItem = statListContentRight.transform.GetChild(j).GetComponent<StatItem>();
 			stepLength = 0.5f;
-			num = 0f;
+			progression = 0f;
 			// A stat that changes starts at -1. startTime then sits one second in the future, so
 			// after the pop-in the value holds at its start for 1s, then runs over 0.3s. A stat
 			// that does not change takes 0.5s from the start of the step.
 			if (startStatRight[j] != endStatRight[j])
 			{
 				stepLength = 0.3f;
-				num = -1f;
+				progression = -1f;
 			}
-			startTime = Time.time - num;
-			while (num < 1f && waitForClickCallback)
+			startTime = Time.time - progression;
+			while (progression < 1f && waitForClickCallback)
 			{
-				LerpStat(statItem, startStatRight[j], endStatRight[j], num);
+				LerpStat(statItem, startStatRight[j], endStatRight[j], progression);
 				yield return StartCoroutine(WaitForClickCallback());
-				num = Mathf.Clamp((Time.time - startTime) / stepLength, 0f, 1f);
+				progression = Mathf.Clamp((Time.time - startTime) / stepLength, 0f, 1f);
 			}
 			LerpStat(statItem, startStatRight[j], endStatRight[j], 1f);
 		}
@@ -277,12 +277,12 @@ public class CardUpgrade : MonoBehaviour
 		{
 			startTime = Time.time;
 			stepLength = 0.5f;
-			num = 0f;
-			while (num < 1f && waitForClickCallback)
+			progression = 0f;
+			while (progression < 1f && waitForClickCallback)
 			{
-				LerpPlacing(startPlacingLimitation, endPlacingLimitation, num);
+				LerpPlacing(startPlacingLimitation, endPlacingLimitation, progression);
 				yield return StartCoroutine(WaitForClickCallback());
-				num = (Time.time - startTime) / stepLength;
+				progression = (Time.time - startTime) / stepLength;
 			}
 			LerpPlacing(startPlacingLimitation, endPlacingLimitation, 1f);
 		}
@@ -290,26 +290,26 @@ public class CardUpgrade : MonoBehaviour
 		{
 			startTime = Time.time;
 			stepLength = 0.5f;
-			num = 0f;
-			while (num < 1f && waitForClickCallback)
+			progression = 0f;
+			while (progression < 1f && waitForClickCallback)
 			{
-				LerpXp(num);
+				LerpXp(progression);
 				yield return StartCoroutine(WaitForClickCallback());
-				num = (Time.time - startTime) / stepLength;
+				progression = (Time.time - startTime) / stepLength;
 			}
 			LerpXp(1f);
 		}
 		// Turned off so the bar's colour and scale feedback does not keep running after the
 		// animation.
-		ColorSwapper[] componentsInChildren = bar.GetComponentsInChildren<ColorSwapper>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		ColorSwapper[] colorSwappers = bar.GetComponentsInChildren<ColorSwapper>();
+		for (int i = 0; i < colorSwappers.Length; i++)
 		{
-			componentsInChildren[i].enabled = false;
+			colorSwappers[i].enabled = false;
 		}
-		ScaleFeedback[] componentsInChildren2 = bar.GetComponentsInChildren<ScaleFeedback>();
-		for (int i = 0; i < componentsInChildren2.Length; i++)
+		ScaleFeedback[] scaleFeedbacks = bar.GetComponentsInChildren<ScaleFeedback>();
+		for (int i = 0; i < scaleFeedbacks.Length; i++)
 		{
-			componentsInChildren2[i].enabled = false;
+			scaleFeedbacks[i].enabled = false;
 		}
 		OwnedCard.CardUpgradedEventCommandStruct data = default(OwnedCard.CardUpgradedEventCommandStruct);
 		data.cardData = card;
@@ -324,51 +324,51 @@ public class CardUpgrade : MonoBehaviour
 	/// </summary>
 	private void LerpAmount(float startAmountValue, float endAmountValue, float startNextTotalAmountValue, float endNextTotalAmountValue, float progression)
 	{
-		float num = Mathf.Lerp(startAmountValue, endAmountValue, progression);
-		float num2 = Mathf.Lerp(startNextTotalAmountValue, endNextTotalAmountValue, progression);
-		int num3 = Mathf.RoundToInt(num);
-		int num4 = Mathf.RoundToInt(num2);
-		upgradeCardUI.SetAmountText(num3, num4, false);
+		float amount = Mathf.Lerp(startAmountValue, endAmountValue, progression);
+		float nextTotalAmount = Mathf.Lerp(startNextTotalAmountValue, endNextTotalAmountValue, progression);
+		int roundedAmount = Mathf.RoundToInt(amount);
+		int roundedNextTotalAmount = Mathf.RoundToInt(nextTotalAmount);
+		upgradeCardUI.SetAmountText(roundedAmount, roundedNextTotalAmount, false);
 		// Set from the unrounded values, so the bar moves smoothly between whole numbers.
-		bar.size = num / num2;
-		if ((num3 != prevLerpAmount || num4 != prevLerpNextTotalAmount) && progression < 1f)
+		bar.size = amount / nextTotalAmount;
+		if ((roundedAmount != prevLerpAmount || roundedNextTotalAmount != prevLerpNextTotalAmount) && progression < 1f)
 		{
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.NumberIncrement, 1f);
 		}
-		prevLerpAmount = num3;
-		prevLerpNextTotalAmount = num4;
+		prevLerpAmount = roundedAmount;
+		prevLerpNextTotalAmount = roundedNextTotalAmount;
 	}
 
 	private void LerpLevel(float startLevel, float endLevel, float progression)
 	{
-		int num = Mathf.RoundToInt(Mathf.Lerp(startLevel, endLevel, progression));
+		int level = Mathf.RoundToInt(Mathf.Lerp(startLevel, endLevel, progression));
 		if (SystemManager.IsPlayingMainPark())
 		{
-			if (card.IsMaxLevel() && card.Level == num)
+			if (card.IsMaxLevel() && card.Level == level)
 			{
-				levelText.text = string.Format(Localization.Instance.GetLocalizedString("card__level_max"), num);
+				levelText.text = string.Format(Localization.Instance.GetLocalizedString("card__level_max"), level);
 				levelText.color = yellowFontColor;
-				Outline component = levelText.GetComponent<Outline>();
-				if ((bool)component)
+				Outline outline = levelText.GetComponent<Outline>();
+				if ((bool)outline)
 				{
-					component.enabled = true;
+					outline.enabled = true;
 				}
 			}
 			else
 			{
-				levelText.text = string.Format(Localization.Instance.GetLocalizedString("card__level"), num);
+				levelText.text = string.Format(Localization.Instance.GetLocalizedString("card__level"), level);
 				levelText.color = blueFontColor;
-				Outline component2 = levelText.GetComponent<Outline>();
-				if ((bool)component2)
+				Outline outline = levelText.GetComponent<Outline>();
+				if ((bool)outline)
 				{
-					component2.enabled = false;
+					outline.enabled = false;
 				}
 			}
 		}
 		else if (SystemManager.IsPlayingWaterPark())
 		{
-			levelTextWP.text = num.ToString();
-			if (card.IsMaxLevel() && card.Level == num)
+			levelTextWP.text = level.ToString();
+			if (card.IsMaxLevel() && card.Level == level)
 			{
 				levelTextWP.color = yellowFontColor;
 			}
@@ -379,8 +379,8 @@ public class CardUpgrade : MonoBehaviour
 		}
 		else if (SystemManager.IsPlayingScenario())
 		{
-			levelTextScenario.text = num.ToString();
-			if (card.IsMaxLevel() && card.Level == num)
+			levelTextScenario.text = level.ToString();
+			if (card.IsMaxLevel() && card.Level == level)
 			{
 				levelTextScenario.color = yellowFontColor;
 			}
@@ -391,7 +391,7 @@ public class CardUpgrade : MonoBehaviour
 		}
 		// The reveal fires on the first change of the rounded level, but not on the first call.
 		// The -1 sentinel makes the difference.
-		if (num != prevlerpLevel && prevlerpLevel != -1 && !levelReveal.activeSelf)
+		if (level != prevlerpLevel && prevlerpLevel != -1 && !levelReveal.activeSelf)
 		{
 			if (SystemManager.IsPlayingMainPark())
 			{
@@ -403,7 +403,7 @@ public class CardUpgrade : MonoBehaviour
 			}
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.Opening, 1f);
 		}
-		prevlerpLevel = num;
+		prevlerpLevel = level;
 	}
 
 	/// <summary>
@@ -414,7 +414,7 @@ public class CardUpgrade : MonoBehaviour
 	{
 		if (progression >= 0f)
 		{
-			float num;
+			float statValue;
 			if (!statListItem.gameObject.activeSelf && progression < 1f)
 			{
 				statListItem.gameObject.SetActive(true);
@@ -423,8 +423,8 @@ public class CardUpgrade : MonoBehaviour
 				{
 					SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.StatsPopIn, 1f);
 				}
-				num = Mathf.Lerp(startStatRight, endStatRight, 0f);
-				statListItem.fvalue = num;
+				statValue = Mathf.Lerp(startStatRight, endStatRight, 0f);
+				statListItem.fvalue = statValue;
 				statListItem.Refresh(true);
 				return;
 			}
@@ -433,34 +433,34 @@ public class CardUpgrade : MonoBehaviour
 				statListItem.gameObject.SetActive(true);
 				statListItem.GetComponent<Animator>().Play("anim_statItem_Entry");
 			}
-			num = Mathf.Lerp(startStatRight, endStatRight, progression);
-			statListItem.fvalue = num;
+			statValue = Mathf.Lerp(startStatRight, endStatRight, progression);
+			statListItem.fvalue = statValue;
 			statListItem.Refresh(true);
-			bool flag = false;
+			bool roundedValueChanged = false;
 			if (statListItem.isDayHour)
 			{
-				TimeSpan timeSpan = TimeSpan.FromMinutes(Mathf.RoundToInt(num));
+				TimeSpan valueSpan = TimeSpan.FromMinutes(Mathf.RoundToInt(statValue));
 				// prevlerpStat is shared by all stat items, so the first tick of a new stat
 				// compares against the last value of the previous one.
-				TimeSpan timeSpan2 = TimeSpan.FromMinutes(Mathf.RoundToInt(prevlerpStat));
-				if (Mathf.RoundToInt((float)timeSpan.TotalHours * 60f) != Mathf.RoundToInt((float)timeSpan2.TotalHours * 60f))
+				TimeSpan prevSpan = TimeSpan.FromMinutes(Mathf.RoundToInt(prevlerpStat));
+				if (Mathf.RoundToInt((float)valueSpan.TotalHours * 60f) != Mathf.RoundToInt((float)prevSpan.TotalHours * 60f))
 				{
-					flag = true;
+					roundedValueChanged = true;
 				}
 			}
-			else if (Mathf.RoundToInt(num) != Mathf.RoundToInt(prevlerpStat))
+			else if (Mathf.RoundToInt(statValue) != Mathf.RoundToInt(prevlerpStat))
 			{
-				flag = true;
+				roundedValueChanged = true;
 			}
 			// The sound plays only strictly inside (0, 1), and never before prevlerpStat has been
 			// set once.
-			if (flag && progression > 0f && progression < 1f)
+			if (roundedValueChanged && progression > 0f && progression < 1f)
 			{
 				if (prevlerpStat != -1f)
 				{
 					SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.NumberIncrement, 1f);
 				}
-				prevlerpStat = num;
+				prevlerpStat = statValue;
 			}
 		}
 	}
@@ -469,12 +469,12 @@ public class CardUpgrade : MonoBehaviour
 	{
 		if (startPlacingLimitation != endPlacingLimitation)
 		{
-			int num = Mathf.RoundToInt(Mathf.Lerp(startPlacingLimitation, endPlacingLimitation, progression));
-			int num2 = num;
+			int limit = Mathf.RoundToInt(Mathf.Lerp(startPlacingLimitation, endPlacingLimitation, progression));
+			int shownLimit = limit;
 			int placingNumber = upgradeCardUI.GetPlacingNumber();
-			placing.text = placingNumber + "\n" + num2;
+			placing.text = placingNumber + "\n" + shownLimit;
 			// Red when the current number placed already meets or exceeds the limit being shown.
-			if (placingNumber >= num2)
+			if (placingNumber >= shownLimit)
 			{
 				placing.color = new Color(1f, 0.27f, 0.27f);
 			}
@@ -482,7 +482,7 @@ public class CardUpgrade : MonoBehaviour
 			{
 				placing.color = Color.white;
 			}
-			if (num != prevlerpPlacing && prevlerpPlacing != -1 && !placementReveal.activeSelf)
+			if (limit != prevlerpPlacing && prevlerpPlacing != -1 && !placementReveal.activeSelf)
 			{
 				placementReveal.SetActive(true);
 				if (progression < 1f)
@@ -490,13 +490,13 @@ public class CardUpgrade : MonoBehaviour
 					SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.StatsPopIn, 1f);
 				}
 			}
-			prevlerpPlacing = num;
+			prevlerpPlacing = limit;
 			// The "+N" badge shrinks to 0 as the limit rises. From 2 to 4, progression 0.5 shows a
 			// limit of 3 and "+1". At 1 the badge hides.
-			int num3 = Mathf.RoundToInt(Mathf.Lerp(endPlacingLimitation - startPlacingLimitation, 0f, progression));
-			if (num3 != 0)
+			int remainingIncrease = Mathf.RoundToInt(Mathf.Lerp(endPlacingLimitation - startPlacingLimitation, 0f, progression));
+			if (remainingIncrease != 0)
 			{
-				placingAdd.text = string.Format("{0}{1}", (num3 > 0) ? "+" : string.Empty, Localization.Instance.StringFormatGameCurrency(num3, false));
+				placingAdd.text = string.Format("{0}{1}", (remainingIncrease > 0) ? "+" : string.Empty, Localization.Instance.StringFormatGameCurrency(remainingIncrease, false));
 				placingAdd.enabled = true;
 				placingAddBack.enabled = true;
 			}
