@@ -470,11 +470,10 @@ public class CardUpgrade : MonoBehaviour
 		if (startPlacingLimitation != endPlacingLimitation)
 		{
 			int limit = Mathf.RoundToInt(Mathf.Lerp(startPlacingLimitation, endPlacingLimitation, progression));
-			int shownLimit = limit;
 			int placingNumber = upgradeCardUI.GetPlacingNumber();
-			placing.text = placingNumber + "\n" + shownLimit;
+			placing.text = placingNumber + "\n" + limit;
 			// Red when the current number placed already meets or exceeds the limit being shown.
-			if (placingNumber >= shownLimit)
+			if (placingNumber >= limit)
 			{
 				placing.color = new Color(1f, 0.27f, 0.27f);
 			}
