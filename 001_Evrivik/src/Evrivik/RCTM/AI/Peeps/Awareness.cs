@@ -48,14 +48,14 @@ namespace Evrivik.RCTM.AI.Peeps
                 return entity.GetEntrance();
             }
             WorldBlock result = null;
-            int num = int.MaxValue;
+            int nearestSqrDistance = int.MaxValue;
             foreach (WorldBlock node in world.GetPathFindingBlocksAsList())
             {
                 int sqrDistance = node.GetSqrDistance(world[entity.PositionInGrid.x, entity.PositionInGrid.y]);
-                if (sqrDistance < num)
+                if (sqrDistance < nearestSqrDistance)
                 {
                     result = node;
-                    num = sqrDistance;
+                    nearestSqrDistance = sqrDistance;
                 }
             }
             return result;
@@ -64,7 +64,7 @@ namespace Evrivik.RCTM.AI.Peeps
         public List<ParkEntity> GetEntitiesForTypes(ref CardTypeEnum[] types)
         {
             WorldBlock currentBlock = GetCurrentBlock();
-            List<ParkEntity> list = new List<ParkEntity>();
+            List<ParkEntity> entities = new List<ParkEntity>();
             for (int i = 0; i < types.Length; i++)
             {
                 CardTypeEnum cardTypeEnum = types[i];
@@ -73,7 +73,7 @@ namespace Evrivik.RCTM.AI.Peeps
                 if (cardTypeEnum != CardTypeEnum.Prop && cardTypeEnum != CardTypeEnum.Station)
                 {
                     List<ParkEntity> listEntitiesInSightByType;
-                    // On a missing key TryGetValue leaves the list null, which the next check
+                    // On a missing key TryGetValue leaves the entities null, which the next check
                     // skips.
                     currentBlock.entitiesInSightByType.TryGetValue(cardTypeEnum, out listEntitiesInSightByType);
                     if (listEntitiesInSightByType != null && listEntitiesInSightByType.Count > 0)
@@ -85,14 +85,14 @@ namespace Evrivik.RCTM.AI.Peeps
                                 // A type listed twice in types adds its entities twice.
                                 if (cardTypeEnum != CardTypeEnum.Utilities || (listEntitiesInSightByType[j].parkEntityData as BathroomData) != null)
                                 {
-                                    list.Add(listEntitiesInSightByType[j]);
+                                    entities.Add(listEntitiesInSightByType[j]);
                                 }
                             }
                         }
                     }
                 }
             }
-            return list;
+            return entities;
         }
 
         /// <summary>
@@ -102,67 +102,67 @@ namespace Evrivik.RCTM.AI.Peeps
         /// </summary>
         public ParkEntity[] GetBestLevelEntities(List<ParkEntity> list)
         {
-            ParkEntity[] array = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), list.Count)];
-            for (int i = 0; i < array.Length; i++)
+            ParkEntity[] chosen = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), list.Count)];
+            for (int i = 0; i < chosen.Length; i++)
             {
-                array[i] = null;
+                chosen[i] = null;
             }
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < chosen.Length; j++)
             {
-                int num = int.MinValue;
-                List<ParkEntity> list2 = new List<ParkEntity>();
+                int highestLevel = int.MinValue;
+                List<ParkEntity> candidates = new List<ParkEntity>();
                 for (int k = 0; k < list.Count; k++)
                 {
-                    if (System.Array.Find(array, (ParkEntity entity) => entity == list[k]) == null)
+                    if (System.Array.Find(chosen, (ParkEntity entity) => entity == list[k]) == null)
                     {
-                        if (list[k].Level > num)
+                        if (list[k].Level > highestLevel)
                         {
-                            list2.Clear();
-                            list2.Add(list[k]);
-                            num = list[k].Level;
+                            candidates.Clear();
+                            candidates.Add(list[k]);
+                            highestLevel = list[k].Level;
                         }
-                        else if (list[k].Level == num)
+                        else if (list[k].Level == highestLevel)
                         {
-                            list2.Add(list[k]);
+                            candidates.Add(list[k]);
                         }
                     }
                 }
-                array[j] = list2[RandomNumberGenerator.Instance.Range(0, list2.Count)];
+                chosen[j] = candidates[RandomNumberGenerator.Instance.Range(0, candidates.Count)];
             }
-            return array;
+            return chosen;
         }
 
         public ParkEntity[] GetIntensityCompatibleEntities(List<ParkEntity> list)
         {
             PeepCategory.RidePreference ridePreference = actor.Profile.peepCategory.ridePreference;
-            List<ParkEntity> list2 = new List<ParkEntity>();
+            List<ParkEntity> compatibleEntities = new List<ParkEntity>();
             for (int i = 0; i < list.Count; i++)
             {
-                int num = 0;
+                int intensity = 0;
                 // && binds tighter than ||, so coasters qualify without the ride intensity call.
                 // Rides count only when that call returns true.
-                if ((list[i].parkEntityData as RideData) != null && ((RideData)list[i].parkEntityData).Intensity(list[i].Level, out num) || list[i].parkEntityData as BaseCoasterData != null)
+                if ((list[i].parkEntityData as RideData) != null && ((RideData)list[i].parkEntityData).Intensity(list[i].Level, out intensity) || list[i].parkEntityData as BaseCoasterData != null)
                 {
                     if (list[i].parkEntityData as BaseCoasterData != null)
                     {
-                        num = ((BaseCoasterData)list[i].parkEntityData).Intensity;
+                        intensity = ((BaseCoasterData)list[i].parkEntityData).Intensity;
                     }
-                    if (SimulationParameters.IsPreferredIntensity(num, ridePreference))
+                    if (SimulationParameters.IsPreferredIntensity(intensity, ridePreference))
                     {
-                        list2.Add(list[i]);
+                        compatibleEntities.Add(list[i]);
                     }
                 }
             }
             // Slots are drawn with replacement, so an entity can repeat. No match returns null,
-            // not an empty array.
-            if (list2.Count > 0)
+            // not an empty chosen.
+            if (compatibleEntities.Count > 0)
             {
-                ParkEntity[] array = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), list2.Count)];
-                for (int j = 0; j < array.Length; j++)
+                ParkEntity[] chosen = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), compatibleEntities.Count)];
+                for (int j = 0; j < chosen.Length; j++)
                 {
-                    array[j] = list2[RandomNumberGenerator.Instance.Range(0, list2.Count)];
+                    chosen[j] = compatibleEntities[RandomNumberGenerator.Instance.Range(0, compatibleEntities.Count)];
                 }
-                return array;
+                return chosen;
             }
             return null;
         }
@@ -174,43 +174,43 @@ namespace Evrivik.RCTM.AI.Peeps
         /// </summary>
         public ParkEntity[] GetBestPriceEntities(List<ParkEntity> list)
         {
-            ParkEntity[] array = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), list.Count)];
-            for (int i = 0; i < array.Length; i++)
+            ParkEntity[] chosen = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), list.Count)];
+            for (int i = 0; i < chosen.Length; i++)
             {
-                array[i] = null;
+                chosen[i] = null;
             }
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < chosen.Length; j++)
             {
-                float num = float.MinValue;
-                List<ParkEntity> list2 = new List<ParkEntity>();
+                float highestPriceDifference = float.MinValue;
+                List<ParkEntity> candidates = new List<ParkEntity>();
                 for (int k = 0; k < list.Count; k++)
                 {
                     CollectableBrick brick = list[k].construction.GetBrick<CollectableBrick>();
                     if (brick != null)
                     {
                         float priceDifference = brick.GetPriceDifference();
-                        if (System.Array.Find(array, (ParkEntity entity) => entity == list[k]) == null)
+                        if (System.Array.Find(chosen, (ParkEntity entity) => entity == list[k]) == null)
                         {
-                            if (priceDifference > num)
+                            if (priceDifference > highestPriceDifference)
                             {
-                                list2.Clear();
-                                list2.Add(list[k]);
-                                num = priceDifference;
+                                candidates.Clear();
+                                candidates.Add(list[k]);
+                                highestPriceDifference = priceDifference;
                             }
-                            else if (priceDifference == num)
+                            else if (priceDifference == highestPriceDifference)
                             {
-                                list2.Add(list[k]);
+                                candidates.Add(list[k]);
                             }
                         }
                     }
                     else
                     {
-                        list2.Add(list[k]);
+                        candidates.Add(list[k]);
                     }
                 }
-                array[j] = list2[RandomNumberGenerator.Instance.Range(0, list2.Count)];
+                chosen[j] = candidates[RandomNumberGenerator.Instance.Range(0, candidates.Count)];
             }
-            return array;
+            return chosen;
         }
 
         public void Dispose()
