@@ -288,12 +288,12 @@ namespace Evrivik.RCTM.Scenario
 
 		private void ResetGoalCriteria()
 		{
-			foreach (ScenarioGoal item in listOfScenarioGoal)
+			foreach (ScenarioGoal scenarioGoal in listOfScenarioGoal)
 			{
-				item.goalStatus = ScenarioGoalStatus.InProgress;
-				foreach (GoalCriteria listOfGoalCriterion in item.listOfGoalCriteria)
+				scenarioGoal.goalStatus = ScenarioGoalStatus.InProgress;
+				foreach (GoalCriteria goalCriteria in scenarioGoal.listOfGoalCriteria)
 				{
-					listOfGoalCriterion.goalProgress = 0;
+					goalCriteria.goalProgress = 0;
 				}
 			}
 		}
@@ -303,49 +303,49 @@ namespace Evrivik.RCTM.Scenario
 			// With three tiers this allocates four lists: indices 0 to 2 for tiers, 3 for
 			// completion.
 			listOfScenarioRewards = new List<Reward>[listOfScenarioGoal.Count + 1];
-			int num = 0;
-			while (num < listOfScenarioGoal.Count)
+			int slot = 0;
+			while (slot < listOfScenarioGoal.Count)
 			{
-				string[] array;
-				switch (num)
+				string[] rewardIDs;
+				switch (slot)
 				{
 				case 0:
-					array = scenarioData.rewardGoal1;
+					rewardIDs = scenarioData.rewardGoal1;
 					break;
 				case 1:
-					array = scenarioData.rewardGoal2;
+					rewardIDs = scenarioData.rewardGoal2;
 					break;
 				// Any tier beyond the second takes tier 3 rewards.
 				default:
-					array = scenarioData.rewardGoal3;
+					rewardIDs = scenarioData.rewardGoal3;
 					break;
 				}
-				listOfScenarioRewards[num] = new List<Reward>();
-				for (int i = 0; i < array.Length; i++)
+				listOfScenarioRewards[slot] = new List<Reward>();
+				for (int i = 0; i < rewardIDs.Length; i++)
 				{
-					RewardData rewardDataByID = RewardDatabase.GetRewardDataByID(array[i]);
-					Reward item = default(Reward);
-					item.rewardID = rewardDataByID.rewardID;
-					item.type = rewardDataByID.type;
-					item.value = rewardDataByID.value;
-					item.card = rewardDataByID.card;
-					listOfScenarioRewards[num].Add(item);
+					RewardData rewardData = RewardDatabase.GetRewardDataByID(rewardIDs[i]);
+					Reward reward = default(Reward);
+					reward.rewardID = rewardData.rewardID;
+					reward.type = rewardData.type;
+					reward.value = rewardData.value;
+					reward.card = rewardData.card;
+					listOfScenarioRewards[slot].Add(reward);
 				}
-				num++;
+				slot++;
 			}
 			// Last slot holds the completion reward, apart from the tier rewards.
-			num = listOfScenarioRewards.Length - 1;
-			listOfScenarioRewards[num] = new List<Reward>();
+			slot = listOfScenarioRewards.Length - 1;
+			listOfScenarioRewards[slot] = new List<Reward>();
 			int j = 0;
-			for (int num2 = scenarioData.completionReward.Length; j < num2; j++)
+			for (int completionRewardCount = scenarioData.completionReward.Length; j < completionRewardCount; j++)
 			{
-				RewardData rewardDataByID2 = RewardDatabase.GetRewardDataByID(scenarioData.completionReward[j]);
-				Reward item2 = default(Reward);
-				item2.rewardID = rewardDataByID2.rewardID;
-				item2.type = rewardDataByID2.type;
-				item2.value = rewardDataByID2.value;
-				item2.card = rewardDataByID2.card;
-				listOfScenarioRewards[num].Add(item2);
+				RewardData rewardData = RewardDatabase.GetRewardDataByID(scenarioData.completionReward[j]);
+				Reward reward = default(Reward);
+				reward.rewardID = rewardData.rewardID;
+				reward.type = rewardData.type;
+				reward.value = rewardData.value;
+				reward.card = rewardData.card;
+				listOfScenarioRewards[slot].Add(reward);
 			}
 		}
 
@@ -355,14 +355,14 @@ namespace Evrivik.RCTM.Scenario
 		/// </summary>
 		public void SetPreviousGoalStatus(int scenarioIndex)
 		{
-			int num = 0;
+			int claimedTierCount = 0;
 			if (Account.Instance.ScenarioResults.Count > scenarioIndex)
 			{
-				num = Account.Instance.ScenarioResults[scenarioIndex];
+				claimedTierCount = Account.Instance.ScenarioResults[scenarioIndex];
 			}
-			if (num > 0)
+			if (claimedTierCount > 0)
 			{
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < claimedTierCount; i++)
 				{
 					listOfScenarioGoal[i].goalStatus = ScenarioGoalStatus.Claimed;
 				}
@@ -427,12 +427,12 @@ namespace Evrivik.RCTM.Scenario
 						if (scenarioGoal.goalStatus == ScenarioGoalStatus.Completed)
 						{
 							TimeSpan? scenarioRemaningTime = ScenarioManager.Instance.ScenarioRemaningTime;
-							int num = 0;
+							int daysPast = 0;
 							if (scenarioRemaningTime.HasValue)
 							{
 								// Days already played, e.g. a 7-day scenario with 4.2 days left
 								// reports 7 - 5 = 2; 0 when there is no remaining time.
-								num = Duration - Mathf.CeilToInt((float)scenarioRemaningTime.Value.TotalDays);
+								daysPast = Duration - Mathf.CeilToInt((float)scenarioRemaningTime.Value.TotalDays);
 							}
 							// Sent once per tier, since a Completed tier is skipped on later
 							// passes.
@@ -452,7 +452,7 @@ namespace Evrivik.RCTM.Scenario
 								},
 								{
 									"scenarioGoalCompleteDaysPast",
-									num
+									daysPast
 								},
 								{
 									"scenarioGoalCompleteIsVIP",
@@ -574,34 +574,34 @@ namespace Evrivik.RCTM.Scenario
 		/// </summary>
 		protected bool CheckPeepSatisfactionCompleted(GoalCriteria goalCriteria)
 		{
-			bool flag = false;
+			bool completed = false;
 			if (mainHudView == null)
 			{
 				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
 			}
 			if (mainHudView != null)
 			{
-				int num = Mathf.FloorToInt(mainHudView.GetCurrentPeepSatisfactionValue());
-				if (goalCriteria.goal <= num)
+				int peepSatisfaction = Mathf.FloorToInt(mainHudView.GetCurrentPeepSatisfactionValue());
+				if (goalCriteria.goal <= peepSatisfaction)
 				{
-					flag = true;
+					completed = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != peepSatisfaction)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = peepSatisfaction;
 					SaveGoalData();
 				}
 			}
-			return flag;
+			return completed;
 		}
 
 		protected bool CheckRidesCountCompleted(GoalCriteria goalCriteria)
 		{
-			bool flag = false;
+			bool completed = false;
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allRides = ParkManager.currentPark.GetAllRides();
-				int num = 0;
+				int connectedRideCount = 0;
 				if (allRides != null)
 				{
 					for (int i = 0; i < allRides.Count; i++)
@@ -611,50 +611,50 @@ namespace Evrivik.RCTM.Scenario
 						// these goals.
 						if (parkEntity.ConnectedToEntrance)
 						{
-							num++;
+							connectedRideCount++;
 						}
 					}
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= connectedRideCount)
 				{
-					flag = true;
+					completed = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != connectedRideCount)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = connectedRideCount;
 					SaveGoalData();
 				}
 			}
-			return flag;
+			return completed;
 		}
 
 		protected bool CheckPropsCountCompleted(GoalCriteria goalCriteria)
 		{
-			bool flag = false;
+			bool completed = false;
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allDecorations = ParkManager.currentPark.GetAllDecorations();
-				int num = 0;
+				int decorationCount = 0;
 				if (allDecorations != null)
 				{
-					num = allDecorations.Count;
+					decorationCount = allDecorations.Count;
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= decorationCount)
 				{
-					flag = true;
+					completed = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != decorationCount)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = decorationCount;
 					SaveGoalData();
 				}
 			}
-			return flag;
+			return completed;
 		}
 
 		protected bool CheckPeepCountCompleted(GoalCriteria goalCriteria)
 		{
-			bool flag = false;
+			bool completed = false;
 			if (mainHudView == null)
 			{
 				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
@@ -664,7 +664,7 @@ namespace Evrivik.RCTM.Scenario
 				int currentPeepAmountValue = mainHudView.GetCurrentPeepAmountValue();
 				if (goalCriteria.goal <= currentPeepAmountValue)
 				{
-					flag = true;
+					completed = true;
 				}
 				if (goalCriteria.goalProgress != currentPeepAmountValue)
 				{
@@ -672,7 +672,7 @@ namespace Evrivik.RCTM.Scenario
 					SaveGoalData();
 				}
 			}
-			return flag;
+			return completed;
 		}
 
 		protected bool CheckRideSatisfactionCountCompleted(GoalCriteria goalCriteria)
@@ -681,7 +681,7 @@ namespace Evrivik.RCTM.Scenario
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allRides = ParkManager.currentPark.GetAllRides();
-				int num = 0;
+				int satisfiedRideCount = 0;
 				if (allRides != null)
 				{
 					for (int i = 0; i < allRides.Count; i++)
@@ -692,18 +692,18 @@ namespace Evrivik.RCTM.Scenario
 							BasicBrick brick = parkEntity.construction.GetBrick<BasicBrick>();
 							if (brick != null && goalCriteria.secondGoal <= brick.AvgSatisfaction)
 							{
-								num++;
+								satisfiedRideCount++;
 							}
 						}
 					}
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= satisfiedRideCount)
 				{
 					result = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != satisfiedRideCount)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = satisfiedRideCount;
 					SaveGoalData();
 				}
 			}
@@ -716,7 +716,7 @@ namespace Evrivik.RCTM.Scenario
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allRides = ParkManager.currentPark.GetAllRides();
-				int num = 0;
+				int decoratedRideCount = 0;
 				if (allRides != null)
 				{
 					for (int i = 0; i < allRides.Count; i++)
@@ -727,18 +727,18 @@ namespace Evrivik.RCTM.Scenario
 							DecoratedBrick brick = parkEntity.construction.GetBrick<DecoratedBrick>();
 							if (brick != null && goalCriteria.secondGoal <= brick.DecoValue)
 							{
-								num++;
+								decoratedRideCount++;
 							}
 						}
 					}
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= decoratedRideCount)
 				{
 					result = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != decoratedRideCount)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = decoratedRideCount;
 					SaveGoalData();
 				}
 			}
@@ -751,7 +751,7 @@ namespace Evrivik.RCTM.Scenario
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allRestos = ParkManager.currentPark.GetAllRestos();
-				int num = 0;
+				int satisfiedRestoCount = 0;
 				if (allRestos != null)
 				{
 					for (int i = 0; i < allRestos.Count; i++)
@@ -762,18 +762,18 @@ namespace Evrivik.RCTM.Scenario
 							BasicBrick brick = parkEntity.construction.GetBrick<BasicBrick>();
 							if (brick != null && goalCriteria.secondGoal <= brick.AvgSatisfaction)
 							{
-								num++;
+								satisfiedRestoCount++;
 							}
 						}
 					}
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= satisfiedRestoCount)
 				{
 					result = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != satisfiedRestoCount)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = satisfiedRestoCount;
 					SaveGoalData();
 				}
 			}
@@ -790,7 +790,7 @@ namespace Evrivik.RCTM.Scenario
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allCollectableEntities = ParkManager.currentPark.GetAllCollectableEntities();
-				float num = 0f;
+				float revenuePerHour = 0f;
 				if (allCollectableEntities != null)
 				{
 					for (int i = 0; i < allCollectableEntities.Count; i++)
@@ -801,7 +801,7 @@ namespace Evrivik.RCTM.Scenario
 							BasicBrick brick = parkEntity.construction.GetBrick<BasicBrick>();
 							if (brick != null)
 							{
-								num += brick.GetCashFlowWithModifiers();
+								revenuePerHour += brick.GetCashFlowWithModifiers();
 							}
 						}
 					}
@@ -809,15 +809,15 @@ namespace Evrivik.RCTM.Scenario
 				ParkEntrance parkEntrance = ParkManager.currentPark.GetParkEntrance();
 				if (parkEntrance != null)
 				{
-					num += (float)parkEntrance.GetHourlyRevenue();
+					revenuePerHour += (float)parkEntrance.GetHourlyRevenue();
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= revenuePerHour)
 				{
 					result = true;
 				}
-				if (goalCriteria.goalProgress != (int)num)
+				if (goalCriteria.goalProgress != (int)revenuePerHour)
 				{
-					goalCriteria.goalProgress = (int)num;
+					goalCriteria.goalProgress = (int)revenuePerHour;
 					SaveGoalData();
 				}
 			}
@@ -826,13 +826,13 @@ namespace Evrivik.RCTM.Scenario
 
 		protected bool CheckBuildingsCountCompleted(GoalCriteria goalCriteria)
 		{
-			bool flag = false;
+			bool completed = false;
 			if (ParkManager.currentPark != null)
 			{
 				int totalParkEntitiesAmount = ParkManager.currentPark.GetTotalParkEntitiesAmount();
 				if (goalCriteria.goal <= totalParkEntitiesAmount)
 				{
-					flag = true;
+					completed = true;
 				}
 				if (goalCriteria.goalProgress != totalParkEntitiesAmount)
 				{
@@ -840,17 +840,17 @@ namespace Evrivik.RCTM.Scenario
 					SaveGoalData();
 				}
 			}
-			return flag;
+			return completed;
 		}
 
 		protected bool CheckGatherCoinsCompleted(GoalCriteria goalCriteria)
 		{
-			bool flag = false;
+			bool completed = false;
 			if (coinsGatheredAmount >= 0)
 			{
 				if (goalCriteria.goal <= coinsGatheredAmount)
 				{
-					flag = true;
+					completed = true;
 				}
 				if (goalCriteria.goalProgress != coinsGatheredAmount)
 				{
@@ -858,7 +858,7 @@ namespace Evrivik.RCTM.Scenario
 					SaveGoalData();
 				}
 			}
-			return flag;
+			return completed;
 		}
 
 		/// <summary>
@@ -871,31 +871,31 @@ namespace Evrivik.RCTM.Scenario
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allRides = ParkManager.currentPark.GetAllRides();
-				int num = 0;
+				int averageDecoration = 0;
 				if (allRides != null)
 				{
 					int count = allRides.Count;
 					if (count > 0)
 					{
-						int num2 = 0;
+						int decorationTotal = 0;
 						for (int i = 0; i < allRides.Count; i++)
 						{
 							DecoratedBrick brick = allRides[i].construction.GetBrick<DecoratedBrick>();
 							if (brick != null)
 							{
-								num2 += brick.DecoValue;
+								decorationTotal += brick.DecoValue;
 							}
 						}
-						num = Mathf.FloorToInt((float)num2 / (float)count);
+						averageDecoration = Mathf.FloorToInt((float)decorationTotal / (float)count);
 					}
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= averageDecoration)
 				{
 					result = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != averageDecoration)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = averageDecoration;
 					SaveGoalData();
 				}
 			}
@@ -904,32 +904,32 @@ namespace Evrivik.RCTM.Scenario
 
 		protected bool CheckCompoundsCountCompleted(GoalCriteria goalCriteria)
 		{
-			bool flag = false;
+			bool completed = false;
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allDecorations = ParkManager.currentPark.GetAllDecorations();
-				int num = 0;
+				int compoundCount = 0;
 				if (allDecorations != null)
 				{
-					foreach (ParkEntity item in allDecorations)
+					foreach (ParkEntity decoration in allDecorations)
 					{
-						if (item.parkEntityData.subCategory == SubCategoryEnum.Compound)
+						if (decoration.parkEntityData.subCategory == SubCategoryEnum.Compound)
 						{
-							num++;
+							compoundCount++;
 						}
 					}
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= compoundCount)
 				{
-					flag = true;
+					completed = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != compoundCount)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = compoundCount;
 					SaveGoalData();
 				}
 			}
-			return flag;
+			return completed;
 		}
 
 		protected bool CheckRideLessNauseaCountCompleted(GoalCriteria goalCriteria)
@@ -938,7 +938,7 @@ namespace Evrivik.RCTM.Scenario
 			if (ParkManager.currentPark != null)
 			{
 				List<ParkEntity> allRides = ParkManager.currentPark.GetAllRides();
-				int num = 0;
+				int lowNauseaRideCount = 0;
 				if (allRides != null)
 				{
 					for (int i = 0; i < allRides.Count; i++)
@@ -946,23 +946,23 @@ namespace Evrivik.RCTM.Scenario
 						ParkEntity parkEntity = allRides[i];
 						if (parkEntity.ConnectedToEntrance)
 						{
-							int result2 = 0;
+							int nausea = 0;
 							// Rides whose nausea cannot be read are not counted; the threshold is
 							// strict, nausea below secondGoal.
-							if (parkEntity.Nausea(parkEntity.Level, out result2) && result2 < goalCriteria.secondGoal)
+							if (parkEntity.Nausea(parkEntity.Level, out nausea) && nausea < goalCriteria.secondGoal)
 							{
-								num++;
+								lowNauseaRideCount++;
 							}
 						}
 					}
 				}
-				if (goalCriteria.goal <= num)
+				if (goalCriteria.goal <= lowNauseaRideCount)
 				{
 					result = true;
 				}
-				if (goalCriteria.goalProgress != num)
+				if (goalCriteria.goalProgress != lowNauseaRideCount)
 				{
-					goalCriteria.goalProgress = num;
+					goalCriteria.goalProgress = lowNauseaRideCount;
 					SaveGoalData();
 				}
 			}
@@ -975,7 +975,7 @@ namespace Evrivik.RCTM.Scenario
 		/// </summary>
 		protected bool CheckFoodSatisfactionBelowCompleted(GoalCriteria goalCriteria)
 		{
-			bool flag = false;
+			bool completed = false;
 			if (mainHudView == null)
 			{
 				mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
@@ -985,7 +985,7 @@ namespace Evrivik.RCTM.Scenario
 				int previousPeepFood = mainHudView.GetPreviousPeepFood();
 				if (previousPeepFood <= goalCriteria.goal)
 				{
-					flag = true;
+					completed = true;
 				}
 				if (goalCriteria.goalProgress != previousPeepFood)
 				{
@@ -993,7 +993,7 @@ namespace Evrivik.RCTM.Scenario
 					SaveGoalData();
 				}
 			}
-			return flag;
+			return completed;
 		}
 	}
 }
