@@ -113,9 +113,9 @@ public class ParkHubScenarioView : MonoBehaviour
 		scenarioID = scenarioId;
 		isActiveScenario = Account.Instance.ActiveScenario == (ScenarioManager.ScenarioType)scenarioID;
 		bool isVIP = InAppPurchaseManager.Instance.isVIP;
-		ScenarioManager instance = ScenarioManager.Instance;
-		Localization instance2 = Localization.Instance;
-		Scenario scenario = instance.Scenarios[scenarioId];
+		ScenarioManager scenarioManager = ScenarioManager.Instance;
+		Localization localization = Localization.Instance;
+		Scenario scenario = scenarioManager.Scenarios[scenarioId];
 		// Each goal card i reads goal i and reward set i, so the scenario needs at least
 		// goalCards.Length goals and reward sets.
 		for (int index = 0; index < goalCards.Length; index++)
@@ -130,58 +130,58 @@ public class ParkHubScenarioView : MonoBehaviour
 				goalCards[index].PopAnim.Replay();
 			}
 		}
-		int num = 0;
+		int rewardValue = 0;
 		// The multiplier is set only for VIP and carries over between rewards; for example, 100 XP
 		// with a 1.5 bonus shows +150.
-		float num2 = 1f;
+		float vipBonus = 1f;
 		// The summary reward texts come from the last reward tier only.
-		int num3 = scenario.listOfScenarioRewards.Length - 1;
-		int num4 = 0;
-		int count = scenario.listOfScenarioRewards[num3].Count;
-		while (num4 < count)
+		int lastTier = scenario.listOfScenarioRewards.Length - 1;
+		int rewardIndex = 0;
+		int count = scenario.listOfScenarioRewards[lastTier].Count;
+		while (rewardIndex < count)
 		{
-			Scenario.Reward reward = scenario.listOfScenarioRewards[num3][num4];
-			num = reward.value;
+			Scenario.Reward reward = scenario.listOfScenarioRewards[lastTier][rewardIndex];
+			rewardValue = reward.value;
 			if (isVIP)
 			{
-				num2 = RewardDatabase.GetVIPRewardBonus(reward.type);
+				vipBonus = RewardDatabase.GetVIPRewardBonus(reward.type);
 			}
-			num = (int)((float)num * num2);
+			rewardValue = (int)((float)rewardValue * vipBonus);
 			if (reward.type == Evrivik.RCTM.GeneratedEnums.RewardTypeEnum.XP)
 			{
-				rewardXPText.text = string.Format(RewardFormat, instance2.StringFormatGameCurrency(num));
+				rewardXPText.text = string.Format(RewardFormat, localization.StringFormatGameCurrency(rewardValue));
 			}
 			else
 			{
-				rewardTicketText.text = string.Format(RewardFormat, instance2.StringFormatGameCurrency(num));
+				rewardTicketText.text = string.Format(RewardFormat, localization.StringFormatGameCurrency(rewardValue));
 			}
-			num4++;
+			rewardIndex++;
 		}
 		RefreshTimerLabel();
 		// Cancel and play only for the active, unfinished scenario; play is also shown when no
 		// scenario is active. A finished active one shows load and claim together.
-		bool flag = isActiveScenario && !ScenarioManager.Instance.IsCurrentScenarioCompleted();
-		deleteButton.gameObject.SetActive(flag);
-		playButton.gameObject.SetActive(Account.Instance.ActiveScenario == ScenarioManager.ScenarioType.None || flag);
+		bool isActiveUnfinished = isActiveScenario && !ScenarioManager.Instance.IsCurrentScenarioCompleted();
+		deleteButton.gameObject.SetActive(isActiveUnfinished);
+		playButton.gameObject.SetActive(Account.Instance.ActiveScenario == ScenarioManager.ScenarioType.None || isActiveUnfinished);
 		loadButton.gameObject.SetActive(isActiveScenario && ScenarioManager.Instance.IsCurrentScenarioCompleted());
 		claimButton.gameObject.SetActive(loadButton.gameObject.activeSelf);
 		if (playButton.gameObject.activeSelf)
 		{
 			if (isActiveScenario)
 			{
-				playButtonText.text = instance2.GetLocalizedString(view__scenario__details__continue_scenario);
+				playButtonText.text = localization.GetLocalizedString(view__scenario__details__continue_scenario);
 			}
 			else if (Account.Instance.ScenarioResults[scenarioId] < 0)
 			{
-				playButtonText.text = instance2.GetLocalizedString(view__scenario__details__open_scenario);
+				playButtonText.text = localization.GetLocalizedString(view__scenario__details__open_scenario);
 			}
 			else
 			{
-				playButtonText.text = instance2.GetLocalizedString(view__scenario__info__button_replay);
+				playButtonText.text = localization.GetLocalizedString(view__scenario__info__button_replay);
 			}
 		}
-		titleScenario.text = instance2.GetLocalizedString(scenario.LocNameID);
-		descriptionScenario.text = instance2.GetLocalizedString(scenario.LocDescID);
+		titleScenario.text = localization.GetLocalizedString(scenario.LocNameID);
+		descriptionScenario.text = localization.GetLocalizedString(scenario.LocDescID);
 	}
 
 	public void RefreshView()
@@ -212,30 +212,30 @@ public class ParkHubScenarioView : MonoBehaviour
 
 	public void UI_SelectNextScenario(bool isNext)
 	{
-		int num = 0;
+		int targetScenarioId = 0;
 		if (isNext)
 		{
-			num = scenarioID + 1;
+			targetScenarioId = scenarioID + 1;
 			// Wraps forward to 0 past the last unlocked or existing scenario.
-			if (num >= ScenarioManager.Instance.Scenarios.Count || num >= Account.Instance.UnlockedScenariosNumber)
+			if (targetScenarioId >= ScenarioManager.Instance.Scenarios.Count || targetScenarioId >= Account.Instance.UnlockedScenariosNumber)
 			{
-				num = 0;
+				targetScenarioId = 0;
 			}
 		}
 		else
 		{
-			num = scenarioID - 1;
-			if (num < 0)
+			targetScenarioId = scenarioID - 1;
+			if (targetScenarioId < 0)
 			{
 				// Wraps backward to the last unlocked scenario, capped to the scenario count.
-				num = Account.Instance.UnlockedScenariosNumber - 1;
-				if (num >= ScenarioManager.Instance.Scenarios.Count)
+				targetScenarioId = Account.Instance.UnlockedScenariosNumber - 1;
+				if (targetScenarioId >= ScenarioManager.Instance.Scenarios.Count)
 				{
-					num = ScenarioManager.Instance.Scenarios.Count - 1;
+					targetScenarioId = ScenarioManager.Instance.Scenarios.Count - 1;
 				}
 			}
 		}
-		ParkHubManager.Instance.OpenScenarioDetail(num);
+		ParkHubManager.Instance.OpenScenarioDetail(targetScenarioId);
 	}
 
 	public void UI_DeleteOnGoingScenario()
@@ -292,15 +292,15 @@ public class ParkHubScenarioView : MonoBehaviour
 					isWarningOn = true;
 					timerText.color = Color.red;
 				}
-				float num = 1f;
-				TimeSpan timeSpan = TimeSpan.FromSeconds(scenarioRemaningTime.Value.TotalSeconds);
+				float refreshDelay = 1f;
+				TimeSpan remainingTime = TimeSpan.FromSeconds(scenarioRemaningTime.Value.TotalSeconds);
 				// Same refresh rate as the banner: 30 s while an hour or more remains, otherwise 1
 				// s.
-				if (timeSpan.Days > 0 || timeSpan.Hours > 0)
+				if (remainingTime.Days > 0 || remainingTime.Hours > 0)
 				{
-					num = 30f;
+					refreshDelay = 30f;
 				}
-				nextTime = Time.time + num;
+				nextTime = Time.time + refreshDelay;
 			}
 			else
 			{
