@@ -56,14 +56,14 @@ public class BigCardUI : MainCardUI
 			int level = entityData.GetLevel();
 			// Index 0 is the placing limit. Passing -1 appears to mean the card's current level,
 			// and level + 1 the next one. For example, limits of 3 now and 5 next show "+2".
-			int num = GetPlacingLimitations(-1)[0];
-			int num2 = GetPlacingLimitations(level + 1)[0];
-			int num3 = num2 - num;
+			int currentLimit = GetPlacingLimitations(-1)[0];
+			int nextLimit = GetPlacingLimitations(level + 1)[0];
+			int limitIncrease = nextLimit - currentLimit;
 			// The label and its background are hidden when the next level does not change the
 			// limit.
-			if (num3 != 0)
+			if (limitIncrease != 0)
 			{
-				placingLimitationAddLabel.text = string.Format(zero_one, (num3 > 0) ? plus : string.Empty, Localization.Instance.StringFormatGameCurrency(num3, false));
+				placingLimitationAddLabel.text = string.Format(zero_one, (limitIncrease > 0) ? plus : string.Empty, Localization.Instance.StringFormatGameCurrency(limitIncrease, false));
 				placingLimitationAddLabel.enabled = true;
 				placingLimitationAddBack.enabled = true;
 			}
@@ -121,7 +121,7 @@ public class BigCardUI : MainCardUI
 	public void InitializeCoasterBlueprintBigCard(BaseCardData entityData, ParkEntity parkEntity, bool inBuildMenu)
 	{
 		BlueprintCoasterData blueprintCoasterData = entityData as BlueprintCoasterData;
-		bool flag = blueprintCoasterData.identificationName.Contains(BaseCardUI.string_Custom);
+		bool isCustom = blueprintCoasterData.identificationName.Contains(BaseCardUI.string_Custom);
 		entity = entityData;
 		this.parkEntity = parkEntity;
 		gauge.SetActive(value: false);
@@ -139,7 +139,7 @@ public class BigCardUI : MainCardUI
 		placingLimitationAddBack.transform.parent.gameObject.SetActive(value: false);
 		levelGroup.SetActive(value: false);
 		incomplete.gameObject.SetActive(value: false);
-		if (!flag)
+		if (!isCustom)
 		{
 			Sprite image = entity.GetImage();
 			if ((bool)image)
@@ -151,8 +151,8 @@ public class BigCardUI : MainCardUI
 		}
 		else
 		{
-			Sprite image2 = blueprintCoasterData.CoasterBYO.GetImage();
-			parkEntityIcon.sprite = image2;
+			Sprite image = blueprintCoasterData.CoasterBYO.GetImage();
+			parkEntityIcon.sprite = image;
 			parkEntityIcon.material = null;
 			blueprintMarker.gameObject.SetActive(value: true);
 		}
@@ -163,11 +163,11 @@ public class BigCardUI : MainCardUI
 		CoasterTypeEnum coasterType = entity.GetCoasterType();
 		// Coaster type values start at 1, so marker index 0 matches the first type. With no type,
 		// the result is -1 and every marker is hidden.
-		int num = (int)(coasterType - 1);
+		int markerIndex = (int)(coasterType - 1);
 		for (int i = 0; i < coasterMarkers.Length; i++)
 		{
-			Image image3 = coasterMarkers[i];
-			image3.enabled = i == num;
+			Image marker = coasterMarkers[i];
+			marker.enabled = i == markerIndex;
 		}
 		back.sprite = GetCardBack(entityData.cardRarity);
 		back.gameObject.SetActive(value: true);
@@ -182,8 +182,8 @@ public class BigCardUI : MainCardUI
 		base.InitializeWaterParkCard();
 		if (SystemManager.IsPlayingWaterPark() && !isBlueprintSubcard)
 		{
-			RectTransform component = footprint.GetComponent<RectTransform>();
-			component.anchoredPosition = Vector2.zero;
+			RectTransform footprintRect = footprint.GetComponent<RectTransform>();
+			footprintRect.anchoredPosition = Vector2.zero;
 		}
 	}
 }
