@@ -108,10 +108,10 @@ public class BuildMenuCardUI : MainCardUI
 				}
 				else
 				{
-					int num = ownedCard.GetPlacingLimitations(ownedCard.Level)[0];
+					int ownedLimit = ownedCard.GetPlacingLimitations(ownedCard.Level)[0];
 					// A limit of 0 skips the check. Otherwise, a subcard needing more copies than
 					// the owned level allows gets an X and a level-required sash.
-					if (num != 0 && subcardCopy > num)
+					if (ownedLimit != 0 && subcardCopy > ownedLimit)
 					{
 						headerOwnedCheckmark.enabled = false;
 						headerOwnedXmark.enabled = true;
@@ -120,18 +120,18 @@ public class BuildMenuCardUI : MainCardUI
 						// result stays 1 if no level does. For example, with limits 2, 4 and 6 at
 						// levels 2 to 4 and subcardCopy 3, the result is 3, the lowest level
 						// that qualifies.
-						int num2 = 1;
+						int requiredLevel = 1;
 						int levelAmount = entityData.GetLevelAmount();
 						for (int i = ownedCard.Level + 1; i <= levelAmount; i++)
 						{
-							int num3 = ownedCard.GetPlacingLimitations(i)[0];
-							if (subcardCopy <= num3)
+							int levelLimit = ownedCard.GetPlacingLimitations(i)[0];
+							if (subcardCopy <= levelLimit)
 							{
-								num2 = i;
+								requiredLevel = i;
 								break;
 							}
 						}
-						yellowSashText.text = string.Format(Localization.Instance.GetLocalizedString(view__park_entity_selection__level_required), num2);
+						yellowSashText.text = string.Format(Localization.Instance.GetLocalizedString(view__park_entity_selection__level_required), requiredLevel);
 					}
 					else
 					{
@@ -195,10 +195,10 @@ public class BuildMenuCardUI : MainCardUI
 	{
 		base.InitializeCoasterBlueprintPEButtonData(entityData, cardData, isOpeningCard);
 		BlueprintCoasterData blueprintCoasterData = cardData as BlueprintCoasterData;
-		bool flag = blueprintCoasterData.identificationName.Contains(BaseCardUI.string_Custom);
+		bool isCustom = blueprintCoasterData.identificationName.Contains(BaseCardUI.string_Custom);
 		CoasterSaveData coasterSaveData = blueprintCoasterData.CoasterSaveData;
 		// Creation time is shown only for custom blueprints that have save data.
-		if (coasterSaveData != null && flag)
+		if (coasterSaveData != null && isCustom)
 		{
 			creationTime.enabled = true;
 			DateTime? date = null;
@@ -221,7 +221,7 @@ public class BuildMenuCardUI : MainCardUI
 
 	public override void UI_ButtonTapped()
 	{
-		ViewManager instance = ViewManager.Instance;
+		ViewManager viewManager = ViewManager.Instance;
 		// When a callback is set, the tap only selects the card, and only if it can be built.
 		// Nothing further is routed.
 		if (ClickCallback != null)
@@ -259,17 +259,17 @@ public class BuildMenuCardUI : MainCardUI
 			{
 				// Any open message view is closed before going to the shop, so it does not stay on
 				// top.
-				if (instance.IsActiveView(-1367863870))
+				if (viewManager.IsActiveView(-1367863870))
 				{
-					instance.RemoveView(-1367863870, null, false);
+					viewManager.RemoveView(-1367863870, null, false);
 				}
 				Wallet.Instance.GotoShop(ShopCategoryEnum.CardsPack, entity, null, null, true);
 			}
 			else if (blueprintCoasterData.IsCoasterIncompleted())
 			{
-				if (instance.IsActiveView(-1367863870))
+				if (viewManager.IsActiveView(-1367863870))
 				{
-					instance.RemoveView(-1367863870, null, false);
+					viewManager.RemoveView(-1367863870, null, false);
 				}
 				Wallet.Instance.GotoShop(ShopCategoryEnum.CardsPack, entity, park_expansion__error__collection_incomplete, park_expansion__error__collection_incomplete_title, true);
 			}
@@ -288,28 +288,28 @@ public class BuildMenuCardUI : MainCardUI
 				{
 					if (entity.cardRarity == CardRarityEnum.Legendary && CardInventory.Instance.IsOwningAllCardsFromRarity(CardRarityEnum.Special, true))
 					{
-						if (!instance.IsActiveView(-1367863870))
+						if (!viewManager.IsActiveView(-1367863870))
 						{
-							instance.AddView(-1367863870, Localization.Instance.GetLocalizedString(view__trading_landmark__error__no_special));
+							viewManager.AddView(-1367863870, Localization.Instance.GetLocalizedString(view__trading_landmark__error__no_special));
 						}
 					}
-					else if (!instance.IsActiveView(-1367863870))
+					else if (!viewManager.IsActiveView(-1367863870))
 					{
-						instance.AddView(-1367863870, Localization.Instance.GetLocalizedString(view__trading_landmark__error__no_card));
+						viewManager.AddView(-1367863870, Localization.Instance.GetLocalizedString(view__trading_landmark__error__no_card));
 					}
 				}
 				else if (ParkEditor.GetCurrentParkState() == ParkEditor.ParkState.HeliportLandmarkMode)
 				{
 					if (entity.cardRarity == CardRarityEnum.Legendary)
 					{
-						if (!instance.IsActiveView(-1367863870))
+						if (!viewManager.IsActiveView(-1367863870))
 						{
-							instance.AddView(-1367863870, Localization.Instance.GetLocalizedString(view__helicopter_landmark__error_legendary));
+							viewManager.AddView(-1367863870, Localization.Instance.GetLocalizedString(view__helicopter_landmark__error_legendary));
 						}
 					}
-					else if (!instance.IsActiveView(-1367863870))
+					else if (!viewManager.IsActiveView(-1367863870))
 					{
-						instance.AddView(-1367863870, Localization.Instance.GetLocalizedString(view__helicopter_landmark__card_seasonal));
+						viewManager.AddView(-1367863870, Localization.Instance.GetLocalizedString(view__helicopter_landmark__card_seasonal));
 					}
 				}
 			}
@@ -321,7 +321,7 @@ public class BuildMenuCardUI : MainCardUI
 					// is always the case here, since the callback case returned above.
 					if (ClickCallback == null)
 					{
-						instance.AddView(-1367863870, Localization.Instance.GetLocalizedString(ParkEntityCannotPlaceColor));
+						viewManager.AddView(-1367863870, Localization.Instance.GetLocalizedString(ParkEntityCannotPlaceColor));
 						return;
 					}
 				}
@@ -341,7 +341,7 @@ public class BuildMenuCardUI : MainCardUI
 				}
 				parkEntityDataInitializeInfo.isBlueprintSubCard = isBlueprintSubcard;
 				parkEntityDataInitializeInfo.parkEntity = parkEntity;
-				instance.AddView(-1089172448, parkEntityDataInitializeInfo);
+				viewManager.AddView(-1089172448, parkEntityDataInitializeInfo);
 			}
 		}
 	}
@@ -387,10 +387,10 @@ public class BuildMenuCardUI : MainCardUI
 		UnityEngine.Object.Destroy(findTheCard.gameObject);
 		UnityEngine.Object.Destroy(LvlXReq.gameObject);
 		UnityEngine.Object.Destroy(roundLevelGroup);
-		CardCostUI component = GetComponent<CardCostUI>();
-		if (component != null)
+		CardCostUI cardCost = GetComponent<CardCostUI>();
+		if (cardCost != null)
 		{
-			component.costGroup.SetActive(value: false);
+			cardCost.costGroup.SetActive(value: false);
 		}
 	}
 
