@@ -165,8 +165,7 @@ public class BuildMenuCardUI : MainCardUI
 				parkEntityIcon.material = (shouldGreyedOutCard ? desaturateMaterial : null);
 				back.material = (shouldGreyedOutCard ? desaturateMaterial : null);
 				backLegendary.material = (shouldGreyedOutCard ? desaturateMaterial : null);
-				Image[] array = coasterMarkers;
-				foreach (Image image in array)
+				foreach (Image image in coasterMarkers)
 				{
 					image.material = (shouldGreyedOutCard ? desaturateMaterial : null);
 				}
