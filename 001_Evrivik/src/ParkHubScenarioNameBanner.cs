@@ -80,15 +80,15 @@ public class ParkHubScenarioNameBanner : MonoBehaviour
 	/// </summary>
 	public void SetMedalState(Scenario.ScenarioGoalTier tier)
 	{
-		int num = (int)tier;
-		if (num < 0)
+		int tierValue = (int)tier;
+		if (tierValue < 0)
 		{
 			return;
 		}
-		int num3 = medals.Length;
-		for (int index = 0; index < num3; index++)
+		int medalCount = medals.Length;
+		for (int index = 0; index < medalCount; index++)
 		{
-			medals[index].sprite = ((num > index) ? medalSprites[index + 1] : medalSprites[0]);
+			medals[index].sprite = ((tierValue > index) ? medalSprites[index + 1] : medalSprites[0]);
 		}
 	}
 
@@ -101,12 +101,12 @@ public class ParkHubScenarioNameBanner : MonoBehaviour
 	private void UpdatePosition(bool force = false)
 	{
 		Vector3 guiPositionResult;
-		bool flag = CameraUtils.Is2DObjectOnCamera(bannerPosition, 250, 250, 500, 500, out guiPositionResult);
-		if (flag || force || (isOnScreen && !flag))
+		bool isOnCamera = CameraUtils.Is2DObjectOnCamera(bannerPosition, 250, 250, 500, 500, out guiPositionResult);
+		if (isOnCamera || force || (isOnScreen && !isOnCamera))
 		{
 			base.gameObject.transform.position = guiPositionResult;
 		}
-		isOnScreen = flag;
+		isOnScreen = isOnCamera;
 	}
 
 	private void LateUpdate()
@@ -123,8 +123,8 @@ public class ParkHubScenarioNameBanner : MonoBehaviour
 	{
 		// ScenarioResults is indexed by scenarioID; a negative value means never completed, so the
 		// banner stays red.
-		int num = Account.Instance.ScenarioResults[scenarioID];
-		SetMedalState((Scenario.ScenarioGoalTier)num);
-		SetBannerColor(num >= 0);
+		int scenarioResult = Account.Instance.ScenarioResults[scenarioID];
+		SetMedalState((Scenario.ScenarioGoalTier)scenarioResult);
+		SetBannerColor(scenarioResult >= 0);
 	}
 }
