@@ -54,44 +54,44 @@ namespace Evrivik.RCTM.Social
 			}
 			else
 			{
-				bool flag = false;
+				bool hasExpiredEntries = false;
 				TimeSpan? timeSpan = null;
 				int i = 0;
-				int count = playerGiftingInfoSaveData.playerID.Count;
-				while (i < count)
+				int playerCount = playerGiftingInfoSaveData.playerID.Count;
+				while (i < playerCount)
 				{
-					string text = playerGiftingInfoSaveData.dateTimes[i];
-					timeSpan = this.GetDelta(JsonUtilityX.String2DateTime(text));
+					string giftTime = playerGiftingInfoSaveData.dateTimes[i];
+					timeSpan = this.GetDelta(JsonUtilityX.String2DateTime(giftTime));
 					// A cooldown that has already ended is stored as an empty string, so later
 					// checks skip parsing it. The state is re-saved only if at least one entry
 					// changed.
 					if (timeSpan.HasValue && timeSpan.Value.TotalSeconds <= 0.0)
 					{
-						text = string.Empty;
-						flag = true;
+						giftTime = string.Empty;
+						hasExpiredEntries = true;
 					}
-					this.mappingPlayerIDToDateTime.Add(playerGiftingInfoSaveData.playerID[i], text);
+					this.mappingPlayerIDToDateTime.Add(playerGiftingInfoSaveData.playerID[i], giftTime);
 					i++;
 				}
 				int j = 0;
-				int count2 = playerGiftingInfoSaveData.playerIDGifting.Count;
-				while (j < count2)
+				int giftingPlayerCount = playerGiftingInfoSaveData.playerIDGifting.Count;
+				while (j < giftingPlayerCount)
 				{
 					this.mappingPlayerIDToDateTimeGifting.Add(playerGiftingInfoSaveData.playerIDGifting[j], playerGiftingInfoSaveData.dateTimesGifting[j]);
 					j++;
 				}
 				int k = 0;
-				int count3 = playerGiftingInfoSaveData.visitedFriendID.Count;
-				while (k < count3)
+				int visitedFriendCount = playerGiftingInfoSaveData.visitedFriendID.Count;
+				while (k < visitedFriendCount)
 				{
-					int num = playerGiftingInfoSaveData.nbOfRewardReceivedByFriend[k];
-					this.nbRewardReceivedByPlayerId.Add(playerGiftingInfoSaveData.visitedFriendID[k], num);
+					int rewardCount = playerGiftingInfoSaveData.nbOfRewardReceivedByFriend[k];
+					this.nbRewardReceivedByPlayerId.Add(playerGiftingInfoSaveData.visitedFriendID[k], rewardCount);
 					k++;
 				}
 				this.visitRewardDateTime = playerGiftingInfoSaveData.visitRewardDateTime;
 				this.nbOfRewardsReceivedTotal = playerGiftingInfoSaveData.nbOfRewardsReceivedTotal;
 				this.hasReceivedVisitingCards = playerGiftingInfoSaveData.hasReceivedVisitingCards;
-				if (flag)
+				if (hasExpiredEntries)
 				{
 					this.Save();
 				}
@@ -151,12 +151,12 @@ namespace Evrivik.RCTM.Social
 				return false;
 			}
 			string friendPlayFabId = friendInfo.PlayfabInfo.FriendPlayFabId;
-			string text;
-			if (!this.mappingPlayerIDToDateTime.TryGetValue(friendPlayFabId, out text) || text == string.Empty)
+			string giftTime;
+			if (!this.mappingPlayerIDToDateTime.TryGetValue(friendPlayFabId, out giftTime) || giftTime == string.Empty)
 			{
 				return true;
 			}
-			DateTime? dateTime = JsonUtilityX.String2DateTime(text);
+			DateTime? dateTime = JsonUtilityX.String2DateTime(giftTime);
 			TimeSpan? delta = this.GetDelta(dateTime);
 			// An expired cooldown is cleared and written at once through the save object, not
 			// through the deferred Save. The method returns true when the current time is unknown
@@ -165,10 +165,10 @@ namespace Evrivik.RCTM.Social
 			{
 				string text2 = string.Empty;
 				this.mappingPlayerIDToDateTime[friendPlayFabId] = text2;
-				text = text2;
+				giftTime = text2;
 				SaveData<PlayerGiftingInfo, PlayerGiftingInfoSaveData>.CreateSaveDataObject(this).Save();
 			}
-			return delta == null || text == string.Empty;
+			return delta == null || giftTime == string.Empty;
 		}
 
 		public bool HasReachedGiftingLimit()
@@ -179,15 +179,15 @@ namespace Evrivik.RCTM.Social
 			{
 				return false;
 			}
-			int num = 0;
+			int coolingCount = 0;
 			foreach (KeyValuePair<string, string> keyValuePair in this.mappingPlayerIDToDateTime)
 			{
 				if (!(keyValuePair.Value == string.Empty) && this.GetDelta(JsonUtilityX.String2DateTime(keyValuePair.Value)).GetValueOrDefault().TotalSeconds > 0.0)
 				{
-					num++;
+					coolingCount++;
 				}
 			}
-			return num >= 25;
+			return coolingCount >= 25;
 		}
 
 		/// <summary>
@@ -198,10 +198,10 @@ namespace Evrivik.RCTM.Social
 		public TimeSpan? GetDelta(DateTime? dateTime)
 		{
 			TimeSpan? result = null;
-			DateTime? dateTime2 = TimeManager.Instance.GetDateTime();
-			if (dateTime2 != null && dateTime != null)
+			DateTime? now = TimeManager.Instance.GetDateTime();
+			if (now != null && dateTime != null)
 			{
-				result = new TimeSpan?(dateTime.Value.AddHours((double)SocialInventoryManager.Instance.giftingData.giftTimer).Subtract(dateTime2.Value));
+				result = new TimeSpan?(dateTime.Value.AddHours((double)SocialInventoryManager.Instance.giftingData.giftTimer).Subtract(now.Value));
 			}
 			return result;
 		}
@@ -213,10 +213,10 @@ namespace Evrivik.RCTM.Social
 				return null;
 			}
 			string friendPlayFabId = frendInfo.PlayfabInfo.FriendPlayFabId;
-			string text;
-			if (this.mappingPlayerIDToDateTime.TryGetValue(friendPlayFabId, out text))
+			string giftTime;
+			if (this.mappingPlayerIDToDateTime.TryGetValue(friendPlayFabId, out giftTime))
 			{
-				return this.GetDelta(JsonUtilityX.String2DateTime(text));
+				return this.GetDelta(JsonUtilityX.String2DateTime(giftTime));
 			}
 			return null;
 		}
@@ -231,18 +231,18 @@ namespace Evrivik.RCTM.Social
 			if (friendInfo != null && friendInfo.PlayfabInfo != null && !string.IsNullOrEmpty(friendInfo.PlayfabInfo.FriendPlayFabId))
 			{
 				string friendPlayFabId = friendInfo.PlayfabInfo.FriendPlayFabId;
-				string text;
-				this.mappingPlayerIDToDateTimeGifting.TryGetValue(friendPlayFabId, out text);
-				if (!string.IsNullOrEmpty(text))
+				string giftingTime;
+				this.mappingPlayerIDToDateTimeGifting.TryGetValue(friendPlayFabId, out giftingTime);
+				if (!string.IsNullOrEmpty(giftingTime))
 				{
-					DateTime? dateTime = JsonUtilityX.String2DateTime(text);
-					DateTime? dateTime2 = TimeManager.Instance.GetDateTime();
-					if (dateTime2 != null)
+					DateTime? dateTime = JsonUtilityX.String2DateTime(giftingTime);
+					DateTime? now = TimeManager.Instance.GetDateTime();
+					if (now != null)
 					{
 						TimeSpan? result = null;
 						if (dateTime != null)
 						{
-							result = new TimeSpan?(dateTime2.Value.Subtract(dateTime.Value));
+							result = new TimeSpan?(now.Value.Subtract(dateTime.Value));
 						}
 						return result;
 					}
