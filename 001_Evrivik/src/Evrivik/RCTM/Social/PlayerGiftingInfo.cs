@@ -163,9 +163,8 @@ namespace Evrivik.RCTM.Social
 			// (null delta).
 			if (delta != null && delta.Value.TotalSeconds <= 0.0)
 			{
-				string text2 = string.Empty;
-				this.mappingPlayerIDToDateTime[friendPlayFabId] = text2;
-				giftTime = text2;
+				this.mappingPlayerIDToDateTime[friendPlayFabId] = string.Empty;
+				giftTime = string.Empty;
 				SaveData<PlayerGiftingInfo, PlayerGiftingInfoSaveData>.CreateSaveDataObject(this).Save();
 			}
 			return delta == null || giftTime == string.Empty;
