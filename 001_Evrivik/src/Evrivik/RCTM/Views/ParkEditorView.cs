@@ -174,9 +174,9 @@ namespace Evrivik.RCTM.Views
 					// can only be stored.
 					sellButtonGroup.SetActive(dataObj.parkEntity.GetPlacingCost() != 0);
 					colorButton.SetActive(false);
-					bool b1 = dataObj.parkEntity.parkEntityData.HasLevel();
-					placeMoreGameObject.SetActive(b1);
-					if(b1)
+					bool hasLevel = dataObj.parkEntity.parkEntityData.HasLevel();
+					placeMoreGameObject.SetActive(hasLevel);
+					if(hasLevel)
 					{
 						InitializePlaceMoreButton(false);
 					}
