@@ -533,7 +533,7 @@ public class MissionObjective : IEventObserver
                 {
                     ulong cost = ownedCard.entityData.GetPlacingCost(false);
 
-                    for (int i2 = 0; i2 < amountToPlace; ++i2)
+                    for (int copy = 0; copy < amountToPlace; ++copy)
                     {
                         if (softCurrency >= cost)
                         {
@@ -565,9 +565,9 @@ public class MissionObjective : IEventObserver
                 int amountDispalyed = ownedCard.amount;
                 // Levels are walked upward from the current level. Each merge consumes the copies
                 // required for that level from a running count of held copies.
-                for (int j2 = ownedCard.Level, k2 = ownedCard.entityData.GetLevelAmount(); j2 < k2; ++j2)
+                for (int mergeLevel = ownedCard.Level, levelAmount = ownedCard.entityData.GetLevelAmount(); mergeLevel < levelAmount; ++mergeLevel)
                 {
-                    int amountToMerge = ownedCard.entityData.GetAmountToMerge(j2);
+                    int amountToMerge = ownedCard.entityData.GetAmountToMerge(mergeLevel);
 
                     if (amountToMerge > 0 && amountDispalyed >= amountToMerge)
                     {
@@ -580,16 +580,16 @@ public class MissionObjective : IEventObserver
 
                             // Only a merge from level 2 or above counts the newly unlocked
                             // placement slots.
-                            if (j2 > 1)
+                            if (mergeLevel > 1)
                             {
                                 // This is the difference in placement limit between the next level
                                 // and this one. It is clamped at zero so a lower limit adds
                                 // nothing.
-                                int amountDisplayAfterMerge = ownedCard.GetPlacingLimitations(j2 + 1)[0] - ownedCard.GetPlacingLimitations(j2)[0];
+                                int amountDisplayAfterMerge = ownedCard.GetPlacingLimitations(mergeLevel + 1)[0] - ownedCard.GetPlacingLimitations(mergeLevel)[0];
                                 amountDisplayAfterMerge = Mathf.Max(0, amountDisplayAfterMerge);
                                 cost = ownedCard.entityData.GetPlacingCost(false);
 
-                                for (int k3 = 0; k3 < amountDisplayAfterMerge; ++k3)
+                                for (int slot = 0; slot < amountDisplayAfterMerge; ++slot)
                                 {
                                     if (softCurrency >= cost)
                                     {
