@@ -531,13 +531,13 @@ public class CardOpening : MonoBehaviour {
             // Eases both fans a frame at a time until every card is within 0.1 degrees and 0.1
             // units, or until a tap, then snaps them. The revealed card, offset 0 of its fan, is
             // skipped so its Animator alone moves it.
-            bool finish1 = RefreshFan(randomIndexes, ishow - 1, 6, false);
-            bool finish2 = RefreshFan(randomIndexes, i - 1, 6, false, true);
+            bool stackSettled = RefreshFan(randomIndexes, ishow - 1, 6, false);
+            bool revealedSettled = RefreshFan(randomIndexes, i - 1, 6, false, true);
             waitForClickCallback = true;
-            while (waitForClickCallback && !(finish1 && finish2)) {
+            while (waitForClickCallback && !(stackSettled && revealedSettled)) {
                 yield return null;
-                finish1 = RefreshFan(randomIndexes, ishow - 1, 6, false);
-                finish2 = RefreshFan(randomIndexes, i - 1, 6, false, true);
+                stackSettled = RefreshFan(randomIndexes, ishow - 1, 6, false);
+                revealedSettled = RefreshFan(randomIndexes, i - 1, 6, false, true);
             }
             RefreshFan(randomIndexes, ishow - 1, 6, true);
             RefreshFan(randomIndexes, i - 1, 6, true);
