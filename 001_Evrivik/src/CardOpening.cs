@@ -344,7 +344,7 @@ public class CardOpening : MonoBehaviour {
 
         // Shows those five face-down cards, each placed behind the one before. Afterwards ishow is
         // count-6, or -1 for packs of five cards or fewer.
-        for (int end = ishow - 4, i2 = 0; ishow >= 0 && ishow >= end; ishow--, i2++) {
+        for (int end = ishow - 4; ishow >= 0 && ishow >= end; ishow--) {
             GameObject cardButton = ReserveCardButton(randomIndexes, ishow);
             cardButton.SetActive(true);
             cardButton.transform.SetAsFirstSibling();
