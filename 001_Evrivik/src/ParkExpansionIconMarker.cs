@@ -105,7 +105,7 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 		if (parkExpansion.IsLocked())
 		{
 			Localization instance = Localization.Instance;
-			((Component)exclamationMarkBubbleButton).gameObject.SetActive(parkExpansion.IsPurchasable());
+			exclamationMarkBubbleButton.gameObject.SetActive(parkExpansion.IsPurchasable());
 			if (SystemManager.IsPlayingWaterPark())
 			{
 				waterParkPriceFameText.text = instance.StringFormatGameCurrency(parkExpansion.CostToPurchase);
@@ -133,7 +133,7 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 	{
 		// Positions are refreshed only while some part of the marker (button or either bubble) is
 		// active.
-		if (((Component)exclamationMarkButton).gameObject.activeSelf || ((Component)buyLandBubble).gameObject.activeSelf || waterParkBuyLandBubble.activeSelf)
+		if (exclamationMarkButton.gameObject.activeSelf || buyLandBubble.gameObject.activeSelf || waterParkBuyLandBubble.activeSelf)
 		{
 			int num = counter;
 			counter = num + 1;
@@ -189,12 +189,12 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 			case ParkExpansionMarker.NotAdjacentToUnlockedArea:
 				waterParkRequiredAdjacentLandContent.SetActive(value: true);
 				waterParkConfirmBuyBubbleContent.gameObject.SetActive(value: false);
-				((Component)exclamationMarkBubbleButton).gameObject.SetActive(value: false);
+				exclamationMarkBubbleButton.gameObject.SetActive(value: false);
 				break;
 			case ParkExpansionMarker.ConfirmBuyBubble:
 				waterParkRequiredAdjacentLandContent.SetActive(value: false);
 				waterParkConfirmBuyBubbleContent.gameObject.SetActive(value: true);
-				((Component)exclamationMarkBubbleButton).gameObject.SetActive(value: true);
+				exclamationMarkBubbleButton.gameObject.SetActive(value: true);
 				break;
 			case ParkExpansionMarker.TooLowLevel:
 			case ParkExpansionMarker.None:
@@ -207,25 +207,25 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 		switch (currentMarker)
 		{
 		case ParkExpansionMarker.NotAdjacentToUnlockedArea:
-			((Component)requiredAdjacentLandContent).gameObject.SetActive(value: true);
-			((Component)requiredLevelBubbleContent).gameObject.SetActive(value: false);
-			((Component)confirmBuyBubbleContent).gameObject.SetActive(value: false);
-			((Component)exclamationMarkBubbleButton).gameObject.SetActive(value: false);
+			requiredAdjacentLandContent.gameObject.SetActive(value: true);
+			requiredLevelBubbleContent.gameObject.SetActive(value: false);
+			confirmBuyBubbleContent.gameObject.SetActive(value: false);
+			exclamationMarkBubbleButton.gameObject.SetActive(value: false);
 			break;
 		case ParkExpansionMarker.TooLowLevel:
-			((Component)requiredAdjacentLandContent).gameObject.SetActive(value: false);
-			((Component)requiredLevelBubbleContent).gameObject.SetActive(value: true);
-			((Component)confirmBuyBubbleContent).gameObject.SetActive(value: false);
-			((Component)exclamationMarkBubbleButton).gameObject.SetActive(value: false);
+			requiredAdjacentLandContent.gameObject.SetActive(value: false);
+			requiredLevelBubbleContent.gameObject.SetActive(value: true);
+			confirmBuyBubbleContent.gameObject.SetActive(value: false);
+			exclamationMarkBubbleButton.gameObject.SetActive(value: false);
 			// The ticket option inside the level bubble is offered only when the plot already
 			// borders unlocked land.
 			unlockWithTicketsContent.SetActive(parkExpansion.HasAdjacentUnlockedArea());
 			break;
 		case ParkExpansionMarker.ConfirmBuyBubble:
-			((Component)requiredAdjacentLandContent).gameObject.SetActive(value: false);
-			((Component)requiredLevelBubbleContent).gameObject.SetActive(value: false);
-			((Component)confirmBuyBubbleContent).gameObject.SetActive(value: true);
-			((Component)exclamationMarkBubbleButton).gameObject.SetActive(value: true);
+			requiredAdjacentLandContent.gameObject.SetActive(value: false);
+			requiredLevelBubbleContent.gameObject.SetActive(value: false);
+			confirmBuyBubbleContent.gameObject.SetActive(value: true);
+			exclamationMarkBubbleButton.gameObject.SetActive(value: true);
 			break;
 		case ParkExpansionMarker.None:
 		default:
@@ -266,7 +266,7 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 		// Closing a frame later lets a tap on a button inside the bubble be handled before the
 		// bubble is hidden.
 		yield return null;
-		if (((Component)buyLandBubble).gameObject.activeSelf || waterParkBuyLandBubble.activeSelf)
+		if (buyLandBubble.gameObject.activeSelf || waterParkBuyLandBubble.activeSelf)
 		{
 			ParkExpansionIconMarkerManager.Instance.CloseCurrentlyOpenedIconMarker();
 		}
@@ -275,7 +275,7 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 
 	public void ShowBuyLandBubble()
 	{
-		((Component)exclamationMarkBubbleButton).gameObject.SetActive(value: false);
+		exclamationMarkBubbleButton.gameObject.SetActive(value: false);
 		if (SystemManager.IsPlayingWaterPark())
 		{
 			waterParkBuyLandBubble.SetActive(value: true);
@@ -283,7 +283,7 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 		else
 		{
 			levelRequiredText.text = Localization.Instance.GetLocalizedString(park_expansion__bubble_required_level) + blank_space + parkExpansion.PlayerLevelRequirement;
-			((Component)buyLandBubble).gameObject.SetActive(value: true);
+			buyLandBubble.gameObject.SetActive(value: true);
 		}
 		SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen, 1f);
 		if (registerCoroutine == null)
@@ -297,12 +297,12 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 	{
 		UnregisterInputEvents();
 		waterParkBuyLandBubble.SetActive(value: false);
-		((Component)buyLandBubble).gameObject.SetActive(value: false);
+		buyLandBubble.gameObject.SetActive(value: false);
 		SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose, 1f);
 		// The exclamation button comes back only while the plot is still buyable.
 		if (currentMarker == ParkExpansionMarker.ConfirmBuyBubble)
 		{
-			((Component)exclamationMarkBubbleButton).gameObject.SetActive(value: true);
+			exclamationMarkBubbleButton.gameObject.SetActive(value: true);
 		}
 	}
 
@@ -333,11 +333,11 @@ public class ParkExpansionIconMarker : MonoBehaviour, IEventObserver
 	private void DisableAllBubbles()
 	{
 		waterParkBuyLandBubble.SetActive(value: false);
-		((Component)buyLandBubble).gameObject.SetActive(value: false);
-		((Component)requiredLevelBubbleContent).gameObject.SetActive(value: false);
-		((Component)confirmBuyBubbleContent).gameObject.SetActive(value: false);
-		((Component)exclamationMarkBubbleButton).gameObject.SetActive(value: false);
-		((Component)requiredAdjacentLandContent).gameObject.SetActive(value: false);
+		buyLandBubble.gameObject.SetActive(value: false);
+		requiredLevelBubbleContent.gameObject.SetActive(value: false);
+		confirmBuyBubbleContent.gameObject.SetActive(value: false);
+		exclamationMarkBubbleButton.gameObject.SetActive(value: false);
+		requiredAdjacentLandContent.gameObject.SetActive(value: false);
 	}
 
 	public void UI_ExlamationMarkButton()
