@@ -123,7 +123,7 @@ namespace Evrivik.RCTM.Sound
         {
             if (prefab != null)
             {
-                soundPlayer = ((GameObject)UnityEngine.Object.Instantiate(prefab)).GetComponent<SoundPlayer>();
+                soundPlayer = UnityEngine.Object.Instantiate(prefab).GetComponent<SoundPlayer>();
                 // Unity applies this to the root GameObject, so the player survives scene loads.
                 UnityEngine.Object.DontDestroyOnLoad(soundPlayer);
                 soundPlayer.Mute3D(true);
