@@ -24,7 +24,7 @@ namespace Game.Tests.Cards
     // prefabs (each test in a process of its own, as a park's entry leaves the game's process-wide state behind it).
     public class CardScreensTests
     {
-        // J09, J10, J32: the build menu opened from the HUD's build button lists its cards with their costs; a card held and
+        // The build menu opened from the HUD's build button lists its cards with their costs; a card held and
         // dragged up onto the park places its building, which a finger drags by its middle (the menu still open) and the
         // confirm button builds (as it builds the one that its big card's build button places, the big card closed) and its
         // big card's magnifying glass locates; its skins tab lists the player's skin card.
@@ -123,7 +123,7 @@ namespace Game.Tests.Cards
 
         static string NameShown(BaseCardUI card) => ((Text)Field(card, "cardName")).text;
 
-        // J30: a pack given to the player opens in its ceremony; tapped through, the recap shows each of its cards, and
+        // A pack given to the player opens in its ceremony; tapped through, the recap shows each of its cards, and
         // the ceremony closes.
         [Fact]
         public void APackOpensWithItsCardsShown() => InThePark.Run(nameof(APackOpensWithItsCardsShown), () =>
@@ -148,7 +148,7 @@ namespace Game.Tests.Cards
             Assert.False(CardInventory.ceremonyLock);
         });
 
-        // J31: the big card opened from the build menu's card upgrades it in its ceremony, which closes; the next start
+        // The big card opened from the build menu's card upgrades it in its ceremony, which closes; the next start
         // of the game (a new process on the same data folder) finds the card at its new level with its copies spent,
         // and the coins spent.
         [Fact]
@@ -209,7 +209,7 @@ namespace Game.Tests.Cards
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ParkEntityInfoView));
         });
 
-        // J40: at the trading fair (level 2), twenty commons of a card are traded from its big card's trade button for two
+        // At the trading fair (level 2), twenty commons of a card are traded from its big card's trade button for two
         // of the rare of the fair's draw that the popup shows, for four hearts, the popup's + pressed by a finger for the
         // second; its ceremony tapped through, a second trade with no hearts left is refused by the popup's button, which
         // says why.
@@ -262,7 +262,7 @@ namespace Game.Tests.Cards
             Assert.Equal("Not enough hearts.", ((Text)Field(ViewManager.Instance.GetActiveView<GameWarningMessageView>(ViewEnum.ErrorMessageView), "warningText")).text);
         });
 
-        // J39: at the heliport, an owned card's big card sends the helicopter to fetch copies of it, for its hearts: its own
+        // At the heliport, an owned card's big card sends the helicopter to fetch copies of it, for its hearts: its own
         // send button shows the cost and what the trip fetches.
         [Fact]
         public void TheHelicopterIsSentForACard() => InThePark.Run(nameof(TheHelicopterIsSentForACard), () =>

@@ -19,11 +19,11 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Coaster
 {
-    // The coaster builder driven from the park as a user drives it (J16, J17, J18, J19, J48): a new player enters the park,
+    // The coaster builder driven from the park as a user drives it: a new player enters the park,
     // comes up to the coaster tutorial's level and taps through it, which gives the coaster's parts,
     // drags the coaster's card from the build menu's coaster tab into the park, opens the builder from the coaster's info panel,
     // drags the track's end by its handle with a finger round to its station,
-    // test-runs it (meeting the week's challenge, J20), adds an insert, test-runs it again, puts a modifier on its train, claims the challenge
+    // test-runs it (meeting the week's challenge), adds an insert, test-runs it again, puts a modifier on its train, claims the challenge
     // (which leaves the builder), and applies a blueprint, which the list's accept places and saves. A park's entry leaves the game's
     // process-wide state behind it, so the test runs in a test process of its own (a new process's state).
     public class CoasterEditorTests
@@ -59,7 +59,7 @@ namespace Game.Tests.Coaster
         static void BuildTestRunAndLeave()
         {
             CloseTheTutorial();   // the new player's tutorial closed by taps, as a player closes it
-            // J20: the week's challenge offered is the shipped first one (a wooden coaster of 100 m).
+            // The week's challenge offered is the shipped first one (a wooden coaster of 100 m).
             Assert.Equal((ChallengeManager.ChallengeState.New, "Challenge_Wooden_First"), (ChallengeManager.Instance.CurrentChallengeState, ChallengeManager.Instance.CurrentChallengeId));
 
             // A new week's challenge, for a player past the onboarding (the pack's tutorial), pops up its announcement.
@@ -155,7 +155,7 @@ namespace Game.Tests.Coaster
             Assert.Equal(global::ParkEditor.ParkState.RegularMode, global::ParkEditor.GetCurrentParkState());
             Assert.True(coaster.IsOpen);
 
-            // J19: its blueprints from the customise view: the list shows the player's pre-made blueprint, which its big card's
+            // Its blueprints from the customise view: the list shows the player's pre-made blueprint, which its big card's
             // apply puts in place of the track.
             Touch("OnTap", Camera.main.WorldToScreenPoint(coaster.gameObject.transform.position));
             EngineLoop.RunFrames(5);

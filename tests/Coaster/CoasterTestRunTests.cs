@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Game.Tests.Coaster
 {
-    // A coaster of the shipped cards test-run on a closed track (J17); the week's challenge (J20) is met and claimed in the park
+    // A coaster of the shipped cards test-run on a closed track; the week's challenge is met and claimed in the park
     // (CoasterEditorTests).
     public class CoasterTestRunTests : IDisposable
     {

@@ -65,7 +65,7 @@ namespace Game.Tests.Economy
                 Assert.Equal(3, Account.Instance.PlayerLevel);
                 Assert.Contains(Shop.Instance.GetShopPacks(), p => p.identificationtName == "CardPack_Levelup");
 
-                // J33: the HUD's promotions show the level pack's banner with its countdown; tapped while the carousel shows
+                // The HUD's promotions show the level pack's banner with its countdown; tapped while the carousel shows
                 // it, it opens the pack's purchase, at its price.
                 ShopBanner banner = UnityEngine.Object.FindObjectsOfType<ShopBanner>().Single(b => b.name == "CardPack_Levelup");
                 Assert.Equal("23h 59m", ((Text)Field(banner, "endsIn")).text.Trim());

@@ -17,7 +17,7 @@ namespace Game.Tests.Hub
 {
     // Leaving the start's park for the hub (the HUD's hub button): the park's systems are disposed, its guests stop,
     // the world saved just before leaving is written, and the hub's scene loads without the park's landmark markers.
-    // J36: back in the park, its entry offers the player (past the onboarding, the tutorial closed) the VIP subscription
+    // Back in the park, its entry offers the player (past the onboarding, the tutorial closed) the VIP subscription
     // in its announcement, with its own motivation and price.
     public class LeaveParkTests
     {

@@ -12,7 +12,7 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Hub
 {
-    // J52: a player of level 25 opens the water park from the hub's marker; there each ride card that a finger drags
+    // A player of level 25 opens the water park from the hub's marker; there each ride card that a finger drags
     // from the build menu into the park places its own ride, confirmed, for its fame.
     public class WaterParkTests
     {

@@ -130,7 +130,7 @@ namespace Game.Tests.MiniGames
                 return expected;
             });
 
-            // Placed away from the path, a game's play button is refused with the toast that names it (J42).
+            // Placed away from the path, a game's play button is refused with the toast that names it.
             InThePark.Build("Flat_HammerGame", 22, 40);
             games.OpenMiniGamePopup("Flat_HammerGame");
             EngineLoop.RunFrames(2);
@@ -164,7 +164,7 @@ namespace Game.Tests.MiniGames
             });
 
             // After the day's free play, a tap on the building opens its info panel, whose own mini-game button opens the
-            // popup for a paid play (J42).
+            // popup for a paid play.
             Tap(ParkManager.currentPark.GetParkEntities().Single(e => e.parkEntityData.identificationName == "Flat_FortuneTeller").gameObject.transform.position);
             var panel = ViewManager.Instance.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
             var large = (InfoPanelCollectableEntities)Field(panel, "infoPanelLarge");

@@ -40,7 +40,7 @@ namespace Game.Tests.Scenarios
             EngineLoop.RunFrames(3);
             Assert.True(ScenarioResearchManager.Instance.IsInProgress());
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.ScenarioResearchView));
-            // While it runs, the button offers to speed it up with a video (J50).
+            // While it runs, the button offers to speed it up with a video.
             button.UI_OpenView();
             EngineLoop.RunFrames(3);
             var offer = ViewManager.Instance.GetActiveView<GameDialogView>(ViewEnum.ScenarioResearchVideoSkip);

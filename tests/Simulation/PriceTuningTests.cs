@@ -49,7 +49,7 @@ namespace Game.Tests.Simulation
             EngineLoop.RunFrames(30);
             ViewManager.Instance.GetActiveView<ParkEditorView>(ViewEnum.ParkEditorView).UI_CancelButton();   // the editor's view that the builds left open
 
-            // J10: a finger held on the ride, where the coins it cost still show over it, takes it into the park editor to
+            // A finger held on the ride, where the coins it cost still show over it, takes it into the park editor to
             // move it; the editor's cancel button leaves it where it was. The ride is brought to the screen's centre, where
             // the HUD's mission badge shows, at level 7, with all the HUD's bottom icons shown: none of them takes the touch.
             CloseTheTutorial();
@@ -70,7 +70,7 @@ namespace Game.Tests.Simulation
             Assert.Equal(place, ride.gameObject.transform.position);
 
             // The ride tapped there by a finger, once the coins that its pick-up collected have shown over it: its price, in the panel's own price
-            // text, goes up three and down two from the panel's buttons (J15), then stops at three times its default.
+            // text, goes up three and down two from the panel's buttons, then stops at three times its default.
             EngineLoop.RunFrames(30);
             TouchScreen.Tap(screen);
             EngineLoop.RunFrames(5);
@@ -129,7 +129,7 @@ namespace Game.Tests.Simulation
             Assert.Equal(entranceMax, entrance.GetCurrentPrice());
             Assert.Equal(EntrancePriceBonusTypeEnum.TooExpensive, entrance.GetPriceBonusRatioStatus());
 
-            // J28: at the level that unlocks it, the panel's fireworks button opens the fireworks show.
+            // At the level that unlocks it, the panel's fireworks button opens the fireworks show.
             Account.Instance.AddXP(PlayerLevel.GetPreviousXpNeeded(MarketingCampaignsManager.Instance.GetLevelToUnlockHeartCurrency));
             entrancePanel.UI_StartFireworkShow();
             EngineLoop.RunFrames(5);

@@ -57,7 +57,7 @@ namespace Game.Tests.Social
             return id;
         }
 
-        // J02: the player connects Facebook from the connect popup; the account is linked; on another device, the same
+        // The player connects Facebook from the connect popup; the account is linked; on another device, the same
         // Facebook user connecting takes the player's online save, and the game reloads as that player; the next start
         // signs in with Facebook and finds the same player, who then disconnects from the settings.
         [Fact]
@@ -164,7 +164,7 @@ namespace Game.Tests.Social
             return rows().Select(r => (((Text)InThePark.Field(r, "rankText")).text, ((Text)InThePark.Field(r, "nameText")).text)).ToArray();
         }
 
-        // J56: two players of this machine connect Facebook (one from the popup, one from the settings); both park
+        // Two players of this machine connect Facebook (one from the popup, one from the settings); both park
         // values reach the statistics, and the social view's global leaderboard lists both, the larger park first;
         // its Facebook friends filter lists the other player.
         [Fact]
@@ -190,7 +190,7 @@ namespace Game.Tests.Social
             Assert.Equal(new[] { friend }, Listed(SocialViewFilters.FacebookFriends, 1).Select(r => r.name));
         }
 
-        // J53: the second player visits the park of a Facebook friend, the first player, taken from the friends list.
+        // The second player visits the park of a Facebook friend, the first player, taken from the friends list.
         [Fact]
         public void AFacebookFriendsParkIsVisited() =>
             InThePark.Starts(nameof(AFacebookFriendsParkIsVisited), Visit, ("a", "first"), ("b", "second"));

@@ -20,7 +20,7 @@ using static Game.Tests.InThePark;
 
 namespace Game.Tests.Views
 {
-    // A placed bench's colour screen and info panel, in a park entered by the game's own flow (J14, J12, J10): the colour
+    // A placed bench's colour screen and info panel, in a park entered by the game's own flow: the colour
     // screen opens from the park editor's colour button and from the info panel's, recolours the bench with an owned
     // card that a finger picks from its list, closes by its cancel button, and the park takes a tap on the bench after
     // it; the info panel's path button paves under the bench, its move button moves it, and its back button closes it. A
@@ -62,7 +62,7 @@ namespace Game.Tests.Views
             views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView).UI_ColorSelectionButton();
             CancelTheColourScreenAndTap(bench, "Color_Red");
 
-            // J12: the props panel's own path button paves under the bench, and its on mark shows.
+            // The props panel's own path button paves under the bench, and its on mark shows.
             var panel = views.GetActiveView<InfoPanelView>(ViewEnum.InfoPanelView);
             var props = (InfoPanelProps)Field(panel, "infoPanelProps");
             Assert.True(props.gameObject.activeSelf);
@@ -73,7 +73,7 @@ namespace Game.Tests.Views
             Assert.Equal(bench.hasPathTextureBase, ((GameObject)Field(props, "pathOn")).activeInHierarchy);
             Assert.NotEqual(bench.hasPathTextureBase, ((GameObject)Field(props, "pathOff")).activeInHierarchy);
 
-            // J10: its move button takes the bench into the park editor, whose cancel button ends the move.
+            // Its move button takes the bench into the park editor, whose cancel button ends the move.
             panel.UI_MoveButtonPressed();
             EngineLoop.RunFrames(3);
             Assert.False(views.IsActiveView(ViewEnum.InfoPanelView));

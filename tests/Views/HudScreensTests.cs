@@ -162,7 +162,7 @@ namespace Game.Tests.Views
             Assert.Equal(second.FenceButtonID, world[x, y + 1].GetFenceID());
         });
 
-        // J60: the HUD's debug button opens the debug controls, whose push-note test schedules a note on the device and says
+        // The HUD's debug button opens the debug controls, whose push-note test schedules a note on the device and says
         // so in a dialog, and whose fix-all-rides repairs a broken ride.
         [Fact]
         public void TheDebugButtonOpensTheDebugControlsWhosePushNoteAndFixAllRidesAct() => InThePark.Run(nameof(TheDebugButtonOpensTheDebugControlsWhosePushNoteAndFixAllRidesAct), () =>

@@ -93,10 +93,10 @@ namespace Game.Tests.Views
             }
             var landmarks = LandmarksIconMarkerManager.Instance;
 
-            // The train sent without hearts (J27).
+            // The train sent without hearts.
             Told(ViewEnum.SimpleErrorView, "view__peep_station__error_message",
                 () => ((TrainStationIconMarker)landmarks.GetLandmarkIconMarker(LandmarksIconMarkerManager.LandmarksMarker.TrainStation)).UI_OnSendTrainStation());
-            // A fence below level 7 (J12).
+            // A fence below level 7.
             Told(ViewEnum.FRAME_POPUP_MESSAGE_OVERLAY, "menu__terraform__locked_fence_by_plvl", () =>
             {
                 ((MainHudBottomIcons)Field(Views.GetActiveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons")).UI_TerraformButton();
@@ -104,10 +104,10 @@ namespace Game.Tests.Views
                 ((GenericCategoryToggle)Field(terraform, "fenceToggle")).IsOn = true;
                 terraform.UI_FenceToggleOn();
             });
-            // A rating sent without stars (J59): the toast asks for one.
+            // A rating sent without stars: the toast asks for one.
             Told(ViewEnum.MOD_Toast, "popup__rating__error", () => ((RateTheAppPopupView)Views.AddView(ViewEnum.ModalRateTheApp)).UI_OnRateClicked());
             Assert.Equal("Please choose a rating first.", Localization.Instance.GetLocalizedString("popup__rating__error"));
-            // A friend's park that can't be visited: the friend, another back-end player, never saved a park (J53).
+            // A friend's park that can't be visited: the friend, another back-end player, never saved a park.
             string friend = null;
             PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "friend-who-never-played", CreateAccount = true }, r => friend = r.PlayFabId, e => { });
             Told(ViewEnum.CommonToast, "view__visit_loading__error_impossible", () =>
@@ -117,7 +117,7 @@ namespace Game.Tests.Views
             });
             CloseTheTutorial();
             var bottomIcons = (MainHudBottomIcons)Field(Views.GetActiveView<MainHUDView>(ViewEnum.MainHUDView), "bottomIcons");
-            // A locked picture frame (J57): the bench's, while no bench is placed.
+            // A locked picture frame: the bench's, while no bench is placed.
             Told(ViewEnum.RestrictedFrameTooltip, "picture_frame__frame_bench__locked", () =>
             {
                 bottomIcons.UI_OpenScreenshotMode();
@@ -125,7 +125,7 @@ namespace Game.Tests.Views
                 photo.UI_SetPictureFrame(((FrameMenu)Field(photo, "frameMenu")).FrameButtons.Single(b => b.FrameButtonID == "Frame_Bench"));
             });
             Views.GetActiveView<ScreenshotHUDView>(ViewEnum.ScreenshotHUDView).UI_CloseView();
-            // The security guard's card (level 4) in the build menu's utilities: tapped, it is locked (J09).
+            // The security guard's card (level 4) in the build menu's utilities: tapped, it is locked.
             BuildMenuCardUI Guard()
             {
                 bottomIcons.UI_BuildButton();
@@ -151,7 +151,7 @@ namespace Game.Tests.Views
                 EngineLoop.RunFrames(30);
             });
             Views.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView).UI_CancelButton();
-            // A colour of a later level, for a bench (J14).
+            // A colour of a later level, for a bench.
             ParkEntity bench = Build("Prop_Bench", 28, 40);
             Told(ViewEnum.ErrorButOKView, "card__build__error__card_locked", () =>
             {
@@ -161,8 +161,8 @@ namespace Game.Tests.Views
                 Views.GetActiveView<ColorSelectionHUDView>(ViewEnum.ColorSelectionHUDView).GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity.identificationName == "Color_Yellow").UI_ButtonTapped();
             });
             Views.GetActiveView<ColorSelectionHUDView>(ViewEnum.ColorSelectionHUDView).UI_CancelButton();
-            // The guard's card drawn: dragged onto the bench, the editor's confirm refuses (J09); placed beside it, a second
-            // one is past its placing limit (J24).
+            // The guard's card drawn: dragged onto the bench, the editor's confirm refuses; placed beside it, a second
+            // one is past its placing limit.
             Wallet.Instance.AddSoftCurrency(5000);
             CardInventory.Instance.AddCard(new OwnedCard(CardDatabase.GetCardByIdentificationName("Utilities_SecurityGuard"), 1));
             void DragGuardTo(int i, int j)
@@ -186,8 +186,8 @@ namespace Game.Tests.Views
             EngineLoop.RunFrames(10);
             Told(ViewEnum.ErrorButOKView, "card__build__error__card_placing_limitation", () => DragGuardTo(32, 40));
             Views.GetActiveView<ParkEntitySelectionView>(ViewEnum.ParkEntitySelectionView).UI_CancelButton();
-            // A coaster of only its station, placed as its card places it: its design saved from the customise view (J19),
-            // then, in its builder, the hill insert that a new player doesn't own (J18).
+            // A coaster of only its station, placed as its card places it: its design saved from the customise view,
+            // then, in its builder, the hill insert that a new player doesn't own.
             var byo = CardDatabase.GetCardByIdentificationName("Wooden_BYO");
             Vector3 site = Camera.main.WorldToScreenPoint(Ground(30, 50));
             EventSystem.Dispatch(GameStateEvent.EntityBuildingState);
@@ -219,7 +219,7 @@ namespace Game.Tests.Views
                 EngineLoop.RunFrames(3);
                 Views.GetActiveView<SpecialInsertSelectionView>(ViewEnum.SpecialInsertSelectionView).GetComponentsInChildren<BuildMenuCardUI>().Single(c => c.entity?.identificationName == "Wooden_Hill").UI_ButtonTapped();
             });
-            // The fireworks below their level (J28), from the entrance's panel (last: the panel's prefab lacks its small panel, which closing it reads).
+            // The fireworks below their level, from the entrance's panel (last: the panel's prefab lacks its small panel, which closing it reads).
             Told(ViewEnum.FireworkMessage, "view__firework_landmark__error",
                 () => ((InfoPanelParkEntrance)Field(Views.AddView(ViewEnum.InfoPanelView), "infoPanelParkEntrance")).UI_StartFireworkShow());
         });
