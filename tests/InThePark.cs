@@ -64,6 +64,17 @@ namespace Game.Tests
         // The ground tile (i, j) of the park's 64 x 64 world.
         public static Vector3 Ground(int i, int j) => new Vector3((i - 32) * 10 + 5, 0, (j - 32) * 10 + 5);
 
+        // A path of ten tiles up from the entrance, painted as the terraform tool paints it, then the tool closed.
+        public static void PaveUpFromTheEntrance()
+        {
+            World world = ParkManager.currentParkManager.GetWorld();
+            int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
+            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
+            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
+            for (int j = y + 1; j <= y + 10; j++) { editor.addedPaths.Add(world[x, j]); world.SetBlockTileType(Ground(x, j), ParkConstants.TileTextureType.Path); }
+            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+        }
+
         // Dragged from its card to the tile (i, j), then confirmed.
         public static ParkEntity Build(string id, int i, int j)
         {

@@ -32,11 +32,7 @@ namespace Game.Tests.Data
         {
             World world = ParkManager.currentParkManager.GetWorld();
             int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
-            // A path up from the entrance, painted as the terraform tool paints it, then the tool closed.
-            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
-            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
-            for (int j = y + 1; j <= y + 10; j++) { editor.addedPaths.Add(world[x, j]); world.SetBlockTileType(Ground(x, j), ParkConstants.TileTextureType.Path); }
-            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+            PaveUpFromTheEntrance();
 
             string[] ids = { "Flat_MerryGoRound", "Resto_Burger", "Shop_Balloons", "Utilities_Bathroom", "Prop_Bench", "Utilities_Janitor" };
             Wallet.Instance.AddSoftCurrency(5000);

@@ -37,10 +37,7 @@ namespace Game.Tests.Simulation
             // their cards as the build menu drags them.
             World world = ParkManager.currentParkManager.GetWorld();
             int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
-            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
-            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
-            for (int j = y + 1; j <= y + 10; j++) { editor.addedPaths.Add(world[x, j]); world.SetBlockTileType(Ground(x, j), ParkConstants.TileTextureType.Path); }
-            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+            PaveUpFromTheEntrance();
             Wallet.Instance.AddSoftCurrency(5000);
             ParkEntity ride = Build("Flat_MerryGoRound", x + 1, y + 1), janitor = Build("Utilities_Janitor", x + 1, y + 4);
             Build("Resto_Burger", x - 2, y + 1);

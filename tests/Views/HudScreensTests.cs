@@ -194,10 +194,7 @@ namespace Game.Tests.Views
         {
             World world = ParkManager.currentParkManager.GetWorld();
             int x = world.EntranceBlock.index.x, y = world.EntranceBlock.index.y;
-            global::ParkEditor editor = ParkManager.currentParkManager.GetCurrentParkEditor();
-            EventSystem.Dispatch(GameStateEvent.TerraformEditorState);
-            for (int j = y + 1; j <= y + 10; j++) { editor.addedPaths.Add(world[x, j]); world.SetBlockTileType(Ground(x, j), ParkConstants.TileTextureType.Path); }
-            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed);
+            PaveUpFromTheEntrance();
             var hud = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView);
             int before = hud.GetCurrentPeepAmountValue();
             Wallet.Instance.AddSoftCurrency(5000);
