@@ -73,7 +73,7 @@ namespace Evrivik.RCTM.AI.Peeps
                 if (cardTypeEnum != CardTypeEnum.Prop && cardTypeEnum != CardTypeEnum.Station)
                 {
                     List<ParkEntity> listEntitiesInSightByType;
-                    // On a missing key TryGetValue leaves the entities null, which the next check
+                    // On a missing key TryGetValue leaves the list null, which the next check
                     // skips.
                     currentBlock.entitiesInSightByType.TryGetValue(cardTypeEnum, out listEntitiesInSightByType);
                     if (listEntitiesInSightByType != null && listEntitiesInSightByType.Count > 0)
@@ -154,7 +154,7 @@ namespace Evrivik.RCTM.AI.Peeps
                 }
             }
             // Slots are drawn with replacement, so an entity can repeat. No match returns null,
-            // not an empty chosen.
+            // not an empty array.
             if (compatibleEntities.Count > 0)
             {
                 ParkEntity[] chosen = new ParkEntity[System.Math.Min(SimulationParameters.GetPeepChoiceListSize(), compatibleEntities.Count)];
