@@ -587,6 +587,10 @@ public class AnnouncementManager : IEventObserver
 			if (SeasonalManager.Instance.SeasonEnum.ToString() == announcement.GetAnnouncementType())
             {
 				DateTime? currentTime = TimeManager.Instance.GetDateTime();
+				if (currentTime == null)
+				{
+					return false;
+				}
 
 				if (seasonPopupDate != null)
 				{

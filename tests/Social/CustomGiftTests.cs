@@ -7,6 +7,7 @@ using Copper.Utils;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.DataManager;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GameSystem;
@@ -90,6 +91,29 @@ namespace Game.Tests.Social
             Assert.False(ViewManager.Instance.IsActiveView(ViewEnum.SocialGiftView));
             Assert.Null(EnterPark());
             Assert.Empty(CustomGift.Instance.Items);
+        }
+
+        // A season's announcement checked (past the onboarding, level 3, no season popup shown yet) before the clock
+        // has the back end's time: it waits for the clock instead of failing.
+        [Fact]
+        public void TheSeasonAnnouncementWaitsForTheClock()
+        {
+            int level = Account.Instance.PlayerLevel;
+            TitleDataManager.Instance.SeasonalValue = "Hlwn";
+            Account.Instance.PlayerLevel = 3;
+            TutorialManager.Instance.finishedTutorialSeq.Add(Evrivik.RCTM.ScenarioSystem.TutorialSfsVariableId.CUTSCENE_1B_firstOnboarding);
+            try
+            {
+                Assert.Null(TimeManager.Instance.GetDateTime());
+                Assert.False(AnnouncementManager.Instance.ShowAnnouncement("Hlwn"));
+            }
+            finally
+            {
+                TitleDataManager.Instance.SeasonalValue = string.Empty;
+                Account.Instance.PlayerLevel = level;
+                SeasonalManager.Instance.Dispose();
+                TutorialManager.Instance.Dispose();
+            }
         }
     }
 }
