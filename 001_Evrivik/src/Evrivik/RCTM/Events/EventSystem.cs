@@ -152,12 +152,17 @@ namespace Evrivik.RCTM.Events {
                     // HandleEvent does not make the loop skip anyone. Listeners added meanwhile
                     // are appended past the start index and first hear the next event. Listeners
                     // are called newest first.
+                    HashSet<IEventObserver> calledObservers = new HashSet<IEventObserver>();
                     for (int i = activeObservers.Count - 1; i >= 0; i--) {
                         // Several removals in one callback can shrink the list below the current
                         // index.
                         if (i >= activeObservers.Count)
                             continue;
                         if (activeObservers[i] == null)
+                            continue;
+                        // Removals below the current index move listeners already called down to
+                        // the indexes still to walk; each hears the event once.
+                        if (!calledObservers.Add(activeObservers[i]))
                             continue;
                     
                         activeObservers[i].HandleEvent(ge.gameEvent, ge.data);
