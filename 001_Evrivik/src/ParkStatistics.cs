@@ -672,10 +672,6 @@ public class ParkStatisticsCalculator
                         parkStatistics.nauseaAndHygieneCounter--;
                     }
                 }
-
-                // This runs whether connecting or disconnecting, and it also runs on top of the
-                // increment at placement.
-                parkStatistics.influencableRideCount++;
                 break;
             case CardTypeEnum.Resto:
                 if (parkEntity.parkEntityData is RestoData restoData)

@@ -5,8 +5,10 @@ using Evrivik.RCTM.AI;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DataManager;
+using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameSystem;
 using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Influence;
 using Evrivik.RCTM.Player;
 using UnityEngine;
 using UnityStandIn;
@@ -120,6 +122,22 @@ namespace Game.Tests.Simulation
 
             Assert.Equal(storage, SimulationManager.Instance.ParkEntranceStorage);
             Assert.Equal(storage * 0.25f, SimulationManager.Instance.ParkEntranceStorageToCollect);   // ParkEntranceIconMarkerCollectAmount 25%
+        }
+
+        [Fact]
+        public void AFlatRideConnectedToTheEntranceAndCutOffAgainStillCountsOnceInTheDecorationAverage()
+        {
+            var ride = new RideData { identificationName = "Flat_Test", cardType = CardTypeEnum.FlatRide };
+            ParkEntity entity = ParkEntity.LoadAbstractParkEntity(new ParkEntitySaveData { isOpen = true, identificationName = ride.identificationName }, ride, null);
+            park.AddEntityFromSavedData(entity);
+
+            foreach (bool connected in new[] { true, false })   // as ParkEntity tells of a change in its path to the entrance
+            {
+                entity.ConnectedToEntrance = connected;
+                EventSystem.Dispatch(InfluenceSystemEvent.EntityConnectionToEntranceChangedStatus, new InfluenceSystemEventCommandStruct { parkEntity = entity });
+            }
+
+            Assert.Equal(1, park.ParkStatistics.influencableRideCount);
         }
     }
 }
