@@ -92,6 +92,8 @@ public class ParkEntityComponent : MonoBehaviour
 
 	private GameObject brokenVFXPrefabInstance;
 	private GameObject cardUpgradeVFXPrefabInstance;
+	// The prefab the model was made from, which a later copy of the same id clones in turn.
+	private GameObject loadedPrefab;
 
 	private static readonly string CustomColorShaderName = "ColorZone";
 
@@ -255,12 +257,13 @@ public class ParkEntityComponent : MonoBehaviour
 			existingEntities = ParkManager.currentPark.GetParkEntitiesById(loadPath);
 		}
 
-		// Clones the first child of an already loaded entity of the same id instead of reading
-		// from Resources. That copy must itself carry no skin, or the wrong model would be cloned.
+		// Clones the prefab that an already loaded entity of the same id was made from instead of
+		// reading from Resources, not that entity's model, which carries its runtime effects and
+		// hidden parts. That copy must itself carry no skin, or the wrong model would be cloned.
 		if (existingEntities != null && existingEntities.Count > 0 && existingEntities[0].VisualsLoaded && string.IsNullOrEmpty(existingEntities[0].AppliedSkinId))
 		{
 			localData.assetBundleName = null;
-			peComponent.OnPrefabLoaded(localData, existingEntities[0].visualComponentsParent.transform.GetChild(0).gameObject);
+			peComponent.OnPrefabLoaded(localData, existingEntities[0].ParkEntityComponentInstance.loadedPrefab);
 			return;
 		}
 
@@ -319,6 +322,7 @@ public class ParkEntityComponent : MonoBehaviour
 			return;
 		}
 
+		loadedPrefab = prefab;
 		GameObject newItem = Instantiate(prefab) as GameObject;
 		newItem.transform.SetParent(gameObject.transform);
 		sounds = newItem.GetComponents<AudioSource>();
@@ -629,8 +633,7 @@ public class ParkEntityComponent : MonoBehaviour
 			}
 
 			// Reparents the model under visualComponentsParent, so that node alone holds all
-			// visuals. SetAsFirstSibling keeps the model at child 0, which
-			// LoadAndGetParkEntityGameObjectFromPrefab reads when cloning.
+			// visuals. SetAsFirstSibling keeps the model at child 0.
 			parkEntity.parkEntityModels = transform.Find(loadPath).gameObject;
 			parkEntity.parkEntityModels.transform.SetParent(parkEntity.visualComponentsParent.transform, false);
 			parkEntity.parkEntityModels.transform.localPosition = Vector3.zero;
