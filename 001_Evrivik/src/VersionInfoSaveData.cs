@@ -29,9 +29,10 @@ public class VersionInfoSaveData
 
     public void Save(VersionInfo versionInfo)
     {
-        // fileNames and versions are parallel lists that pair up by index.
+        // fileNames, versions and packets are parallel lists that pair up by index.
         fileNames.Clear();
         versions.Clear();
+        packets.Clear();
 
         int count = 0;
         var iterator = versionInfo.FileVersions.GetEnumerator();
@@ -39,6 +40,7 @@ public class VersionInfoSaveData
         {
             fileNames.Add(iterator.Current.Key);
             versions.Add(iterator.Current.Value);
+            packets.Add(versionInfo.FilePackets[iterator.Current.Key]);
             count++;
         }
 

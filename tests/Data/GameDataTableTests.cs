@@ -76,6 +76,21 @@ namespace Game.Tests.Data
             Assert.Equal(1000, GameDataManager.GetInstanceFromDatabase<ParkStartingResources>("GameStartResources", GameStatus.WaterPark).softCurrency);
         }
 
+        // The saved table of downloaded versions keeps each file's packet count beside its version.
+        [Fact]
+        public void SavedVersionTableKeepsThePacketCounts()
+        {
+            var downloaded = new VersionInfo();
+            downloaded.Add("PlayerLevel", 27f, 3);
+            new VersionInfoSaveData().Save(downloaded);
+            var saved = new VersionInfoSaveData();
+            saved.Load();
+
+            var loaded = new VersionInfo();
+            loaded.CompileLoadedData(saved);
+            Assert.Equal(3, loaded.FilePackets["PlayerLevel"]);
+        }
+
         [Fact]
         public void EmptyTableGivesAnEmptyListAndNoInstance()
         {
