@@ -273,7 +273,11 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
             this.previousVideoType = this.currentVideoType;
         }
 		
-        this.currentVideoType = RewardVideosManager.RewardVideoType.None;
+        // A reward that the network sends after the close still needs the video's type.
+        if (!this.canRewardPlayer)
+        {
+            this.currentVideoType = RewardVideosManager.RewardVideoType.None;
+        }
 
         Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView(Evrivik.RCTM.GeneratedEnums.ViewEnum.LoadingCircle);
         ConnectionManager.ResetLoadingOverlay();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GeneratedEnums;
@@ -49,6 +50,28 @@ namespace Game.Tests.Economy
                 Assert.DoesNotContain("[Unity exception]", errors.ToString());
             });
         }
+
+        // The ad network may close the free campaign's video before it sends the reward: the free campaign still starts.
+        [Fact]
+        public void AFreeCampaignStartsWhenItsVideoIsClosedBeforeItsReward()
+        {
+            InThePark.Run(nameof(AFreeCampaignStartsWhenItsVideoIsClosedBeforeItsReward), () =>
+            {
+                LevelUp(PlayerLevel.GetXpNeeded(0));
+                ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).GetComponentInChildren<MarketingCampaignButton>().UI_OpenMarketingCampaigns();
+                EngineLoop.RunFrames(10);
+                ViewManager.Instance.GetActiveView<MarketingCampaignsView>(ViewEnum.MarketingCampaignsView).UI_FreeCampaign();
+
+                Ad("onRewardedVideoAdOpenedEvent");
+                Ad("onRewardedVideoAdClosedEvent");
+                Ad("onRewardedVideoAdRewardedEvent", new IronSourcePlacement());
+                Assert.Equal(MarketingCampaignState.Free, MarketingCampaignsManager.Instance.CurrentMarketingState);
+            });
+        }
+
+        // The ad network's callback, as the network calls it.
+        static void Ad(string callback, params object[] args) =>
+            ((Delegate)typeof(IronSourceEvents).GetField(callback, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
 
         // A campaign that ended while the player was away still boosts the earnings of its time, as the entrance and the
         // shops reckon them from their last collect: 120 of the 240 minutes at the paid rate (+0.25).
