@@ -160,7 +160,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
             this.canPlayVideo = IronSource.Agent.isRewardedVideoAvailable();
         }
         
-        return true;
+        return this.canPlayVideo;
     }
     
 

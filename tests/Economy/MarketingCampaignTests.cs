@@ -51,6 +51,21 @@ namespace Game.Tests.Economy
             });
         }
 
+        // With no video to show (the ads stand-in has none), the campaigns offer the shop in place of the free campaign.
+        [Fact]
+        public void WithNoVideoTheCampaignsOfferTheShopInstead()
+        {
+            InThePark.Run(nameof(WithNoVideoTheCampaignsOfferTheShopInstead), () =>
+            {
+                LevelUp(PlayerLevel.GetXpNeeded(0));
+                ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).GetComponentInChildren<MarketingCampaignButton>().UI_OpenMarketingCampaigns();
+                EngineLoop.RunFrames(10);
+                var view = ViewManager.Instance.GetActiveView<MarketingCampaignsView>(ViewEnum.MarketingCampaignsView);
+                Assert.False(view.transform.Find("Free").gameObject.activeSelf);
+                Assert.True(view.transform.Find("ShopBanner").gameObject.activeSelf);
+            });
+        }
+
         // The ad network may close the free campaign's video before it sends the reward: the free campaign still starts.
         [Fact]
         public void AFreeCampaignStartsWhenItsVideoIsClosedBeforeItsReward()

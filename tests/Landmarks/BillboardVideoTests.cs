@@ -9,8 +9,8 @@ using Xunit;
 
 namespace Game.Tests.Landmarks
 {
-    // The billboard's video for tickets: the screen is blocked while the ad loads, and an ad that fails to
-    // show (the ads stand-in has none) lifts the block again.
+    // The billboard's video for tickets: the screen is blocked while the ad loads, and an ad that the network says is
+    // there but that fails to show (the ads stand-in has none to show) lifts the block again.
     public class BillboardVideoTests
     {
         [Fact]
@@ -27,6 +27,8 @@ namespace Game.Tests.Landmarks
             ViewManager.Instance.RegisterViews(registrar);
             RewardVideosManager.Instance.Initialize();
             EngineLoop.RunFrames(2);
+            // The ad network says that an ad is there.
+            ((System.Action<bool>)typeof(IronSourceEvents).GetField("onRewardedVideoAvailabilityChangedEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))(true);
 
             Resources.Load<GameObject>("Billboard").GetComponent<BillboardIconMarker>().UI_OnWatchVideo();
             Assert.True(ViewManager.Instance.IsOverlayOpen());
