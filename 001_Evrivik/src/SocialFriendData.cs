@@ -30,6 +30,7 @@ public class SocialFriendData : MonoBehaviour
     [SerializeField] private GameObject friendData = null;
 
     private SocialViewFilters filter = SocialViewFilters.FacebookFriends;
+    private bool isLeaderboard = false;
 
     static readonly Color BLUE = new Color(0.016f, 0.357f, 0.447f);
     static readonly Color BURN = new Color(0.267f, 0.004f, 0.004f);
@@ -94,6 +95,8 @@ public class SocialFriendData : MonoBehaviour
     //--- Rank Data ---
     public void SetIsLeaderboardData(bool isLeaderboard, int rank)
     {
+        this.isLeaderboard = isLeaderboard;
+
         if (!isLeaderboard) //--- FRIENDS ---
         {
             // The rank object is destroyed, not hidden, so a later leaderboard call on this entry
@@ -133,7 +136,8 @@ public class SocialFriendData : MonoBehaviour
         if (profileImage != null)
         {
             profileImage.sprite = sprite;
-            if (friendData != null) { friendData.SetActive(true); }
+            // Leaderboard rows keep the friend-only section hidden.
+            if (friendData != null && !isLeaderboard) { friendData.SetActive(true); }
         }
     }
     #endregion Profile Picture Functionality
