@@ -740,27 +740,31 @@ public partial class CoasterEditor :
 
     protected void MovePointsUntilInsideExpansion(Vector3 direction, float step, int testPointIndex, ref Vector3[] additionalPointsToMove)
     {
-        // Recursion continues until the test point lands on an unlocked block; with no such block
-        // along the direction it never ends.
+        // Recursion continues until the test point lands on an unlocked block, or until no further step
+        // can bring it onto one: a step with no part across the ground keeps it on its block, and off the
+        // grid a step that does not head back toward the grid only takes it further away.
         if (additionalPointsToMove == null || testPointIndex >= additionalPointsToMove.Length)
             return;
 
         direction.Normalize();
+        Vector3 move = direction * step;
         for (int i = 0; i < additionalPointsToMove.Length; i++)
         {
-            additionalPointsToMove[i] += direction * step;
+            additionalPointsToMove[i] += move;
         }
         CoasterGrid blockSelected;
         if (GetCoasterGridBlock(additionalPointsToMove[testPointIndex], out blockSelected))
         {
-            if (blockSelected.worldBlock.IsLocked())
+            if (blockSelected.worldBlock.IsLocked() && (move.x != 0f || move.z != 0f))
                 MovePointsUntilInsideExpansion(direction, step, testPointIndex, ref additionalPointsToMove);
             else
                 return;
         }
         else
         {
-            MovePointsUntilInsideExpansion(direction, step, testPointIndex, ref additionalPointsToMove);
+            var gridIndex = CoasterGridIndices(additionalPointsToMove[testPointIndex]);
+            if ((gridIndex.x >= 0 || move.x > 0f) && (gridIndex.x < gridSize || move.x < 0f) && (gridIndex.y >= 0 || move.z > 0f) && (gridIndex.y < gridSize || move.z < 0f))
+                MovePointsUntilInsideExpansion(direction, step, testPointIndex, ref additionalPointsToMove);
         }
     }
 
