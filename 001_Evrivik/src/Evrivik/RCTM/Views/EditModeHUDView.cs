@@ -529,7 +529,7 @@ namespace Evrivik.RCTM.Views
 			TurnAllFiltersOff();
 
 			//bring back shadows
-			QualitySettings.Instance.EnableShadows(true);
+			ParkSettingsManager.Instance.EnableShadows();
 			
 			ParkManager.currentPark.PeepSpawner.PeepsActivate(true);
 			ParkManager.currentParkManager.GetWorld().SetPropsVisibility(true);
