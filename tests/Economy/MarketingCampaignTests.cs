@@ -57,10 +57,7 @@ namespace Game.Tests.Economy
         {
             InThePark.Run(nameof(WithNoVideoTheCampaignsOfferTheShopInstead), () =>
             {
-                LevelUp(PlayerLevel.GetXpNeeded(0));
-                ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).GetComponentInChildren<MarketingCampaignButton>().UI_OpenMarketingCampaigns();
-                EngineLoop.RunFrames(10);
-                var view = ViewManager.Instance.GetActiveView<MarketingCampaignsView>(ViewEnum.MarketingCampaignsView);
+                var view = OpenTheCampaigns();
                 Assert.False(view.transform.Find("Free").gameObject.activeSelf);
                 Assert.True(view.transform.Find("ShopBanner").gameObject.activeSelf);
             });
@@ -72,16 +69,25 @@ namespace Game.Tests.Economy
         {
             InThePark.Run(nameof(AFreeCampaignStartsWhenItsVideoIsClosedBeforeItsReward), () =>
             {
-                LevelUp(PlayerLevel.GetXpNeeded(0));
-                ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).GetComponentInChildren<MarketingCampaignButton>().UI_OpenMarketingCampaigns();
-                EngineLoop.RunFrames(10);
-                ViewManager.Instance.GetActiveView<MarketingCampaignsView>(ViewEnum.MarketingCampaignsView).UI_FreeCampaign();
+                Ad("onRewardedVideoAvailabilityChangedEvent", true);
+                var view = OpenTheCampaigns();
+                Assert.True(view.transform.Find("Free").gameObject.activeSelf);
+                view.UI_FreeCampaign();
 
                 Ad("onRewardedVideoAdOpenedEvent");
                 Ad("onRewardedVideoAdClosedEvent");
                 Ad("onRewardedVideoAdRewardedEvent", new IronSourcePlacement());
                 Assert.Equal(MarketingCampaignState.Free, MarketingCampaignsManager.Instance.CurrentMarketingState);
             });
+        }
+
+        // The campaigns, opened from the HUD's button at level 2.
+        static MarketingCampaignsView OpenTheCampaigns()
+        {
+            LevelUp(PlayerLevel.GetXpNeeded(0));
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUDView).GetComponentInChildren<MarketingCampaignButton>().UI_OpenMarketingCampaigns();
+            EngineLoop.RunFrames(10);
+            return ViewManager.Instance.GetActiveView<MarketingCampaignsView>(ViewEnum.MarketingCampaignsView);
         }
 
         // The ad network's callback, as the network calls it.
