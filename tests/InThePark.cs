@@ -161,6 +161,9 @@ namespace Game.Tests
         // A touch as the input monitor hands it on (OnTap, OnDrag, ...), at screen points.
         public static void Touch(string handler, params object[] args) => ((Delegate)typeof(InputSystem).GetField(handler, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
 
+        // The ad network's callback (onRewardedVideoAdOpenedEvent, ...), as the network calls it.
+        public static void Ad(string callback, params object[] args) => ((Delegate)typeof(IronSourceEvents).GetField(callback, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
+
         // A tap on the park at a world point.
         public static void Tap(Vector3 at)
         {

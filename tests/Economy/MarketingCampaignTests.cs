@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GeneratedEnums;
@@ -89,10 +88,6 @@ namespace Game.Tests.Economy
             EngineLoop.RunFrames(10);
             return ViewManager.Instance.GetActiveView<MarketingCampaignsView>(ViewEnum.MarketingCampaignsView);
         }
-
-        // The ad network's callback, as the network calls it.
-        static void Ad(string callback, params object[] args) =>
-            ((Delegate)typeof(IronSourceEvents).GetField(callback, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
 
         // A campaign that ended while the player was away still boosts the earnings of its time, as the entrance and the
         // shops reckon them from their last collect: 120 of the 240 minutes at the paid rate (+0.25).

@@ -28,7 +28,7 @@ namespace Game.Tests.Landmarks
             RewardVideosManager.Instance.Initialize();
             EngineLoop.RunFrames(2);
             // The ad network says that an ad is there.
-            ((System.Action<bool>)typeof(IronSourceEvents).GetField("onRewardedVideoAvailabilityChangedEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))(true);
+            InThePark.Ad("onRewardedVideoAvailabilityChangedEvent", true);
 
             Resources.Load<GameObject>("Billboard").GetComponent<BillboardIconMarker>().UI_OnWatchVideo();
             Assert.True(ViewManager.Instance.IsOverlayOpen());
